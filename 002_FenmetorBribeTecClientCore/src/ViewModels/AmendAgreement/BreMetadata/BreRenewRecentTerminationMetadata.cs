@@ -1,0 +1,15 @@
+namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement.BreMetadata
+{
+  using Fenmetor.BribeTec.Common.BusinessRuleEngine;
+
+  /// <summary>
+  /// Adds no fields of its own; it exists so this rule template maps to its own type.
+  /// </summary>
+  public class BreRenewRecentTerminationMetadata : BreAmendAgreementBaseMetadata
+  {
+    public BreRenewRecentTerminationMetadata(BreTemplateDto dto)
+      : base(dto)
+    {
+    }
+  }
+}

@@ -1,0 +1,16 @@
+using Fenmetor.BribeTec.Common.BusinessRuleEngine;
+
+namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement
+{
+    /// <summary>
+    /// Carries the agreement metadata for a move to another centre. It uses the base CRM metadata
+    /// unchanged.
+    /// </summary>
+    public class BreMoveToAnotherCentreMetadata : BreAmendAgreementBaseCrmMetadata
+    {
+        public BreMoveToAnotherCentreMetadata(BreTemplateDto dto)
+            : base(dto)
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Fenmetor.BribeTec.Common.Data
+{
+    /// <summary>
+    /// Explicit numbers; keep them stable.
+    /// </summary>
+    public enum CommentType
+    {
+        Centre = 0,
+        Customer = 1
+    }
+}

@@ -1,0 +1,17 @@
+namespace Fenmetor.BribeTec.Common.Data
+{
+    /// <summary>
+    /// Implicit numbering; order defines the values.
+    /// </summary>
+    public enum LocationSearchField
+    {
+        LocationNumber,
+        Name,
+        Street1,
+        Street2,
+        Street3,
+        ZIPCode,
+        City,
+        CountryISOCode,
+    }
+}

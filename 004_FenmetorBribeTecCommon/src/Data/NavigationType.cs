@@ -1,0 +1,11 @@
+namespace Fenmetor.BribeTec.Common.Data
+{
+    /// <summary>
+    /// Internal is the default value.
+    /// </summary>
+    public enum NavigationType
+    {
+        Internal,
+        External
+    }
+}
