@@ -15,7 +15,7 @@ namespace Fenmetor.BribeTec.Common
             return enumField?.GetCustomAttribute<DescriptionAttribute>()?.Description ?? value.ToString();
         }
 
-        public static T GetEnumValueFromDescription<T>(string description)
+        public static T GetEnumValueFromDescription<T>(this string description)
         {
             var type = typeof(T);
             if (!type.IsEnum)

@@ -10,7 +10,7 @@ namespace Fenmetor.BribeTec.Diagnostics.Events
         /// BusinessLounge event id.
         /// </summary>
         public CheckinBusinessLoungeTelemetryAction(string contactId, string membershipTypeId) :
-            base(Common.TelemetryEvents.TelemetryActionId.Checkin,
+            base(Common.TelemetryEvents.TelemetryActionId.CheckIn,
                 TelemetryRootEventId.NoneRootEvent,
                 Common.TelemetryEvents.TelemetryEventId.BusinessLounge,
                 Common.TelemetryEvents.TelemetryArea.ClientPortal, true)

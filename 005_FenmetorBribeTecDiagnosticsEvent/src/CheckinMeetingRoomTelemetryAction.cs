@@ -10,7 +10,7 @@ namespace Fenmetor.BribeTec.Diagnostics.Events
         /// the same MeetingRoom event id as checkout.
         /// </summary>
         public CheckinMeetingRoomTelemetryAction(string bookingId, string inventoryId, string bookingReference) :
-            base(Common.TelemetryEvents.TelemetryActionId.Checkin,
+            base(Common.TelemetryEvents.TelemetryActionId.CheckIn,
                 TelemetryRootEventId.NoneRootEvent,
                 Common.TelemetryEvents.TelemetryEventId.MeetingRoom,
                 Common.TelemetryEvents.TelemetryArea.ClientPortal, true)

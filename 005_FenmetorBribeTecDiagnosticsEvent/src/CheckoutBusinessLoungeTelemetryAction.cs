@@ -10,7 +10,7 @@ namespace Fenmetor.BribeTec.Diagnostics.Events
         /// keyed by contact id.
         /// </summary>
         public CheckoutBusinessLoungeTelemetryAction(string visitId, string membershipTypeId) :
-            base(Common.TelemetryEvents.TelemetryActionId.Checkout,
+            base(Common.TelemetryEvents.TelemetryActionId.CheckOut,
                 TelemetryRootEventId.NoneRootEvent,
                 Common.TelemetryEvents.TelemetryEventId.BusinessLounge,
                 Common.TelemetryEvents.TelemetryArea.ClientPortal, true)

@@ -10,7 +10,7 @@ namespace Fenmetor.BribeTec.Diagnostics.Events
         /// apart only by the Checkout action id.
         /// </summary>
         public CheckoutMeetingRoomTelemetryAction(string bookingId, string inventoryId, string bookingReference) :
-            base(Common.TelemetryEvents.TelemetryActionId.Checkout,
+            base(Common.TelemetryEvents.TelemetryActionId.CheckOut,
                 TelemetryRootEventId.NoneRootEvent,
                 Common.TelemetryEvents.TelemetryEventId.MeetingRoom,
                 Common.TelemetryEvents.TelemetryArea.ClientPortal, true)

@@ -12,7 +12,7 @@ namespace Fenmetor.BribeTec.Diagnostics.Events
             : base(TelemetryActionId.SelectCompany, 
                    TelemetryRootEventId.CustomerChangeCompany, 
                    TelemetryArea.Services,
-                   isActionAsRootEvent: false)
+                   shouldUseParentEventId: false)
         {
             // The key "company_id" is the same one used by the document view event.
             this.CustomProperties.Add("company_id", companyId);

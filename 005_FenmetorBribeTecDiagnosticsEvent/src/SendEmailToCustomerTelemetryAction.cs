@@ -13,7 +13,7 @@ namespace Fenmetor.BribeTec.Diagnostics.Events
                    TelemetryRootEventId.Unknown, 
                    TelemetryEventId.CollectPayments, 
                    TelemetryArea.Services, 
-                   isActionAsRootEvent: true)
+                   shouldUseParentEventId: true)
         {
             // These keys and their order match SendEmailToMeTelemetryAction, so both can be
             // compared in reports.

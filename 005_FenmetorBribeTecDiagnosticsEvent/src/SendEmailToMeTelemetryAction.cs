@@ -12,7 +12,7 @@ namespace Fenmetor.BribeTec.Diagnostics.Events
             : base(TelemetryActionId.SendEmailToMe, 
                    TelemetryRootEventId.Unknown, 
                    TelemetryEventId.CollectPayments, 
-                   TelemetryArea.Services, isActionAsRootEvent: true)
+                   TelemetryArea.Services, shouldUseParentEventId: true)
         {
             this.CustomProperties.Add("contact_id", contactId);
             this.CustomProperties.Add("order_id", orderId);

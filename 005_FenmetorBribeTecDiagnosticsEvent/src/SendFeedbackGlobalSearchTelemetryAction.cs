@@ -11,7 +11,7 @@ namespace Fenmetor.BribeTec.Diagnostics.Events
             : base(TelemetryActionId.SendFeedbackGlobalSearch, 
                    TelemetryRootEventId.Unknown, 
                    TelemetryArea.Documents, 
-                   isActionAsRootEvent: false)
+                   shouldUseParentEventId: false)
         {
             this.CustomProperties.Add("article_id", articleId);
             // The vote is passed in as a string and stored exactly as given.

@@ -13,7 +13,7 @@ namespace Fenmetor.BribeTec.Diagnostics.Events
                    TelemetryRootEventId.AmendMyProduct, 
                    TelemetryEventId.ChangeOfProduct, 
                    TelemetryArea.Services,
-                   isActionAsRootEvent: true)
+                   shouldUseParentEventId: true)
         {
             // Keeps the camelCase "bookingId" key shared by the other booking events, even though
             // the rest of the keys here use snake_case.

@@ -13,7 +13,7 @@ namespace Fenmetor.BribeTec.Diagnostics.Events
                    TelemetryRootEventId.AmendMyProduct, 
                    TelemetryEventId.EarlyTermination, 
                    TelemetryArea.Services,
-                   isActionAsRootEvent: true)
+                   shouldUseParentEventId: true)
         {
             this.CustomProperties.Add("bookingId", bookingId);
             this.CustomProperties.Add("termination_type_id", terminationTypeId);

@@ -13,7 +13,7 @@ namespace Fenmetor.BribeTec.Diagnostics.Events
                    TelemetryRootEventId.Unknown, 
                    TelemetryEventId.FullCancellation, 
                    TelemetryArea.Services, 
-                   isActionAsRootEvent: true)
+                   shouldUseParentEventId: true)
         {
             this.CustomProperties.Add("bookingId", bookingId);
             // There is no termination type here; only the reason id is recorded.

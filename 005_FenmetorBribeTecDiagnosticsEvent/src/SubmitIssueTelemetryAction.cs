@@ -12,7 +12,7 @@ namespace Fenmetor.BribeTec.Diagnostics.Events
                                           string serviceRequestTypeName,
                                           string serviceRequestSource, 
                                           TelemetryActionId telemetryActionId) 
-            : base(telemetryActionId, TelemetryRootEventId.Unknown, TelemetryArea.Services, isActionAsRootEvent: false)
+            : base(telemetryActionId, TelemetryRootEventId.Unknown, TelemetryArea.Services, shouldUseParentEventId: false)
         {
             this.CustomProperties.Add("service_request_type_id", serviceRequestTypeId);
             this.CustomProperties.Add("service_request_type_name", serviceRequestTypeName);

@@ -12,7 +12,7 @@ namespace Fenmetor.BribeTec.Diagnostics.Events
                  TelemetryRootEventId.AmendMyProduct, 
                  TelemetryEventId.MoveToOtherCentre, 
                  TelemetryArea.Services, 
-                 isActionAsRootEvent: true)
+                 shouldUseParentEventId: true)
         {
             this.CustomProperties.Add("bookingId", bookingId);
             this.CustomProperties.Add("title", title);

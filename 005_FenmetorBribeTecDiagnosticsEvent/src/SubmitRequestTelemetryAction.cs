@@ -12,7 +12,7 @@ namespace Fenmetor.BribeTec.Diagnostics.Events
             : base(TelemetryActionId.SubmitRequest, 
                    TelemetryRootEventId.Unknown, 
                    TelemetryArea.Services, 
-                   isActionAsRootEvent: false)
+                   shouldUseParentEventId: false)
         {
             // These keys must stay the same as in SubmitIssueTelemetryAction to keep request and
             // issue reports aligned.

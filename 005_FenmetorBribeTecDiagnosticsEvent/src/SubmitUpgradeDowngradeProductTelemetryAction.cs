@@ -12,7 +12,7 @@ namespace Fenmetor.BribeTec.Diagnostics.Events
                    TelemetryRootEventId.AmendMyProduct, 
                    TelemetryEventId.UpgradeDowngradeProduct, 
                    TelemetryArea.Services, 
-                   isActionAsRootEvent: true)
+                   shouldUseParentEventId: true)
         {
             this.CustomProperties.Add("bookingId", bookingId);
             this.CustomProperties.Add("product_name", productName);

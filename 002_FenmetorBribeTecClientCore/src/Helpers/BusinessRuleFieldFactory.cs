@@ -161,7 +161,7 @@ namespace Fenmetor.BribeTec.Client.Core.Helpers
             {
                 endDateField.AddRule(new CompareToValidationRule<DateTime?>
                 {
-                    Operation = Operation.GreaterThanOrEqual,
+                    Operation = Operation.MoreOrEqualThan,
                     ValueToCompare = minValue,
                     ValidationMessage = $"Minimum date is {minValue?.ToString(dateFormatSource.GetFormat())}"
                 });
@@ -171,7 +171,7 @@ namespace Fenmetor.BribeTec.Client.Core.Helpers
             {
                 endDateField.AddRule(new CompareToValidationRule<DateTime?>
                 {
-                    Operation = Operation.LessThanOrEqual,
+                    Operation = Operation.LessOrEqualThan,
                     ValueToCompare = maxValue,
                     ValidationMessage = $"Maximum date is {maxValue?.ToString(dateFormatSource.GetFormat())}"
                 });
@@ -257,7 +257,7 @@ namespace Fenmetor.BribeTec.Client.Core.Helpers
             {
                 endDateField.AddRule(new CompareToValidationRule<DateTime?>
                 {
-                    Operation = Operation.GreaterThanOrEqual,
+                    Operation = Operation.MoreOrEqualThan,
                     ValueToCompare = minValue,
                     ValidationMessage = "Minimum date is " + minValue?.ToString(dateFormatSource.GetFormat())
                 });
@@ -267,7 +267,7 @@ namespace Fenmetor.BribeTec.Client.Core.Helpers
             {
                 endDateField.AddRule(new CompareToValidationRule<DateTime?>
                 {
-                    Operation = Operation.LessThanOrEqual,
+                    Operation = Operation.LessOrEqualThan,
                     ValueToCompare = maxValue,
                     ValidationMessage = "Maximum date is " + maxValue?.ToString(dateFormatSource.GetFormat())
                 });
@@ -306,7 +306,7 @@ namespace Fenmetor.BribeTec.Client.Core.Helpers
             {
                 endDateField.AddRule(new CompareToValidationRule<DateTime?>
                 {
-                    Operation = Operation.GreaterThanOrEqual,
+                    Operation = Operation.MoreOrEqualThan,
                     ValueToCompare = minValue,
                     ValidationMessage = "Minimum date is " + minValue?.ToString(dateFormatSource.GetFormat())
                 });
@@ -316,7 +316,7 @@ namespace Fenmetor.BribeTec.Client.Core.Helpers
             {
                 endDateField.AddRule(new CompareToValidationRule<DateTime?>
                 {
-                    Operation = Operation.LessThanOrEqual,
+                    Operation = Operation.LessOrEqualThan,
                     ValueToCompare = maxValue,
                     ValidationMessage = "Maximum date is " + maxValue?.ToString(dateFormatSource.GetFormat())
                 });
@@ -529,7 +529,7 @@ namespace Fenmetor.BribeTec.Client.Core.Helpers
             {
                 startTimeField.AddRule(new CompareToValidationRule<TimeSpan?>
                 {
-                    Operation = Operation.GreaterThanOrEqual,
+                    Operation = Operation.MoreOrEqualThan,
                     ValueToCompare = minValue,
                     ValidationMessage = "Minimum time is " + minValue.ToString()
                 });
@@ -539,7 +539,7 @@ namespace Fenmetor.BribeTec.Client.Core.Helpers
             {
                 startTimeField.AddRule(new CompareToValidationRule<TimeSpan?>
                 {
-                    Operation = Operation.LessThanOrEqual,
+                    Operation = Operation.LessOrEqualThan,
                     ValueToCompare = maxValue,
                     ValidationMessage = "Maximum time is " + maxValue.ToString()
                 });
@@ -575,7 +575,7 @@ namespace Fenmetor.BribeTec.Client.Core.Helpers
             {
                 totalPriceField.AddRule(new CompareToValidationRule<decimal>
                 {
-                    Operation = Operation.GreaterThanOrEqual,
+                    Operation = Operation.MoreOrEqualThan,
                     ValueToCompare = minValue.Value,
                     ValidationMessage = $"Unit price must be greater than {Math.Round(minValue.Value, numberOfDecimals)}"
                 });
@@ -585,7 +585,7 @@ namespace Fenmetor.BribeTec.Client.Core.Helpers
             {
                 totalPriceField.AddRule(new CompareToValidationRule<decimal>
                 {
-                    Operation = Operation.LessThanOrEqual,
+                    Operation = Operation.LessOrEqualThan,
                     ValueToCompare = maxValue.Value,
                     ValidationMessage = $"Unit price must be lower than {Math.Round(maxValue.Value, numberOfDecimals)}"
                 });
@@ -597,7 +597,7 @@ namespace Fenmetor.BribeTec.Client.Core.Helpers
                 // by the minimum rule, if there is one.
                 totalPriceField.AddRule(new CompareToValidationRule<decimal>
                 {
-                    Operation = Operation.NotEqual,
+                    Operation = Operation.NotEqualTo,
                     ValueToCompare = decimal.Zero,
                     ValidationMessage = $"Unit price must be greater than {Math.Round(new decimal(.01), numberOfDecimals)}"
                 });
@@ -649,7 +649,7 @@ namespace Fenmetor.BribeTec.Client.Core.Helpers
             {
                 creditPriceField.AddRule(new CompareToValidationRule<decimal>
                 {
-                    Operation = Operation.LessThanOrEqual,
+                    Operation = Operation.LessOrEqualThan,
                     ValueToCompare = maxValue.Value,
                     ValidationMessage = "Credit amount must be less than remaining amount"
                 });
@@ -659,7 +659,7 @@ namespace Fenmetor.BribeTec.Client.Core.Helpers
             {
                 creditPriceField.AddRule(new CompareToValidationRule<decimal>
                 {
-                    Operation = Operation.GreaterThanOrEqual,
+                    Operation = Operation.MoreOrEqualThan,
                     ValueToCompare = minValue.Value,
                     ValidationMessage = $"Credit amount must be greater than {Math.Round(minValue.Value, numberOfDecimals)}"
                 });
@@ -669,7 +669,7 @@ namespace Fenmetor.BribeTec.Client.Core.Helpers
             {
                 creditPriceField.AddRule(new CompareToValidationRule<decimal>
                 {
-                    Operation = Operation.NotEqual,
+                    Operation = Operation.NotEqualTo,
                     ValueToCompare = decimal.Zero,
                     ValidationMessage = $"Total price must be greater than {Math.Round(new decimal(.01), numberOfDecimals)}"
                 });
@@ -700,7 +700,7 @@ namespace Fenmetor.BribeTec.Client.Core.Helpers
             {
                 totalPriceField.AddRule(new CompareToValidationRule<decimal>
                 {
-                    Operation = Operation.NotEqual,
+                    Operation = Operation.NotEqualTo,
                     ValueToCompare = decimal.Zero,
                     ValidationMessage = $"Total price must be greater than {Math.Round(new decimal(.01), numberOfDecimals)}"
                 });
@@ -748,7 +748,7 @@ namespace Fenmetor.BribeTec.Client.Core.Helpers
             {
                 startDateField.AddRule(new CompareToValidationRule<DateTime?>
                 {
-                    Operation = Operation.GreaterThanOrEqual,
+                    Operation = Operation.MoreOrEqualThan,
                     ValueToCompare = minValue,
                     ValidationMessage = $"Minimum date is {minValue?.ToString(dateFormatSource.GetFormat())}"
                 });
@@ -758,7 +758,7 @@ namespace Fenmetor.BribeTec.Client.Core.Helpers
             {
                 startDateField.AddRule(new CompareToValidationRule<DateTime?>
                 {
-                    Operation = Operation.LessThanOrEqual,
+                    Operation = Operation.LessOrEqualThan,
                     ValueToCompare = maxValue,
                     ValidationMessage = $"Maximum date is {maxValue?.ToString(dateFormatSource.GetFormat())}"
                 });
@@ -815,7 +815,7 @@ namespace Fenmetor.BribeTec.Client.Core.Helpers
             {
                 startDateField.AddRule(new CompareToValidationRule<DateTime?>
                 {
-                    Operation = Operation.GreaterThanOrEqual,
+                    Operation = Operation.MoreOrEqualThan,
                     ValueToCompare = minValue,
                     ValidationMessage = "Minimum date is " + minValue?.ToString(dateFormatSource.GetFormat())
                 });
@@ -825,7 +825,7 @@ namespace Fenmetor.BribeTec.Client.Core.Helpers
             {
                 startDateField.AddRule(new CompareToValidationRule<DateTime?>
                 {
-                    Operation = Operation.LessThanOrEqual,
+                    Operation = Operation.LessOrEqualThan,
                     ValueToCompare = maxValue,
                     ValidationMessage = "Maximum date is " + maxValue?.ToString(dateFormatSource.GetFormat())
                 });

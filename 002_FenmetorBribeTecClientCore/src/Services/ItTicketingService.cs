@@ -208,7 +208,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
 
             // Adds one optional file field only when the catalogue defines none, so there is
             // always a place to attach a file.
-            if (_serviceData.Fields != null && !_serviceData.Fields.Any(x => x.FieldType == UIFieldTypes.File))
+            if (_serviceData.Fields != null && !_serviceData.Fields.Any(x => x.FieldType == UIFieldTypes.FileUpload))
             {
                 _serviceData.Fields.Add(new FileFieldMetaData(true)
                 {

@@ -115,7 +115,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
                 query.Select = new List<Field>
                 {
                     Field.id,
-                    Field.contactId,
+                    Field.ContactId,
                     Field.name,
                     Field.addressLine1,
 					Field.state,
@@ -126,10 +126,10 @@ namespace Fenmetor.BribeTec.Client.Core.Services
                     Field.tier,
                     Field.tierBoost,
                     Field.gsaIndicator,
-					Field.membershipIds,
+					Field.MembershipIds,
 					Field.membershipTypes,
 					Field.membershipStatuses,
-					Field.recordType,
+					Field.RecordType,
 					Field.membershipSummary,
 					Field.division
 				}.Select(field => field.ToString());

@@ -227,11 +227,11 @@ namespace Fenmetor.BribeTec.Client.Core.Services
                     switch (request.StateQueryOperator)
                     {
 
-                        case ODataQueryOperator.Eq:
+                        case ODataQueryOperator.Equals:
                             temp1 = "eq";
                             break;
 
-                        case ODataQueryOperator.NotEq:
+                        case ODataQueryOperator.NotEquals:
                             temp1 = "ne";
                             break;
                     }

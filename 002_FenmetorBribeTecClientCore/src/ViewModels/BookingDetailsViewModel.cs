@@ -403,7 +403,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
             //Initialize ExpectedNumberOfPeople
             ExpectedNumberOfPeople = new ValidatableObject<int> { Value = booking.PeopleExpected };
             // The number of people must not exceed the booking's capacity.
-            ExpectedNumberOfPeople.AddRule(new CompareToValidationRule<int> { Operation = Operation.LessOrEqual, ValueToCompare = booking.Capacity, ValidationMessage = Translator.Translate("ExceedRoomCapacityMessage") });
+            ExpectedNumberOfPeople.AddRule(new CompareToValidationRule<int> { Operation = Operation.LessOrEqualThan, ValueToCompare = booking.Capacity, ValidationMessage = Translator.Translate("ExceedRoomCapacityMessage") });
 
             await GetVisitorData(booking.Id, booking.HostContact).ConfigureAwait(false);
             // Context is expected to be a NavigationItem, since the location number comes from it.

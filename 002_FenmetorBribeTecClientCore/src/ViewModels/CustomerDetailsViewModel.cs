@@ -36,7 +36,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
         public CustomerDetailsViewModel(INavigationService navigationService, INavigationStore navigationStore, IApiService managerService, IToastMessageHelper toastMessageHelper, ITranslator translatorService, ITelemetryService telemetryService, IDialogService dialogService) : base(navigationService, navigationStore, managerService, toastMessageHelper, translatorService, telemetryService, dialogService)
         {
             Title = Translator.Translate(nameof(AppLabels.CompanyDetails));
-            Category = CategoryType.Customers;
+            Category = CategoryType.Customer;
             _telemetryRootEventId = TelemetryRootEventId.CompanyDetails;
 
             AddContactCommand = new AsyncCommand(ExecuteAddContactCommand);

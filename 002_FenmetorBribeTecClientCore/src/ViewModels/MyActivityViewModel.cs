@@ -154,7 +154,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
             DateTime endDate = default;
             switch ((ActivityFilterOptions)filterOption)
             {
-                case ActivityFilterOptions.This:
+                case ActivityFilterOptions.ThisWeek:
                     // centerWorkingDays is filled in DayOfWeek order, Sunday first, so a centre
                     // open on Sunday starts its week on Sunday. An empty list gives
                     // default(DayOfWeek), which is Sunday.
@@ -162,12 +162,12 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
                     // The window is six days inclusive, counted from the week's first working day.
                     endDate = startDate.AddDays(5);
                     break;
-                case ActivityFilterOptions.Last:
+                case ActivityFilterOptions.LastWeek:
                     var lastWeekDay = DateTime.Today.AddDays(-7);
                     startDate = GetsStartDateOfWeek(lastWeekDay, centerWorkingDays.FirstOrDefault());
                     endDate = startDate.AddDays(5);
                     break;
-                case ActivityFilterOptions.Both:
+                case ActivityFilterOptions.Last14Days:
                     var sevenDaysAgo = DateTime.Today.AddDays(-7);
                     startDate = GetsStartDateOfWeek(sevenDaysAgo, centerWorkingDays.FirstOrDefault());
                     // Both runs from the start of last week to six days after the start of this

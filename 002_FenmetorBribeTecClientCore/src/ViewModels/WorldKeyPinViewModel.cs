@@ -43,7 +43,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
         /// </summary>
         public override TelemetryEventId TelemetryEventId => _telemetryEventId;
 
-        public override TelemetryRootEventId TelemetryRootEventId => TelemetryRootEventId.WorldKeyPin;
+        public override TelemetryRootEventId TelemetryRootEventId => TelemetryRootEventId.WorlKeyPin;
 
         public string WorldKeyPin
         {

@@ -45,6 +45,10 @@ namespace Fenmetor.BribeTec.Common.BusinessRuleEngine
         EndDate,
 
         [Description("ruleType")]
-        RuleType
+        RuleType,
+
+        ActionId,
+
+        Submission
     }
 }

@@ -166,9 +166,9 @@ namespace Fenmetor.BribeTec.Common.Data
         /// Compares the status id as a string against the enum's numeric text, so an id such as
         /// "04" would not match.
         /// </summary>
-        public bool IsHostCheckedIn => SaleStatus?.Id == ((int)BookingStatuses.CheckedIn).ToString();
+        public bool IsHostCheckedIn => SaleStatus?.Id == ((int)BookingStatus.CheckedIn).ToString();
 
-        public bool IsProvisional => SaleStatus?.Id == ((int)BookingStatuses.Provisional).ToString();
+        public bool IsProvisional => SaleStatus?.Id == ((int)BookingStatus.Provisional).ToString();
 
         public string TelephoneExtension { get; set; }
 

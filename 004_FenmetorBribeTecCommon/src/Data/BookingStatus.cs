@@ -19,6 +19,15 @@ namespace Fenmetor.BribeTec.Common.Data
         ProvisionalOnlineLock = 10090,
         OnlineLockCancelled = 10100,
         FutureRenewal = 11000,
-        InProgress = 12000
+        InProgress = 12000,
+        Active = 12010,
+        CancelScheduled = 12020,
+        Current = 12030,
+        IoToActive = 12040,
+        ReadyForService = 12050,
+        RenewalPeriod = 12060,
+        ServicePending = 12070,
+        Terminated = 12080,
+        Upcoming = 12090
     }
 }

@@ -6,6 +6,8 @@ namespace Fenmetor.BribeTec.Common.Data
     public enum CommentType
     {
         Centre = 0,
-        Customer = 1
+        Customer = 1,
+        AccountCare = 2,
+        Preference = 3
     }
 }

@@ -7,6 +7,17 @@ namespace Fenmetor.BribeTec.Common.Data
     {
         NoContext,
         Customer,
-        Centre
+        Centre,
+        Account,
+        AccountContext,
+        Company,
+        HomeCentre,
+        Inherited,
+        Location,
+        SelectGlobalCentre,
+        Single,
+        Taa,
+        Undefined,
+        User
     }
 }

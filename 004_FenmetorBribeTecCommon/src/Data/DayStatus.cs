@@ -29,6 +29,15 @@ namespace Fenmetor.BribeTec.Common.Data
         [Description("US01-000008")]
         UsaLunch,
         [Description("ReturnFromLunch")]
-        ReturnFromLunch
+        ReturnFromLunch,
+        ClockedIn,
+        ClockedOut,
+        ConfirmedClockIn,
+        FinishedLunch,
+        LunchStarted,
+        OutOfOfficeIn,
+        OutOfOfficeOut,
+        UnidentifiedClockIn,
+        UnidentifiedClockOut
     }
 }

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using Fenmetor.BribeTec.Common.Clients;
 using SQLite;
 using System;
 

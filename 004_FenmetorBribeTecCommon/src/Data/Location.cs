@@ -131,10 +131,10 @@ namespace Fenmetor.BribeTec.Common.Data
             get; set;
         }
 
-        private List<KeyValuePair> _extendedData;
+        private List<Service.KeyValuePair> _extendedData;
 
         [JsonProperty("extendedData"), Ignore]
-        public List<KeyValuePair> ExtendedData
+        public List<Service.KeyValuePair> ExtendedData
         {
             get
             {

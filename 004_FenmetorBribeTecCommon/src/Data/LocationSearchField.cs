@@ -13,5 +13,12 @@ namespace Fenmetor.BribeTec.Common.Data
         ZIPCode,
         City,
         CountryISOCode,
+        AddressLine,
+        AnalyticsCode,
+        Email,
+        LocationName,
+        Manager,
+        TelephoneNumber,
+        Address,
     }
 }

@@ -10,14 +10,14 @@ namespace Fenmetor.BribeTec.Common.Data
     {
         public string ContactId { get; set; }
 
-        public Context Context { get; set; }
+        public PaymentDetailsContext Context { get; set; }
 
         public int BookingPaymentMethodId { get; set; }
 
         public TelemetryRootEventId TelemetryRootEventId { get; set; }
     }
 
-    public enum Context
+    public enum PaymentDetailsContext
     {
         Crm,
         Checkout

@@ -19,7 +19,8 @@ namespace Fenmetor.BribeTec.Common.Data
         DayCampus = 14000,
         Membership = 15000,
         WorkspaceRecovery = 16000,
-        ThirdPartyMembership = 17000
+        ThirdPartyMembership = 17000,
+        ParkingBayMonthly = 7000
     }
 
     /// <summary>

@@ -12,5 +12,17 @@ namespace Fenmetor.BribeTec.Common.Data
         CustomerProduct,
         PersonalHelp,
         PersonalProduct,
+        CentreIncidents,
+        CentreIssue,
+        CentreRequest,
+        CentreServiceRequests,
+        CustomerIncidents,
+        CustomerServiceRequests,
+        MyIncidents,
+        MyServices,
+        PersonalReportIssue,
+        PersonalRequest,
+        ReportIssue,
+        Ticketing,
     }
 }

@@ -11,6 +11,10 @@ namespace Fenmetor.BribeTec.Common.Navigation
 
         Replace,
 
-        Back
+        Back,
+
+        New,
+
+        Refresh
     }
 }

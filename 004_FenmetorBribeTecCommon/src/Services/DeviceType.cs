@@ -7,6 +7,11 @@ namespace Fenmetor.BribeTec.Common.Services
     {
 		Shared,
         Personal,
-        Unknown
+        Unknown,
+        Computer,
+        None,
+        Phone,
+        TeamHUBApp,
+        Web
     }
 }

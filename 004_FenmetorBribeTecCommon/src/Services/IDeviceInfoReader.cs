@@ -1,6 +1,6 @@
 using MimeKit;
 using System.Threading.Tasks;
-using static Fenmetor.BribeTec.Common.Data.DeviceInfoReader;
+using Fenmetor.BribeTec.Common.Data.DeviceInfoReader;
 
 namespace Fenmetor.BribeTec.Common.Services
 {

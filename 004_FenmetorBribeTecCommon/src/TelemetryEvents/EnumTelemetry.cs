@@ -9,7 +9,8 @@ namespace Fenmetor.BribeTec.Common.TelemetryEvents
     public enum TelemetryApplication
     {
         [Description("THU")]
-        TeamHub
+        TeamHub,
+        FWPOsTeamMobile
     }
 
     /// <summary>
@@ -116,7 +117,41 @@ namespace Fenmetor.BribeTec.Common.TelemetryEvents
         LaunchForm,
 
         [Description("LAUNCHELOCKINFO")]
-        LaunchELockInfo
+        LaunchELockInfo,
+
+        AddFile,
+
+        External,
+
+        ExternalUrlELockInfo,
+
+        ExternalUrlIcrSurvey,
+
+        Get,
+
+        Post,
+
+        Put,
+
+        RequestPricingAmendAgreement,
+
+        Search,
+
+        SelectCenter,
+
+        SendFeedbackGlobalSearch,
+
+        Ui,
+
+        UiMeetingRoom,
+
+        UpdateCrm,
+
+        UpdateService,
+
+        ViewDocument,
+
+        Worldkey
 
     }
     
@@ -156,7 +191,33 @@ namespace Fenmetor.BribeTec.Common.TelemetryEvents
         Help,
 
         [Description("START")]
-        Start
+        Start,
+
+        ClientPortal,
+
+        Collaboration,
+
+        CollaborationCoaching,
+
+        Directory,
+
+        Documents,
+
+        Education,
+
+        Essentials,
+
+        ImproveOurOffering,
+
+        NotSet,
+
+        SelfService,
+
+        Services,
+
+        ServicesProactiveCare,
+
+        TitanApi
     }
 
 	/// <summary>
@@ -506,6 +567,198 @@ namespace Fenmetor.BribeTec.Common.TelemetryEvents
         MealBreakNotice,
 
         [Description("MYACTIVITY")]
-        MyActivity
+        MyActivity,
+
+        AddCommentBooking,
+
+        AddCompanyAddressView,
+
+        AddCompanyContactView,
+
+        AddContactConfirmation,
+
+        AddFileDocumentVisited,
+
+        AmendAgreementDialog,
+
+        AmendAgreementMoveToAnotherCentreDetailView,
+
+        AmendAgreementMoveToAnotherCentrePickerView,
+
+        AmendApartmentUserConfirmationDialogVisited,
+
+        AmendRecentRenewalCrmEvent,
+
+        AmendRecentRenewalJourney,
+
+        AmendUpcomingRenewalJourney,
+
+        AmendUpcomingRenewalScreen,
+
+        AmendUpcomingRenewalViewed,
+
+        BillingItemEditDialog,
+
+        BillingLeavePageWithoutSavingDialog,
+
+        BookingNoTrack,
+
+        BookTimeOffScreen,
+
+        BusinessLoungeBookingDetailsView,
+
+        BusinessLoungeCheckInConfirmationView,
+
+        BusinessLoungeCheckOut,
+
+        BusinessLoungeMembershipDetails,
+
+        BusinessLoungeSubmitCheckOut,
+
+        CentrePicker,
+
+        CentreSelectionPageLoad,
+
+        ChangeOfProduct,
+
+        CollectPayments,
+
+        CompanyAddressViewed,
+
+        CompanyBillingAddressViewed,
+
+        CompanyDetailsViewed,
+
+        ContactDetailsScreenOpen,
+
+        CustomerPickerViewModel,
+
+        CustomerTypeFilter,
+
+        DCreditLineItemDialog,
+
+        DeleteActivityDialogOpen,
+
+        EarlyTermination,
+
+        EditRecurringBillingItem,
+
+        ExpenseInquiryConfirmationVisited,
+
+        FilterApplyInventoryCalendarButton,
+
+        FilterApplyMeetingRoomButton,
+
+        FullCancellation,
+
+        ItTicketingConfirmation,
+
+        ItTicketingConfirmationMessage,
+
+        ItTicketingDescription,
+
+        LogTaskBookingCorrectionAddFileAction,
+
+        LogTaskBookingCorrectionSubmitAction,
+
+        MoveToOtherCentre,
+
+        NavigateBillingAddCard,
+
+        NewNoticeAgreement_Loaded,
+
+        None,
+
+        OpenDateFilter,
+
+        OpenDocumentsAndEmailFilters,
+
+        OpenFiltersForCentreSearch,
+
+        PaymentAllocationProofSent,
+
+        PaymentAllocationUploadFile,
+
+        RecordGotBookingLookup,
+
+        RecurringSubmittedActionEmailDialogShown,
+
+        RenewRecentTerminationViewed,
+
+        RequestEarlyTermination,
+
+        RequestPricingAmendAgreement,
+
+        RetentionMoveVM_Loaded,
+
+        ScreenMainPage,
+
+        ScreenSelectAction,
+
+        ScreenThirdPartyBookingDetails,
+
+        SearchNewParkingBooking,
+
+        SelectDateDialogOpenOnMainScreen,
+
+        SelectServiceOrProduct,
+
+        SelectUserPage,
+
+        ServiceCatalogueList,
+
+        SetupTaxExemptionsFileUploadTapped,
+
+        SetupTaxExemptionsSubmitTapped,
+
+        SubmitChangeProduct,
+
+        SubmitRetainerTransferRequestFileUploadTapped,
+
+        SubmitRetainerTransferRequestSubmitTapped,
+
+        TeamStatusScreen,
+
+        TelemetryAmendAgreementSelectInventory,
+
+        TrackMeetingRoomCheckinButtonClick,
+
+        TrackMeetingRoomCheckinViewNavigation,
+
+        TrackMeetingRoomCheckoutButtonClick,
+
+        Unset,
+
+        UpcomingBilling,
+
+        UpcomingBillingDeleteFullCancellationPopupShown,
+
+        UpcomingBillingDeleteItemPopupShown,
+
+        UpgradeDowngradeProductEvent,
+
+        VCreditPreviousInvoice,
+
+        ViewBusinessLoungeVisits,
+
+        ViewCustomerBookings,
+
+        ViewEarlyTermination,
+
+        ViewedItTicketingReportIssue,
+
+        ViewedItTicketingSubmitRequest,
+
+        ViewedItTicketingSubmitRequestFormFiller,
+
+        ViewEmailsDialogOneOffBilling,
+
+        ViewOneOffBilling,
+
+        ViewTermTierPricesEvent,
+
+        ViewTimeOffLoad,
+
+        VolumeSalesReview
 	}
 }

@@ -20,6 +20,7 @@ namespace Fenmetor.BribeTec.Common.TelemetryEvents
         [Description("ERR")]
         Error,
         [Description("INF")]
-        Info
+        Info,
+        Debug
     }
 }

@@ -23,9 +23,9 @@ namespace Fenmetor.BribeTec.Client.Views.ItTicketing
 			// Any field type not listed here gets TextInputTemplate.
 			return uiFieldMetadata.FieldType switch
 			{
-				UIFieldTypes.DATE_PICKER => DatePickerTemplate,
-				UIFieldTypes.DROPDOWN => DropdownTemplate,
-				UIFieldTypes.FILE_UPLOAD => FileUploadTemplate,
+				UIFieldTypes.DatePicker => DatePickerTemplate,
+				UIFieldTypes.Dropdown => DropdownTemplate,
+				UIFieldTypes.FileUpload => FileUploadTemplate,
 				_ => TextInputTemplate
 			};
 		}

@@ -1340,7 +1340,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AddOrEditContact
             // class removes the role from that contact.
             if (IsPrimaryContact?.CurrentValue ?? false)
             {
-                await TryWarnUserOfUpdatedContactType(ContactRoleId.PrimaryContact, Translator.Translate(Resources.AppResources.PrimaryContact)).ConfigureAwait(false);
+                await TryWarnUserOfUpdatedContactType(ContactRoleId.Primary, Translator.Translate(Resources.AppResources.PrimaryContact)).ConfigureAwait(false);
             }
         }
 
@@ -1350,7 +1350,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AddOrEditContact
 
             if (IsAccountPayableContact?.CurrentValue ?? false)
             {
-                await TryWarnUserOfUpdatedContactType(ContactRoleId.AccountPayableContact, Translator.Translate(Resources.AppResources.AccountPayableContact)).ConfigureAwait(false);
+                await TryWarnUserOfUpdatedContactType(ContactRoleId.AccountPayable, Translator.Translate(Resources.AppResources.AccountPayableContact)).ConfigureAwait(false);
             }
         }
 
@@ -1360,7 +1360,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AddOrEditContact
 
             if (IsInvoiceContact?.CurrentValue ?? false)
             {
-                await TryWarnUserOfUpdatedContactType(ContactRoleId.InvoiceContact, Translator.Translate(Resources.AppResources.InvoiceContact)).ConfigureAwait(false);
+                await TryWarnUserOfUpdatedContactType(ContactRoleId.Invoice, Translator.Translate(Resources.AppResources.InvoiceContact)).ConfigureAwait(false);
             }
         }
 
@@ -1370,7 +1370,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AddOrEditContact
 
             if (IsSecondaryContact?.CurrentValue ?? false)
             {
-                await TryWarnUserOfUpdatedContactType(ContactRoleId.SecondaryContact, Translator.Translate(Resources.AppResources.SecondaryContact)).ConfigureAwait(false);
+                await TryWarnUserOfUpdatedContactType(ContactRoleId.Secondary, Translator.Translate(Resources.AppResources.SecondaryContact)).ConfigureAwait(false);
             }
         }
 

@@ -722,7 +722,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement
                 {
                     ((BreDecimalFieldProperty)OverridePrice.Rules).MinValue = agreementPriceResponse.MinimumPrice;
 
-                    var minimumPriceRule = OverridePrice.Validations.FirstOrDefault(x => x is CompareToValidationRule<decimal?> val && val.Operation == Operation.GreaterThanOrEqual) as CompareToValidationRule<decimal?>;
+                    var minimumPriceRule = OverridePrice.Validations.FirstOrDefault(x => x is CompareToValidationRule<decimal?> val && val.Operation == Operation.MoreOrEqualThan) as CompareToValidationRule<decimal?>;
                     if (minimumPriceRule != null)
                     {
                         minimumPriceRule.ValueToCompare = agreementPriceResponse.MinimumPrice;
@@ -991,7 +991,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement
         protected void InitializeSpecificJourneyData()
         {
             EndDate?.AddRule(new LastDayOfTheMonthValidationRule<DateTime?> { ValidationMessage = Translator.Translate("EndDateLastDayErrorMessage") });
-            var minimumPriceRule = OverridePrice?.Validations.FirstOrDefault(x => x is CompareToValidationRule<decimal?> val && val.Operation == Operation.GreaterThanOrEqual) as CompareToValidationRule<decimal?>;
+            var minimumPriceRule = OverridePrice?.Validations.FirstOrDefault(x => x is CompareToValidationRule<decimal?> val && val.Operation == Operation.MoreOrEqualThan) as CompareToValidationRule<decimal?>;
             if (minimumPriceRule != null)
             {
                 minimumPriceRule.ValidationMessage = Translator.Translate("OutOfPolicyErrorMessage");

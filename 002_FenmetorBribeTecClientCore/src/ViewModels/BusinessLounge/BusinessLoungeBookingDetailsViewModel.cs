@@ -63,7 +63,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.BusinessLounge
                     ContinueCommand?.ChangeCanExecute();
                 }
             };
-            Quantity.AddRule(new CompareToValidationRule<double> { Operation = Operation.GreaterThan, ValueToCompare = 1, ValidationMessage = translator.Translate("BussinesLoungeQuantityValidationMessage") });
+            Quantity.AddRule(new CompareToValidationRule<double> { Operation = Operation.MoreThan, ValueToCompare = 1, ValidationMessage = translator.Translate("BussinesLoungeQuantityValidationMessage") });
         }
 
         public override TelemetryEventId TelemetryEventId => TelemetryEventId.BusinessLoungeBookingDetailsView;
@@ -117,7 +117,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.BusinessLounge
             // Both contexts must be set before LoadDataAsync, because SelectedContactId reads the
             // contact from Context.
             Context = await GetCachedContext(CategoryType.BusinessLounge).ConfigureAwait(false);
-            CenterContext = await GetCachedContext(CategoryType.Center).ConfigureAwait(false);
+            CenterContext = await GetCachedContext(CategoryType.Centre).ConfigureAwait(false);
             await LoadDataAsync().ConfigureAwait(false);
         }
 

@@ -96,7 +96,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.ExpenseInquiry
             // view is bound.
             _document = new FileFieldMetaData(true)
             {
-                FieldType = UIFieldTypes.File
+                FieldType = UIFieldTypes.FileUpload
             };
         }
         private async Task ExecuteContinueAsync()

@@ -162,7 +162,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.ExpenseInquiry
         async void IPageLifeCycleEvents.OnAppearing()
         {
             Context = await GetCachedContext().ConfigureAwait(false);
-            CenterContext = await GetCachedContext(CategoryType.Center).ConfigureAwait(false);
+            CenterContext = await GetCachedContext(CategoryType.Centre).ConfigureAwait(false);
         }
         
         private void ExpenseInquiryConfirmationViewModel_PropertyChanged(object sender,

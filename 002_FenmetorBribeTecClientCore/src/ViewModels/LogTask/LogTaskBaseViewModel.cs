@@ -101,22 +101,22 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.LogTask
                 switch (navigationItem.Title)
                 {
                     case "PaymentAllocation":
-                        await GetBusinessRules<BrePaymentAllocationMetadata>(LogTaskAction.PaymentAllocation).ConfigureAwait(false);
+                        await GetBusinessRules<BrePaymentAllocationMetadata>(LogTaskAction.CompanyLogTaskPaymentAllocation).ConfigureAwait(false);
                         break;
                     case "RequestRetainerTransfer":
-                        await GetBusinessRules<BreRequestRetainerTransferMetadata>(LogTaskAction.RequestRetainerTransfer).ConfigureAwait(false);
+                        await GetBusinessRules<BreRequestRetainerTransferMetadata>(LogTaskAction.CompanyLogTaskRequestRetainerTransfer).ConfigureAwait(false);
                         break;
                     case "NumberOfOccupants":
-                        await GetBusinessRules<BreNumberOfOccupantsMetadata>(LogTaskAction.NumberOfOccupants).ConfigureAwait(false);
+                        await GetBusinessRules<BreNumberOfOccupantsMetadata>(LogTaskAction.CompanyLogTaskNumberOfOccupants).ConfigureAwait(false);
                         break;
                     case "BookingCorrection":
-                        await GetBusinessRules<BreBookingCorrectionMetadata>(LogTaskAction.BookingCorrection).ConfigureAwait(false);
+                        await GetBusinessRules<BreBookingCorrectionMetadata>(LogTaskAction.CompanyLogTaskBookingCorrection).ConfigureAwait(false);
                         break;
                     case "SetUpTaxExemptions":
-                        await GetBusinessRules<BreSetupTaxExemptionsMetadata>(LogTaskAction.SetupTaxExemptions).ConfigureAwait(false);
+                        await GetBusinessRules<BreSetupTaxExemptionsMetadata>(LogTaskAction.CompanyLogTaskSetupTaxExemption).ConfigureAwait(false);
                         break;
                     case "ManageInventory":
-                        await GetBusinessRules<BreManageInventoryMetadata>(LogTaskAction.ManageInventory).ConfigureAwait(false);
+                        await GetBusinessRules<BreManageInventoryMetadata>(LogTaskAction.CenterManageInventory).ConfigureAwait(false);
                         break;
                 }
             }

@@ -18,6 +18,11 @@ namespace Fenmetor.BribeTec.Common.Data.Service
         ServiceAdditionsChanges = 8,
         Communications = 9,
         [Description("KYC Documents")]
-        KYCDocuments= 10
+        KYCDocuments= 10,
+        AgreementAmendment = 11,
+        AgreementFollowOn = 12,
+        AgreementTermination = 13,
+        MasterLetOfAgreement = 14,
+        MoveOutNotification = 15
     }
 }

@@ -1,4 +1,3 @@
-using Fenmetor.BribeTec.Common.Constants;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

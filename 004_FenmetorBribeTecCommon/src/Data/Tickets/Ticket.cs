@@ -3,8 +3,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using Newtonsoft.Json.Linq;
-using Fenmetor.BribeTec.Common.Data.Base;
-using Fenmetor.BribeTec.Common.Data.Remote;
 using Fenmetor.BribeTec.Common.Data.Tickets.Enum;
 
 namespace Fenmetor.BribeTec.Common.Data.Tickets

@@ -1,24 +1,13 @@
 using System;
 using System.Collections.Generic;
-using Fenmetor.BribeTec.Common.Utility;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Xamarin.Forms;
 using Fenmetor.BribeTec.Common.Data;
-using Fenmetor.BribeTec.Common.Data.Session;
-using Fenmetor.BribeTec.Common.Managers.Interfaces;
-using Fenmetor.BribeTec.Common.Setup;
-using Fenmetor.BribeTec.Common.Data.Account;
-using Fenmetor.BribeTec.Common.Data.Enumeration;
-using Fenmetor.BribeTec.Common.Data.GenericResponse;
-using Fenmetor.BribeTec.Common.Data.SearchQuery;
-using Fenmetor.BribeTec.Common.Data.Invites;
 using Fenmetor.BribeTec.Common.Extensions;
-using Fenmetor.BribeTec.Common.Data.Search;
 using Fenmetor.BribeTec.Common.Data.Service;
 using Fenmetor.BribeTec.Common.Data.Tickets.Enum;
 using Fenmetor.BribeTec.Common.Data.Tickets.Dto;
-using Fenmetor.BribeTec.Common.Data.Tickets.ServiceOptions;
 
 namespace Fenmetor.BribeTec.Common.Data.Tickets
 {

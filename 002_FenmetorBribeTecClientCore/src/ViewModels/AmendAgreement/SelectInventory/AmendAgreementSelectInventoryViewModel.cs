@@ -74,7 +74,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement.SelectInventor
 
             Title = Translator.Translate(AppResources.SelectInventory);
 
-            Category = CategoryType.Centres;
+            Category = CategoryType.Centre;
 
             OpenCalendarGuideCommand = new Command(ExecuteOpenCalendarGuideCommand);
 

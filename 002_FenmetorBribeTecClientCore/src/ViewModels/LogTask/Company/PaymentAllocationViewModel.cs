@@ -275,7 +275,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.LogTask.Company
             // text. If the metadata carries no such rule, the message is left as it is.
             var amountValidation = Amount.Validations.FirstOrDefault(rule =>
                 rule is CompareToValidationRule<decimal?> compareRule &&
-                compareRule.Operation == Operation.GreaterThanOrEqual &&
+                compareRule.Operation == Operation.MoreOrEqualThan &&
                 compareRule.ValueToCompare <= 0.01m);
 
             if (amountValidation != null)

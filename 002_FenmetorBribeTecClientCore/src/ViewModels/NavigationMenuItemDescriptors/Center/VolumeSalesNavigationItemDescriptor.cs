@@ -38,7 +38,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.NavigationMenuItemDescriptors
             // Center category.
             var parameters = new NavigationParameters{
                 {"isVolumeSales", true},
-                {"Category", CategoryType.Center }
+                {"Category", CategoryType.Centre }
             };
             // This passes true to NavigateAsync, while entry 108 reaches the same view model
             // through the base helper instead.

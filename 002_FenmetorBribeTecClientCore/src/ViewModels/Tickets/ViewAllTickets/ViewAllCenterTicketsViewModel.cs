@@ -52,7 +52,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.Tickets.ViewAllTickets
                 dialogService,
                 deviceHelper)
         {
-            Category = CategoryType.Center;
+            Category = CategoryType.Centre;
             
             NavigateToPickerCommand = new Command(async () => await ExecuteNavigateToPickerCommand().ConfigureAwait(false));
         }
@@ -166,7 +166,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.Tickets.ViewAllTickets
                 ClosedDateFrom = closedDateFrom,
                 ClosedDateTo = closedDateTo,
                 ClosedDateQueryOrder = closedDateQueryOrder,
-                Tags = new[] { TicketTag.Center }.AsEnumerable()
+                Tags = new[] { TicketTag.Centre }.AsEnumerable()
             };
 
             return ManagerService.SearchServiceRequests(request);

@@ -9,6 +9,7 @@ namespace Fenmetor.BribeTec.Common.Data.AmendAgreement.Enum
 		New,
 		Amend,
 		Move,
-		Renewal
+		Renewal,
+		RenewRecentTermination
 	}
 }

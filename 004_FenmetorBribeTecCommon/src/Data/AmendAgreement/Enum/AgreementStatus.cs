@@ -13,6 +13,8 @@ namespace Fenmetor.BribeTec.Common.Data.AmendAgreement.Enum
         Resend,
         Signed,
         Print,
-        Email
+        Email,
+        Created,
+        SentToInternalUser
     }
 }

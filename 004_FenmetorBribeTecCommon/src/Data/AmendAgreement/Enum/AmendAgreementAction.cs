@@ -17,5 +17,11 @@ namespace Fenmetor.BribeTec.Common.Data.AmendAgreement.Enum
 		UpgradeDowngradeProduct,
 		RequestToEarlyTerminate,
 		RequestFullCancellation,
+		Extend,
+		Move,
+		Renew,
+		SameCentreChange,
+		ToAnotherCentre,
+		Upgrade,
 	}
 }

@@ -18,6 +18,8 @@ namespace Fenmetor.BribeTec.Common.Data.AmendAgreement.Enum
 		AmendRenewal,
 
 		/// <summary>This order overrides an existing order</summary>
-		Overrider
+		Overrider,
+
+		INTERNAL_USER_OVERRIDE
 	}
 }

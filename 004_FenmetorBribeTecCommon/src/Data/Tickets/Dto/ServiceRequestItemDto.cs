@@ -1,10 +1,7 @@
 using System;
 using Newtonsoft.Json;
 using System.Collections.Generic;
-using Fenmetor.BribeTec.Common.Data.Offers;
-using Fenmetor.BribeTec.Common.Data.Account;
 using Fenmetor.BribeTec.Common.Data.Service;
-using Fenmetor.BribeTec.Common.Data.Enumeration;
 
 namespace Fenmetor.BribeTec.Common.Data.Tickets.Dto
 {

@@ -6,6 +6,7 @@ namespace Fenmetor.BribeTec.Common.Data.Tickets.Enum
     public enum TicketSource
     {
         CRM = 0,
-        Samanage
+        Samanage,
+        Dynamics
     }
 }

@@ -7,6 +7,9 @@ namespace Fenmetor.BribeTec.Common.Data.Tickets.Enum
     {
         Centre,
         Personal,
-        Customer
+        Customer,
+        Company,
+        Dallas,
+        NotifyMe
     }
 }

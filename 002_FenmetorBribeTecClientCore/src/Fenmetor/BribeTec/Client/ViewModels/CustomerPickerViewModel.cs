@@ -423,7 +423,7 @@ namespace Fenmetor.BribeTec.Client.ViewModels
 
         private async Task<CustomerSearchParams> GetSearchParams()
         {
-            CustomerTypeFilterOption customerTypeFilter = CustomerTypeFilterOption.AccountAndContact;
+            CustomerTypeFilterOption customerTypeFilter = CustomerTypeFilterOption.ContactAndAccount;
 
             var searchParams = new CustomerSearchParams();
             var rules = new List<IFilterRule>();
@@ -456,7 +456,7 @@ namespace Fenmetor.BribeTec.Client.ViewModels
                 {
                     filter.AddRule(new AccountNumberRule(Filter));
                 }
-                else if (customerTypeFilter != CustomerTypeFilterOption.AccountAndContact)
+                else if (customerTypeFilter != CustomerTypeFilterOption.ContactAndAccount)
                 {
                     filter.AddRule(new CustomerTypeRule(_appliedFilterOption.Item.ToString()));
                     if (customerTypeFilter == CustomerTypeFilterOption.Contact)
@@ -524,7 +524,7 @@ namespace Fenmetor.BribeTec.Client.ViewModels
         {
             // The most recently selected centre wins. The user's home centre is used when none is
             // stored.
-            var recent = await NavigationService.RetrieveRecentlySelectedItems<Location>(ContextType.Center).ConfigureAwait(false);
+            var recent = await NavigationService.RetrieveRecentlySelectedItems<Location>(ContextType.Centre).ConfigureAwait(false);
             _selectedCenter = recent?.FirstOrDefault();
             if (_selectedCenter == null)
             {
@@ -873,7 +873,7 @@ namespace Fenmetor.BribeTec.Client.ViewModels
         {
             var options = new List<Option>
             {
-                new Option(CustomerTypeFilterOption.AccountAndContact, "AccountAndContact", Translator.Translate("SearchForCompanyAndContact"), true),
+                new Option(CustomerTypeFilterOption.ContactAndAccount, "AccountAndContact", Translator.Translate("SearchForCompanyAndContact"), true),
                 new Option(CustomerTypeFilterOption.Account, "Account", Translator.Translate("SearchForCompany")),
                 new Option(CustomerTypeFilterOption.Contact, "Contact", Translator.Translate("SearchForContact")),
                 new Option(CustomerTypeFilterOption.AccountNumber, "AccountNumber", Translator.Translate("SearchForAccountNumber")),

@@ -1108,7 +1108,7 @@ namespace Fenmetor.BribeTec.Client.ViewModels.Billing
             var terminationPayload = new BookingTerminationDto
             {
                 BookingId = SelectedServiceItem.Booking.Id,
-                TerminationTypeId = (int)TerminationType.Full,
+                TerminationTypeId = (int)TerminationType.FullCancellation,
                 TerminationReasonId = terminationReasonId,
                 TerminationInitiatorId = (int)TerminationInitiator.Customer,
                 TerminationDate = DateTime.Today.AddDays(1),
