@@ -3,9 +3,9 @@ namespace Fenmetor.BribeTec.Client.Core.Helpers
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using Common.Data;
-    using Common.Data.Billing;
-    using Common.Data.Service;
+    using Fenmetor.BribeTec.Common.Data;
+    using Fenmetor.BribeTec.Common.Data.Billing;
+    using Fenmetor.BribeTec.Common.Data.Service;
 
     /// <summary>
     /// Builds the editing rules for a billed service from the server's metadata; with null input

@@ -28,7 +28,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
         public RemoteApiService(
             IApiFactory apiFactory,
             IConfiguration configuration,
-            Common.Telemetry.ITelemetryService telemetryService)
+            Fenmetor.BribeTec.Common.Telemetry.ITelemetryService telemetryService)
         {
             _apiFactory = apiFactory;
             _configuration = configuration;
@@ -41,7 +41,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
 
         /// <summary>Gets the telemetry.</summary>
         /// <value>The telemetry.</value>
-        protected Common.Telemetry.ITelemetryService TelemetryService { get; }
+        protected Fenmetor.BribeTec.Common.Telemetry.ITelemetryService TelemetryService { get; }
 
         /// <summary>Gets or sets the reference translator.</summary>
         /// <value>The reference translator.</value>

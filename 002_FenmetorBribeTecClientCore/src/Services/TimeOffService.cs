@@ -4,7 +4,7 @@ using Fenmetor.BribeTec.Common.Data;
 namespace Fenmetor.BribeTec.Client.Core.Services
 {
     /// <inheritdoc />
-    public class TimeOffService : Common.Services.ITimeOffService
+    public class TimeOffService : Fenmetor.BribeTec.Common.Services.ITimeOffService
     {
         /// <summary>
         /// Holds one in-memory request at a time. It is null until CreateNewAbsenceRequest is first

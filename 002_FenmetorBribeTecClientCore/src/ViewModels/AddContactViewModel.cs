@@ -103,7 +103,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
 
             // The contact-creation context is loaded before the busy indicator is shown. A failure
             // here is not caught by the block below.
-            Context = await GetCachedContext(Common.Data.CategoryType.ContactCreation).ConfigureAwait(false);
+            Context = await GetCachedContext(Fenmetor.BribeTec.Common.Data.CategoryType.ContactCreation).ConfigureAwait(false);
 
             try
             {

@@ -1,11 +1,11 @@
 namespace Fenmetor.BribeTec.Client.Core.ViewModels
 {
     using Common;
-    using Common.Data;
-    using Common.Helpers;
-    using Common.Services;
-    using Common.Telemetry;
-    using Common.Util.FormatSource;
+    using Fenmetor.BribeTec.Common.Data;
+    using Fenmetor.BribeTec.Common.Helpers;
+    using Fenmetor.BribeTec.Common.Services;
+    using Fenmetor.BribeTec.Common.Telemetry;
+    using Fenmetor.BribeTec.Common.Util.FormatSource;
     using Diagnostics.Events;
     using Navigation;
     using Services;

@@ -9,12 +9,12 @@ namespace Fenmetor.BribeTec.Client.Core.Services.Proton
     using System.Net.Http;
     using System.Threading;
     using System.Threading.Tasks;
-    using Common.Data;
+    using Fenmetor.BribeTec.Common.Data;
     using Diagnostics;
     using Diagnostics.Events;
     using Newtonsoft.Json;
     using Rest = RestClient;
-    using Common.Helpers;
+    using Fenmetor.BribeTec.Common.Helpers;
 
     [ExcludeFromCodeCoverage]
     public class ProtonClient : Rest.RestClient, IProtonClient

@@ -6,9 +6,9 @@ namespace Fenmetor.BribeTec.Client.Core.Services.Proton
     using System.Reflection;
     using System.Threading;
     using System.Threading.Tasks;
-    using Common.Data;
-    using Common.Helpers;
-    using Common.Services;
+    using Fenmetor.BribeTec.Common.Data;
+    using Fenmetor.BribeTec.Common.Helpers;
+    using Fenmetor.BribeTec.Common.Services;
     using System.Diagnostics.CodeAnalysis;
 
     /// <summary>

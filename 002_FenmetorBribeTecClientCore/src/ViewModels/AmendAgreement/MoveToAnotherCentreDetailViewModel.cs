@@ -32,8 +32,8 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement
         private FileFieldMetaData _document;
         private Location _newCenterToMove;
         #endregion
-        public override Common.TelemetryEvents.TelemetryEventId TelemetryEventId => Common.TelemetryEvents.TelemetryEventId.AmendAgreementMoveToAnotherCentreDetailView;
-        public override Common.TelemetryEvents.TelemetryRootEventId TelemetryRootEventId => Common.TelemetryEvents.TelemetryRootEventId.AmendAgreementFlow;
+        public override Fenmetor.BribeTec.Common.TelemetryEvents.TelemetryEventId TelemetryEventId => Fenmetor.BribeTec.Common.TelemetryEvents.TelemetryEventId.AmendAgreementMoveToAnotherCentreDetailView;
+        public override Fenmetor.BribeTec.Common.TelemetryEvents.TelemetryRootEventId TelemetryRootEventId => Fenmetor.BribeTec.Common.TelemetryEvents.TelemetryRootEventId.AmendAgreementFlow;
 
         /// <summary>
         /// Null-safe on both parts, so with no centre chosen this yields a single space rather than

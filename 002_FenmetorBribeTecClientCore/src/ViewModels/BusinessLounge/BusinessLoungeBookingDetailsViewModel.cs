@@ -43,7 +43,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.BusinessLounge
             IConfiguration configuration,
             IToastMessageHelper toastMessageHelper,
             ITranslator translator,
-            Common.Telemetry.ITelemetryService telemetryService)
+            Fenmetor.BribeTec.Common.Telemetry.ITelemetryService telemetryService)
             : base(
                   navigationService,
                   navigationStore,
@@ -265,7 +265,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.BusinessLounge
                     HasVariablePrice = true,
                     NumberOfVisitors = Convert.ToInt32(Quantity.Value),
                     VariablePrice = Amount,
-                    ExtendedData = new List<Common.Data.Service.ExtendedData>(),
+                    ExtendedData = new List<Fenmetor.BribeTec.Common.Data.Service.ExtendedData>(),
                 };
                 // The external reference is added only when a host record comes back for this
                 // location and contact.

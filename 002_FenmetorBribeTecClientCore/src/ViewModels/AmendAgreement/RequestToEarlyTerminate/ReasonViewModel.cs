@@ -8,16 +8,16 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement.RequestToEarly
     using System.Threading;
     using System.Threading.Tasks;
     using Common;
-    using Common.Data;
-    using Common.Data.AmendAgreement;
-    using Common.Data.Billing;
-    using Common.Data.Service;
-    using Common.Data.Service.Billing;
-    using Common.Data.Validation;
-    using Common.Helpers;
-    using Common.Services;
-    using Common.Services.Configuration;
-    using Common.TelemetryEvents;
+    using Fenmetor.BribeTec.Common.Data;
+    using Fenmetor.BribeTec.Common.Data.AmendAgreement;
+    using Fenmetor.BribeTec.Common.Data.Billing;
+    using Fenmetor.BribeTec.Common.Data.Service;
+    using Fenmetor.BribeTec.Common.Data.Service.Billing;
+    using Fenmetor.BribeTec.Common.Data.Validation;
+    using Fenmetor.BribeTec.Common.Helpers;
+    using Fenmetor.BribeTec.Common.Services;
+    using Fenmetor.BribeTec.Common.Services.Configuration;
+    using Fenmetor.BribeTec.Common.TelemetryEvents;
     using Core.Extensions;
     using Core.Navigation;
     using Core.Utils.Commands;
@@ -25,7 +25,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement.RequestToEarly
     using Diagnostics;
     using Resources;
     using Client.Services;
-    using Common.Telemetry;
+    using Fenmetor.BribeTec.Common.Telemetry;
 
     /// <summary>
     /// Provides the reason viewmodel.
