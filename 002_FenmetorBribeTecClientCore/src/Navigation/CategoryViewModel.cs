@@ -12,7 +12,6 @@ using Fenmetor.BribeTec.Client.Services;
 using Fenmetor.BribeTec.Client.Core.ViewModels;
 using Fenmetor.BribeTec.Client.Core.ViewModels.Navigation.Descriptors;
 using Fenmetor.BribeTec.Common.Data;
-using Fenmetor.BribeTec.Common.Data.Attributes;
 using Fenmetor.BribeTec.Common.Services;
 using Fenmetor.BribeTec.Common.Telemetry;
 using Fenmetor.BribeTec.Common.TelemetryEvents;

@@ -1791,7 +1791,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
         /// Builds a calendar from public holidays and weekend days. Both are cached per key in the
         /// day schedule service, so a team of ten at one centre fetches weekends only once.
         /// </summary>
-        private async Task<Calendar> CreateCalendar(string holidayScheduleCode, string homeCentreId)
+        private async Task<Fenmetor.BribeTec.Client.Helpers.Core.Calendar> CreateCalendar(string holidayScheduleCode, string homeCentreId)
         {
             var holidays = await GetHolidays(holidayScheduleCode).ConfigureAwait(false);
             var weekendDays = await GetWeekendDays(homeCentreId).ConfigureAwait(false);

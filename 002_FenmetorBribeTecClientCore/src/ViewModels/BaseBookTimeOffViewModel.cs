@@ -21,7 +21,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
     {
         public BaseBookTimeOffViewModel(
             INavigationService navigationService,
-            Services.INavigationStore navigationStore,
+            Fenmetor.BribeTec.Client.Services.INavigationStore navigationStore,
             IApiService managerService,
             IToastMessageHelper toastMessageHelper,
             ITimeOffService timeOffService,

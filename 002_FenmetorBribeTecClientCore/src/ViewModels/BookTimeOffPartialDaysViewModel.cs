@@ -1,6 +1,6 @@
 namespace Fenmetor.BribeTec.Client.Core.ViewModels
 {
-    using Common;
+    using Fenmetor.BribeTec.Common;
     using Fenmetor.BribeTec.Common.Data;
     using Fenmetor.BribeTec.Common.Helpers;
     using Fenmetor.BribeTec.Common.Services;
@@ -9,6 +9,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
     using Diagnostics.Events;
     using Navigation;
     using Services;
+    using Fenmetor.BribeTec.Client.Services;
     using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;

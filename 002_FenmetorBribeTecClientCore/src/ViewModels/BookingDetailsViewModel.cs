@@ -10,7 +10,6 @@ using Fenmetor.BribeTec.Common;
 using Fenmetor.BribeTec.Common.Data;
 using Fenmetor.BribeTec.Common.Data.Billing;
 using Fenmetor.BribeTec.Common.Data.CustomerSearch;
-using Fenmetor.BribeTec.Common.Data.Events;
 using Fenmetor.BribeTec.Common.Data.Service;
 using Fenmetor.BribeTec.Common.Data.Validation;
 using Fenmetor.BribeTec.Common.Extensions;

@@ -15,7 +15,6 @@ using Fenmetor.BribeTec.Common.Data.CustomerSearch.Rules;
 using Fenmetor.BribeTec.Common.Helpers;
 using Fenmetor.BribeTec.Common.Navigation;
 using Fenmetor.BribeTec.Common.Services;
-using Fenmetor.BribeTec.Common.Resources;
 using Fenmetor.BribeTec.Common.Telemetry;
 using Fenmetor.BribeTec.Common.TelemetryEvents;
 using Fenmetor.BribeTec.Diagnostics;

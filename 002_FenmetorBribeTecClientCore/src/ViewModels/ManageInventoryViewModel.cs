@@ -7,7 +7,6 @@ using Fenmetor.BribeTec.Client.Core.Utils.Commands;
 using Fenmetor.BribeTec.Client.Services;
 using Fenmetor.BribeTec.Common;
 using Fenmetor.BribeTec.Common.BusinessRuleEngine;
-using Fenmetor.BribeTec.Common.Client;
 using Fenmetor.BribeTec.Common.Helpers;
 using Fenmetor.BribeTec.Common.Services;
 using Fenmetor.BribeTec.Common.Telemetry;

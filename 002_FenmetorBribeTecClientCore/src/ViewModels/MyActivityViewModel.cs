@@ -5,7 +5,6 @@ using Fenmetor.BribeTec.Common.Services;
 using Fenmetor.BribeTec.Common.Telemetry;
 using Fenmetor.BribeTec.Common.TelemetryEvents;
 using Fenmetor.BribeTec.Client.Core.Common;
-using Fenmetor.BribeTec.Client.Framework;
 using Fenmetor.BribeTec.Client.Services;
 using System;
 using System.Collections.Generic;

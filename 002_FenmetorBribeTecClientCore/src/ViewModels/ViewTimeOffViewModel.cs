@@ -7,7 +7,6 @@ using Fenmetor.BribeTec.Client.Services;
 using Fenmetor.BribeTec.Common;
 using Fenmetor.BribeTec.Common.Data;
 using Fenmetor.BribeTec.Common.Data.Service;
-using Fenmetor.BribeTec.Common.Diagnostics;
 using Fenmetor.BribeTec.Common.Helpers;
 using Fenmetor.BribeTec.Common.Navigation;
 using Fenmetor.BribeTec.Common.Services;

@@ -4,7 +4,6 @@ using Fenmetor.BribeTec.Client.Core.Extensions;
 using Fenmetor.BribeTec.Client.Services;
 using Fenmetor.BribeTec.Common;
 using Fenmetor.BribeTec.Common.Data;
-using Fenmetor.BribeTec.Common.Diagnostics;
 using Fenmetor.BribeTec.Common.Helpers;
 using Fenmetor.BribeTec.Common.Services;
 using System.Threading.Tasks;

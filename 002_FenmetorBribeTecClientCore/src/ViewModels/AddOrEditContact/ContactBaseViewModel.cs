@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Fenmetor.BribeTec.Client.Core.Entities;
 using Fenmetor.BribeTec.Client.Core.Utils;
 using Fenmetor.BribeTec.Client.Core.Utils.Commands;
 using Fenmetor.BribeTec.Client.Core.Utils.Navigation;

@@ -1,6 +1,5 @@
 using Fenmetor.BribeTec.Client.Core.Extensions;
 using Fenmetor.BribeTec.Client.Core.Navigation;
-using Fenmetor.BribeTec.Client.Core.SalesforceService;
 using Fenmetor.BribeTec.Client.Core.ViewModels.AddOrEditContact.BreMetadata;
 using Fenmetor.BribeTec.Client.Resources;
 using Fenmetor.BribeTec.Common.BusinessRuleEngine;

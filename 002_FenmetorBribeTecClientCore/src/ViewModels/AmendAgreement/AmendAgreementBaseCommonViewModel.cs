@@ -3,16 +3,13 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement
     #region using...
     using Fenmetor.BribeTec.Client.Core.Utils.Commands;
     using Fenmetor.BribeTec.Client.Core.Common;
-    using Fenmetor.BribeTec.Client.Core.DependencyInjection;
     using Fenmetor.BribeTec.Client.Core.Navigation;
     using Fenmetor.BribeTec.Client.Services;
-    using Fenmetor.BribeTec.Client.Utils;
     using Fenmetor.BribeTec.Common;
     using Fenmetor.BribeTec.Common.BusinessRuleEngine;
     using Fenmetor.BribeTec.Common.Data;
     using Fenmetor.BribeTec.Common.Data.AmendAgreement;
     using Fenmetor.BribeTec.Common.Data.AmendAgreement.Enum;
-    using Fenmetor.BribeTec.Common.Data.Context;
     using Fenmetor.BribeTec.Common.Data.Service;
     using Fenmetor.BribeTec.Common.Helpers;
     using Fenmetor.BribeTec.Common.Services;

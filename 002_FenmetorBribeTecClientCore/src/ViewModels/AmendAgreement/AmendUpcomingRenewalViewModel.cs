@@ -13,11 +13,9 @@ using Fenmetor.BribeTec.Common.Telemetry;
 using Fenmetor.BribeTec.Common.TelemetryEvents;
 using Fenmetor.BribeTec.Common.Util;
 using Fenmetor.BribeTec.Common.Util.FormatSource;
-using Fenmetor.BribeTec.Common.UtilityFunctions;
 using Fenmetor.BribeTec.Client.Core.Utils.Commands;
 using Fenmetor.BribeTec.Client.Services;
 using Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement.BreMetadata;
-using Fenmetor.BribeTec.Client.Core.ViewModels.Inventory;
 
 namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement
 {

@@ -13,7 +13,6 @@ using Fenmetor.BribeTec.Common.Helpers;
 using Fenmetor.BribeTec.Common.Services;
 using Fenmetor.BribeTec.Common.Services.Configuration;
 using Fenmetor.BribeTec.Common.Telemetry;
-using Fenmetor.BribeTec.Common.Telemetry.EventActions;
 using Fenmetor.BribeTec.Common.Util.FormatSource;
 using Fenmetor.BribeTec.Diagnostics;
 using Fenmetor.BribeTec.Diagnostics.Events;

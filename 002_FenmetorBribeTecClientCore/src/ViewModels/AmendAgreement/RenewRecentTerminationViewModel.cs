@@ -8,7 +8,6 @@ using Fenmetor.BribeTec.Common.Services;
 using Fenmetor.BribeTec.Common.Services.Configuration;
 using Fenmetor.BribeTec.Common.Util.FormatSource;
 using System.Threading.Tasks;
-using Fenmetor.BribeTec.Common.Services.CancelAgreementHandlers;
 using Fenmetor.BribeTec.Client.Services;
 using Fenmetor.BribeTec.Common.Data.AmendAgreement.Dto;
 using Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement.BreMetadata;

@@ -12,7 +12,6 @@ using Fenmetor.BribeTec.Common.Util.FormatSource;
 using Fenmetor.BribeTec.Common.BusinessRuleEngine;
 using Fenmetor.BribeTec.Common.Services;
 using Fenmetor.BribeTec.Common.Services.Configuration;
-using Fenmetor.BribeTec.Common.Util.FormatSource.ADateTime;
 using Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement.BreMetadata;
 using Fenmetor.BribeTec.Diagnostics;
 using Fenmetor.BribeTec.Common.Data.Validation;

@@ -8,8 +8,6 @@ using Fenmetor.BribeTec.Client.Services;
 using Fenmetor.BribeTec.Common;
 using Fenmetor.BribeTec.Common.BusinessRuleEngine;
 using Fenmetor.BribeTec.Common.Data;
-using Fenmetor.BribeTec.Common.Data.Branch;
-using Fenmetor.BribeTec.Common.Data.Navigation;
 using Fenmetor.BribeTec.Common.Data.Service;
 using Fenmetor.BribeTec.Common.Data.Validation;
 using Fenmetor.BribeTec.Common.Helpers;
@@ -25,8 +23,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using Fenmetor.BribeTec.Common.Data.AmendAgreement;
-using Fenmetor.BribeTec.Common.Data.AmendAgreement.BreMetadata;
-using Fenmetor.BribeTec.Common.Util.FormatSource.ADateTime;
 
 namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement
 {

@@ -20,7 +20,6 @@ using Fenmetor.BribeTec.Common.Helpers;
 using Fenmetor.BribeTec.Common.Services;
 using Fenmetor.BribeTec.Common.Telemetry;
 using Fenmetor.BribeTec.Common.TelemetryEvents;
-using Fenmetor.BribeTec.Common.TelemetryTags;
 using Fenmetor.BribeTec.Common.Util;
 using Fenmetor.BribeTec.Common.Util.FormatSource;
 using Xamarin.Forms;

@@ -7,7 +7,6 @@ using Fenmetor.BribeTec.Client.Core.Common;
 using Fenmetor.BribeTec.Client.Core.Extensions;
 using Fenmetor.BribeTec.Client.Core.Utils.Commands;
 using Fenmetor.BribeTec.Client.Core.Utils.Navigation;
-using Fenmetor.BribeTec.Client.Resources.Employee;
 using Fenmetor.BribeTec.Client.Services;
 using Fenmetor.BribeTec.Client.ViewModels.Billing;
 using Fenmetor.BribeTec.Common;

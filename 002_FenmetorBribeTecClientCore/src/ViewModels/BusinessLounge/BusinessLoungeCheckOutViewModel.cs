@@ -14,7 +14,6 @@ using Fenmetor.BribeTec.Client.ViewModels.Billing;
 using Fenmetor.BribeTec.Common;
 using Fenmetor.BribeTec.Common.Data;
 using Fenmetor.BribeTec.Common.Data.Service;
-using Fenmetor.BribeTec.Common.Data.Service.Internal;
 using Fenmetor.BribeTec.Common.Helpers;
 using Fenmetor.BribeTec.Common.Services;
 using Fenmetor.BribeTec.Common.Services.Configuration;

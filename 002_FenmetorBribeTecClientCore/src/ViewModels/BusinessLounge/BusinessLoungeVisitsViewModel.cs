@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Fenmetor.BribeTec.Client.Core.Common;
 using Fenmetor.BribeTec.Client.Core.Extensions;
-using Fenmetor.BribeTec.Client.Core.Factories;
 using Fenmetor.BribeTec.Client.Core.Utils.Navigation;
 using Fenmetor.BribeTec.Client.ViewModels;
 using Fenmetor.BribeTec.Common;
@@ -35,7 +34,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.BusinessLounge
 
         public BusinessLoungeVisitsViewModel(
             INavigationService navigationService,
-            Services.INavigationStore navigationStore,
+            Fenmetor.BribeTec.Client.Services.INavigationStore navigationStore,
             IApiService managerService,
             Fenmetor.BribeTec.Common.Util.FormatSource.IFormatSourceFactory formatSourceFactory,
             ITranslator translatorService,

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Fenmetor.BribeTec.Client.Core.Common;
 using Fenmetor.BribeTec.Client.Core.Utils.Commands;
-using Fenmetor.BribeTec.Client.Core.Utils.Mapping;
 using Fenmetor.BribeTec.Client.Core.Utils.Navigation;
 using Fenmetor.BribeTec.Client.Services;
 using Fenmetor.BribeTec.Common;
@@ -11,8 +10,6 @@ using Fenmetor.BribeTec.Common.Helpers;
 using Fenmetor.BribeTec.Common.Services;
 using Fenmetor.BribeTec.Common.Telemetry;
 using Fenmetor.BribeTec.Common.TelemetryEvents;
-using Fenmetor.BribeTec.Common.UI;
-using Fenmetor.Common.Application.Logs;
 using Xamarin.Forms;
 
 

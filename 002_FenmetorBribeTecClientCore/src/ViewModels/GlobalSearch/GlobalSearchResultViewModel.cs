@@ -3,7 +3,6 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Fenmetor.BribeTec.Client.Core.Common;
 using Fenmetor.BribeTec.Client.Core.Utils.Commands;
-using Fenmetor.BribeTec.Client.Core.Utils.Mapping;
 using Fenmetor.BribeTec.Client.Services;
 using Fenmetor.BribeTec.Common;
 using Fenmetor.BribeTec.Common.Data;

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Fenmetor.BribeTec.Client.Core.Common;
-using Fenmetor.BribeTec.Client.Core.Utils.Mapping;
 using Fenmetor.BribeTec.Client.Core.Utils.Navigation;
 using Fenmetor.BribeTec.Client.Services;
 using Fenmetor.BribeTec.Common;

@@ -3,7 +3,6 @@ using System.Linq;
 using Fenmetor.BribeTec.Common;
 using Fenmetor.BribeTec.Common.BusinessRuleEngine;
 using Fenmetor.BribeTec.Common.Data.AmendAgreement;
-using Fenmetor.BribeTec.Common.Localizations;
 
 namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement.BreMetadata
 {

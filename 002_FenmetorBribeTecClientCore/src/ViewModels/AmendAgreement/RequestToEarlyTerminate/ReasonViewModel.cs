@@ -7,7 +7,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement.RequestToEarly
     using System.Linq;
     using System.Threading;
     using System.Threading.Tasks;
-    using Common;
+    using Fenmetor.BribeTec.Common;
     using Fenmetor.BribeTec.Common.Data;
     using Fenmetor.BribeTec.Common.Data.AmendAgreement;
     using Fenmetor.BribeTec.Common.Data.Billing;

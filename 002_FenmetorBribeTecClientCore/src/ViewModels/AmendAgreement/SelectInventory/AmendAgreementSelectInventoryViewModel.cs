@@ -1,7 +1,6 @@
 using Fenmetor.BribeTec.Client.Core.Common;
 using Fenmetor.BribeTec.Client.Core.Extensions;
 using Fenmetor.BribeTec.Client.Core.Navigation;
-using Fenmetor.BribeTec.Client.Core.Navigation.AuthenticatedNavigation;
 using Fenmetor.BribeTec.Client.Core.Utils.Commands;
 using Fenmetor.BribeTec.Client.Core.Utils.Navigation;
 using Fenmetor.BribeTec.Client.Core.ViewModels.Billing;

@@ -1,7 +1,6 @@
 using Fenmetor.BribeTec.Client.Core.Navigation;
 using Fenmetor.BribeTec.Client.Core.Utils.Commands;
 using Fenmetor.BribeTec.Client.Core.Utils.Navigation;
-using Fenmetor.BribeTec.Client.Core.Utils.Navigation.Parameters;
 using Fenmetor.BribeTec.Client.Services;
 using Fenmetor.BribeTec.Common;
 using Fenmetor.BribeTec.Common.BusinessRuleEngine;
@@ -11,7 +10,6 @@ using Fenmetor.BribeTec.Common.Extensions;
 using Fenmetor.BribeTec.Common.Services;
 using Fenmetor.BribeTec.Common.Telemetry;
 using Fenmetor.BribeTec.Common.TelemetryEvents;
-using Fenmetor.BribeTec.Common.Util.ContentErrorDisplay;
 using Fenmetor.BribeTec.Common.Util.FormatSource;
 using Fenmetor.BribeTec.Diagnostics;
 using System;

@@ -41,7 +41,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.LogTask.Company
 
         public RequestRetainerTransferViewModel(
             INavigationService navigationService,
-            Services.INavigationStore navigationStore,
+            Fenmetor.BribeTec.Client.Services.INavigationStore navigationStore,
             IApiService managerService,
             IToastMessageHelper toastMessageHelper,
             ITranslator translator,

@@ -34,7 +34,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.LogTask.Company
 
         public SetUpTaxExemptionsViewModel(
             INavigationService navigationService,
-            Services.INavigationStore navigationStore,
+            Fenmetor.BribeTec.Client.Services.INavigationStore navigationStore,
             IApiService managerService,
             IToastMessageHelper toastMessageHelper,
             ITranslator translator,

@@ -1,5 +1,6 @@
 using Fenmetor.BribeTec.Client.Core.Extensions;
 using Fenmetor.BribeTec.Client.ViewModels;
+using Fenmetor.BribeTec.Client.Services;
 using Fenmetor.BribeTec.Common;
 using Fenmetor.BribeTec.Common.Data;
 using Fenmetor.BribeTec.Common.Data.Service;

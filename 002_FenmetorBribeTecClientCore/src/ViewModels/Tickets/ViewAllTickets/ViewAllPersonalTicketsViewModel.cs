@@ -1,3 +1,4 @@
+using Fenmetor.BribeTec.Client.Services;
 using Fenmetor.BribeTec.Common;
 using Fenmetor.BribeTec.Common.Data.Tickets;
 using Fenmetor.BribeTec.Common.Data.Tickets.Enum;
