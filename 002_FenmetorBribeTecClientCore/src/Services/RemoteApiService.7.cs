@@ -11,31 +11,17 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Fenmetor.BribeTec.Client.Core.Services;
 using Fenmetor.BribeTec.Client.Core.Services.Proton;
-using Fenmetor.BribeTec.Client.Core.Services.SalesforceApi.Models;
 using Fenmetor.BribeTec.Common.Data;
 using Fenmetor.BribeTec.Common.Data.Billing;
-using Fenmetor.BribeTec.Common.Data.Buildings;
-using Fenmetor.BribeTec.Common.Data.Contacts;
-using Fenmetor.BribeTec.Common.Data.Extensions;
-using Fenmetor.BribeTec.Common.Data.Jobs;
 using Fenmetor.BribeTec.Common.Data.Service;
 using Fenmetor.BribeTec.Common.Data.Service.AzureSearch;
 using Fenmetor.BribeTec.Common.Data.Service.Billing;
 using Fenmetor.BribeTec.Common.Data.Tickets;
 using Fenmetor.BribeTec.Common.Data.Tickets.Dto;
 using Fenmetor.BribeTec.Common.Data.Tickets.Enum;
-using Fenmetor.BribeTec.Common.Data.Tickets.ScType;
-using Fenmetor.BribeTec.Common.Data.Tickets.ServiceItems.CodeOfConduct;
-using Fenmetor.BribeTec.Common.Data.Tickets.ServiceItems.Deployment;
-using Fenmetor.BribeTec.Common.Data.Tickets.ServiceItems.InvoiceBilling;
-using Fenmetor.BribeTec.Common.Data.Tickets.ServiceItems.PartnershipManagement;
-using Fenmetor.BribeTec.Common.Data.Tickets.ServiceItems.PreGoLiveSupport;
-using Fenmetor.BribeTec.Common.Data.Tickets.ServiceItems.StaffDay;
-using Fenmetor.BribeTec.Common.Security.Encryption;
 using Fenmetor.BribeTec.Common.Services;
 using Fenmetor.BribeTec.Common.Telemetry;
 using Fenmetor.BribeTec.Diagnostics;
-using Fenmetor.BribeTec.Diagnostics.Telemetry;
 
 namespace Fenmetor.BribeTec.Client.Core.Services
 {
