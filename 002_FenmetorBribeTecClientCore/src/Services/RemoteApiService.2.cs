@@ -422,7 +422,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
             {
                 // ConfigureAwait(true) resumes on the caller's context. Unlike the other calls
                 // here, it does not use ConfigureAwait(false).
-                var result = await protonClient.PostAsync<CustomerSearchQuery, CustomerSearchQueryResult>("advancedsearch", query, continuationToken).ConfigureAwait(true);
+                var result = await protonClient.PostAsync<CustomerSearchQuery, CustomerSearchQueryResult>("advancedsearch", query, continuationToken, CancellationToken.None).ConfigureAwait(true);
 
                 // The stop check runs before the null check, so a null page ends the loop without
                 // adding anything. Results already gathered are still returned.

@@ -512,7 +512,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
                 {
                     // The call waits for the job to finish so the returned id refers to an order
                     // that already exists.
-                    jobStatus = await WaitForJobToComlete("Orders", jobStatus.JobId, false).ConfigureAwait(false);
+                    jobStatus = await WaitForJobToComplete("Orders", jobStatus.JobId, CancellationToken.None).ConfigureAwait(false);
                 }
 
                 return jobStatus?.CorrelatedEntityId;
@@ -541,7 +541,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
                 var jobStatus = await client.PutAsync<OrderDto, JobStatus>($"orders/{orderRequest.Id}", orderRequest).ConfigureAwait(false);
                 if (jobStatus != null)
                 {
-                    jobStatus = await WaitForJobToComlete("Orders", jobStatus.JobId, false).ConfigureAwait(false);
+                    jobStatus = await WaitForJobToComplete("Orders", jobStatus.JobId, CancellationToken.None).ConfigureAwait(false);
                 }
 
                 return jobStatus?.CorrelatedEntityId;

@@ -77,7 +77,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
         public async Task<IEnumerable<Location>> GetCentreLocations(string name)
         {
             var client = _apiFactory.GetClient(AuthToken, "Sites");
-            var query = new Query { { "name", name } };
+            var query = new Query { ["name"] = name };
             var locations = await client.GetListAsync<Location>("locations", query, mode: RequestMode.Normal).ConfigureAwait(false);
             return locations;
         }
@@ -137,10 +137,10 @@ namespace Fenmetor.BribeTec.Client.Core.Services
                 var client = _apiFactory.GetClient(AuthToken, "Sites");
                 var query = new Query
                 {
-                    {"countryISOCode", countryIsoCode},
-                    {"isOpsCentre", "true"},
-                    {"externalReferenceInfo.systemName", "Titan/Centre/CorporateVentureId"},
-                    {"externalReferenceInfo.identifier", corpVentureId.ToString()}
+                    ["countryISOCode"] = countryIsoCode,
+                    ["isOpsCentre"] = "true",
+                    ["externalReferenceInfo.systemName"] = "Titan/Centre/CorporateVentureId",
+                    ["externalReferenceInfo.identifier"] = corpVentureId.ToString()
                 };
                 var locations = await client.GetListAsync<Location>("locations", query, mode: RequestMode.Info).ConfigureAwait(false);
                 // Materialised so callers get a list rather than a lazily evaluated sequence; null
@@ -313,7 +313,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
             var absenceTypeSets = await GetAbsenceTypeSets(User.Country.Id).ConfigureAwait(false);
             var absenceReasons = await GetReferenceValues("AbsenceRequestReason").ConfigureAwait(false);
 
-            return absenceTypeSets.MergeAbsenceTypeSetsWithRequestReasouns(absenceReasons);
+            return AbsenceRequestExtensions.MergeAbsenceTypeSetsWithRequestReasouns(absenceTypeSets, absenceReasons);
         }
 
         public Task UpdateAbsenceReasons(IEnumerable<AbsenceReason> absenceReasons)

@@ -166,7 +166,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
                     request.CancellationTokenSource.Token.ThrowIfCancellationRequested();
                 }
 
-                var client = _apiFactory.GetClient(AuthToken, "OperationsSearch");
+                var client = _apiFactory.GetClient(AuthToken, "Operations");
 
                 // Newest tickets come first on the server side. SearchMode "All" requires every
                 // search term to match.
@@ -468,7 +468,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
                         filter.Append(" and ");
                     }
 
-                    filter.Append("tags/any(c: c eq '" + TicketTag.NotifyMe + "')");
+                    filter.Append("tags/any(c: c eq '" + Fenmetor.BribeTec.Common.Data.Tickets.Enum.TicketTag.NotifyMe + "')");
                 }
                 // else you want to see all tickets, whether Queries or Notifications
  

@@ -36,7 +36,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
         {
             using (var telemetryCollection = this.TelemetryService.CreateTracker("RemoteApi", nameof(this.SearchServiceRequests)))
             {
-                var searchClient = this._apiFactory.GetClient(this.AuthToken, services: "Operations");
+                var searchClient = this._apiFactory.GetClient(this.AuthToken, apiName: "Operations");
 
                 var query = new SearchQuery();
 
@@ -311,7 +311,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
         {
             using (var telemetryCollection = this.TelemetryService.CreateTracker("RemoteApi", nameof(this.GetServiceSales)))
             {
-                var api = this._apiFactory.GetClient(this.AuthToken, services: "Sales");
+                var api = this._apiFactory.GetClient(this.AuthToken, apiName: "Sales");
                 var query = new Query();
                 query["bookingLocationNumber"] = locationNumber;
                 query["accountId"] = accountId;
@@ -384,7 +384,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
                 if (termination?.Id == null)
                     return false;
 
-                var api = this._apiFactory.GetClient(this.AuthToken, services: "Bookings");
+                var api = this._apiFactory.GetClient(this.AuthToken, apiName: "Bookings");
                 // When there are no exit fees, an empty list is sent instead of null.
                 var confirmData = new SelectedExitFeesDto
                 {
@@ -400,7 +400,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
                 if (result != null)
                 {
                     result = await this
-                        .WaitForJobToComlete("Bookings", result.JobId)
+                        .WaitForJobToComplete("Bookings", result.JobId, token)
                         .ConfigureAwait(false);
                 }
 
@@ -415,6 +415,19 @@ namespace Fenmetor.BribeTec.Client.Core.Services
             // A single quote is doubled so the value stays inside an OData string literal, for
             // example O'Neil becomes O''Neil. A null value returns null.
             return value?.Replace("'", "''");
+        }
+
+        private static string GetQueryOrderAsString(QueryOrder queryOrder)
+        {
+            return queryOrder == QueryOrder.Descending ? "desc" : "asc";
+        }
+
+        private Ticket MapServiceRequestDtoToTicket(ServiceRequestItemDto serviceRequest)
+        {
+            // Called from Parallel.ForEach workers, so the reference lookup is waited for before
+            // the mapping, as SearchServiceRequestTickets does.
+            ReferenceTranslator?.TranslateReferences(serviceRequest).Wait();
+            return serviceRequest.FromDto();
         }
     }
 }
