@@ -63,5 +63,39 @@ namespace Fenmetor.BribeTec.Common.Data
         public QueryOrder? ClosedDateQueryOrder { get; set; }
 
         public IEnumerable<TicketTag> Tags { get; set; }
+
+        public string SearchText { get; set; }
+
+        public string Requester { get; set; }
+
+        public string BusinessLineType { get; set; }
+
+        public string AccountId { get; set; }
+
+        public bool IncludeOpen { get; set; }
+
+        public bool IncludeInProgress { get; set; }
+
+        public bool IncludeClosed { get; set; }
+
+        public DateTime? MinDate { get; set; }
+
+        public DateTime? MaxDate { get; set; }
+
+        public DateTime? MinModifiedDate { get; set; }
+
+        public DateTime? MaxModifiedDate { get; set; }
+
+        public IEnumerable<int> Category { get; set; }
+
+        public IEnumerable<int> SubCategory { get; set; }
+
+        public IEnumerable<string> OperationsAgents { get; set; }
+
+        public IList<string> SiteFilter { get; set; }
+
+        public IList<int> Queue { get; set; }
+
+        public NonCommercialFilterOption NonCommercialFilterOption { get; set; }
     }
 }

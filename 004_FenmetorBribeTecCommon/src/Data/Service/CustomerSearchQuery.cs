@@ -72,6 +72,9 @@ namespace Fenmetor.BribeTec.Common.Data.Service
     {
         [JsonProperty("results")]
         public List<AzureSearchResultItem<TEntity>> Results { get; set; }
+
+        [JsonProperty("@odata.count")]
+        public int? Odata_Count { get; set; }
     }
 
     public class AzureSearchResultItem<TEntity> where TEntity : new()

@@ -47,5 +47,14 @@ namespace Fenmetor.BribeTec.Common.Data.Service.AzureSearch
 
         [JsonProperty("facets")]
         public IEnumerable<string> Facets { get; set; }
+
+        [JsonProperty("search")]
+        public string Search { get; set; }
+
+        [JsonProperty("skip")]
+        public int? Skip { get; set; }
+
+        [JsonProperty("top")]
+        public int? Top { get; set; }
     }
 }

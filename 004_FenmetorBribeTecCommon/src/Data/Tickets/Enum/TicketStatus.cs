@@ -15,6 +15,7 @@ namespace Fenmetor.BribeTec.Common.Data.Tickets.Enum
         /// <summary>
         /// Each read creates a new instance, so compare with == or Equals, never by reference.
         /// </summary>
+        public static TicketStatus Open => new TicketStatus("Open");
         public static TicketStatus Closed => new TicketStatus("Closed");
         public static TicketStatus ClosedByCentre => new TicketStatus("Closed By Centre");
         public static TicketStatus Cancelled => new TicketStatus("Cancelled");
