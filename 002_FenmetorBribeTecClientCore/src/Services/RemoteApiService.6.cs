@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using Rg.Plugins.Popup.Extensions;
 using Fenmetor.BribeTec.Common.Data;
 using Fenmetor.BribeTec.Common.Data.CustomerSearch;
 using Fenmetor.BribeTec.Common.Data.CustomerSearch.Rules;
