@@ -4,92 +4,20 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using Rg.Plugins.Popup.Extensions;
 using Fenmetor.BribeTec.Common.Data;
-using Fenmetor.BribeTec.Common.Data.Alerts;
-using Fenmetor.BribeTec.Common.Data.AuditTrails;
-using Fenmetor.BribeTec.Common.Data.ContractInformation.Contract;
-using Fenmetor.BribeTec.Common.Data.ContractInformation.Customer;
-using Fenmetor.BribeTec.Common.Data.ContractInformation.Customer.Criteria;
-using Fenmetor.BribeTec.Common.Data.ContractInformation.Customer.Dto;
-using Fenmetor.BribeTec.Common.Data.ContractInformation.Dto;
-using Fenmetor.BribeTec.Common.Data.Customers;
 using Fenmetor.BribeTec.Common.Data.CustomerSearch;
 using Fenmetor.BribeTec.Common.Data.CustomerSearch.Rules;
-using Fenmetor.BribeTec.Common.Data.Favourites;
-using Fenmetor.BribeTec.Common.Data.Forms;
-using Fenmetor.BribeTec.Common.Data.Forms.Dto;
-using Fenmetor.BribeTec.Common.Data.ForwardCharges;
-using Fenmetor.BribeTec.Common.Data.ForwardCharges.Enum;
-using Fenmetor.BribeTec.Common.Data.ForwardCharges.Error;
-using Fenmetor.BribeTec.Common.Data.ForwardCharges.ExtraTravelTime;
-using Fenmetor.BribeTec.Common.Data.ForwardCharges.MaterialsDto;
-using Fenmetor.BribeTec.Common.Data.Invoices;
-using Fenmetor.BribeTec.Common.Data.Membership.Enums;
-using Fenmetor.BribeTec.Common.Data.Notes;
-using Fenmetor.BribeTec.Common.Data.Order;
-using Fenmetor.BribeTec.Common.Data.Order.Cancel;
-using Fenmetor.BribeTec.Common.Data.Order.CustomerSpecification;
-using Fenmetor.BribeTec.Common.Data.Order.CustomerSpecification.Dto;
-using Fenmetor.BribeTec.Common.Data.Order.Enums;
-using Fenmetor.BribeTec.Common.Data.Order.Overview;
-using Fenmetor.BribeTec.Common.Data.Order.Overview.Dto;
-using Fenmetor.BribeTec.Common.Data.Order.Summary;
-using Fenmetor.BribeTec.Common.Data.Order.Summary.Dto;
-using Fenmetor.BribeTec.Common.Data.OrderCompaniesService;
-using Fenmetor.BribeTec.Common.Data.Pulse;
-using Fenmetor.BribeTec.Common.Data.Quotes;
-using Fenmetor.BribeTec.Common.Data.Rooms;
 using Fenmetor.BribeTec.Common.Data.Service;
 using Fenmetor.BribeTec.Common.Data.Service.AzureSearch;
-using Fenmetor.BribeTec.Common.Data.Service.System;
-using Fenmetor.BribeTec.Common.Data.Settings;
-using Fenmetor.BribeTec.Common.Data.Sla;
-using Fenmetor.BribeTec.Common.Data.Staff;
-using Fenmetor.BribeTec.Common.Data.Structures;
-using Fenmetor.BribeTec.Common.Data.TechnicalSupport;
 using Fenmetor.BribeTec.Common.Data.Tickets;
 using Fenmetor.BribeTec.Common.Data.Tickets.Dto;
 using Fenmetor.BribeTec.Common.Data.Tickets.Enum;
-using Fenmetor.BribeTec.Common.Data.Translations;
 using Fenmetor.BribeTec.Common.Helpers;
-using Fenmetor.BribeTec.Common.Reporting;
 using Fenmetor.BribeTec.Common.Services;
 using Fenmetor.BribeTec.Diagnostics;
 using Fenmetor.BribeTec.Client.Core.Services.Proton;
-using Fenmetor.BribeTec.Client.Resources.Localization;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using Fenmetor.BribeTec.Common.Data.Emulation;
-using Fenmetor.BribeTec.Common.Data.MfaDevices;
-using Fenmetor.BribeTec.Common.Data.OrderCompaniesService.Housekeeping;
-using Fenmetor.BribeTec.Common.Data.Service.CustomerSearch;
-using Fenmetor.BribeTec.Common.Data.Service.CustomerSearch.Dto;
-using Fenmetor.BribeTec.Common.Data.TimesheetManagement;
-using Fenmetor.BribeTec.Client.Core.Exceptions;
-using Fenmetor.BribeTec.Client.Core.Managers;
-using Fenmetor.BribeTec.Common.Data.CustomerSearch.Criteria;
-using Fenmetor.BribeTec.Common.Data.Profile;
-using Fenmetor.BribeTec.Common.Data.SalesOrderDocuments;
-using Fenmetor.BribeTec.Common.Data.Service.Address;
-using Fenmetor.BribeTec.Common.Data.Service.CreateAccount.EdgeService;
-using Fenmetor.BribeTec.Common.Data.Service.CustomerPortal;
-using Fenmetor.BribeTec.Common.Data.Service.DataQuality;
-using Fenmetor.BribeTec.Common.Data.Service.Emulation.Dto;
-using Fenmetor.BribeTec.Common.Data.Service.HomeDeal;
-using Fenmetor.BribeTec.Common.Data.Service.HomeDeals.Dto;
-using Fenmetor.BribeTec.Common.Data.Service.MatterportView360;
-using Fenmetor.BribeTec.Common.Data.Service.MdfAllocation;
-using Fenmetor.BribeTec.Common.Data.Service.MembershipAgreement;
-using Fenmetor.BribeTec.Common.Data.Service.MembershipDocuments;
-using Fenmetor.BribeTec.Common.Data.Service.MembershipDocuments.Enums;
-using Fenmetor.BribeTec.Common.Data.Service.Pad;
-using Fenmetor.BribeTec.Common.Data.Service.ProductDate;
-using Fenmetor.BribeTec.Common.Data.Service.Products;
-using Fenmetor.BribeTec.Common.Data.Service.StaffHdRelationship;
-using Fenmetor.BribeTec.Common.Data.Tickets.Meta.Enums;
-using Fenmetor.BribeTec.Common.Data.Service.Validation;
-using Fenmetor.BribeTec.Common.NotificationCenter;
 
 namespace Fenmetor.BribeTec.Client.Core.Services
 {
@@ -237,7 +165,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
                     request.CancellationTokenSource.Token.ThrowIfCancellationRequested();
                 }
 
-                var client = _apiFactory.GetClient(AuthToken, "OperationsSearch");
+                var client = _apiFactory.GetClient(AuthToken, "Operations");
 
                 // Newest tickets come first on the server side. SearchMode "All" requires every
                 // search term to match.
@@ -539,7 +467,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
                         filter.Append(" and ");
                     }
 
-                    filter.Append("tags/any(c: c eq '" + TicketTag.NotifyMe + "')");
+                    filter.Append("tags/any(c: c eq '" + Fenmetor.BribeTec.Common.Data.Tickets.Enum.TicketTag.NotifyMe + "')");
                 }
                 // else you want to see all tickets, whether Queries or Notifications
  

@@ -11,31 +11,17 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Fenmetor.BribeTec.Client.Core.Services;
 using Fenmetor.BribeTec.Client.Core.Services.Proton;
-using Fenmetor.BribeTec.Client.Core.Services.SalesforceApi.Models;
 using Fenmetor.BribeTec.Common.Data;
 using Fenmetor.BribeTec.Common.Data.Billing;
-using Fenmetor.BribeTec.Common.Data.Buildings;
-using Fenmetor.BribeTec.Common.Data.Contacts;
-using Fenmetor.BribeTec.Common.Data.Extensions;
-using Fenmetor.BribeTec.Common.Data.Jobs;
 using Fenmetor.BribeTec.Common.Data.Service;
 using Fenmetor.BribeTec.Common.Data.Service.AzureSearch;
 using Fenmetor.BribeTec.Common.Data.Service.Billing;
 using Fenmetor.BribeTec.Common.Data.Tickets;
 using Fenmetor.BribeTec.Common.Data.Tickets.Dto;
 using Fenmetor.BribeTec.Common.Data.Tickets.Enum;
-using Fenmetor.BribeTec.Common.Data.Tickets.ScType;
-using Fenmetor.BribeTec.Common.Data.Tickets.ServiceItems.CodeOfConduct;
-using Fenmetor.BribeTec.Common.Data.Tickets.ServiceItems.Deployment;
-using Fenmetor.BribeTec.Common.Data.Tickets.ServiceItems.InvoiceBilling;
-using Fenmetor.BribeTec.Common.Data.Tickets.ServiceItems.PartnershipManagement;
-using Fenmetor.BribeTec.Common.Data.Tickets.ServiceItems.PreGoLiveSupport;
-using Fenmetor.BribeTec.Common.Data.Tickets.ServiceItems.StaffDay;
-using Fenmetor.BribeTec.Common.Security.Encryption;
 using Fenmetor.BribeTec.Common.Services;
 using Fenmetor.BribeTec.Common.Telemetry;
 using Fenmetor.BribeTec.Diagnostics;
-using Fenmetor.BribeTec.Diagnostics.Telemetry;
 
 namespace Fenmetor.BribeTec.Client.Core.Services
 {
@@ -50,7 +36,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
         {
             using (var telemetryCollection = this.TelemetryService.CreateTracker("RemoteApi", nameof(this.SearchServiceRequests)))
             {
-                var searchClient = this._apiFactory.GetClient(this.AuthToken, services: "Operations");
+                var searchClient = this._apiFactory.GetClient(this.AuthToken, apiName: "Operations");
 
                 var query = new SearchQuery();
 
@@ -325,7 +311,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
         {
             using (var telemetryCollection = this.TelemetryService.CreateTracker("RemoteApi", nameof(this.GetServiceSales)))
             {
-                var api = this._apiFactory.GetClient(this.AuthToken, services: "Sales");
+                var api = this._apiFactory.GetClient(this.AuthToken, apiName: "Sales");
                 var query = new Query();
                 query["bookingLocationNumber"] = locationNumber;
                 query["accountId"] = accountId;
@@ -398,7 +384,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
                 if (termination?.Id == null)
                     return false;
 
-                var api = this._apiFactory.GetClient(this.AuthToken, services: "Bookings");
+                var api = this._apiFactory.GetClient(this.AuthToken, apiName: "Bookings");
                 // When there are no exit fees, an empty list is sent instead of null.
                 var confirmData = new SelectedExitFeesDto
                 {
@@ -414,7 +400,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
                 if (result != null)
                 {
                     result = await this
-                        .WaitForJobToComlete("Bookings", result.JobId)
+                        .WaitForJobToComplete("Bookings", result.JobId, token)
                         .ConfigureAwait(false);
                 }
 
@@ -429,6 +415,19 @@ namespace Fenmetor.BribeTec.Client.Core.Services
             // A single quote is doubled so the value stays inside an OData string literal, for
             // example O'Neil becomes O''Neil. A null value returns null.
             return value?.Replace("'", "''");
+        }
+
+        private static string GetQueryOrderAsString(QueryOrder queryOrder)
+        {
+            return queryOrder == QueryOrder.Descending ? "desc" : "asc";
+        }
+
+        private Ticket MapServiceRequestDtoToTicket(ServiceRequestItemDto serviceRequest)
+        {
+            // Called from Parallel.ForEach workers, so the reference lookup is waited for before
+            // the mapping, as SearchServiceRequestTickets does.
+            ReferenceTranslator?.TranslateReferences(serviceRequest).Wait();
+            return serviceRequest.FromDto();
         }
     }
 }
