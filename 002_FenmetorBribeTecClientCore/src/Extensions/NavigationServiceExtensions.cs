@@ -1,7 +1,10 @@
 using System.Threading.Tasks;
+using Fenmetor.BribeTec.Client.Core.Utils.Commands;
 using Fenmetor.BribeTec.Client.Core.Utils.Navigation;
+using Fenmetor.BribeTec.Client.Core.ViewModels.Dialog;
 using Fenmetor.BribeTec.Common;
 using Fenmetor.BribeTec.Common.Services;
+using Fenmetor.BribeTec.Common.TelemetryEvents;
 
 namespace Fenmetor.BribeTec.Client.Core.Extensions
 {
@@ -61,6 +64,31 @@ namespace Fenmetor.BribeTec.Client.Core.Extensions
             var completion = navigationParameters.TaskCompletionSource;
             await navigationService.NavigateAsync<TViewModel>(navigationParameters, animated, false).ConfigureAwait(false);
             return await completion.Task.ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// Shows the description with a confirm button. Completes with true once the user
+        /// confirms (the dialog is then closed) and with false when the user closes the dialog.
+        /// </summary>
+        public static Task<bool> TryDisplayConfirmationDialogWithDescription(this INavigationService navigationService, string icon, string title, string description, TelemetryEventId telemetryEventId)
+        {
+            var answer = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            var confirmed = false;
+            var dialog = new ConfirmationDialogWithDescriptionViewModel(navigationService, telemetryEventId)
+            {
+                Title = title,
+                Description = description,
+            };
+            dialog.SubmitCommand = new AsyncCommand(async () =>
+            {
+                // Closing may report through the close callback too; it then answers true as well.
+                confirmed = true;
+                await dialog.CloseAsync().ConfigureAwait(false);
+                answer.TrySetResult(true);
+            });
+
+            navigationService.TryDisplayDialogWithContent(icon, title, dialog, () => answer.TrySetResult(confirmed));
+            return answer.Task;
         }
     }
 }

@@ -164,7 +164,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
             if (categoryTags != null && categoryTags.Any())
             {
                 wfsBasedOnTags = serviceRequestCatalogues?.Where(
-                    sr => categoryTags.All(tag => sr.Tags.Select(stag => stag.ToLowerInvariant()).Contains(tag)));
+                    sr => categoryTags.All(tag => sr.DefaultTags.Select(stag => stag.ToLowerInvariant()).Contains(tag)));
             }
             foreach (ServiceRequest serviceRequestCatalogue in wfsBasedOnTags ?? Enumerable.Empty<ServiceRequest>())
             {

@@ -14,6 +14,7 @@ using Fenmetor.BribeTec.Client.Services;
 using Fenmetor.BribeTec.Common;
 using Fenmetor.BribeTec.Common.BusinessRuleEngine;
 using Fenmetor.BribeTec.Common.Common;
+using Fenmetor.BribeTec.Common.Exceptions;
 using Fenmetor.BribeTec.Common.Data;
 using Fenmetor.BribeTec.Common.Data.AmendAgreement;
 using Fenmetor.BribeTec.Common.Data.AmendAgreement.Dto;
@@ -1796,7 +1797,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
             var holidays = await GetHolidays(holidayScheduleCode).ConfigureAwait(false);
             var weekendDays = await GetWeekendDays(homeCentreId).ConfigureAwait(false);
 
-            var calendar = new Calendar
+            var calendar = new Fenmetor.BribeTec.Client.Helpers.Core.Calendar
             {
                 HomeCentreId = homeCentreId,
                 HolidayScheduleCode = holidayScheduleCode,
@@ -2034,14 +2035,11 @@ namespace Fenmetor.BribeTec.Client.Core.Services
                 return Enumerable.Empty<EmployeeTimeOffSummary>();
             }
 
-            var currentYear = entitlements.Where(x => x.Year == date.Year)
-                .DistinctBy(y => y.Type);
+            var currentYear = Fenmetor.BribeTec.Common.Common.LinqExtensions.DistinctBy(entitlements.Where(x => x.Year == date.Year), y => y.Type);
 
-            var lastYear = entitlements.Where(x => x.Year == date.Year - 1)
-                .DistinctBy(y => y.Type);
+            var lastYear = Fenmetor.BribeTec.Common.Common.LinqExtensions.DistinctBy(entitlements.Where(x => x.Year == date.Year - 1), y => y.Type);
 
-            var nextYear = entitlements.Where(x => x.Year == date.Year + nextYearsCount)
-                .DistinctBy(y => y.Type);
+            var nextYear = Fenmetor.BribeTec.Common.Common.LinqExtensions.DistinctBy(entitlements.Where(x => x.Year == date.Year + nextYearsCount), y => y.Type);
 
             return currentYear.Concat(lastYear).Concat(nextYear).ToList();
         }
@@ -2380,7 +2378,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
                             accountsInfo.FirstOrDefault(x => x.Key == dtoBooking.CompanyId);
                         // For a company id with no name, the default pair is found and Company is
                         // set to null.
-                        dtoBooking.Company = valuePair.Value;
+                        dtoBooking.CompanyName = valuePair.Value;
                     }
                 }
             }

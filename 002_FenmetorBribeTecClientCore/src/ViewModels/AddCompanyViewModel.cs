@@ -1,3 +1,4 @@
+using Fenmetor.BribeTec.Client.Core.Extensions;
 using Fenmetor.BribeTec.Client.Core.Navigation;
 using Fenmetor.BribeTec.Client.Core.Utils.Commands;
 using Fenmetor.BribeTec.Client.Core.ViewModels.AddOrEditContact;
@@ -179,7 +180,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
         {
             // Assigns whatever the add-contact page returns, which replaces any contact set
             // earlier.
-            Contact = await NavigationService.NavigateToAddContactPageAsync(CompanyName?.Value).ConfigureAwait(false);
+            Contact = await NavigationService.NavigateToAddContactPageAsync(CompanyName?.Value, false).ConfigureAwait(false);
         }
     }
 }

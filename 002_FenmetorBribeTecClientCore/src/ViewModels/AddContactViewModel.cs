@@ -162,7 +162,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
                 // created here, so no service call or success message happens on this path.
                 if (!string.IsNullOrEmpty(_companyNameParameter))
                 {
-                    var contact = UpdateContactData(new Contact());
+                    var contact = UpdateContactData(new Contact(), true);
                     contact.HomeLocationNumber = Contact?.HomeLocationNumber;
 
                     // TrySetResult does not throw if the awaited task was already completed or
@@ -246,7 +246,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
 
         private async Task<string> CreateAccountAndContact(CancellationToken cancellationToken)
         {
-            var contact = UpdateContactData(new Contact());
+            var contact = UpdateContactData(new Contact(), true);
             contact.HomeLocationNumber = Contact.HomeLocationNumber;
 
             return await ManagerService.AddContactToExistingAccount(Contact.AccountId, contact, cancellationToken).ConfigureAwait(false);
@@ -269,7 +269,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
 
                     // Saving the account context selects the new account and contact for the rest
                     // of the app.
-                    await NavigationService.SaveViewContext(context, ContextType.Account).ConfigureAwait(false);
+                    await NavigationService.SaveViewContext(context, ContextType.Customer).ConfigureAwait(false);
                 }
                 else
                 {

@@ -19,6 +19,9 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
     /// </summary>
     public abstract class BaseBookTimeOffViewModel : BaseViewModel
     {
+        private AbsenceRequest _absenceRequest;
+        private string _validationMessage;
+
         public BaseBookTimeOffViewModel(
             INavigationService navigationService,
             Fenmetor.BribeTec.Client.Services.INavigationStore navigationStore,

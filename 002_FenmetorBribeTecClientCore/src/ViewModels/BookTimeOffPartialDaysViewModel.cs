@@ -20,6 +20,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
     using System.Threading.Tasks;
     using Utils.Commands;
     using Utils.Navigation;
+    using Fenmetor.BribeTec.Client.Core.Navigation;
 
     /// <summary>
     /// View Model that helps the UI for booking time off over partial days.

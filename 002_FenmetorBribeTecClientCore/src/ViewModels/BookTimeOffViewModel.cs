@@ -440,7 +440,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
                 var timeOffReasons = await ManagerService.GetAbsenceReasons().ConfigureAwait(false);
                 TimeOffReasons = timeOffReasons?.ToObservableCollection();
 
-                var entitlements = await ManagerService.GetEntitlements(Today).ConfigureAwait(false);
+                var entitlements = await ManagerService.GetEntitlements(Today, 0, 1).ConfigureAwait(false);
 
                 // Entitlements and the default reason are set on the main thread because setting
                 // SelectedTimeOffReason raises bindings and can show a dialog. This is queued, so

@@ -439,8 +439,11 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
         {
             var businessMetadata = await ManagerService.GetBusinessRule(
                 locationNumber,
-                bookingId: bookingId,
-                serviceType: "meetingroom").ConfigureAwait(false);
+                null,
+                null,
+                null,
+                inventorySaleId: bookingId,
+                ruleType: "meetingroom").ConfigureAwait(false);
 
             // Without business rules the time and extension fields stay null. The user is told,
             // and nothing is subscribed.
@@ -450,7 +453,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
                 return;
             }
 
-            var breRules = BuildMetadata.CreateMetadata(businessMetadata, true);
+            var breRules = BuildMetadata.CreateMetadata(businessMetadata, true, false, null);
 
             BookingStartTime = BusinessRuleFieldFactory.CreateStartTimeField(breRules.StartTime, _dateTimeFormatSource, Translator);
             BookingEndTime = BusinessRuleFieldFactory.CreateEndTimeField(breRules.EndTime, _dateTimeFormatSource, Translator);
@@ -468,7 +471,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
 
         private async Task GetVisitorData(string bookingId, ContactSearchResult contactHost)
         {
-            var booking = await ManagerService.GetBookingInvitation(bookingId: bookingId).ConfigureAwait(false);
+            var booking = await ManagerService.GetBookingInvitation(bookingReference: bookingId).ConfigureAwait(false);
 
             if (booking != null)
             {
@@ -548,7 +551,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
                 // as for an exception.
                 if (hostAccountData != null && contactWithEmail != null)
                 {
-                    await NavigationService.SaveViewContext(new AccountContext(hostAccountData, contactWithEmail), ContextType.Account).ConfigureAwait(false);
+                    await NavigationService.SaveViewContext(new AccountContext(hostAccountData, contactWithEmail), ContextType.Customer).ConfigureAwait(false);
 
                     var parameters = new NavigationParameters { { "shortStayBooking", Booking } };
                     await NavigationService.NavigateAsync<UpcommingBillViewModel>(parameters).ConfigureAwait(false);

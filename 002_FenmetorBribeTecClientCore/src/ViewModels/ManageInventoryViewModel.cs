@@ -1,3 +1,4 @@
+using Fenmetor.BribeTec.Client.Core.Extensions;
 using System;
 using System.Threading.Tasks;
 using Fenmetor.BribeTec.Client.Core.Navigation;

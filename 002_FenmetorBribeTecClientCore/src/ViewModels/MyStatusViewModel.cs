@@ -44,7 +44,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
             IToastMessageHelper toastMessageHelper,
             ITelemetryService telemetryService,
             IDialogService dialogService)
-            : base(navigationService, navigationStore, managerService, toastMessageHelper, telemetryService: telemetryService, dialogService: dialogService)
+            : base(navigationService, navigationStore, managerService, toastMessageHelper, translator: null, telemetryService: telemetryService, dialogService: dialogService)
         {
             Category = CategoryType.Standard;
             _localApiService = localApiService;

@@ -56,7 +56,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
             ITelemetryService telemetryService) : base(navigationService: navigationService,
                                                        navigationStore: navigationStore,
                                                        managerService: managerService,
-                                                       localizationService: null,
+                                                       toastMessageHelper: null,
                                                        translator: translator,
                                                        telemetryService: telemetryService,
                                                        dialogService: dialogService)
@@ -278,9 +278,9 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
 
                 // Saves the user's home centre as the default context only when none is stored
                 // yet; a null user or centre gets saved as null.
-                if (await ((INavigationContext)NavigationService).GetViewContext<Location>(ContextType.HomeCentre).ConfigureAwait(false) == null)
+                if (await ((INavigationContext)NavigationService).GetViewContext<Location>(ContextType.Centre).ConfigureAwait(false) == null)
                 {
-                    await ((INavigationContext)NavigationService).SaveViewContext<Location>(ManagerService?.User?.HomeCentre, ContextType.HomeCentre).ConfigureAwait(true);
+                    await ((INavigationContext)NavigationService).SaveViewContext<Location>(ManagerService?.User?.HomeCentre, ContextType.Centre).ConfigureAwait(true);
                 }
             }
             catch (Exception ex)

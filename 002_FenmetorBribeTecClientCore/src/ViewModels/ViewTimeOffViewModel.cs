@@ -190,7 +190,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
             var absenceRequests = await apiService.GetEmployeeAbsenceRequests(token);
             // Each request is expanded into one entry per day, so a page can hold more rows than
             // the number of requests. A null response stays null.
-            return absenceRequests?.SelectMany(request => request.SplitPerDay());
+            return absenceRequests?.SelectMany(request => AbsenceRequestHelper.SplitPerDay(request));
         }
 
         private async Task LoadMoreTimeOffRequests(bool refresh)

@@ -7,17 +7,6 @@ namespace Fenmetor.BribeTec.Common.Data
     {
         NoContext,
         Customer,
-        Centre,
-        Account,
-        AccountContext,
-        Company,
-        HomeCentre,
-        Inherited,
-        Location,
-        SelectGlobalCentre,
-        Single,
-        Taa,
-        Undefined,
-        User
+        Centre
     }
 }

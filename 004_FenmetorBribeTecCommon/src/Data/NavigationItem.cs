@@ -29,6 +29,8 @@ namespace Fenmetor.BribeTec.Common.Data
 
         public string NavigationParameter { get; set; }
 
+        public string LocationNumber { get; set; }
+
         public bool IsEnabled { get; set; }
 
         [Ignore]

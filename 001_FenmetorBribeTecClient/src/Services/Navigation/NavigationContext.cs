@@ -44,7 +44,7 @@ namespace Fenmetor.BribeTec.Client.Services.Navigation
             if (contextItem is IContextObject obj)
                 id = obj.Id ?? Guid.NewGuid().ToString();
 
-            if (contextType == ContextType.Undefined)
+            if (contextType == ContextType.NoContext)
                 throw new NotSupportedException();
 
             var cachedContext = (await GetRecentlyAddedCachedContexts(contextType).ConfigureAwait(false)).
@@ -65,7 +65,7 @@ namespace Fenmetor.BribeTec.Client.Services.Navigation
 
         public async Task<IEnumerable<TEntity>> RetrieveRecentlySelectedItems<TEntity>(ContextType contextType)
         {
-            if (contextType == ContextType.Undefined)
+            if (contextType == ContextType.NoContext)
                 throw new NotSupportedException();
 
             var cachedContext = await GetRecentlyAddedCachedContexts(contextType).ConfigureAwait(false);

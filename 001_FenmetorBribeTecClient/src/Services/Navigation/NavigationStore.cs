@@ -151,7 +151,7 @@ namespace Fenmetor.BribeTec.Client.Services.Navigation
 			// Newest first, so GetViewContext returns the most recent context.
 			var items = (await _sqliteRepository.GetItemsAsync<CachedContext>().ConfigureAwait(false))?.Where(item => item.ContextType == contextType)?.OrderByDescending(item => item.TimeStamp).ToList();
 
-			if (items != null && contextType == ContextType.User)
+			if (items != null && contextType == ContextType.Customer)
 			{
 				// The loop runs backwards so that Remove does not shift entries that have not been
 				// visited yet.
@@ -175,10 +175,10 @@ namespace Fenmetor.BribeTec.Client.Services.Navigation
 
 		public async Task SaveViewContext(CachedContext cachedContext)
 		{
-			if (cachedContext.ContextType == ContextType.Taa)
+			if (cachedContext.ContextType == ContextType.Centre)
 			{
 				var existingContext = (await _sqliteRepository.GetItemsAsync<CachedContext>().ConfigureAwait(false))?
-					.Where(x => x.ContextType == ContextType.Taa)
+					.Where(x => x.ContextType == ContextType.Centre)
 					.OrderBy(x => x.TimeStamp);
 
 				// Pruning happens only when more than two exist and the incoming id is new. With 4
@@ -193,7 +193,7 @@ namespace Fenmetor.BribeTec.Client.Services.Navigation
 
 				// Saving a Taa context discards every User context, so no customer choice carries
 				// over.
-				var existingCustomerContext = (await _sqliteRepository.GetItemsAsync<CachedContext>().ConfigureAwait(false))?.Where(x => x.ContextType == ContextType.User);
+				var existingCustomerContext = (await _sqliteRepository.GetItemsAsync<CachedContext>().ConfigureAwait(false))?.Where(x => x.ContextType == ContextType.Customer);
 
 				if (existingCustomerContext != null)
 				{

@@ -3,6 +3,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement
     #region using...
     using Fenmetor.BribeTec.Client.Core.Utils.Commands;
     using Fenmetor.BribeTec.Client.Core.Common;
+    using Fenmetor.BribeTec.Client.Core.Extensions;
     using Fenmetor.BribeTec.Client.Core.Navigation;
     using Fenmetor.BribeTec.Client.Services;
     using Fenmetor.BribeTec.Common;
@@ -18,6 +19,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement
     using Fenmetor.BribeTec.Common.TelemetryEvents;
     using Fenmetor.BribeTec.Common.Util.FormatSource;
     using Fenmetor.BribeTec.Diagnostics;
+    using Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement.BreMetadata;
     using System;
     using System.Threading.Tasks;
     #endregion

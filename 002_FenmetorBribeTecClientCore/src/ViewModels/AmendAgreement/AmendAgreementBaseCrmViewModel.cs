@@ -15,6 +15,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement
     using Fenmetor.BribeTec.Common.TelemetryEvents;
     using Fenmetor.BribeTec.Common.Util.FormatSource;
     using Fenmetor.BribeTec.Diagnostics;
+    using Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement.BreMetadata;
     using System;
     using System.Collections.Generic;
     using System.Linq;

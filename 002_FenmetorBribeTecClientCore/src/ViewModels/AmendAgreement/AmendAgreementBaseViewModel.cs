@@ -23,6 +23,7 @@ using Fenmetor.BribeTec.Common.Telemetry;
 using Fenmetor.BribeTec.Common.TelemetryEvents;
 using Fenmetor.BribeTec.Common.Util.FormatSource;
 using Fenmetor.BribeTec.Diagnostics.Events;
+using Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement.BreMetadata;
 using Xamarin.Forms;
 
 namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement
@@ -383,7 +384,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement
                     { "breOsaConfigurationMetadata", ProductOsaConfigurations?.FirstOrDefault(x => x.Key == SelectedInventory.ProductTypeId).Value },
                 };
 
-                await NavigationService.ReplaceCurrentPageAsync<PreviewAgreementViewModel>(navigationParameters, withoutAnimation: true).ConfigureAwait(false);
+                await NavigationService.ReplaceCurrentPageAsync<PreviewAgreementViewModel>(navigationParameters, animated: false).ConfigureAwait(false);
             }
             catch (TaskCanceledException canceledException)
             {

@@ -1,4 +1,5 @@
 using Fenmetor.BribeTec.Common.BusinessRuleEngine;
+using Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement.BreMetadata;
 
 namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement
 {

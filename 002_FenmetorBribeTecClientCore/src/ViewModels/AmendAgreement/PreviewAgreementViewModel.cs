@@ -1,4 +1,5 @@
 using Fenmetor.BribeTec.Client.Core.Common;
+using Fenmetor.BribeTec.Client.Core.Extensions;
 using Fenmetor.BribeTec.Client.Core.Navigation;
 using Fenmetor.BribeTec.Client.Core.Utils.Commands;
 using Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement.UserConfirmationDialog;

@@ -78,9 +78,9 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement
                 AmendAgreementConfirmationDialogViewModel = new AmendAgreementConfirmationDialogViewModel()
                 {
                     ConfirmCommand = new AsyncCommand(() => ExecuteConfirmCommandAsync(
-                        confirmMessage: Translator.Translate("RenewRecentTerminationSuccessMessage"),
+                        successMessage: Translator.Translate("RenewRecentTerminationSuccessMessage"),
                         errorMessage: Translator.Translate("RenewRecentTerminationErrorMessage"),
-                        errorTimeOutMessage: Translator.Translate("RenewRecentTerminationTimeOutMessage")), () => !IsBusy),
+                        timeoutMessage: Translator.Translate("RenewRecentTerminationTimeOutMessage")), () => !IsBusy),
 
                     ConfirmationMessage = Translator.Translate("LblRenewRecentTerminationMessage"),
                     From = $" {Inventory.DisplayName}, {StartDate.Rules.CurrentValue.Value.ToString(ADateTimeFormatSource.GetFormat())} - {GetEndDateDescription(InitialIsMonthToMonth, InitialEndDate)}, {RenewalPrice.Rules.CurrencyFormattedCurrentValue}",
@@ -91,9 +91,9 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement
             AmendAgreementConfirmationDialogViewModel.To = $" {SelectedInventory.ProductTypeDescripton} {SelectedInventory.InventoryName}, {StartDate.Value.Value.ToString(ADateTimeFormatSource.GetFormat())} - {GetEndDateDescription(IsMonthToMonth.CurrentValue.Value, EndDate?.Value)}, { OverridePrice.Rules.Currency.FormatValue(OverridePrice.Value.Value, OverridePrice.Rules.NumberOfDecimals)}";
             AmendAgreementConfirmationDialogViewModel.SelectedUser = SelectedUser;
 
-            NavigationService.TryDisplayDialogWithContent(DialogReason: "thl-warning",
-                 DialogTitle: Translator.Translate("LblConfirm"),
-                 DialogContentData: AmendAgreementConfirmationDialogViewModel);
+            NavigationService.TryDisplayDialogWithContent(icon: "thl-warning",
+                 title: Translator.Translate("LblConfirm"),
+                 viewModel: AmendAgreementConfirmationDialogViewModel);
 
         }
 

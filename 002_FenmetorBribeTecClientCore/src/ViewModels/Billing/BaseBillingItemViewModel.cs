@@ -87,7 +87,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.Billing
                                         IDialogService dialogService,
                                         IConfiguration configuration,
                                         IFormatSourceFactory formatSourceFactory,
-                                        ITelemetryService telemetryService) : base(navigationService, navigationStore, managerService, translator: translator, telemetryService: telemetryService, dialogService: dialogService)
+                                        ITelemetryService telemetryService) : base(navigationService, navigationStore, managerService, toastMessageHelper: null, translator: translator, telemetryService: telemetryService, dialogService: dialogService)
         {
             Configuration = configuration;
             BilingMetadataService = bilingMetadataService;

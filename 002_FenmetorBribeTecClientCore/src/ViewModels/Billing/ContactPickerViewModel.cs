@@ -197,7 +197,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.Billing
 
                 var context = new AccountContext(contactAccount, contact);
 
-                await NavigationService.SaveViewContext(context, ContextType.Single).ConfigureAwait(false);
+                await NavigationService.SaveViewContext(context, ContextType.Customer).ConfigureAwait(false);
 
                 var parameters = new NavigationParameters { { "contactPicker.SelectedContact", false } };
                 await NavigationService.NavigateBackAsync(parameters, true).ConfigureAwait(false);

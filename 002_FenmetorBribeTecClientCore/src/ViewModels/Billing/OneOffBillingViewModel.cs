@@ -75,7 +75,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.Billing
             SelectedBooking = selectedBooking;
             // The start date rules depend on the direct and short-stay flags and the booking, so
             // those must be set before this call.
-            StartDate = BusinessRuleFieldFactory.CreateStartDateFieldOneOff(metadata.StartDate, IsDirectBooking, IsShortBooking, SelectedBooking, DateTimeFormatSource);
+            StartDate = BusinessRuleFieldFactory.CreateStartDateFieldOneOff(metadata.StartDate, IsDirectBooking, IsShortBooking, SelectedBooking, DateTimeFormatSource, false);
             StartDate.ValueChanged += async (sender, e) =>
             {
                 ContinueCommand?.ChangeCanExecute();
@@ -102,13 +102,13 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.Billing
                 // change, below, passes the opposite flags.
                 await DelayedTotalCalculation(false, true).ConfigureAwait(false);
             };
-            UnitPrice = BusinessRuleFieldFactory.CreateUnitPriceField(metadata.UnitPrice, FormatPrice);
+            UnitPrice = BusinessRuleFieldFactory.CreateUnitPriceField(metadata.UnitPrice, FormatPrice, false);
             UnitPrice.ValueChanged += async (sender, e) =>
             {
                 ContinueCommand?.ChangeCanExecute();
                 await DelayedTotalCalculation(true, false).ConfigureAwait(false);
             };
-            TotalPrice = BusinessRuleFieldFactory.CreateTotalPriceField(metadata.TotalPrice, FormatPrice);
+            TotalPrice = BusinessRuleFieldFactory.CreateTotalPriceField(metadata.TotalPrice, FormatPrice, false);
             Notes = BusinessRuleFieldFactory.CreateNotesField(metadata.Notes);
             // Set before the first calculation so later visits see the form as already built.
             IsInitialized = true;

@@ -182,7 +182,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.Billing
                 DelayedTotalCalculation(false, true);
             };
 
-            UnitPrice = BusinessRuleFieldFactory.CreateUnitPriceField(metadata.UnitPrice, FormatPrice);
+            UnitPrice = BusinessRuleFieldFactory.CreateUnitPriceField(metadata.UnitPrice, FormatPrice, false);
 
             UnitPrice.ValueChanged += (_, __) =>
             {
@@ -190,7 +190,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.Billing
                 DelayedTotalCalculation(true, false);
             };
 
-            TotalPrice = BusinessRuleFieldFactory.CreateTotalPriceField(metadata.TotalPrice, FormatPrice);
+            TotalPrice = BusinessRuleFieldFactory.CreateTotalPriceField(metadata.TotalPrice, FormatPrice, false);
 
             Notes = BusinessRuleFieldFactory.CreateNotesField(metadata.Notes);
 

@@ -303,8 +303,9 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.Billing
                         SelectedCentreLocation?.LocationNumber,
                         Context?.SelectedAccount?.Id,
                         SelectedServiceItem?.Id,
-                        productPricing: 7000.ToString(),
-                        serviceStartDate: ParkingInventory.Description).ConfigureAwait(false);
+                        serviceSaleId: string.Empty,
+                        productTypeId: 7000.ToString(),
+                        inventoryId: ParkingInventory.Id).ConfigureAwait(false);
 
                 }
                 else if (_isBusinessLoungeVisit)
@@ -313,8 +314,8 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.Billing
                         SelectedCentreLocation?.LocationNumber,
                         Context?.SelectedAccount?.Id,
                         SelectedServiceItem?.Id,
-                        roomType: string.Empty,
-                        productType: "BusinessLoungeVisit").ConfigureAwait(false);
+                        serviceSaleId: string.Empty,
+                        productTypeId: "BusinessLoungeVisit").ConfigureAwait(false);
                 }
                 else if (_shortStayBooking != null)
                 {
@@ -322,9 +323,9 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.Billing
                         SelectedCentreLocation?.LocationNumber,
                         Context?.SelectedAccount?.Id,
                         SelectedServiceItem?.Id,
-                        roomType: string.Empty,
-                        productType: "ShortStayBooking",
-                        bookingId: _shortStayBooking.Id).ConfigureAwait(false);
+                        serviceSaleId: string.Empty,
+                        productTypeId: "ShortStayBooking",
+                        inventorySaleId: _shortStayBooking.Id).ConfigureAwait(false);
                 }
                 else
                 {
@@ -332,7 +333,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.Billing
                         SelectedCentreLocation?.LocationNumber,
                         Context?.SelectedAccount?.Id,
                         SelectedServiceItem?.Id,
-                        roomType: string.Empty).ConfigureAwait(false);
+                        serviceSaleId: string.Empty).ConfigureAwait(false);
                 }
 
                 // A null response stops the flow with an error message; nothing is cached and no
@@ -582,7 +583,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.Billing
         private async Task<IEnumerable<ServiceItem>> GetShortStayBookingCatalogueServices(string locationNumber, string bookingProductType)
         {
             var shortStayServiceItems = await ManagerService
-                .GetCatalogueServices(locationNumber, bookingProductType: bookingProductType).ConfigureAwait(true);
+                .GetCatalogueServices(locationNumber, productTypeId: bookingProductType).ConfigureAwait(true);
 
             // The recurring parking item is excluded from short-stay and business-lounge
             // catalogues, so the parking branch of Continue is not reached from them.
@@ -592,7 +593,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.Billing
         private async Task<IEnumerable<ServiceItem>> GetBusinessLoungeCatalogueServices(string locationNumber, bool isReccuring)
         {
             var businessLoungeServiceItems = await ManagerService
-                .GetCatalogueServices(locationNumber, recurring: isReccuring).ConfigureAwait(true);
+                .GetCatalogueServices(locationNumber, isRecurring: isReccuring).ConfigureAwait(true);
 
             return businessLoungeServiceItems.Where(x => x.Id != ParkingRecurringId);
         }

@@ -265,7 +265,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.BusinessLounge
                     HasVariablePrice = true,
                     NumberOfVisitors = Convert.ToInt32(Quantity.Value),
                     VariablePrice = Amount,
-                    ExtendedData = new List<Fenmetor.BribeTec.Common.Data.Service.ExtendedData>(),
+                    ExtendedData = new List<Fenmetor.BribeTec.Common.Data.ExtendedData>(),
                 };
                 // The external reference is added only when a host record comes back for this
                 // location and contact.
@@ -285,7 +285,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.BusinessLounge
                 }
 
                 // A missing membership sends a null MembershipTypeId value.
-                bookingCheckin.ExtendedData.Add(new ExtendedData("MembershipTypeId", Membership?.MembershipTypeId.ToString()));
+                bookingCheckin.ExtendedData.Add(new ExtendedData { Key = "MembershipTypeId", Value = Membership?.MembershipTypeId.ToString() });
 
                 // The confirmation dialog is closed before the check-in call, so the result
                 // messages appear over this page.

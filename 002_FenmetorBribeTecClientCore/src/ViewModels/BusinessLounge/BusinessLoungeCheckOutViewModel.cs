@@ -164,7 +164,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.BusinessLounge
                 // is not opened.
                 if (company != null && contact != null)
                 {
-                    await NavigationService.SaveViewContext(new AccountContext(company, contact), ContextType.AccountContext)
+                    await NavigationService.SaveViewContext(new AccountContext(company, contact), ContextType.Customer)
                         .ConfigureAwait(false);
 
                     var parameters = new NavigationParameters

@@ -389,7 +389,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.CentrePicker
             {
                 new Option("Name", "Name", "Sort by " + centertanslateText + " name"),
                 new Option("Id", "Id", "Sort by " + centertanslateText + " number"),
-                new Option("Distance", "Distance", "Sort by location - nearest first", defaultOption: true)
+                new Option("Distance", "Distance", "Sort by location - nearest first", isDefault: true)
             };
 
             _centreSortFilter = new SelectorDialogViewModel(filters, TelemetryEventId.OpenFiltersForCentreSearch);

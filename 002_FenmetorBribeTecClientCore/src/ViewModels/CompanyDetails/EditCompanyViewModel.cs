@@ -67,7 +67,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.CompanyDetails
             // running.
             ConfirmationDialog.SubmitCommand = new AsyncCommand(async () =>
                 await ExecuteConfirmDialogCommandAsync().ConfigureAwait(false),
-                _ => !IsBusy);
+                () => !IsBusy);
 
             _editDatePickerDialog = new DatePickerPromptDialogViewModel();
             _editDatePickerDialog.ContinueCommand = new AsyncCommand(ExecuteEditPickedDateCommand);
@@ -169,7 +169,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.CompanyDetails
             {
                 await NavigationService.ClosePromptDialog().ConfigureAwait(false);
 
-                var invoices = await ManagerService.SearchInvoices(SelectedHomeCenter?.Id, Account?.Id).ConfigureAwait(false);
+                var invoices = await ManagerService.SearchInvoices(SelectedHomeCenter?.Id, Account?.Id, null).ConfigureAwait(false);
                 var invoicesIssued = invoices?.Any() ?? false;
 
                 // The reissue question is asked only when the date is not after now and the search

@@ -156,7 +156,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.ExpenseInquiry
         
         async void IPageLifeCycleEvents.OnAppearing()
         {
-            Context = await GetCachedContext().ConfigureAwait(false);
+            Context = await GetCachedContext(Category).ConfigureAwait(false);
             CenterContext = await GetCachedContext(CategoryType.Centre).ConfigureAwait(false);
         }
         

@@ -158,7 +158,7 @@ public class TicketDescriptionViewModel : BaseViewModel
         // service already holds.
         if (_fields != null && _fields.Count > 0)
         {
-            _itTicketingService.UpdateCurrentFieldsData(new ObservableCollection<UiFieldMetadata>(_fields));
+            _itTicketingService.UpdateCurrentFieldsData(new ObservableCollection<UiFieldMetadata>(_fields), 0, _fields.Count - 1);
         }
 
         var parameters = new NavigationParameters

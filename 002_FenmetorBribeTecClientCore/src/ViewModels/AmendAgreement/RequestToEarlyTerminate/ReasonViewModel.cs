@@ -18,6 +18,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement.RequestToEarly
     using Fenmetor.BribeTec.Common.Services;
     using Fenmetor.BribeTec.Common.Services.Configuration;
     using Fenmetor.BribeTec.Common.TelemetryEvents;
+    using Core.Common;
     using Core.Extensions;
     using Core.Navigation;
     using Core.Utils.Commands;
@@ -260,7 +261,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement.RequestToEarly
                 // other requester passes false for both flags, so the two requesters can receive
                 // different reason lists.
                 var terminationReasons = SelectedTerminationRequester.RequesterValue == 1
-                    ? await ManagerService.GetTerminationReasons(SelectedAgreement.ProductTypeId).ConfigureAwait(false)
+                    ? await ManagerService.GetTerminationReasons(SelectedAgreement.ProductTypeId, false, true).ConfigureAwait(false)
                     : await ManagerService.GetTerminationReasons(SelectedAgreement.ProductTypeId, false, false)
                         .ConfigureAwait(false);
                 // A null or empty result leaves TerminationReasons null and keeps the previous

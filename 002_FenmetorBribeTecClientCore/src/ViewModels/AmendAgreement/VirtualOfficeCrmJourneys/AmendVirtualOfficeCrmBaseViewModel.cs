@@ -12,6 +12,7 @@ using Fenmetor.BribeTec.Common.Telemetry;
 using Fenmetor.BribeTec.Common.TelemetryEvents;
 using Fenmetor.BribeTec.Common.Util.FormatSource;
 using Fenmetor.BribeTec.Diagnostics;
+using Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement.BreMetadata;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -33,7 +33,7 @@ public class BrePaymentAllocationMetadata : BreMetadataBase
         base.Init(dto);
         // Each lookup uses the property name as the template key, so renaming a property silently
         // changes which template field it reads.
-        Amount = new BreCurrencyFieldProperty(dto.TryGetProperty(nameof(Amount)));
+        Amount = new BreCurrencyFieldProperty(dto.TryGetProperty(nameof(Amount)), null, 2);
         InvoiceNumber = new BreStringFieldProperty(dto.TryGetProperty(nameof(InvoiceNumber)));
         PaymentDate = new BreDateTimeFieldProperty(dto.TryGetProperty(nameof(PaymentDate)));
         PaymentReference = new BreStringFieldProperty(dto.TryGetProperty(nameof(PaymentReference)));

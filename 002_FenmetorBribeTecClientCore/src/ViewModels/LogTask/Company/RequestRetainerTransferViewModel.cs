@@ -208,7 +208,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.LogTask.Company
                         .ConfigureAwait(false);
 
                 // Returns to the category list only after the user dismisses the success message.
-                await this.NavigationService.NavigateBackTo<Navigation.CategoryViewModel>().ConfigureAwait(false);
+                await this.NavigationService.NavigateBackTo<Core.Navigation.CategoryViewModel>().ConfigureAwait(false);
             }
             catch (Exception ex)
             {

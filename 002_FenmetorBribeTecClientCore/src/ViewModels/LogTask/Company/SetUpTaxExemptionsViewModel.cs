@@ -168,7 +168,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.LogTask.Company
                             Translator.Translate("Ok"))
                         .ConfigureAwait(false);
 
-                await this.NavigationService.NavigateBackTo<Navigation.CategoryViewModel>().ConfigureAwait(false);
+                await this.NavigationService.NavigateBackTo<Core.Navigation.CategoryViewModel>().ConfigureAwait(false);
             }
             catch (Exception ex)
             {

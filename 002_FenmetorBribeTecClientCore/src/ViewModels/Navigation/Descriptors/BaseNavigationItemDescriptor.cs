@@ -97,7 +97,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.Navigation.Descriptors
             {
                 // The centre selected globally wins. The user's home centre is used only when no
                 // centre was selected.
-                var selectedCenter = await _navigationService.GetViewContext<Location>(ContextType.SelectGlobalCentre).ConfigureAwait(false)
+                var selectedCenter = await _navigationService.GetViewContext<Location>(ContextType.Centre).ConfigureAwait(false)
                 ?? _managerService?.User?.HomeCentre;
 
                 await ShowAccountIsBlockedMessage(selectedCenter).ConfigureAwait(false);

@@ -40,7 +40,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.NavigationMenuItemDescriptors
         /// </summary>
         private bool CheckHasSaltoLock()
         {
-            var center = _navigationService.GetViewContext<Location>(Fenmetor.BribeTec.Common.Data.ContextType.Location).GetAwaiter().GetResult();
+            var center = _navigationService.GetViewContext<Location>(Fenmetor.BribeTec.Common.Data.ContextType.Centre).GetAwaiter().GetResult();
             if (center == null)
             {
                 // With no location in context there is nothing to check, so the entry is treated

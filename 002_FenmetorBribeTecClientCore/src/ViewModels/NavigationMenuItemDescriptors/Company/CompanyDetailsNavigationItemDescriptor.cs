@@ -1,3 +1,4 @@
+using Fenmetor.BribeTec.Client.ViewModels;
 using System.Threading.Tasks;
 using Fenmetor.BribeTec.Client.Core.Extensions;
 using Fenmetor.BribeTec.Client.Core.Navigation;

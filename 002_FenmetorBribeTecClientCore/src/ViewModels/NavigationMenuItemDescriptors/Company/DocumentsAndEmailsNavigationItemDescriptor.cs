@@ -1,3 +1,4 @@
+using Fenmetor.BribeTec.Client.Core.Extensions;
 using System.Threading.Tasks;
 using Fenmetor.BribeTec.Client.Core.Navigation;
 using Fenmetor.BribeTec.Client.Core.Utils.Navigation;

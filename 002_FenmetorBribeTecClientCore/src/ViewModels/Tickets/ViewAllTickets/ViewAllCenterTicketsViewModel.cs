@@ -166,7 +166,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.Tickets.ViewAllTickets
                 ClosedDateFrom = closedDateFrom,
                 ClosedDateTo = closedDateTo,
                 ClosedDateQueryOrder = closedDateQueryOrder,
-                Tags = new[] { TicketTag.Centre }.AsEnumerable()
+                Tags = new[] { Fenmetor.BribeTec.Common.Data.Tickets.Enum.TicketTag.Centre }.AsEnumerable()
             };
 
             return ManagerService.SearchServiceRequests(request);

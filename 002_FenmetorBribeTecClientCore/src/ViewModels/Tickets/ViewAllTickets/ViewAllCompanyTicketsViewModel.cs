@@ -93,7 +93,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.Tickets.ViewAllTickets
         /// </summary>
         protected override async Task<bool> GetShouldReloadDataOnNavigatedBack()
         {
-            var accountContext = await NavigationService.GetViewContext<AccountContext>(ContextType.Company).ConfigureAwait(false);
+            var accountContext = await NavigationService.GetViewContext<AccountContext>(ContextType.Customer).ConfigureAwait(false);
 
             return accountContext?.SelectedAccount?.Id != _currentCompanyId;
         }
@@ -172,7 +172,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.Tickets.ViewAllTickets
                 ClosedDateFrom = closedDateFrom,
                 ClosedDateTo = closedDateTo,
                 ClosedDateQueryOrder = closedDateQueryOrder,
-                Tags = new[] { TicketTag.Company }.AsEnumerable()
+                Tags = new[] { Fenmetor.BribeTec.Common.Data.Tickets.Enum.TicketTag.Company }.AsEnumerable()
             };
 
             return ManagerService.SearchServiceRequests(request);

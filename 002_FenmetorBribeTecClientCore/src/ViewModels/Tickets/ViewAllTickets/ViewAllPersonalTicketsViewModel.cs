@@ -1,5 +1,6 @@
 using Fenmetor.BribeTec.Client.Services;
 using Fenmetor.BribeTec.Common;
+using Fenmetor.BribeTec.Common.Data;
 using Fenmetor.BribeTec.Common.Data.Tickets;
 using Fenmetor.BribeTec.Common.Data.Tickets.Enum;
 using Fenmetor.BribeTec.Common.Helpers;
@@ -166,7 +167,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.Tickets.ViewAllTickets
                 ClosedDateFrom = closedDateFrom,
                 ClosedDateTo = closedDateTo,
                 ClosedDateQueryOrder = closedDateQueryOrder,
-                Tags = new[] { TicketTag.Dallas }.AsEnumerable()
+                Tags = new[] { Fenmetor.BribeTec.Common.Data.Tickets.Enum.TicketTag.Dallas }.AsEnumerable()
             };
 
             return ManagerService.SearchServiceRequests(request);

@@ -654,16 +654,16 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.Tickets.ViewAllTickets
             // Union and DistinctBy keep the first copy seen for each ReferenceId, so a ticket
             // already shown wins over a copy from a later page. Open tickets are shown oldest
             // first by CreatedDate.
-            var openTickets = OpenTickets.Union(newData.Where(GetIsTicketOpen)).DistinctBy(k => k.ReferenceId).OrderBy(k => k.CreatedDate).ToList();
+            var openTickets = Fenmetor.BribeTec.Common.Common.LinqExtensions.DistinctBy(OpenTickets.Union(newData.Where(GetIsTicketOpen)), k => k.ReferenceId).OrderBy(k => k.CreatedDate).ToList();
 
             // A ticket that is neither open nor resolved in the last seven days counts as closed.
             // The sort runs only on the new page, before the union, so each page is appended after
             // the tickets already held and is not merged into them.
-            var closedTickets = ClosedTickets.Union(newData.Where(k => !GetIsTicketOpen(k) && !GetIsTicketFromLastSevenDays(k)).OrderByDescending(k => k.ClosedDate == DateTime.MinValue ? k.ResolvedDate : k.ClosedDate)).DistinctBy(k => k.ReferenceId).ToList();
+            var closedTickets = Fenmetor.BribeTec.Common.Common.LinqExtensions.DistinctBy(ClosedTickets.Union(newData.Where(k => !GetIsTicketOpen(k) && !GetIsTicketFromLastSevenDays(k)).OrderByDescending(k => k.ClosedDate == DateTime.MinValue ? k.ResolvedDate : k.ClosedDate)), k => k.ReferenceId).ToList();
             // Recently resolved tickets sort newest first. A ticket with no ResolvedDate
             // (DateTime.MinValue) sorts by its ClosedDate instead, which covers Samanage tickets
             // that only carry a closed date.
-            var resolvedTickets = ResolvedTickets.Union(newData.Where(GetIsTicketFromLastSevenDays)).DistinctBy(k => k.ReferenceId).OrderByDescending(k => k.ResolvedDate == DateTime.MinValue ? k.ClosedDate : k.ResolvedDate).ToList();
+            var resolvedTickets = Fenmetor.BribeTec.Common.Common.LinqExtensions.DistinctBy(ResolvedTickets.Union(newData.Where(GetIsTicketFromLastSevenDays)), k => k.ReferenceId).OrderByDescending(k => k.ResolvedDate == DateTime.MinValue ? k.ClosedDate : k.ResolvedDate).ToList();
 
             Device.BeginInvokeOnMainThread(() =>
             {

@@ -313,7 +313,7 @@ namespace Fenmetor.BribeTec.Diagnostics
 
         private async Task<Location> GetCurrentLocation()
         {
-            var context = await this.NavigationService.GetViewContext<Location>(ContextType.Inherited).ConfigureAwait(false);
+            var context = await this.NavigationService.GetViewContext<Location>(ContextType.Centre).ConfigureAwait(false);
             var location = context ?? ManagerService.User?.HomeCentre;
             bool isLocationFromCache = true;
 

@@ -1,3 +1,4 @@
+using Fenmetor.BribeTec.Client.Core.ViewModels.ItTicketing;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -582,7 +583,7 @@ namespace Fenmetor.BribeTec.Client.ViewModels
                         }
 
                         var context = new AccountContext(account, primaryContact);
-                        await NavigationService.SaveViewContext(context, ContextType.Account).ConfigureAwait(false);
+                        await NavigationService.SaveViewContext(context, ContextType.Customer).ConfigureAwait(false);
                         TelemetryService.TrackActionEvent(new SelectCompanyTelemetryAction(account?.AccountId));
                     }
                     else if (selectedCustomer is ContactSearchResult contact && contact.ContactIsActive)
@@ -600,7 +601,7 @@ namespace Fenmetor.BribeTec.Client.ViewModels
 
                         var context = new AccountContext(contactAccount, contact);
                         TelemetryService.TrackActionEvent(new SelectCompanyTelemetryAction(contactAccount?.AccountId));
-                        await NavigationService.SaveViewContext(context, ContextType.Account).ConfigureAwait(false);
+                        await NavigationService.SaveViewContext(context, ContextType.Customer).ConfigureAwait(false);
                     }
 
                     // The caller's navigationParameter names the next screen. An unknown or

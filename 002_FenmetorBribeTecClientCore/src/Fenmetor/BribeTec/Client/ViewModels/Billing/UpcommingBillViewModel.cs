@@ -868,8 +868,8 @@ namespace Fenmetor.BribeTec.Client.ViewModels.Billing
                         SelectedCentreLocation?.LocationNumber,
                         Context?.SelectedAccount?.Id,
                         inventorySaleId: SelectedServiceItem?.Booking?.InventorySaleId,
-                        productType: ((int)ProductType.ParkingBayMonthly).ToString(),
-                        inventoryItemId: SelectedServiceItem?.Booking?.InventoryId.ToString())
+                        productTypeId: ((int)ProductType.ParkingBayMonthly).ToString(),
+                        inventoryId: SelectedServiceItem?.Booking?.InventoryId.ToString())
                         .ConfigureAwait(false);
                 }
                 else if (SelectedServiceItem?.IsRecurring ?? false)
@@ -879,9 +879,9 @@ namespace Fenmetor.BribeTec.Client.ViewModels.Billing
                         SelectedCentreLocation?.LocationNumber,
                         Context?.SelectedAccount?.Id,
                         serviceId: SelectedServiceItem?.ServiceId,
-                        saleItemId: SelectedServiceItem?.Id,
+                        serviceSaleId: SelectedServiceItem?.Id,
                         inventorySaleId: SelectedServiceItem?.Booking?.InventorySaleId,
-                        productType: productType.ToString())
+                        productTypeId: productType.ToString())
                         .ConfigureAwait(false);
                 }
                 else
@@ -890,7 +890,7 @@ namespace Fenmetor.BribeTec.Client.ViewModels.Billing
                         SelectedCentreLocation?.LocationNumber,
                         Context?.SelectedAccount?.Id,
                         serviceId: SelectedServiceItem?.ServiceId,
-                        saleItemId: SelectedServiceItem?.Id,
+                        serviceSaleId: SelectedServiceItem?.Id,
                         inventorySaleId: SelectedServiceItem?.Booking?.InventorySaleId)
                         .ConfigureAwait(false);
                 }
@@ -908,7 +908,7 @@ namespace Fenmetor.BribeTec.Client.ViewModels.Billing
                     return;
                 }
                 
-                var metadataPayload = BuildMetadata.CreateMetadata(businessRulesData, false, editMode: true, _productTypes, SelectedServiceItem.ServiceVersion);
+                var metadataPayload = BuildMetadata.CreateMetadata(businessRulesData, false, edit: true, _productTypes, SelectedServiceItem.ServiceVersion);
                 // The business-rule metadata is stored in the shared service so that the edit page
                 // can read it.
                 _bilingMetadataService.CreateMetadata(metadataPayload);
