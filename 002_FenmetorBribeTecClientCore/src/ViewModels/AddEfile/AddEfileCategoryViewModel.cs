@@ -38,7 +38,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AddEfile
             : base(navigationService, navigationStore, managerService, null, translator, telemetryService, dialogService)
         {
             Title = Translator.Translate("AddDocumentTitle");
-            Category = CategoryType.CenterAndCompany;
+            Category = CategoryType.Customer;
             ContinueCommand = new AsyncCommand(ExecuteContinueCommand, () => !IsBusy && SelectedDocumentType != null);
         }
 

@@ -36,7 +36,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AddEfile
             : base(navigationService, navigationStore, managerService, null, translator, telemetryService, dialogService)
         {
             Title = Translator.Translate("AddDocumentTitle");
-            Category = CategoryType.CenterAndCompany;
+            Category = CategoryType.Customer;
             SubmitCommand = new AsyncCommand(ExecuteSubmitCommand, () => !IsBusy && _eFileDocument != null);
         }
 

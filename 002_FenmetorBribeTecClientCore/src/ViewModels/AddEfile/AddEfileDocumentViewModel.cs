@@ -30,7 +30,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AddEfile
             : base(navigationService, navigationStore, managerService, null, translator, telemetryService, dialogService)
         {
             Title = Translator.Translate("AddDocumentTitle");
-            Category = CategoryType.CenterAndCompany;
+            Category = CategoryType.Customer;
             _document = new FileFieldMetaData() { FieldType = UIFieldTypes.FileUpload, Required = true };
             ContinueCommand = new AsyncCommand(ExecuteContinueCommand, () => CanExecuteContinue);
         }

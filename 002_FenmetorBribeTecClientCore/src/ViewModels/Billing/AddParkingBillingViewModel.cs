@@ -137,6 +137,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.Billing
             if (StartDate == null || EndDate == null || UnitPrice == null || TotalPrice == null)
             {
                 await DialogService.DisplayMessage(Translator.Translate("ErrorLabel"), Translator.Translate("NoBusinessRulesMessage"), Translator.Translate("Ok")).ConfigureAwait(false);
+                await NavigationService.NavigateBackAsync(true).ConfigureAwait(false);
                 return;
             }
 

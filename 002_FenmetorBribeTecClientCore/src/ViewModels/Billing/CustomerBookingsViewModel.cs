@@ -248,7 +248,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.Billing
                     case "NonRecurring":
                         var navigationParameters = new NavigationParameters
                         {
-                            { nameof(Data.Category), Category }
+                            { nameof(Category), Category }
                         };
                         await NavigationService.NavigateAsync<OneOffBillingViewModel>(navigationParameters).ConfigureAwait(false);
                         break;
@@ -333,7 +333,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.Billing
                                      {
                                          { "changeContactContext", true },
                                          { "selectedAccount", selectedAccount },
-                                         { nameof(Data.Category), Category }
+                                         { nameof(Category), Category }
                                      };
                 await NavigationService.NavigateAsync<ContactPickerViewModel>(parameters).ConfigureAwait(false);
             }

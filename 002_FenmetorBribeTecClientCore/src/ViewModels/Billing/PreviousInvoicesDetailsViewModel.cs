@@ -59,7 +59,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.Billing
             _bilingMetadataService = bilingMetadataService;
             _dateTimeFormatSource = formatSourceFactory.GetFormatSource<DateTime>();
             Title = Translator.Translate("PreviousInvoicesDetailsTitle");
-            Category = CategoryType.Billing;
+            Category = CategoryType.Customer;
 
             SelectInvoiceCommand = new AsyncCommand(() => NavigationService.NavigateBackAsync(true));
             SelectLineItemCommand = new Command<LineItem>(async item => await ExecuteSelectLineItemCommand(item).ConfigureAwait(false));
@@ -144,6 +144,15 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.Billing
                 var total = groups?.Sum(x => x.TotalAmount) ?? decimal.Zero;
                 return Invoice?.Currency.FormatValue(total, Invoice.NumberOfDigits);
             }
+        }
+
+        private void RaiseTotals()
+        {
+            OnPropertyChanged(nameof(NonRecurringCount));
+            OnPropertyChanged(nameof(RecurringCount));
+            OnPropertyChanged(nameof(TotalAmount));
+            OnPropertyChanged(nameof(IsSelectedTypeEmpty));
+            CreditCommand?.ChangeCanExecute();
         }
 
         private IEnumerable<LineItem> AllLineItems =>

@@ -51,7 +51,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.Billing
         {
             _configuration = configuration;
             Title = Translator.Translate("PreviousInvoicesTitle");
-            Category = CategoryType.Billing;
+            Category = CategoryType.Customer;
 
             SearchInvoicesCommand = new AsyncCommand(ExecuteSearchInvoicesCommand, () => !IsBusy);
             LoadMoreCommand = new AsyncCommand(() => LoadInvoicesAsync(false), () => !IsBusy && HasMore);

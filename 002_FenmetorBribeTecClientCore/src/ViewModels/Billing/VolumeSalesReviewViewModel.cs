@@ -227,7 +227,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.Billing
                     {"isVolumeSales", true},
                     {"Category", this.Category},
                 };
-                await NavigationService.NavigateBackToAsync<CategoryViewModel>(parameters, addViewModelToStack: true).ConfigureAwait(false);
+                await NavigationService.NavigateBackToAsync<CategoryViewModel>(parameters, animated: true).ConfigureAwait(false);
             }
             catch (Exception ex)
             {
@@ -294,7 +294,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.Billing
             };
             // Replaces the top two screens with the item picker, leaving one screen below it. The
             // flags passed keep it in the volume-sales flow.
-            await NavigationService.NavigateWithClearingStackAsync<SelectBillingItemViewModel>(viewModelsToPop: 2, viewModelsToLeave: 1, param: parameters, addViewModelToStack: true).ConfigureAwait(false);
+            await NavigationService.NavigateWithClearingStackAsync<SelectBillingItemViewModel>(leaveFirstViewsCount: 1, leaveLastViewsCount: 0, navigationParameters: parameters, animated: true).ConfigureAwait(false);
         }
     }
 }

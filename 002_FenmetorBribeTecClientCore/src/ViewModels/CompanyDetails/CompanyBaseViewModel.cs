@@ -380,7 +380,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.CompanyDetails
                 if (template == null)
                 {
                     await DialogService.DisplayMessage(Translator.Translate("ErrorLabel"), Translator.Translate("NoBusinessRulesMessage"), Translator.Translate("Ok")).ConfigureAwait(false);
-                    await NavigationService.NavigateBackAsync(null, true).ConfigureAwait(false);
+                    await NavigationService.NavigateBackAsync(true).ConfigureAwait(false);
                     return;
                 }
 

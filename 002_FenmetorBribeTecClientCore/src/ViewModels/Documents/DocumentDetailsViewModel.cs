@@ -65,7 +65,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.Documents
             _emlFileHelper = emlFileHelper;
             _deviceHelper = deviceHelper;
             _dateTimeFormatSource = formatSourceFactory.GetFormatSource<DateTime>();
-            Category = CategoryType.CenterAndCompany;
+            Category = CategoryType.Customer;
 
             DocumentSelectedCommand = new Command<DocumentAttachment>(async attachment => await ExecuteDocumentSelectedCommand(attachment).ConfigureAwait(false));
             OpenDocumentCommand = new AsyncCommand(ExecuteOpenDocumentCommand, () => Document != null && !IsEmail && !IsBusy);

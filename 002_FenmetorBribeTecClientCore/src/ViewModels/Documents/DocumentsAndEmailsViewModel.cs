@@ -58,7 +58,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.Documents
         {
             _configuration = configuration;
             Title = Translator.Translate("DocumentsAndEmailsTitle");
-            Category = CategoryType.CenterAndCompany;
+            Category = CategoryType.Customer;
 
             _filterDialog = new DocumentsAndEmailsFilterDialogViewModel(formatSourceFactory, translator);
             _filterDialog.ApplyCommand = new AsyncCommand(ExecuteApplyFilterCommand, () => _filterDialog.ToDateValidatable.PeekIsValid());

@@ -867,6 +867,8 @@ namespace Fenmetor.BribeTec.Client.ViewModels.Billing
                     businessRulesData = await ManagerService.GetBusinessRule(
                         SelectedCentreLocation?.LocationNumber,
                         Context?.SelectedAccount?.Id,
+                        SelectedServiceItem?.ServiceId,
+                        SelectedServiceItem?.Id,
                         inventorySaleId: SelectedServiceItem?.Booking?.InventorySaleId,
                         productTypeId: ((int)ProductType.ParkingBayMonthly).ToString(),
                         inventoryId: SelectedServiceItem?.Booking?.InventoryId.ToString())
