@@ -130,13 +130,6 @@ namespace Fenmetor.BribeTec.StubServer
             else entry.Set("Value", value);
         }
 
-        public static JsonObject Obj(params (string Key, JsonNode Value)[] fields)
-        {
-            var o = new JsonObject();
-            foreach (var (key, value) in fields) o[key] = value;
-            return o;
-        }
-
         public static decimal Round(decimal d) => Math.Round(d, 2, MidpointRounding.AwayFromZero);
     }
 }

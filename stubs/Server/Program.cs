@@ -76,6 +76,7 @@ namespace Fenmetor.BribeTec.StubServer
             var app = builder.Build();
             var routes = Routes.All();
             signIn.Map(app);
+            Routes.MapHelp(app, store);
             app.Map("/{**path}", (HttpContext http) => Dispatch(http, store, signIn, routes, log));
             return app;
         }
@@ -104,6 +105,11 @@ namespace Fenmetor.BribeTec.StubServer
             catch (ApiError e)
             {
                 result = e.Text == null ? Results.StatusCode(e.Status) : Results.Json(new { message = e.Text }, statusCode: e.Status);
+            }
+            catch (Exception e)
+            {
+                log?.WriteLine(e);
+                result = Results.Json(new { message = "Stub server error: " + e.Message }, statusCode: 500);
             }
 
             await result.ExecuteAsync(http);

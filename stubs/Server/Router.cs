@@ -76,19 +76,8 @@ namespace Fenmetor.BribeTec.StubServer
 
         public string this[string routeValue] => P.TryGetValue(routeValue, out var v) ? v : null;
 
-        /// <summary>A filter the client sent as query.name (or q.name); null when absent or empty.</summary>
-        public string Q(string name)
-        {
-            foreach (var prefix in new[] { "query.", "q." })
-            {
-                var v = Http.Request.Query[prefix + name].FirstOrDefault(x => !string.IsNullOrEmpty(x));
-                if (v != null) return v;
-            }
-
-            var key = Http.Request.Query.Keys.FirstOrDefault(k => string.Equals(k, "query." + name, StringComparison.OrdinalIgnoreCase) || string.Equals(k, "q." + name, StringComparison.OrdinalIgnoreCase));
-            var value = key == null ? null : Http.Request.Query[key].FirstOrDefault();
-            return string.IsNullOrEmpty(value) ? null : value;
-        }
+        /// <summary>A filter the client sent as query.name (or q.name); null when absent or empty. Query keys ignore case.</summary>
+        public string Q(string name) => Raw("query." + name) ?? Raw("q." + name);
 
         /// <summary>A filter as a comma list ("any of").</summary>
         public List<string> QList(string name) => Q(name)?.Split(',').Select(x => x.Trim()).Where(x => x.Length > 0).ToList();
@@ -97,15 +86,8 @@ namespace Fenmetor.BribeTec.StubServer
 
         public DateTime? QDate(string name) => J.Date(Q(name));
 
-        /// <summary>A plain query parameter (mode, pageSize, page, email, Id ...), the first of repeated ones.</summary>
-        public string Raw(string name)
-        {
-            var key = Http.Request.Query.Keys.FirstOrDefault(k => string.Equals(k, name, StringComparison.OrdinalIgnoreCase));
-            var value = key == null ? null : Http.Request.Query[key].FirstOrDefault(x => !string.IsNullOrEmpty(x));
-            return value;
-        }
-
-        public string Mode => Raw("mode");
+        /// <summary>A plain query parameter (pageSize, page, email, Id ...), the first non-empty of repeated ones.</summary>
+        public string Raw(string name) => Http.Request.Query[name].FirstOrDefault(x => !string.IsNullOrEmpty(x));
 
         public JsonObject BodyObj => Body as JsonObject ?? throw new ApiError(400, "A JSON object body is required");
 
@@ -147,20 +129,18 @@ namespace Fenmetor.BribeTec.StubServer
         /// query.pageSize (or the arguments, for bodies), the page from the continuation token, else
         /// page/query.page, else 1. The continuation header is set only when another page exists.
         /// </summary>
-        public static IResult List(Req r, IEnumerable<JsonObject> items, int? pageSize = null, int? page = null)
-        {
-            var all = items.ToList();
-            var size = pageSize ?? ParseInt(r.Raw("pageSize")) ?? ParseInt(r.Raw("pageDepth")) ?? ParseInt(r.Q("pageSize")) ?? 0;
-            if (size > 0)
-            {
-                var token = r.Header(ContinuationHeader);
-                var number = TokenPage(token) ?? page ?? ParseInt(r.Raw("page")) ?? ParseInt(r.Q("page")) ?? 1;
-                var skip = Math.Max(0, number - 1) * size;
-                if (skip + size < all.Count) r.Http.Response.Headers[ContinuationHeader] = "page-" + (number + 1).ToString(CultureInfo.InvariantCulture);
-                all = all.Skip(skip).Take(size).ToList();
-            }
+        public static IResult List(Req r, IEnumerable<JsonObject> items, int? pageSize = null, int? page = null) =>
+            Ok(J.Array(Slice(r, items.ToList(), pageSize, page)));
 
-            return Ok(J.Array(all));
+        /// <summary>The page of the list the request asks for (all of it when no page size is given); sets the continuation header when more follow.</summary>
+        public static List<T> Slice<T>(Req r, List<T> all, int? pageSize = null, int? page = null)
+        {
+            var size = pageSize ?? ParseInt(r.Raw("pageSize")) ?? ParseInt(r.Raw("pageDepth")) ?? ParseInt(r.Q("pageSize")) ?? 0;
+            if (size <= 0) return all;
+            var number = TokenPage(r.Header(ContinuationHeader)) ?? page ?? ParseInt(r.Raw("page")) ?? ParseInt(r.Q("page")) ?? 1;
+            var skip = Math.Max(0, number - 1) * size;
+            if (skip + size < all.Count) r.Http.Response.Headers[ContinuationHeader] = "page-" + (number + 1).ToString(CultureInfo.InvariantCulture);
+            return all.Skip(skip).Take(size).ToList();
         }
 
         public static int? ParseInt(string s) => int.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out var i) ? i : null;
@@ -182,8 +162,7 @@ namespace Fenmetor.BribeTec.StubServer
                 ["correlatedEntityId"] = correlatedEntityId,
                 ["status"] = status,
                 ["messages"] = J.Array(messages),
-                ["result"] = result?.DeepClone(),
-                ["api"] = r.Api
+                ["result"] = result?.DeepClone()
             };
             r.S.Jobs[job.Str("jobId")] = job;
             return Ok(job);

@@ -1,5 +1,5 @@
-// Stand-in for the app's sign-in service (an OAuth2 authorization-code flow, as the client's
-// AzureAuthenticator and RestService use it): authorize redirects to the redirect_uri with a
+// Stand-in for the app's backend and sign-in service: the sign-in part (an OAuth2 authorization-code flow,
+// as the client's AzureAuthenticator and RestService use it): authorize redirects to the redirect_uri with a
 // one-time code and the same state; token exchanges the code for access_token, id_token,
 // expires_in and token_type; user info answers the signed-in user for a live token; end session
 // revokes the token. The backend stand-in accepts only the access tokens issued here.
@@ -10,6 +10,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json.Nodes;
+using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.WebUtilities;
@@ -95,10 +96,10 @@ namespace Fenmetor.BribeTec.StubServer
             }
         }
 
-        private IResult Token(HttpRequest request)
+        private async Task<IResult> Token(HttpRequest request)
         {
             if (!request.HasFormContentType) return Error("invalid_request", "The body must be application/x-www-form-urlencoded");
-            var form = request.ReadFormAsync().GetAwaiter().GetResult();
+            var form = await request.ReadFormAsync();
             string F(string name) => form[name].FirstOrDefault();
             var secret = Settings.Str("clientSecret");
             if (F("client_id") != Settings.Str("clientId")) return Error("invalid_client", "Unknown client_id");

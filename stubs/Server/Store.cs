@@ -3,7 +3,7 @@
 // collection, each top-level object of arrays a group of collections named "group/key"), and then
 // changed by the writes the client sends. Dates in the seed may be relative to the day the server
 // starts: "@today", "@today+3", "@today-1T09:30", "@now", "@year", "@year+1", "@year-12-25",
-// "@month-1-05" (the 5th of last month), so the data stays current.
+// "@month-1-05T10:00" (the 5th of last month), so the data stays current.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -79,8 +79,6 @@ namespace Fenmetor.BribeTec.StubServer
             return set;
         }
 
-        public IEnumerable<string> SetNames => _sets.Keys;
-
         /// <summary>The entity whose field (default "id") equals the value, compared without case.</summary>
         public JsonObject Find(string set, string value, string field = "id") =>
             value == null ? null : Set(set).FirstOrDefault(o => string.Equals(o.Str(field), value, StringComparison.OrdinalIgnoreCase));
@@ -91,24 +89,29 @@ namespace Fenmetor.BribeTec.StubServer
         /// <summary>A new opaque timestamp (row version) for optimistic concurrency.</summary>
         public string NewTimeStamp() => Convert.ToBase64String(BitConverter.GetBytes(++_sequence));
 
-        /// <summary>E-file seed contents: "contentText" or "contentBase64" move from the record into Files.</summary>
+        /// <summary>
+        /// Seed contents move from the records into Files: an e-file's "contentText"/"contentBase64"
+        /// and "contentType", and each "attachments" record (path, contentType, contentBase64).
+        /// </summary>
         private void SeedFiles()
         {
             foreach (var efile in Set("efiles"))
             {
-                var text = efile.Str("contentText");
-                var base64 = efile.Str("contentBase64");
-                efile.Remove("contentText");
-                efile.Remove("contentBase64");
-                var data = base64 != null ? Convert.FromBase64String(base64) : Encoding.UTF8.GetBytes(text ?? "");
-                Files["efile/" + efile.Str("id")] = new StoredFile(data, efile.Str("originalFileName"), efile.Str("contentType") ?? "application/octet-stream");
-                efile.Remove("contentType");
+                Files["efile/" + efile.Str("id")] = new StoredFile(Content(efile), efile.Str("originalFileName"), efile.Str("contentType") ?? "application/octet-stream");
+                foreach (var field in new[] { "contentText", "contentBase64", "contentType" }) efile.Remove(field);
             }
+
+            foreach (var attachment in Set("attachments"))
+                Files["attachments/" + attachment.Str("path")] = new StoredFile(Content(attachment), Path.GetFileName(attachment.Str("path")), attachment.Str("contentType") ?? "application/octet-stream");
+            _sets.Remove("attachments");
         }
+
+        private static byte[] Content(JsonObject o) =>
+            o.Str("contentBase64") is string base64 ? Convert.FromBase64String(base64) : Encoding.UTF8.GetBytes(o.Str("contentText") ?? "");
 
         private static readonly Regex TodayToken = new Regex(@"^@today(?<d>[+-]\d+)?(T(?<t>\d{2}:\d{2}))?$");
         private static readonly Regex YearToken = new Regex(@"^@year(?<d>[+-]\d+)?(?<md>-\d{2}-\d{2}(T\d{2}:\d{2})?)?$");
-        private static readonly Regex MonthToken = new Regex(@"^@month(?<d>[+-]\d+)?-(?<day>\d{2})$");
+        private static readonly Regex MonthToken = new Regex(@"^@month(?<d>[+-]\d+)?-(?<day>\d{2})(T(?<t>\d{2}:\d{2}))?$");
 
         /// <summary>Replaces the relative date tokens of the seed, everywhere in the tree.</summary>
         private static JsonNode Resolve(JsonNode node)
@@ -155,7 +158,8 @@ namespace Fenmetor.BribeTec.StubServer
             {
                 var first = new DateTime(today.Year, today.Month, 1).AddMonths(m.Groups["d"].Success ? int.Parse(m.Groups["d"].Value, CultureInfo.InvariantCulture) : 0);
                 var day = Math.Min(int.Parse(m.Groups["day"].Value, CultureInfo.InvariantCulture), DateTime.DaysInMonth(first.Year, first.Month));
-                return J.Iso(first.AddDays(day - 1));
+                var date = first.AddDays(day - 1);
+                return J.Iso(m.Groups["t"].Success ? date.Add(TimeSpan.Parse(m.Groups["t"].Value, CultureInfo.InvariantCulture)) : date);
             }
 
             return null;
