@@ -23,7 +23,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
 
         public async Task<SearchResults> GetSuggestions(string query)
         {
-            var url = "https://ithelp.example/search/" + query + "/feed/rss2/";
+            var url = _configuration.GetString("ithelp.search") + query + "/feed/rss2/";
 
             // int.Parse throws if the setting is missing or not an integer, so the caller gets an
             // exception rather than empty results. A value of 30 gives a 30-second timeout.
