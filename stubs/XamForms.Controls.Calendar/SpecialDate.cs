@@ -1,5 +1,6 @@
 // Stand-in for the XamForms.Controls.Calendar package (not served here): a day the calendar
-// control draws in its own colours, and whether the user may select it.
+// control draws in its own colours, and whether the user may select it. A colour left null keeps
+// the calendar's own.
 using System;
 using Xamarin.Forms;
 
@@ -14,11 +15,11 @@ namespace XamForms.Controls
 
         public DateTime Date { get; set; }
 
-        public Color BackgroundColor { get; set; } = Color.Default;
+        public Color? BackgroundColor { get; set; }
 
-        public Color BorderColor { get; set; } = Color.Default;
+        public Color? BorderColor { get; set; }
 
-        public Color TextColor { get; set; } = Color.Default;
+        public Color? TextColor { get; set; }
 
         public bool Selectable { get; set; } = true;
     }
