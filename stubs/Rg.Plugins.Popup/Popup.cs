@@ -4,6 +4,7 @@
 // platform would also draw the page; the host stand-in prints it instead.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using Rg.Plugins.Popup.Contracts;
 using Rg.Plugins.Popup.Pages;
@@ -115,6 +116,21 @@ namespace Rg.Plugins.Popup.Pages
         }
 
         public IPopupAnimation Animation { get; set; }
+
+        public event EventHandler BackgroundClicked;
+
+        /// <summary>
+        /// What the platform calls when the user taps outside the popup's content: raises
+        /// BackgroundClicked, then closes the popup if CloseWhenBackgroundIsClicked and it is still open.
+        /// </summary>
+        public async Task SendBackgroundClick()
+        {
+            BackgroundClicked?.Invoke(this, EventArgs.Empty);
+            if (CloseWhenBackgroundIsClicked && Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Contains(this))
+            {
+                await Rg.Plugins.Popup.Services.PopupNavigation.Instance.RemovePageAsync(this);
+            }
+        }
 
         protected virtual void OnAppearingAnimationBegin()
         {

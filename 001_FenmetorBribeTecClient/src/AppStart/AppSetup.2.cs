@@ -108,7 +108,7 @@ namespace Fenmetor.BribeTec.Client.AppStart
             // navigation
             containerBuilder.Register(c => new SqliteRepository("Nav", c.Resolve<IFileHelper>())).Named<ISqliteRepository>("NavigationStore").SingleInstance();
 
-            containerBuilder.RegisterType<Translator>().As<ITranslator>().SingleInstance();
+            containerBuilder.RegisterType<Resources.Services.Translator>().As<ITranslator>().SingleInstance();
             containerBuilder.RegisterType<JsonReader>().As<IJsonReader>().SingleInstance();
             containerBuilder.RegisterType<DaysScheduleService>().As<IDaysScheduleService>().SingleInstance();
             containerBuilder.RegisterType<FormatSourceFactory>().As<IFormatSourceFactory>().SingleInstance();

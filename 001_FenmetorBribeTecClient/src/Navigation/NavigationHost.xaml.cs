@@ -16,7 +16,6 @@ using Xamarin.Forms.Xaml;
 namespace Fenmetor.BribeTec.Client.Navigation
 {
 
-    [XamlFilePath("Views\\Navigation\\NavigationHost.xaml")]
     public partial class NavigationHost : PrimaryNavigationHost, IView<CategoryListViewModel>, IDisposableExtended, IDisposable
     {
         private readonly INavigationService _navigationService;

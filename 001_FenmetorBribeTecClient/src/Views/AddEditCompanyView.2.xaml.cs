@@ -6,24 +6,11 @@ using Fenmetor.BribeTec.Common;
 using Fenmetor.BribeTec.Client.Views.CustomControls;
 using Fenmetor.BribeTec.Client.Views.Pages;
 using Xamarin.Forms;
-using Fenmetor.BribeTec.Client.Core.Infrastructure.Services;
 
 namespace Fenmetor.BribeTec.Client.Views
 {
     public partial class AddEditCompanyView : BaseContentPage, IView<AddCompanyViewModel>, IView<EditCompanyViewModel>
     {
-        #region constructors
-
-        public AddEditCompanyView()
-        {
-            InitializeComponent();
-            // Makes the Android window resize for the soft keyboard so lower form fields stay
-            // reachable instead of being covered.
-            On<Xamarin.Forms.PlatformConfiguration.Android>().SetWindowSoftInputModeAdjust(Xamarin.Forms.PlatformConfiguration.AndroidSpecific.WindowSoftInputModeAdjust.Resize);
-        }
-
-        #endregion
-
         #region country picker
 
         /// <summary>

@@ -7,7 +7,6 @@ using Fenmetor.BribeTec.Client.Resources;
 using Fenmetor.BribeTec.Common;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static Fenmetor.BribeTec.Common.Constants.Constants;
 
 namespace Fenmetor.BribeTec.Client.Views
 {
@@ -17,14 +16,6 @@ namespace Fenmetor.BribeTec.Client.Views
         public int ViewWidth { get; private set; }
 
         public int ViewHeight { get; private set; }
-
-        /// <summary>
-        /// The one view serves both the add and edit view models.
-        /// </summary>
-        public AddEditCompanyView()
-        {
-            InitializeComponent();
-        }
 
         /// <summary>
         /// Each time the page appears, base setup runs first and then the footer state is

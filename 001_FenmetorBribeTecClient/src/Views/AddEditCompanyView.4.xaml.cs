@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Fenmetor.BribeTec.Client.Views
 {
-	[XamlFilePath("Views\\AddOrEditCompany\\AddEditCompanyView.xaml")]
 	public partial class AddEditCompanyView : BaseContentPage, IView<AddCompanyViewModel>, IView<EditCompanyViewModel>
 	{
 		private DataTemplate CreateCountyStatePickerItemTemplate()

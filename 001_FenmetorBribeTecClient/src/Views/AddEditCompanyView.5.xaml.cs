@@ -96,19 +96,5 @@ namespace Fenmetor.BribeTec.Client.Views
             contactCell.View = contactLayout;
             return contactCell;
         }
-
-        /// <summary>
-        /// Page-level resources win over application-level ones with the same key.
-        /// </summary>
-        private object FindResource(string key)
-        {
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-            {
-                return value;
-            }
-            // Indexing throws KeyNotFoundException when the key exists in neither dictionary, so
-            // every style and converter key used above must be defined somewhere.
-            return Application.Current.Resources[key];
-        }
     }
 }

@@ -76,16 +76,5 @@ namespace Fenmetor.BribeTec.Client.Views
             viewCell.View = grid;
             return viewCell;
         }
-
-        /// <summary>
-        /// Page resources are looked up first, then the application's; the application indexer
-        /// throws if the key is in neither.
-        /// </summary>
-        private object FindStaticResource(string key)
-        {
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-                return value;
-            return Application.Current.Resources[key];
-        }
     }
 }

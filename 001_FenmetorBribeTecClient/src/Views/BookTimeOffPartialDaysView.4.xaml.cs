@@ -10,11 +10,6 @@ namespace Fenmetor.BribeTec.Client.Views
 {
 	public partial class BookTimeOffPartialDaysView : BaseContentPage, IView<BookTimeOffPartialDaysViewModel>
 	{
-		public BookTimeOffPartialDaysView()
-		{
-			InitializeComponent();
-		}
-
 		/// <summary>
 		/// Builds one row template; bindings without a source resolve against the row's day item,
 		/// so that item must expose Date, IsWorkingDay, AM and PM.

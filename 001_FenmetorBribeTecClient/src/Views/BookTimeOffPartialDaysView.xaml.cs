@@ -1,13 +1,9 @@
 using Fenmetor.BribeTec.Client.Core.ViewModels;
-using Fenmetor.BribeTec.Client.Resources.Localization;
-using Fenmetor.BribeTec.Client.Views.Controls;
 using Fenmetor.BribeTec.Common;
 using Fenmetor.BribeTec.Common.Services;
 using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using ToolbarItem = Fenmetor.BribeTec.Client.Views.Controls.ToolbarItem;
-using NavigationPage = Fenmetor.BribeTec.Client.Views.Pages.NavigationPage;
 
 namespace Fenmetor.BribeTec.Client.Views
 {

@@ -15,7 +15,6 @@ using System.Threading.Tasks;
 
 namespace Fenmetor.BribeTec.Client.Views
 {
-    [global::Xamarin.Forms.Xaml.XamlFilePath("Views\\BookTimeOffView.xaml")]
     public partial class BookTimeOffView : BaseContentPage, IView<BookTimeOffViewModel>
     {
         private bool _isPickerAppearing;

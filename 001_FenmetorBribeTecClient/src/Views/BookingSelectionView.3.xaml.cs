@@ -7,14 +7,8 @@ using Xamarin.Forms.Xaml;
 
 namespace Fenmetor.BribeTec.Client.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class BookingSelectionView : BaseContentPage, IView<BookingSelectionViewModel>
     {
-        public BookingSelectionView()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// The getter builds a new DataTemplate on every read, so each access yields a distinct
         /// template instance.

@@ -1,7 +1,5 @@
-using Fenmetor.BribeTec.Client.Core.DTO;
 using Fenmetor.BribeTec.Client.Core.ViewModels;
 using Fenmetor.BribeTec.Client.Views.Pages;
-using Fenmetor.BribeTec.Client.Views.Popup;
 using Fenmetor.BribeTec.Common;
 using Fenmetor.BribeTec.Common.Services;
 using Xamarin.Forms.Xaml;

@@ -9,7 +9,6 @@ using Xamarin.Forms.Xaml;
 namespace Fenmetor.BribeTec.Client.Views
 {
     [SuppressMessage("ReSharper", "InconsistentNaming")]
-    [XamlFilePath("Views\\AddOrEditContact\\ContactDetailsView.xaml")]
     public partial class ContactDetailsView : BaseContentPage, IView<ContactDetailsViewModel>
     {
         public ContactDetailsView(IBaseViewServiceProvider baseViewServiceProvider) : base(baseViewServiceProvider)

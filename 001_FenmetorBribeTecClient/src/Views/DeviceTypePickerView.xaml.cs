@@ -11,7 +11,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Fenmetor.BribeTec.Client.Views
 {
-    [XamlFilePath("Views\\DeviceTypePickerView.xaml")]
     public partial class DeviceTypePickerView : BaseContentPage, IView<DeviceTypePickerViewModel>
     {
         public DeviceTypePickerView(IBaseViewServiceProvider baseViewServiceProvider) : base(baseViewServiceProvider)

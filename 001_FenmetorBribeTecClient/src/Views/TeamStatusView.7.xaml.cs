@@ -10,7 +10,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Fenmetor.BribeTec.Client.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TeamStatusView : BaseContentPage, IView<TeamStatusViewModel>
     {
         private DataTemplate CreateGroupHeaderTemplate()

@@ -16,7 +16,7 @@ namespace Fenmetor.BribeTec.Client.Views
             InitializeComponent();
             // On iOS the picker commits the chosen sort only when it is dismissed, not on every
             // wheel scroll.
-            SortBy.On<PlatformConfiguration.iOS>().SetUpdateMode(UpdateMode.WhenFinished);
+            SortBy.On<Xamarin.Forms.PlatformConfiguration.iOS>().SetUpdateMode(UpdateMode.WhenFinished);
         }
 
         public TeamStatusViewModel ViewModel

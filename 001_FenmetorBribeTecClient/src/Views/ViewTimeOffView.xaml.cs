@@ -1,17 +1,13 @@
-using FC = Fenmetor.BribeTec.Common.Friendlies.ComponentNames;
 using Fenmetor.BribeTec.Client.Core.ViewModels;
 using Fenmetor.BribeTec.Common;
 using Fenmetor.BribeTec.Client.Views.Pages;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Fenmetor.BribeTec.Common.Services;
-using Core.Helpers;
-using Fenmetor.BribeTec.Models.ModelBusiness;
 using Fenmetor.BribeTec.Client.Core.Helpers;
 
 namespace Fenmetor.BribeTec.Client.Views
 {
-    [XamlFilePath("Views\\ViewTimeOffView.xaml")]
     public partial class ViewTimeOffView : BaseContentPage, IView<ViewTimeOffViewModel>
     {
         public ViewTimeOffView( IBaseViewServiceProvider baseViewServiceProvider) : base(baseViewServiceProvider)

@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Fenmetor.BribeTec.Client.Views.Billing
 {
-    [XamlFilePath("Views\\Billing\\AddRecurringBillingView.xaml")]
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AddRecurringBillingView : BaseContentPage, IView<RecurringBillingViewModel>
     {

@@ -1,6 +1,5 @@
 #region Using Directives
 
-using Fenmetor.BribeTec.Client.Authentication;
 using Fenmetor.BribeTec.Client.Core.Helpers;
 using Fenmetor.BribeTec.Client.Core.ViewModels.Billing;
 using Fenmetor.BribeTec.Client.Resources;
@@ -9,24 +8,13 @@ using Fenmetor.BribeTec.Client.Views.Pages;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Fenmetor.BribeTec.Common;
-using Fenmetor.BribeTec.Client.Core.Messages.Billing;
 
 #endregion Using Directives
 
 namespace Fenmetor.BribeTec.Client.Views.Billing
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PreviousInvoicesDetailsView : BaseContentPage, IView<PreviousInvoicesDetailsViewModel>
     {
-        #region Public Constructor
-
-        public PreviousInvoicesDetailsView()
-        {
-            InitializeComponent();
-        }
-
-        #endregion Public Constructor
-
         #region Private Methods
 
         /// <summary>

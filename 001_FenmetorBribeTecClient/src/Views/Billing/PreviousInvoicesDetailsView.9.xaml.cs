@@ -7,14 +7,8 @@ using Xamarin.Forms.Xaml;
 
 namespace Fenmetor.BribeTec.Client.Views.Billing
 {	
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class PreviousInvoicesDetailsView : BaseContentPage, Common.IView<PreviousInvoicesDetailsViewModel>
 	{
-		public PreviousInvoicesDetailsView ()
-		{
-			InitializeComponent ();
-		}
-
 		/// <summary>
 		/// Builds the row template for an invoice line. The factory runs once for each row it
 		/// creates, so every row gets its own controls, triggers and tap recognisers.
@@ -151,18 +145,6 @@ namespace Fenmetor.BribeTec.Client.Views.Billing
 
 				return rootGrid;
 			});
-		}
-
-		/// <summary>
-		/// Page-level resources take precedence over application resources. A key found in neither
-		/// makes the application dictionary indexer throw, not return null.
-		/// </summary>
-		private object FindResource (string key)
-		{
-			if (Resources != null && Resources.TryGetValue (key, out var value))
-				return value;
-
-			return Application.Current.Resources[key];
 		}
 	}
 }

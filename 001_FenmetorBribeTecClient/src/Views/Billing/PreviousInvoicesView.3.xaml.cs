@@ -9,17 +9,8 @@ using Xamarin.Forms.Xaml;
 
 namespace Fenmetor.BribeTec.Client.Views.Billing
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PreviousInvoicesView : BaseContentPage, IView<PreviousInvoicesViewModel>, IDisposableExtended, IDisposable
     {
-        public new PreviousInvoicesViewModel ViewModel
-        {
-            // This getter casts BindingContext directly, so it throws if the context is set to
-            // anything other than PreviousInvoicesViewModel.
-            get => (PreviousInvoicesViewModel)BindingContext;
-            set => BindingContext = value;
-        }
-
         private DataTemplate CreateInvoiceItemTemplate()
         {
             // The factory runs once for each cell the list creates, so every row gets its own

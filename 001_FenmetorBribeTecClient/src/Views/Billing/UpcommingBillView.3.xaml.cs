@@ -9,15 +9,8 @@ using Xamarin.Forms.Xaml;
 
 namespace Fenmetor.BribeTec.Client.Views.Billing
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
-	[XamlFilePath("Views\\Billing\\UpcommingBillView.xaml")]
 	public partial class UpcommingBillView : BaseContentPage, IView<UpcommingBillViewModel>
 	{
-		public UpcommingBillView ()
-		{
-			InitializeComponent ();
-		}
-
 
         /// <summary>
         /// Builds the template for one category row: icon, title, total amount and expand column.
@@ -91,17 +84,6 @@ namespace Fenmetor.BribeTec.Client.Views.Billing
 
                 return grid;
             });
-        }
-
-        object FindResource(string key)
-        {
-            // Page resources are checked first so a key defined on this page overrides the
-            // application-wide value.
-            if (Resources != null && Resources.TryGetValue(key, out object value))
-                return value;
-            // Falls back to the application-wide dictionary when the page has no entry for the
-            // key; the indexer throws KeyNotFoundException if the key exists in neither place.
-            return Application.Current.Resources[key];
         }
     }
 }

@@ -1,7 +1,6 @@
 using Fenmetor.BribeTec.Client.Resources;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Fenmetor.BribeTec.Client.ViewModels.Pages;
 using Application = Xamarin.Forms.Application;
 using Picker = Xamarin.Forms.Picker;
 using Fenmetor.BribeTec.Client.Views.Pages;
@@ -11,7 +10,6 @@ using Fenmetor.BribeTec.Common.Data.Service;
 
 namespace Fenmetor.BribeTec.Client.Views.Billing
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class UpcommingBillView : BaseContentPage,IView<UpcommingBillViewModel>
     {
         /// <summary>

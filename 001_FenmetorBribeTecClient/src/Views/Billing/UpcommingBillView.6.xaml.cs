@@ -9,20 +9,8 @@ namespace Fenmetor.BribeTec.Client.Views.Billing
 {
     public partial class UpcommingBillView : BaseContentPage, IView<UpcommingBillViewModel>
     {
-        public UpcommingBillView()
-        {
-            InitializeComponent();
-
-            BindingContextChanged += OnBindingContextChanged;
-        }
-
         void OnBindingContextChanged(object sender, EventArgs e)
         {
-        }
-
-        protected override void OnAppearing()
-        {
-            base.OnAppearing();
         }
 
         /// <summary>

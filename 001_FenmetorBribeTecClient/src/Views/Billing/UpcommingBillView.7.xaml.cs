@@ -1,19 +1,16 @@
 using Fenmetor.BribeTec.Client.Converters;
 using Fenmetor.BribeTec.Client.Resources;
-using Fenmetor.BribeTec.Client.UserMessages;
 using Fenmetor.BribeTec.Client.ViewModels.Billing;
-using Fenmetor.BribeTec.Client.ViewModels.ScanQrCheckIn;
 using Fenmetor.BribeTec.Client.Views.Pages;
 using Fenmetor.BribeTec.Common;
 using Fenmetor.BribeTec.Common.Data;
-using Fenmetor.BribeTec.Common.Messages.CheckIn;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using ActivityIndicator = Xamarin.Forms.ActivityIndicator;
 
 namespace Fenmetor.BribeTec.Client.Views.Billing
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class UpcommingBillView : BaseContentPage,
         IView<UpcommingBillViewModel>,
         IDisposableExtended

@@ -1,8 +1,6 @@
 using System;
 using Fenmetor.BribeTec.Client.Core.ViewModels.Billing;
-using Fenmetor.BribeTec.Client.Core.ViewModels.ViewModelHelper;
 using Fenmetor.BribeTec.Client.Resources;
-using Fenmetor.BribeTec.Client.ViewModel;
 using Fenmetor.BribeTec.Client.Views.CustomControls;
 using Fenmetor.BribeTec.Client.Views.CustomControls.ExpandableCollectionView;
 using Fenmetor.BribeTec.Common;
@@ -12,22 +10,8 @@ using Fenmetor.BribeTec.Client.Views.Pages;
 
 namespace Fenmetor.BribeTec.Client.Views.Billing
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class VolumeSalesReviewView : BaseContentPage, IView<VolumeSalesReviewViewModel>, IDisposableExtended, IDisposable
     {
-        public VolumeSalesReviewView()
-        {
-            // This must run before CollectionViewItems is touched, because that field is only
-            // assigned while the XAML loads.
-            InitializeComponent();
-
-            BindingContext = ViewModel;
-
-            // A factory rather than one shared view, so each row gets its own controls; one
-            // control instance cannot sit in several rows at once.
-            CollectionViewItems.ItemTemplate = new DataTemplate(LoadSaleItemTemplate);
-        }
-
         private object LoadSaleItemTemplate()
         {
             var checkboxIcon = new FontIcon

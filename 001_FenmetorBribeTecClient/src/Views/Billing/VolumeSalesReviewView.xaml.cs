@@ -1,8 +1,5 @@
-using Fenmetor.BribeTec.Client.Common.Constants;
 using Fenmetor.BribeTec.Client.Core.ViewModels;
 using Fenmetor.BribeTec.Client.Core.ViewModels.Billing;
-using Fenmetor.BribeTec.Client.Views.Customizations;
-using Fenmetor.BribeTec.Client.Views.Helpers;
 using Fenmetor.BribeTec.Client.Views.Pages;
 using Fenmetor.BribeTec.Common;
 using Fenmetor.BribeTec.Common.Data;

@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Fenmetor.BribeTec.Client.Views.BusinessLounge
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class BusinessLoungeMembershipDetailsView : BaseContentPage, IView<BusinessLoungeMembershipDetailsViewModel>
     {
         #region Nested Types

@@ -5,7 +5,6 @@ using Fenmetor.BribeTec.Client.Core.ViewModels;
 using Fenmetor.BribeTec.Client.Views;
 using Fenmetor.BribeTec.Client.Core.ViewModels.BusinessLounge;
 using Fenmetor.BribeTec.Common.Services;
-using Fenmetor.BribeTec.Client.Core.ViewModels.BusinessLounge.ViewModelItems;
 using Fenmetor.BribeTec.Client.Views.Pages;
 
 namespace Fenmetor.BribeTec.Client.Views.BusinessLounge

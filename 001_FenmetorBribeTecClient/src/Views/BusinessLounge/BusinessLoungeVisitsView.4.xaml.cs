@@ -1,7 +1,5 @@
 using System.Runtime.CompilerServices;
 using Autofac;
-using Fenmetor.BribeTec.Client.Core.Controls.CustomSelection;
-using Fenmetor.BribeTec.Client.Core.Controls.Infrastructure;
 using Fenmetor.BribeTec.Client.Core.ViewModels.BusinessLounge;
 using Fenmetor.BribeTec.Client.Resources;
 using Fenmetor.BribeTec.Client.Views.CustomControls;
@@ -11,7 +9,6 @@ using Fenmetor.BribeTec.Common;
 using Fenmetor.BribeTec.Common.Util.FormatSource;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Constants = Fenmetor.BribeTec.Common.Config.Constants;
 
 namespace Fenmetor.BribeTec.Client.Views.BusinessLounge
 {
@@ -20,17 +17,8 @@ namespace Fenmetor.BribeTec.Client.Views.BusinessLounge
     /// BusinessLoungeVisitsView class
     /// </summary>
     /// <seealso cref="IView{BusinessLoungeVisitsViewModel}" />
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class BusinessLoungeVisitsView : BaseContentPage, IView<BusinessLoungeVisitsViewModel>
     {
-        /// <summary>
-        /// Initializes a new instance of the <see cref="BusinessLoungeVisitsView"/> class.
-        /// </summary>
-        public BusinessLoungeVisitsView()
-        {
-            InitializeComponent();
-        }        
-
         /// <summary>
         /// Builds the template of a single lounge visit row.
         /// </summary>

@@ -9,13 +9,6 @@ namespace Fenmetor.BribeTec.Client.Views.CentreCalendar
 {
     public partial class InventoryCalendarView : BaseContentPage, IView<InventoryCalendarViewModel>, IDisposableExtended
     {
-        public static readonly BindableProperty SelectedProperty = BindableProperty.Create(
-            propertyName: "Selected",
-            returnType: typeof(bool),
-            declaringType: typeof(InventoryCalendarView),
-            defaultValue: false,
-            defaultBindingMode: BindingMode.TwoWay);
-
         private DataTemplate CreateAppliedFilterTemplate()
         {
             // The factory runs once per applied filter, so each filter gets its own chip.

@@ -1,6 +1,5 @@
 using Autofac;
 using Fenmetor.BribeTec.Client.Core;
-using Fenmetor.BribeTec.Client.Core.Exceptions;
 using Fenmetor.BribeTec.Client.Core.ViewModels;
 using Fenmetor.BribeTec.Client.Services;
 using Fenmetor.BribeTec.Client.Views.Pages;

@@ -1,10 +1,8 @@
 using System;
 using Fenmetor.BribeTec.Client.Resources;
-using Fenmetor.BribeTec.Client.Services.Barcode.Pages;
 using Fenmetor.BribeTec.Client.ViewModels;
 using Fenmetor.BribeTec.Client.Views.CustomControls;
 using Fenmetor.BribeTec.Client.Views.Pages;
-using Fenmetor.BribeTec.Client.Views.Pages.BarcodePages;
 using Fenmetor.BribeTec.Common;
 using Fenmetor.BribeTec.Common.Data.CustomerSearch;
 using Xamarin.Forms;
@@ -12,7 +10,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Fenmetor.BribeTec.Client.Views.CustomerPicker
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CustomerPickerView : BaseContentPage, IView<CustomerPickerViewModel>, IDisposableExtended, IDisposable
     {
         /// <summary>

@@ -1,6 +1,5 @@
 using System;
 
-using Fenmetor.BribeTec.Client.Common.Helpers;
 using Fenmetor.BribeTec.Client.ViewModels;
 using Fenmetor.BribeTec.Client.Views.CustomControls;
 using Fenmetor.BribeTec.Client.Views.CustomerPicker;

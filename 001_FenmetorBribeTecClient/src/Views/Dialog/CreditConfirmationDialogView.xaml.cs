@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Fenmetor.BribeTec.Client.Views.Dialog
 {
-    [XamlFilePath("Views\\Dialog\\CreditConfirmationDialogView.xaml")]
     public partial class CreditConfirmationDialogView : IDialogView<CreditConfirmationDialogViewModel>
     {
         public CreditConfirmationDialogView() => InitializeComponent();

@@ -19,16 +19,6 @@ namespace Fenmetor.BribeTec.Client.Views.Documents
     /// <seealso cref="Common.IDisposableExtended" />
     public partial class DocumentDetailsView : BaseContentPage, IView<DocumentDetailsViewModel>, IDisposableExtended
     {
-        #region Properties
-
-        /// <summary>
-        /// Gets the view model.
-        /// </summary>
-        /// <value>The view model.</value>
-        public new DocumentDetailsViewModel ViewModel => (DocumentDetailsViewModel)base.ViewModel;
-
-        #endregion
-
         #region Templates
 
         /// <summary>

@@ -1,7 +1,5 @@
 using Fenmetor.BribeTec.Client.Core.ViewModels.Documents;
-using Fenmetor.BribeTec.Client.Messages;
 using Fenmetor.BribeTec.Client.Views.CustomControls;
-using Fenmetor.BribeTec.Client.Views.Dialogs;
 using Fenmetor.BribeTec.Client.Views.Pages;
 using Fenmetor.BribeTec.Common;
 using Fenmetor.BribeTec.Common.Util.FormatSource;
@@ -12,20 +10,8 @@ using Xamarin.Forms.Xaml;
 
 namespace Fenmetor.BribeTec.Client.Views.Documents
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DocumentsAndEmailsView : BaseContentPage, IView<DocumentsAndEmailsViewModel>
     {
-        /// <summary>
-        /// Initializes a new instance of the <see cref="DocumentsAndEmailsView"/> class.
-        /// </summary>
-        public DocumentsAndEmailsView ()
-        {
-            InitializeComponent ();
-#if iOS
-            Shell.SetNavBarIsVisible(this, true);
-#endif
-        }
-
         /// <summary>
         /// Builds the list cell that shows a single document.
         /// </summary>

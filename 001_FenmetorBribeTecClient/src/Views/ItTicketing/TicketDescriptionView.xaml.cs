@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Fenmetor.BribeTec.Client.Views.ItTicketing
 {
-    [XamlFilePath("Views\\ItTicketing\\TicketDescriptionView.xaml")]
     public partial class TicketDescriptionView : BaseContentPage, IView<TicketDescriptionViewModel>
     {
         public TicketDescriptionView(IBaseViewServiceProvider baseViewServiceProvider) : base(baseViewServiceProvider)

@@ -1,4 +1,3 @@
-using Fenmetor.BribeTec.Client.Core.ViewModels.Helpers;
 using Fenmetor.BribeTec.Client.Core.ViewModels.Tickets.ViewAllTickets;
 using Fenmetor.BribeTec.Client.Views.CustomControls;
 using Fenmetor.BribeTec.Common.Data;
@@ -7,7 +6,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace Fenmetor.BribeTec.Client.Views.Tickets {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ViewAllTicketsCoreView : ContentView {
         /// <summary>
         /// Each access builds a new template; every chip it creates is bound to the filter item it

@@ -17,7 +17,7 @@ namespace Fenmetor.BribeTec.Client.Views.Dialog.Date
 	/// Base for date-range filter screens; subclasses supply the two picker fields and the view
 	/// model, then call both Initialize methods.
 	/// </summary>
-	public abstract class DateFilterDialogBaseView : ContentPage
+	public abstract partial class DateFilterDialogBaseView : PopupPage
 	{
 		private readonly Dictionary<string, CalendarPage> _calendarPickers = new Dictionary<string, CalendarPage>();
 

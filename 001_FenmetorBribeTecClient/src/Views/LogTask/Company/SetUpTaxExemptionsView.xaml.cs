@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Fenmetor.BribeTec.Client.Views.LogTask.Company
 {
-    [XamlFilePath("Views\\LogTask\\Company\\SetUpTaxExemptionsView.xaml")]
     public partial class SetUpTaxExemptionsView : BaseContentPage, IView<SetUpTaxExemptionsViewModel>
     {
         public SetUpTaxExemptionsView(IBaseViewServiceProvider baseViewServiceProvider) : base(baseViewServiceProvider)
