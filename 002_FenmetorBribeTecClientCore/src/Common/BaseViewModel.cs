@@ -301,8 +301,8 @@ namespace Fenmetor.BribeTec.Client.Core.Common
         }
 
         /// <summary>
-        /// Builds the header context for a category. Categories other than Centre and Customer get
-        /// an empty item.
+        /// Builds the header context for a category. Company reads the same context as Customer;
+        /// categories other than Centre, Customer and Company get an empty item.
         /// </summary>
         protected async Task<ContextNavigationItem> GetCachedContext(CategoryType categoryType)
         {
@@ -313,7 +313,7 @@ namespace Fenmetor.BribeTec.Client.Core.Common
             {
                  contextObject = await NavigationService.GetViewContext<Location>(ContextType.Centre).ConfigureAwait(false);
             }
-            else if (categoryType == CategoryType.Customer)
+            else if (categoryType == CategoryType.Customer || categoryType == CategoryType.Company)
             {
                  contextObject = await NavigationService.GetViewContext<AccountContext>(ContextType.Customer).ConfigureAwait(false);
                 var accountContextObject = contextObject as AccountContext;

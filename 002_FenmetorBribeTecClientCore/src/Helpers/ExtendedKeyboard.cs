@@ -15,6 +15,7 @@ namespace Fenmetor.BribeTec.Client.Core.Helpers
         Decimal = 5,
         Telephone = 6,
         Text = 7,
-        Url = 8
+        Url = 8,
+        BigDecimal = 9
     }
 }

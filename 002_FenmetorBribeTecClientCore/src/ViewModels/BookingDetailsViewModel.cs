@@ -332,7 +332,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
             try
             {
                 await SetIsBusy(true).ConfigureAwait(false);
-                Context = await GetCachedContext(Category).ConfigureAwait(false);
+                Context = await GetCachedContext(CategoryType.Centre).ConfigureAwait(false);
 
                 // The confirmation telemetry id is fixed from the check-in state when the page
                 // opens.

@@ -221,7 +221,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
                 _reloadBookings = reloadBookings;
             }
 
-            Context = await GetCachedContext(CategoryType.Bookings);
+            Context = await GetCachedContext(CategoryType.Centre);
 
             // Bookings are only loaded once a non-empty location number is known. Without one, the
             // previous list stays as it is.

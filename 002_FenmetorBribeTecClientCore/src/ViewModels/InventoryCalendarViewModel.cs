@@ -297,7 +297,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
 
         public override async Task OnNavigatedToAsync(INavigationParameters navigationParameters)
         {
-            Context = await GetCachedContext(CategoryType.Booking).ConfigureAwait(false);
+            Context = await GetCachedContext(CategoryType.Centre).ConfigureAwait(false);
             if (navigationParameters.TryGetValue("navigationItem", out NavigationItem navigationItem))
             {
                 NavigationItem = navigationItem;
@@ -568,7 +568,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
         internal async Task GetCentreInventories(DateTime from, DateTime to, bool reloadInventories = true)
         {
             await SetIsBusy(true).ConfigureAwait(false);
-            Context = await GetCachedContext(CategoryType.Booking).ConfigureAwait(false);
+            Context = await GetCachedContext(CategoryType.Centre).ConfigureAwait(false);
 
             // With reloadInventories false, no inventories are fetched and the inventories block
             // below is skipped, so _centreInventories and InventoryTypeOptions keep their previous

@@ -9,6 +9,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
+using Module = Fenmetor.BribeTec.Common.Data.Service.Module;
 
 namespace Fenmetor.BribeTec.Client.Services.Navigation
 {

@@ -209,7 +209,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement
 
                 // The context is loaded before the parameters are read. If the load throws,
                 // Action, Agreement and Contact are not taken from this navigation.
-                Context = await GetCachedContext(CategoryType.ACT_Amend_offic).ConfigureAwait(false);
+                Context = await GetCachedContext(CategoryType.Customer).ConfigureAwait(false);
 
                 if (navigationParameters.TryGetValue("action", out AmendAgreementAction action))
                 {

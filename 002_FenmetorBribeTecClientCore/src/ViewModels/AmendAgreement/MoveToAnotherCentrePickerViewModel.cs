@@ -65,7 +65,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement
             {
                 // Loaded before the refresh check, so the context is current even when the rest of
                 // the setup is skipped.
-                Context = await GetCachedContext(CategoryType.AtMyCentre).ConfigureAwait(false);
+                Context = await GetCachedContext(CategoryType.Customer).ConfigureAwait(false);
 
                 // On a refresh, the stored parameters and the filtered list are kept as they are,
                 // so the current centre is not removed a second time.

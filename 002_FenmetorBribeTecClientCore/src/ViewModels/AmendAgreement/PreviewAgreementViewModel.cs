@@ -123,7 +123,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement
         {
             await base.OnNavigatingToAsync(navigationParameters);
 
-            Context = await GetCachedContext(CategoryType.Agreement).ConfigureAwait(false);
+            Context = await GetCachedContext(CategoryType.Customer).ConfigureAwait(false);
 
             if (navigationParameters.TryGetValue("contact", out Contact contact))
             {

@@ -451,7 +451,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.Billing
         public override async Task OnNavigatingToAsync(INavigationParameters navigationParameters)
         {
             await base.OnNavigatingToAsync(navigationParameters).ConfigureAwait(false);
-            Context = await GetCachedContext(CategoryType.BillingAndPayments).ConfigureAwait(false);
+            Context = await GetCachedContext(CategoryType.Customer).ConfigureAwait(false);
 
             // The flag is only present when returning from the contact picker. Otherwise the
             // earlier value is kept.

@@ -191,8 +191,8 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.Billing
             try
             {
                 await SetIsBusy(true).ConfigureAwait(true);
-                Context = await GetCachedContext(CategoryType.NonRecurring).ConfigureAwait(false);
-                CenterContext = await GetCachedContext(CategoryType.Recurring).ConfigureAwait(false);
+                Context = await GetCachedContext(CategoryType.Customer).ConfigureAwait(false);
+                CenterContext = await GetCachedContext(CategoryType.Centre).ConfigureAwait(false);
                 // Without a selected account there is nothing to bill, so the user is sent back to
                 // the navigation list.
                 if (string.IsNullOrEmpty(Context?.SelectedAccount?.Id))

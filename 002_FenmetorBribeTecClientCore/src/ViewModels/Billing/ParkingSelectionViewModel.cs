@@ -238,7 +238,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.Billing
 
             try
             {
-                Context = await GetCachedContext(CategoryType.Parking).ConfigureAwait(false);
+                Context = await GetCachedContext(CategoryType.Customer).ConfigureAwait(false);
 
                 SelectedBooking = _parkingMetadataService?.BusinessRulesMetadata?.RelatedBookings?.FirstOrDefault(x => x.IsSelected);
 

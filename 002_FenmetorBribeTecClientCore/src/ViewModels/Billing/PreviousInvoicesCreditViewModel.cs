@@ -284,7 +284,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.Billing
 
             // The context must be loaded first, because the currency symbol and price format used
             // below come from the selected centre location.
-            this.Context = await this.GetCachedContext(CategoryType.Billing).ConfigureAwait(false);
+            this.Context = await this.GetCachedContext(CategoryType.Customer).ConfigureAwait(false);
             this.ResolveBusinessRuleFields(this._bilingMetadataService?.BusinessRulesMetadata, this.FormatPrice, this.SelectedCentreLocation?.Currency?.Symbol);
         }
 

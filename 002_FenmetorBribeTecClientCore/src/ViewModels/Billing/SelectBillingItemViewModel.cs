@@ -211,7 +211,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.Billing
 
             // The context must be loaded before the account check below and before LoadData, which
             // read Context and SelectedCentreLocation.
-            Context = await GetCachedContext(CategoryType.Billing).ConfigureAwait(false);
+            Context = await GetCachedContext(CategoryType.Customer).ConfigureAwait(false);
 
             _productTypes = await ManagerService.GetProductTypes().ConfigureAwait(false);
 

@@ -134,7 +134,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.Billing
         {
             await base.OnNavigatingToAsync(navigationParameters).ConfigureAwait(false);
 
-            Context = await GetCachedContext(CategoryType.Billing).ConfigureAwait(false);
+            Context = await GetCachedContext(CategoryType.Customer).ConfigureAwait(false);
             // Reloads from the service on every arrival, which picks up edits and additions made
             // on other screens.
             VolumeSales = _volumeSalesService?.VolumeSales?.ToObservableCollection();

@@ -116,7 +116,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.BusinessLounge
 
             // Both contexts must be set before LoadDataAsync, because SelectedContactId reads the
             // contact from Context.
-            Context = await GetCachedContext(CategoryType.BusinessLounge).ConfigureAwait(false);
+            Context = await GetCachedContext(CategoryType.Customer).ConfigureAwait(false);
             CenterContext = await GetCachedContext(CategoryType.Centre).ConfigureAwait(false);
             await LoadDataAsync().ConfigureAwait(false);
         }

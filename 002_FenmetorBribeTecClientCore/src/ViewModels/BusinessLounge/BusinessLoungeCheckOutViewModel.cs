@@ -124,7 +124,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.BusinessLounge
 
         public override async Task OnNavigatedToAsync(INavigationParameters navigationParameters)
         {
-            CenterContext = await GetCachedContext(CategoryType.CenterContext)
+            CenterContext = await GetCachedContext(CategoryType.Centre)
                 .ConfigureAwait(false);
 
             // Without a "selectedBusinessLoungeVisit" parameter nothing is resolved, so the visit

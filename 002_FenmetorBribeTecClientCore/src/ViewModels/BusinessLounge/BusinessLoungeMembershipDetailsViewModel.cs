@@ -91,10 +91,10 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.BusinessLounge
 
         public override async Task OnNavigatedToAsync(INavigationParameters navigationParameters)
         {
-            Context = await GetCachedContext(CategoryType.ContactContext)
+            Context = await GetCachedContext(CategoryType.Customer)
                 .ConfigureAwait(false);
 
-            CenterContext = await GetCachedContext(CategoryType.CenterContext)
+            CenterContext = await GetCachedContext(CategoryType.Centre)
                 .ConfigureAwait(false);
 
             if (navigationParameters.TryGetValue<ObservableCollection<Membership>>("memberships", out var memberships))

@@ -138,7 +138,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.BusinessLounge
                 return;
             }
 
-            var context = await GetCachedContext(CategoryType.BusinessLounge).ConfigureAwait(false);
+            var context = await GetCachedContext(CategoryType.Centre).ConfigureAwait(false);
             // Visits are only reloaded when the cached location differs from the current one,
             // including on the first visit when Context is null. Navigating to the same site again
             // keeps the existing list.

@@ -218,7 +218,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement.RequestToEarly
             await base.OnNavigatingToAsync(navigationParameters);
             // The cached account context is loaded before the parameters are read.
             // OnNavigatedToAsync relies on it.
-            Context = await GetCachedContext(CategoryType.Account).ConfigureAwait(false);
+            Context = await GetCachedContext(CategoryType.Customer).ConfigureAwait(false);
 
             if (navigationParameters.TryGetValue("contact", out Contact contact))
             {

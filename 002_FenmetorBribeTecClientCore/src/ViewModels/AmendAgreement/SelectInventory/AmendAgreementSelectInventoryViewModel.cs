@@ -209,7 +209,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement.SelectInventor
 
         public override async Task OnNavigatedToAsync(INavigationParameters navigationParameters)
         {
-            Context = await GetCachedContext(Category).ConfigureAwait(false);
+            Context = await GetCachedContext(CategoryType.Customer).ConfigureAwait(false);
             // Without a selected account, location-based queries cannot run, so the screen leaves
             // at once.
             if (string.IsNullOrEmpty(Context?.SelectedAccount?.Id))

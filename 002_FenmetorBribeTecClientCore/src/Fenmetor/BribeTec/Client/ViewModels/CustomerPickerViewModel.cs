@@ -637,7 +637,7 @@ namespace Fenmetor.BribeTec.Client.ViewModels
                             case "Contacts":
                                 // The context is read back from the cache so the details page
                                 // receives the account that was just saved.
-                                Context = await GetCachedContext(CategoryType.SearchCompany).ConfigureAwait(false);
+                                Context = await GetCachedContext(CategoryType.Customer).ConfigureAwait(false);
                                 NavigationParameters parameter = new NavigationParameters
                                 {
                                     { "company", new AccountSearchResult(Context?.SelectedAccount) { CompanyDetailsTabIndex = 1 } }
@@ -645,7 +645,7 @@ namespace Fenmetor.BribeTec.Client.ViewModels
                                 await NavigationService.ReplaceCurrentPageAsync<CustomerDetailsViewModel>(parameter, true).ConfigureAwait(false);
                                 return;
                             case "CompanyDetails":
-                                Context = await GetCachedContext(CategoryType.SearchCompany).ConfigureAwait(false);
+                                Context = await GetCachedContext(CategoryType.Customer).ConfigureAwait(false);
                                 NavigationParameters parameters = new NavigationParameters
                                 {
                                     { "company", new AccountSearchResult(Context?.SelectedAccount) }

@@ -454,7 +454,7 @@ namespace Fenmetor.BribeTec.Client.ViewModels.Billing
         {
             // The cached context is read before Context is overwritten, so the newly selected
             // account can be compared with the previous one.
-            var context = await GetCachedContext(CategoryType.Services).ConfigureAwait(false);
+            var context = await GetCachedContext(CategoryType.Customer).ConfigureAwait(false);
 
             //cleanup list data when user switches between accounts
             if (Context?.SelectedAccount != null && context?.SelectedAccount != null && Context.SelectedAccount.Id != context.SelectedAccount.Id)
