@@ -179,6 +179,8 @@ namespace Rg.Plugins.Popup.Animations
         public Easing EasingIn { get; set; } = Easing.Linear;
 
         public Easing EasingOut { get; set; } = Easing.Linear;
+
+        public bool HasBackgroundAnimation { get; set; } = true;
     }
 
     public class FadeAnimation : BaseAnimation

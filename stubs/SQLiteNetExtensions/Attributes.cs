@@ -1,7 +1,7 @@
 // Stand-in for the SQLiteNetExtensions package (not served here): the relationship attributes
 // and CascadeOperation that the project's data classes carry. A relationship property is not a
 // column, so each relationship attribute is an sqlite-net IgnoreAttribute; a foreign key is an
-// indexed column. No extension method of the package is called by the project.
+// indexed column. ReadOperations.cs fills the relationships when rows are read.
 using System;
 using SQLite;
 

@@ -17,7 +17,7 @@ namespace Fenmetor.BribeTec.Client.Converters
         private readonly IFormatSource _dateTimeFormatSource;
 
         [ExcludeFromCodeCoverage]
-        public DateFormatSourceConverter() : this(FormatSourceFactoryProvider.Factory.GetFormatSource<DateTime>())
+        public DateFormatSourceConverter() : this((FormatSourceFactoryProvider.Factory ?? new FormatSourceFactory()).GetFormatSource<DateTime>())
         {
         }
 

@@ -8,7 +8,6 @@ using Fenmetor.BribeTec.Common.Data;
 using Fenmetor.BribeTec.Common.Services;
 using Fenmetor.BribeTec.Common.Services.Configuration;
 using Fenmetor.BribeTec.Diagnostics;
-using Fenmetor.BribeTec.Diagnostics.Extensions;
 using Xamarin.Auth;
 using Xamarin.Forms;
 

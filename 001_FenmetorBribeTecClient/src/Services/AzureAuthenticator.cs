@@ -4,8 +4,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Fenmetor.BribeTec.Diagnostics;
-using Fenmetor.BribeTec.Diagnostics.Attributes;
-using Fenmetor.BribeTec.Diagnostics.Extensions;
 using Xamarin.Auth;
 using Xamarin.Forms;
 

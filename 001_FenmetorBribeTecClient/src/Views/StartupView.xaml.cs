@@ -1,4 +1,3 @@
-using Fenmetor.BribeTec.Client.Controls;
 using Fenmetor.BribeTec.Client.Core.ViewModels;
 using Fenmetor.BribeTec.Client.Resources;
 using Fenmetor.BribeTec.Client.Views.Pages;

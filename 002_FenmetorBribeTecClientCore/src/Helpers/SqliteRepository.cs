@@ -43,7 +43,7 @@ namespace Fenmetor.BribeTec.Client.Core.Helpers
 
         public async Task<IEnumerable<T>> GetItemsAsync<T>() where T : new()
         {
-            return await Database.Table<T>().ToListAsync().ConfigureAwait(false);
+            return await SQLiteNetExtensions.Extensions.ReadOperations.GetAllWithRelationshipsAsync<T>(Database).ConfigureAwait(false);
         }
 
         public Task<T> GetItemAsync<T, Ti>(Ti id) where T : new()

@@ -715,6 +715,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
             await _sqliteRepository.CreateTable<MembershipType>().ConfigureAwait(false);
             await _sqliteRepository.CreateTable<JobRoleDto>().ConfigureAwait(false);
             await _sqliteRepository.CreateTable<OfflineSynchronization>().ConfigureAwait(false);
+            await _sqliteRepository.CreateTable<LegalEntityDto>().ConfigureAwait(false);
 		}
 
         /// <summary>

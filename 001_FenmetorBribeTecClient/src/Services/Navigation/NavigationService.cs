@@ -161,14 +161,16 @@ namespace Fenmetor.BribeTec.Client.Services.Navigation
             var page = AsPage(view);
             await NotifyNavigatingToAsync(page, view.ViewModel, parameters).ConfigureAwait(false);
 
-            var oldPage = await OnMainThread(() =>
+            var removed = await OnMainThread(async () =>
             {
-                var previous = MainPage;
+                // A new main page replaces everything shown, the modal pages as well.
+                var removedPages = MainPage == null ? new List<Page>() : await PopAllModalPagesAsync().ConfigureAwait(true);
+                removedPages.AddRange(PagesOf(MainPage));
                 _mainPageProvider.MainPage = page;
-                return previous;
+                return removedPages;
             }).ConfigureAwait(false);
 
-            CompleteNavigation(page, view.ViewModel, parameters, PagesOf(oldPage));
+            CompleteNavigation(page, view.ViewModel, parameters, removed);
             return true;
         }
 
@@ -185,8 +187,10 @@ namespace Fenmetor.BribeTec.Client.Services.Navigation
             await NotifyNavigatingToAsync(flyoutPage, flyoutView.ViewModel, parameters).ConfigureAwait(false);
             await NotifyNavigatingToAsync(detailPage, detailView.ViewModel, parameters).ConfigureAwait(false);
 
-            var result = await OnMainThread(() =>
+            var result = await OnMainThread(async () =>
             {
+                var removedPages = MainPage == null ? new List<Page>() : await PopAllModalPagesAsync().ConfigureAwait(true);
+
                 // A flyout view that is a FlyoutPage itself (NavigationHost) hosts the detail;
                 // any other page becomes the flyout of a new FlyoutPage.
                 var host = flyoutPage as FlyoutPage;
@@ -201,12 +205,12 @@ namespace Fenmetor.BribeTec.Client.Services.Navigation
                 }
 
                 host.Detail = detailIsInNavigationPage ? new NavigationPage(detailPage) : detailPage;
-                var previous = MainPage;
+                removedPages.AddRange(PagesOf(MainPage));
                 _mainPageProvider.MainPage = host;
-                return (Host: host, Previous: previous);
+                return (Host: host, Removed: removedPages);
             }).ConfigureAwait(false);
 
-            CompleteNavigation(result.Host, flyoutView.ViewModel, parameters, PagesOf(result.Previous));
+            CompleteNavigation(result.Host, flyoutView.ViewModel, parameters, result.Removed);
             CompleteNavigation(detailPage, detailView.ViewModel, parameters, Array.Empty<Page>());
             return true;
         }
@@ -588,10 +592,15 @@ namespace Fenmetor.BribeTec.Client.Services.Navigation
 
         #region Private Methods
 
-        private static INavigationParameters Prepare(INavigationParameters navigationParameters, NavigationMode navigationMode)
+        /// <summary>
+        /// The parameters of a navigation (new ones when none are given) with its mode and the
+        /// type of the view model it starts from.
+        /// </summary>
+        private INavigationParameters Prepare(INavigationParameters navigationParameters, NavigationMode navigationMode)
         {
             var parameters = navigationParameters ?? new NavigationParameters();
             parameters.NavigationMode = navigationMode;
+            parameters.SourceType = CurrentViewModel?.GetType();
             return parameters;
         }
 

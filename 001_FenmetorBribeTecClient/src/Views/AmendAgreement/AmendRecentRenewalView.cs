@@ -1,6 +1,5 @@
 using System;
 using Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement;
-using Fenmetor.BribeTec.Client.Support;
 using Fenmetor.BribeTec.Common;
 using Fenmetor.BribeTec.Common.Services;
 

@@ -1,5 +1,4 @@
 using Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement;
-using Fenmetor.BribeTec.Client.Support;
 using Fenmetor.BribeTec.Client.Views.CustomControls;
 using Fenmetor.BribeTec.Common;
 using Fenmetor.BribeTec.Common.Services;

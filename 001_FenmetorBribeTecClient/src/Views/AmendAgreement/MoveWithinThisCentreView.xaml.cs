@@ -19,9 +19,9 @@ namespace Fenmetor.BribeTec.Client.Views.AmendAgreement
             // so the dialog is never shown from a background thread.
             this.StartDatePicker.PickerCommand = new Command(() => Device.BeginInvokeOnMainThread(async () =>
             {
-                // The dialog result is discarded. ConfigureAwait(true) keeps the continuation on
+                // ConfigureAwait(true) keeps the continuation on
                 // the UI context.
-                _ = await this.ShowDialog("StartDate.Value").ConfigureAwait(true);
+                await this.ShowDialog("StartDate.Value").ConfigureAwait(true);
             }));
         }
 

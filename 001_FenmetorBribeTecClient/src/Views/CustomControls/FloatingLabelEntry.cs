@@ -43,7 +43,7 @@ namespace Fenmetor.BribeTec.Client.Views.CustomControls
         /// The Xamarin.Forms keyboard nearest to an extended one; the decimal keyboards use the
         /// numeric one.
         /// </summary>
-        public static Keyboard ToKeyboard(ExtendedKeyboard extendedKeyboard)
+        private static Keyboard ToKeyboard(ExtendedKeyboard extendedKeyboard)
         {
             switch (extendedKeyboard)
             {

@@ -21,9 +21,6 @@ namespace Fenmetor.BribeTec.Client.Views.CustomControls
         public static readonly BindableProperty CommandProperty =
             BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(FontIcon), null, propertyChanged: OnCommandChanged);
 
-        public static readonly BindableProperty CommandParameterProperty =
-            BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(FontIcon));
-
         private TapGestureRecognizer _tapGestureRecognizer;
 
         public string Icon
@@ -36,12 +33,6 @@ namespace Fenmetor.BribeTec.Client.Views.CustomControls
         {
             get => (ICommand)GetValue(CommandProperty);
             set => SetValue(CommandProperty, value);
-        }
-
-        public object CommandParameter
-        {
-            get => GetValue(CommandParameterProperty);
-            set => SetValue(CommandParameterProperty, value);
         }
 
         private static void OnIconChanged(BindableObject bindable, object oldValue, object newValue)
@@ -79,9 +70,9 @@ namespace Fenmetor.BribeTec.Client.Views.CustomControls
                 fontIcon._tapGestureRecognizer.Tapped += (sender, args) =>
                 {
                     var command = fontIcon.Command;
-                    if (command != null && command.CanExecute(fontIcon.CommandParameter))
+                    if (command != null && command.CanExecute(null))
                     {
-                        command.Execute(fontIcon.CommandParameter);
+                        command.Execute(null);
                     }
                 };
                 fontIcon.GestureRecognizers.Add(fontIcon._tapGestureRecognizer);

@@ -39,10 +39,6 @@ namespace Fenmetor.BribeTec.Client.Views.CustomControls
             BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(ToolbarItem), null,
                 propertyChanged: OnCommandChanged);
 
-        public static readonly BindableProperty CommandParameterProperty =
-            BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(ToolbarItem), null,
-                propertyChanged: (bindable, oldValue, newValue) => ((ToolbarItem)bindable).UpdateState());
-
         private readonly FontIcon _icon;
         private readonly Label _label;
         private readonly Grid _container;
@@ -74,7 +70,7 @@ namespace Fenmetor.BribeTec.Client.Views.CustomControls
             {
                 if (IsActive)
                 {
-                    Command?.Execute(CommandParameter);
+                    Command?.Execute(null);
                 }
             };
             GestureRecognizers.Add(tapGestureRecognizer);
@@ -132,16 +128,10 @@ namespace Fenmetor.BribeTec.Client.Views.CustomControls
             set => SetValue(CommandProperty, value);
         }
 
-        public object CommandParameter
-        {
-            get => GetValue(CommandParameterProperty);
-            set => SetValue(CommandParameterProperty, value);
-        }
-
         /// <summary>
         /// Whether a tap runs the command now.
         /// </summary>
-        public bool IsActive => IsEnabled && (Command?.CanExecute(CommandParameter) ?? true);
+        private bool IsActive => IsEnabled && (Command?.CanExecute(null) ?? true);
 
         private static void OnCommandChanged(BindableObject bindable, object oldValue, object newValue)
         {

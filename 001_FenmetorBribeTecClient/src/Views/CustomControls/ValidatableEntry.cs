@@ -165,12 +165,6 @@ namespace Fenmetor.BribeTec.Client.Views.CustomControls
             set => SetValue(PlaceholderMarginProperty, value);
         }
 
-        public new bool IsFocused => _entry.IsFocused;
-
-        public new bool Focus() => _entry.Focus();
-
-        public new void Unfocus() => _entry.Unfocus();
-
         private void OnTextChanged(string oldValue, string newValue)
         {
             if (_entry.Text != newValue)

@@ -5,19 +5,12 @@ namespace Fenmetor.BribeTec.Client.Layout
 {
     /// <summary>
     /// Lays its children out left to right at their requested sizes, starting a new line when the
-    /// next child does not fit the width. Spacing separates the children and the lines.
+    /// next child does not fit the width.
     /// </summary>
     public class WrapLayout : Layout<View>
     {
-        public static readonly BindableProperty SpacingProperty =
-            BindableProperty.Create(nameof(Spacing), typeof(double), typeof(WrapLayout), 6d,
-                propertyChanged: (bindable, oldValue, newValue) => ((WrapLayout)bindable).InvalidateLayout());
-
-        public double Spacing
-        {
-            get => (double)GetValue(SpacingProperty);
-            set => SetValue(SpacingProperty, value);
-        }
+        /// <summary>Room between the children and between the lines.</summary>
+        private const double Spacing = 6;
 
         protected override SizeRequest OnMeasure(double widthConstraint, double heightConstraint)
         {

@@ -18,6 +18,7 @@ using Fenmetor.BribeTec.Common.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using XamForms.Controls;
+using Application = Xamarin.Forms.Application;
 
 namespace Fenmetor.BribeTec.Client.Views.Pages
 {

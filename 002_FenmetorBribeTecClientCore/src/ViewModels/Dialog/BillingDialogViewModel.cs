@@ -6,7 +6,7 @@ using Fenmetor.BribeTec.Common.Data;
 using Fenmetor.BribeTec.Common.Data.Validation;
 using Fenmetor.BribeTec.Common.TelemetryEvents;
 
-namespace Fenmetor.BribeTec.Client.Core.ViewModels.Billing
+namespace Fenmetor.BribeTec.Client.Core.ViewModels.Dialog
 {
     /// <summary>
     /// Confirmation dialog of a billing item: the sale line, an optional set-up fee line and, for

@@ -4,7 +4,7 @@ using Fenmetor.BribeTec.Common.Data;
 using Fenmetor.BribeTec.Common.Data.Billing;
 using Fenmetor.BribeTec.Common.TelemetryEvents;
 
-namespace Fenmetor.BribeTec.Client.Core.ViewModels.Dialog
+namespace Fenmetor.BribeTec.Client.Core.ViewModels.Billing
 {
     /// <summary>
     /// Credit history of one invoice line item: one row per credit already made or in progress.

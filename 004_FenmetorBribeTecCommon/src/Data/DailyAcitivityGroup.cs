@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Fenmetor.BribeTec.Common.Data;
-
-namespace Fenmetor.BribeTec.Client.Core.ViewModels
+namespace Fenmetor.BribeTec.Common.Data
 {
     /// <summary>
     /// One day of My Activity: the date and the clock entries recorded on it.
