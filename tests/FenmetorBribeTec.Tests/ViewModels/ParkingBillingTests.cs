@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Fenmetor.BribeTec.Client.Core.Services;
 using Fenmetor.BribeTec.Client.Core.Utils.Navigation;
 using Fenmetor.BribeTec.Client.Core.ViewModels.Billing;
+using Fenmetor.BribeTec.Client.Core.ViewModels.Dialog;
 using Fenmetor.BribeTec.Client.Services;
 using Fenmetor.BribeTec.Client.ViewModels.Billing;
 using Fenmetor.BribeTec.Common.Data;
