@@ -34,7 +34,7 @@ namespace Fenmetor.BribeTec.Host
         /// <summary>The server the app talks to (api and sign-in); null keeps the address of the app's settings.</summary>
         public string BaseUrl { get; set; }
 
-        /// <summary>The app's data folder (its databases); null is the Xamarin.Essentials stand-in's folder.</summary>
+        /// <summary>The app's data folder (its databases); null is a new empty folder. A folder without databases is a new install.</summary>
         public string DataFolder { get; set; }
 
         /// <summary>The device type chosen in the picker; null leaves the picker open.</summary>
@@ -105,7 +105,7 @@ namespace Fenmetor.BribeTec.Host
 
         public static HostRunner Start(HostOptions options)
         {
-            options.DataFolder ??= Path.GetDirectoryName(Xamarin.Essentials.FileSystem.CacheDirectory);
+            options.DataFolder ??= Path.Combine(Path.GetTempPath(), "bribetec-host-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(options.DataFolder);
             var host = new HostRunner(options);
             host.MainThread.Invoke(host.StartOnMainThread);
@@ -423,6 +423,11 @@ namespace Fenmetor.BribeTec.Host
 
                     if (redirect == null || (url.Authority == redirect.Authority && url.AbsolutePath == redirect.AbsolutePath))
                     {
+                        if (WebEx.FormDecode(url.Query).TryGetValue("error", out var error))
+                        {
+                            Print($"sign-in: {error} {(WebEx.FormDecode(url.Query).TryGetValue("error_description", out var why) ? why : null)}");
+                        }
+
                         web.OnPageLoaded(url);
                         return;
                     }

@@ -34,6 +34,8 @@ namespace Fenmetor.BribeTec.Host
                 }
             }
 
+            // Like a device, the program keeps its data between runs (in the Xamarin.Essentials stand-in's folder).
+            options.DataFolder ??= Path.GetDirectoryName(Xamarin.Essentials.FileSystem.CacheDirectory);
             WaitForServer(options.BaseUrl ?? SettingsBaseUrl());
             using (var host = HostRunner.Start(options))
             {

@@ -154,7 +154,7 @@ namespace Fenmetor.BribeTec.Client.Services
                 authenticationCompletionSource.SetException(e.Exception);
             };
 
-            authenticator.Error += Authenticator_Error;
+            authenticator.Error += errorEvent;
 
             EventHandler<AuthenticatorCompletedEventArgs> completionEvent = null!;
 

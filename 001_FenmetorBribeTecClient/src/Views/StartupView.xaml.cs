@@ -31,9 +31,9 @@ namespace Fenmetor.BribeTec.Client.Views
 
         #region Properties
         /// <summary>
-        /// Setting this later leaves BindingContext unchanged.
+        /// The page's binding context, as in the other views (ViewFactory sets it after construction).
         /// </summary>
-        public StartupViewModel ViewModel { get; set; }
+        public StartupViewModel ViewModel { get => BindingContext as StartupViewModel; set => BindingContext = value; }
         #endregion
     }
 }

@@ -15,7 +15,7 @@ namespace Fenmetor.BribeTec.Client.Core.Helpers
     {
         public SqliteRepository(string databaseName, IFileHelper fileHelper)
         {
-            Database = new SQLiteAsyncConnection(fileHelper.GetLocalFilePath($"{databaseName}.db3"));
+            Database = new SQLiteAsyncConnection(fileHelper.GetLocalFilePath($"{databaseName}.db3"), SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create);
         }
 
         public SQLiteAsyncConnection Database { get; set; }

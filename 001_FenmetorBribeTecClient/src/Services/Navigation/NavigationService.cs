@@ -783,8 +783,9 @@ namespace Fenmetor.BribeTec.Client.Services.Navigation
 
                     if (shownPage != null)
                     {
+                        var boundViewModel = shownPage.BindingContext; // before the page's own arrival work may leave and dispose it
                         await shownPage.OnNavigatedToAsync(parameters).ConfigureAwait(true);
-                        if (viewModel is IOnNavigatedToAwareAsync aware && !ReferenceEquals(shownPage.BindingContext, viewModel))
+                        if (viewModel is IOnNavigatedToAwareAsync aware && !ReferenceEquals(boundViewModel, viewModel))
                         {
                             await aware.OnNavigatedToAsync(parameters).ConfigureAwait(true);
                         }
