@@ -3,7 +3,6 @@
 // status bar, device language, closing the app and the user-activity tracker's input hooks.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -154,7 +153,7 @@ namespace Fenmetor.BribeTec.Host
 
     public sealed class HostLocalize : ILocalize
     {
-        public CultureInfo DeviceCultureInfo { get; } = new CultureInfo("en-US");
+        public System.Globalization.CultureInfo DeviceCultureInfo { get; } = new System.Globalization.CultureInfo("en-US");
     }
 
     public sealed class HostCloseApplication : ICloseApplication

@@ -65,11 +65,15 @@ namespace Fenmetor.BribeTec.Host
 
             // The host looking at the app is not the app's work: it leaves the idle time running.
             var done = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
-            Post(() =>
+            if (!Post(() =>
             {
                 try { done.SetResult(func()); }
                 catch (Exception e) { done.SetException(e); }
-            }, false);
+            }, false))
+            {
+                throw new ObjectDisposedException(nameof(MainThread), "The host has stopped.");
+            }
+
             return done.Task.GetAwaiter().GetResult();
         }
 
@@ -83,13 +87,24 @@ namespace Fenmetor.BribeTec.Host
             }
         }
 
-        private void Post(Action action, bool isAppWork)
+        /// <summary>Queues the work; false once the thread has stopped (work posted then is dropped).</summary>
+        private bool Post(Action action, bool isAppWork)
         {
-            if (!_stopped)
+            Interlocked.Add(ref _pendingAppWork, isAppWork ? 1 : 0);
+            try
             {
-                Interlocked.Add(ref _pendingAppWork, isAppWork ? 1 : 0);
-                _queue.Add((action, isAppWork));
+                if (!_stopped && _queue.TryAdd((action, isAppWork)))
+                {
+                    return true;
+                }
             }
+            catch (InvalidOperationException)
+            {
+                // Stopped meanwhile.
+            }
+
+            Interlocked.Add(ref _pendingAppWork, isAppWork ? -1 : 0);
+            return false;
         }
 
         public void Stop()

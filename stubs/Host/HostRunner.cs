@@ -58,6 +58,7 @@ namespace Fenmetor.BribeTec.Host
         private readonly TaskCompletionSource<string> _closed = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
         private int _openedSeen;
         private Page _leavingMainPage;
+        private IPlatformServices _previousPlatformServices;
 
         private HostRunner(HostOptions options)
         {
@@ -176,7 +177,10 @@ namespace Fenmetor.BribeTec.Host
             }
         }
 
-        /// <summary>Closes the app's host: the main thread stops, and the shared Forms state the host set is cleared.</summary>
+        /// <summary>
+        /// Closes the app's host: the main thread stops and the shared Forms state is put back
+        /// (message subscriptions of this app's view models cleared, the earlier platform services restored).
+        /// </summary>
         public void Dispose()
         {
             Close("host stopped");
@@ -191,6 +195,10 @@ namespace Fenmetor.BribeTec.Host
                         ?.Invoke(MessagingCenter.Instance, null);
                     OAuthLoginPresenter.PlatformLogin = null;
                     Application.ClearCurrent();
+                    if (_previousPlatformServices != null)
+                    {
+                        Device.PlatformServices = _previousPlatformServices;
+                    }
                 });
             }
             finally
@@ -208,6 +216,7 @@ namespace Fenmetor.BribeTec.Host
             }
 
             _openedSeen = Xamarin.Essentials.Launcher.Opened.Count;
+            try { _previousPlatformServices = Device.PlatformServices; } catch (Exception) { } // none before: Forms not started
             Device.PlatformServices = new HostPlatformServices(MainThread, () => Close("Forms quit the app"), uri => Print($"open: {uri}"));
             Device.SetIdiom(TargetIdiom.Tablet);
             Device.Info = new HostDeviceInfo();
