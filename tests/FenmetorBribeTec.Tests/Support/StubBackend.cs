@@ -45,9 +45,13 @@ namespace FenmetorBribeTec.Tests.Support
         public static async Task<StubBackend> StartAsync()
         {
             var app = StubServer.Create(0);
+            JournalSignIn(app);
             await app.StartAsync();
             return new StubBackend(app);
         }
+
+        /// <summary>The user a live access token belongs to (its upn); null for a token the server never issued, or revoked.</summary>
+        public string UpnOf(string accessToken) => App.Services.GetRequiredService<SignIn>().UserOf(accessToken)?.Str("upn");
 
         public string IssueToken(string upn = "jane.doe@corp.example") => App.Services.GetRequiredService<SignIn>().IssueToken(upn);
 
@@ -63,6 +67,28 @@ namespace FenmetorBribeTec.Tests.Support
             {
                 return Store.Journal.ToList();
             }
+        }
+
+        /// <summary>
+        /// The server journals the API requests it dispatches; the sign-in service's calls (authorize,
+        /// token, user info, end session) are answered apart, so they are journaled here the same way.
+        /// </summary>
+        private static void JournalSignIn(WebApplication app)
+        {
+            var store = app.Services.GetRequiredService<Store>();
+            var signIn = store.Settings.Get("signIn").AsObject();
+            var paths = new[] { "authorizePath", "tokenPath", "userInfoPath", "logoutPath" }.Select(key => signIn.Str(key)).ToList();
+            app.Use(async (http, next) =>
+            {
+                await next();
+                if (paths.Contains(http.Request.Path.Value, StringComparer.OrdinalIgnoreCase))
+                {
+                    lock (store.Gate)
+                    {
+                        store.Journal.Add(new JournalEntry(http.Request.Method, http.Request.Path, http.Request.QueryString.Value, null, http.Response.StatusCode));
+                    }
+                }
+            });
         }
 
         public async ValueTask DisposeAsync()

@@ -62,7 +62,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.NavigationMenuItemDescriptors
         {
             var navParams = new NavigationParameters()
             {
-                { "Category", CategoryType.CenterAndCompany }
+                { "Category", CategoryType.Company }
             };
             await _navigationService.ReplaceDetailPageAsync<CategoryViewModel>(navParams).ConfigureAwait(false);
         }

@@ -38,10 +38,10 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.NavigationMenuItemDescriptors
 
         public override async Task ReplaceDetailPageOnItemSelected()
         {
-            // The category is the same CenterAndCompany value used by the other company entries.
+            // The category is the same Company value used by the other company entries.
             var navParams = new NavigationParameters()
             {
-                { "Category", CategoryType.CenterAndCompany }
+                { "Category", CategoryType.Company }
             };
             await _navigationService.ReplaceDetailPageAsync<CategoryViewModel>(navParams).ConfigureAwait(false);
         }

@@ -249,7 +249,7 @@ namespace Fenmetor.BribeTec.Client.ViewModels
                 {
                     // Results are only used when the task had no exception and returned at least
                     // one record. Otherwise the list is shown empty.
-                    if (ValidateTaskException(task) && (task?.Result?.Any() ?? false))
+                    if (!ValidateTaskException(task) && (task?.Result?.Any() ?? false))
                     {
                         localSearchResults.AddRange(RemoveDuplicates(task.Result));
                     }
@@ -303,7 +303,7 @@ namespace Fenmetor.BribeTec.Client.ViewModels
                     SetIsBusy(true);
                     await _dataSource.GetMoreAsync().ContinueWith(task =>
                     {
-                        if (ValidateTaskException(task) && (task?.Result?.Any() ?? false))
+                        if (!ValidateTaskException(task) && (task?.Result?.Any() ?? false))
                         {
                             // Rebuilds a flat list from the groups already shown. Placeholder rows
                             // are dropped here, and each group's header item is added back in the
