@@ -1,6 +1,7 @@
 // Host stand-in (the missing phone head): the real AppSetup with the platform services a head
 // registers after the app's own (later registrations win): files in a data folder, toasts,
-// status bar, device language, closing the app and the user-activity tracker's input hooks.
+// status bar, device language, closing the app, the file picker and the user-activity tracker's
+// input hooks.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -47,6 +48,7 @@ namespace Fenmetor.BribeTec.Host
             containerBuilder.RegisterInstance(new HostStatusBarColorHelper()).As<IStatusBarColorHelper>();
             containerBuilder.RegisterInstance(new HostLocalize()).As<ILocalize>();
             containerBuilder.RegisterInstance(new HostCloseApplication(_host)).As<ICloseApplication>();
+            containerBuilder.RegisterInstance(new HostFilePicker(_host)).As<IFilePickerService>();
             containerBuilder.RegisterType<HostUserActivityTracker>().As<IUserActivityTracker>().SingleInstance();
         }
 
@@ -154,6 +156,45 @@ namespace Fenmetor.BribeTec.Host
     public sealed class HostLocalize : ILocalize
     {
         public System.Globalization.CultureInfo DeviceCultureInfo { get; } = new System.Globalization.CultureInfo("en-US");
+    }
+
+    /// <summary>
+    /// The platform's file picker: hands the app the next file the user names (HostOptions.Files,
+    /// the host's --file option), refusing one larger than the size the app allows; none named is
+    /// a picker the user cancelled.
+    /// </summary>
+    public sealed class HostFilePicker : IFilePickerService
+    {
+        private readonly HostRunner _host;
+
+        public HostFilePicker(HostRunner host)
+        {
+            _host = host;
+        }
+
+        public Task<FileModel> PickFile(uint maxFileSize = 9437184, bool skipStorageAccessRequest = false)
+        {
+            if (!_host.Options.Files.TryDequeue(out var path))
+            {
+                _host.Print("file: none chosen");
+                return Task.FromResult<FileModel>(null);
+            }
+
+            var content = File.ReadAllBytes(path);
+            if (content.Length > maxFileSize)
+            {
+                _host.Print($"file: {Path.GetFileName(path)} is larger than {maxFileSize} bytes");
+                return Task.FromResult<FileModel>(null);
+            }
+
+            _host.Print($"file: {Path.GetFileName(path)}");
+            return Task.FromResult(new FileModel
+            {
+                FileName = Path.GetFileName(path),
+                ContentType = MimeTypes.GetMimeType(path),
+                Base64Content = Convert.ToBase64String(content)
+            });
+        }
     }
 
     public sealed class HostCloseApplication : ICloseApplication

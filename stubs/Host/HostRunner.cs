@@ -6,6 +6,7 @@
 // picker the way a user's first choice would. Everything the app shows is printed ("page:",
 // "alert:", "toast:", "open:") and kept in Lines. Tests use it as a library.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
@@ -45,6 +46,9 @@ namespace Fenmetor.BribeTec.Host
 
         /// <summary>Settings laid over the app's settings file.</summary>
         public Dictionary<string, string> Settings { get; } = new Dictionary<string, string>();
+
+        /// <summary>The files the user names to the file picker, taken in order (one a pick).</summary>
+        public ConcurrentQueue<string> Files { get; } = new ConcurrentQueue<string>();
 
         /// <summary>Whether printed lines also go to the console.</summary>
         public bool Echo { get; set; } = true;

@@ -15,7 +15,7 @@ namespace Fenmetor.BribeTec.Host
 {
     public static class Program
     {
-        private const string Usage = "usage: Fenmetor.BribeTec.Host [--server http://127.0.0.1:PORT] [--data FOLDER] [--device Computer|Phone|none] [--user UPN] [--trace]";
+        private const string Usage = "usage: Fenmetor.BribeTec.Host [--server http://127.0.0.1:PORT] [--data FOLDER] [--device Computer|Phone|none] [--user UPN] [--file PATH]... [--trace]";
 
         public static int Main(string[] args)
         {
@@ -29,6 +29,7 @@ namespace Fenmetor.BribeTec.Host
                     case "--data": options.DataFolder = value; i++; break;
                     case "--device": options.DeviceChoice = value == "none" ? (DeviceType?)null : Enum.Parse<DeviceType>(value, true); i++; break;
                     case "--user": options.SignInAs = value; i++; break;
+                    case "--file": options.Files.Enqueue(Path.GetFullPath(value)); i++; break; // the file picker's answers, in order
                     case "--trace": Trace.Listeners.Add(new ConsoleTraceListener()); break; // telemetry and errors the app reports
                     default: Console.Error.WriteLine(Usage); return 2;
                 }

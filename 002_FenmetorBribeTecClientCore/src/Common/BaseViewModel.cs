@@ -202,7 +202,7 @@ namespace Fenmetor.BribeTec.Client.Core.Common
             set => SetProperty(ref _selectedCentreLocation, value);
         }
 
-        public bool HasCustomerContext=> (Context is object && Category == CategoryType.Customer);
+        public bool HasCustomerContext=> (Context is object && (Category == CategoryType.Customer || Category == CategoryType.Company));
         protected ITranslator Translator { get; }
         protected INavigationStore DataStore { get; }
         protected INavigationService NavigationService { get; }
@@ -386,12 +386,12 @@ namespace Fenmetor.BribeTec.Client.Core.Common
 
         private async Task NavigateAsyncToPickerView(CategoryType category)
         {
-            // Categories other than Centre and Customer do not navigate.
+            // Categories other than Centre and Customer (Company is the customer) do not navigate.
             if (category == CategoryType.Centre)
             {
                 await NavigationService.NavigateAsync<CentrePickerViewModel>().ConfigureAwait(false);
             }
-            else if (category == CategoryType.Customer)
+            else if (category == CategoryType.Customer || category == CategoryType.Company)
             {
                 await NavigationService.NavigateAsync<CustomerPickerViewModel>().ConfigureAwait(false);
             }

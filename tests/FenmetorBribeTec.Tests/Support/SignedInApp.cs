@@ -1,11 +1,19 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.IO;
 using System.Threading.Tasks;
+using System.Windows.Input;
 using Autofac;
 using Fenmetor.BribeTec.Client.Core.AppStart;
+using Fenmetor.BribeTec.Client.Core.Navigation;
+using Fenmetor.BribeTec.Client.Core.ViewModels;
+using Fenmetor.BribeTec.Client.ViewModels;
+using Fenmetor.BribeTec.Client.Views.CustomControls;
+using Fenmetor.BribeTec.Common.Data.CustomerSearch;
 using Fenmetor.BribeTec.Common.Services;
 using Fenmetor.BribeTec.Host;
+using Xamarin.Forms;
 
 namespace FenmetorBribeTec.Tests.Support
 {
@@ -63,6 +71,90 @@ namespace FenmetorBribeTec.Tests.Support
 
         /// <summary>Lets the app run until the condition (checked on its main thread) holds; whether it did.</summary>
         public bool Until(Func<bool> condition) => Host.Pump(condition, Wait);
+
+        /// <summary>
+        /// The flyout's category, then the items titled, one level each (a parent item opens its
+        /// children's page); the view model of the page the last one opens.
+        /// </summary>
+        public T Open<T>(string category, params string[] titles) where T : class
+        {
+            WaitFor<HomePageViewModel>();
+            Host.Invoke(() => Host.Menu.ChangeCategoryCommand.Execute(category));
+            object page = WaitFor<CategoryViewModel>();
+            foreach (var title in titles)
+            {
+                if (page is CategoryViewModel list)
+                {
+                    Until(() => list.Items.Any(item => item.Title == title));
+                    Host.Invoke(() => list.SelectedItem = list.Items.Single(item => item.Title == title));
+                }
+                else if (page is NavigationItemViewModel parent)
+                {
+                    Until(() => parent.Children.Any(item => item.Title == title));
+                    Host.Invoke(() => parent.SelectedItem = parent.Children.Single(item => item.Title == title));
+                }
+
+                var left = page;
+                Host.Pump(() => Host.CurrentViewModel != left, Wait);
+                page = Host.CurrentViewModel;
+            }
+
+            return WaitFor<T>();
+        }
+
+        /// <summary>In the customer picker on top: searches the company's first word, chooses it and continues.</summary>
+        public void ChooseCompany(string name)
+        {
+            var picker = WaitFor<CustomerPickerViewModel>();
+            var text = name.Split(' ')[0];
+            Until(() => !picker.IsBusy && picker.SearchResult.Any()); // the first page of the centre's companies
+            Host.Invoke(() =>
+            {
+                picker.Filter = text;
+                ((ICommand)picker.SearchCommand).Execute(text);
+            });
+            AccountSearchResult Found() => picker.SearchResult.Select(group => group.Item).OfType<AccountSearchResult>().FirstOrDefault(account => account.AccountName == name);
+            if (!Until(() => !picker.IsBusy && picker.SearchResult.All(group => group.Name.Contains(text, StringComparison.OrdinalIgnoreCase)) && Found() != null))
+            {
+                throw new TimeoutException($"{name} not found in the customer picker");
+            }
+
+            Host.Invoke(() => picker.ItemSelectedCommand.Execute(Found()));
+            if (!Until(() => picker.ContinueCommand.CanExecute(null)))
+            {
+                throw new TimeoutException($"{name} chosen, but Continue stays disabled");
+            }
+
+            Host.Invoke(() => picker.ContinueCommand.Execute(null));
+            Host.Pump(() => Host.CurrentViewModel != picker, Wait);
+        }
+
+        /// <summary>
+        /// The user names a file (written with the content given) and taps "Add file" on the
+        /// file field of the page on top (the index-th one, in the page's order); the file's path.
+        /// </summary>
+        public string AttachFile(string fileName, string content, int index = 0)
+        {
+            var path = Path.Combine(Host.Options.DataFolder, "picked", fileName);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, content);
+            Host.Options.Files.Enqueue(path);
+            Host.Invoke(() =>
+            {
+                var page = (Element)Host.Popups.LastOrDefault() ?? Host.CurrentPage;
+                var field = Descendants(page).OfType<ValidatableFileUploadTemplate>().ElementAt(index);
+                var add = Descendants(field).OfType<View>().First(view => view.AutomationId == "AddFileButton");
+                foreach (var tap in add.GestureRecognizers.OfType<TapGestureRecognizer>())
+                {
+                    tap.SendTapped(add);
+                }
+            });
+            Host.Pump(TimeSpan.FromMilliseconds(300));
+            return path;
+        }
+
+        private static IEnumerable<Element> Descendants(Element element) =>
+            new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Descendants));
 
         public async ValueTask DisposeAsync()
         {
