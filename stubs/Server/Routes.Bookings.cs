@@ -19,7 +19,7 @@ namespace Fenmetor.BribeTec.StubServer
 
         private static void Bookings(Table t)
         {
-            t.Get("Bookings", "bookings", r => R.List(r, SearchBookings(r, r.QList("locationNumbers"), r.QList("productTypeIds"), r.QDate("startDate"), r.QDate("endDate"))));
+            t.Get("Bookings", "bookings", r => R.List(r, SearchBookings(r, r.QList("locationNumbers"), r.QList("productTypeIds"), r.QDate("startDate"), WholeDay(r.QDate("endDate")))));
             t.Post("Bookings", "bookings/extended", r =>
             {
                 var q = r.BodyObj;
@@ -97,7 +97,7 @@ namespace Fenmetor.BribeTec.StubServer
                 var remaining = visits?.Int("remainingEntitlementValue") ?? 0;
                 return R.Ok(new JsonObject { ["HasFreeVisit"] = remaining > 0, ["HasFreeGuest"] = remaining > 1 });
             });
-            t.Get("Products", "loungevisits", r => R.List(r, r.S.Set("loungeVisits").Where(v => Is(r.Q("locationNumber"), v.Str("locationNumber"))).OrderByDescending(v => v.Date("checkInDate"))));
+            t.Get("Products", "loungevisits", r => R.List(r, r.S.Set("loungeVisits").Where(v => Is(r.Q("locationNumber"), v.Str("locationNumber")) && !v.Has("checkOutDate")).OrderByDescending(v => v.Date("checkInDate"))));
             t.Post("Products", "loungevisits", LoungeCheckIn);
             t.Put("Products", "loungevisits/{id}/checkout", r =>
             {
@@ -126,13 +126,24 @@ namespace Fenmetor.BribeTec.StubServer
         private static IEnumerable<JsonObject> SearchBookings(Req r, List<string> locations, List<string> types, DateTime? from, DateTime? to)
         {
             var statuses = r.QList("saleStatuses");
-            return r.S.Set("bookings").Where(b => In(locations, b.Str("locationNumber")) && In(types, b.Str("productTypeId")) && In(statuses, b.Str("saleStatus"))
+            return r.S.Set("bookings").Where(b => In(locations, b.Str("locationNumber")) && In(types, b.Str("productTypeId")) && (In(statuses, b.Str("saleStatus")) || In(statuses, SaleStatusOf(b)))
                                                   && Is(r.Q("accountId"), b.Str("accountId")) && (r.Q("contactId") == null || Same(b.Str("ContactId"), r.Q("contactId")) || Same(b.Str("HostContactId"), r.Q("contactId")))
                                                   && Overlaps(b.Date("startDate"), b.Date("endDate"), from, to))
                 .OrderBy(b => b.Date("startDate"));
         }
 
-        /// <summary>Derived booking facts for rule templates and e-mails: occupants, list and renewal prices, whether it can be amended, its order.</summary>
+        /// <summary>An end date at midnight (a day given without its time) takes in the whole of that day.</summary>
+        private static DateTime? WholeDay(DateTime? end) => end?.TimeOfDay == TimeSpan.Zero ? end.Value.AddDays(1).AddTicks(-1) : end;
+
+        /// <summary>
+        /// The status of the sale a short-stay booking belongs to: Active while the booking is
+        /// confirmed, provisional, checked in or checked out (a cancelled one has none); an
+        /// agreement's own status otherwise.
+        /// </summary>
+        private static string SaleStatusOf(JsonObject booking) =>
+            booking.Str("saleStatus") is Confirmed or Provisional or CheckedIn or CheckedOut ? Active : booking.Str("saleStatus");
+
+        /// <summary>Derived booking facts for rule templates and e-mails: occupants, list and renewal prices, whether it can be amended, its order, its times of day and telephone extensions.</summary>
         private static JsonObject BookingFacts(Req r, JsonObject booking)
         {
             var facts = booking.Clone();
@@ -142,7 +153,10 @@ namespace Fenmetor.BribeTec.StubServer
                  .Set("renewalPrice", booking.Extended("RenewalPrice") ?? listPrice.ToString(Inv))
                  .Set("canAmend", booking.Str("saleStatus") == Active || booking.Str("saleStatus") == "12060")
                  .Set("saleId", booking.Ext("Titan/Booking/SaleID"))
-                 .Set("orderId", r.S.Set("orders").LastOrDefault(o => o.Objs("inventoryInstances").Any(i => Same(i.Str("previousInventorySaleId"), booking.Ext(InventorySaleRef))))?.Str("id"));
+                 .Set("orderId", r.S.Set("orders").LastOrDefault(o => o.Objs("inventoryInstances").Any(i => Same(i.Str("previousInventorySaleId"), booking.Ext(InventorySaleRef))))?.Str("id"))
+                 .Set("startTime", booking.Date("startDate")?.ToString("HH:mm", Inv)).Set("endTime", booking.Date("endDate")?.ToString("HH:mm", Inv))
+                 .Set("checkedInAt", Actual(booking.Date("startDateActual"))?.ToString("HH:mm", Inv))
+                 .Set("extensions", string.Join(",", booking.Strs("telephoneExtensions")));
             return facts;
         }
 

@@ -155,7 +155,7 @@ namespace Fenmetor.BribeTec.StubServer
         private static JsonObject ServicePrice(Req r, string locationNumber, string serviceId) =>
             r.S.Set("servicePrices").FirstOrDefault(p => Same(p.Str("LocationNumber"), locationNumber) && Same(p.Str("ServiceId"), serviceId));
 
-        private const string LoungeServiceId = "970";
+        private const string LoungeServiceId = "3759";
 
         /// <summary>BusinessLoungePrice from the centre's price of the business-lounge visit service.</summary>
         private static IResult LoungePrice(Req r)
