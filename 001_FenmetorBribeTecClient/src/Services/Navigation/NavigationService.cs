@@ -437,6 +437,13 @@ namespace Fenmetor.BribeTec.Client.Services.Navigation
                 return false;
             }
 
+            // The page shown again is told OnNavigatingToAsync too: the parameters of a step back
+            // (a picker's shouldReloadSection, a contact chosen) are read there.
+            if (result.Revealed != null)
+            {
+                await NotifyNavigatingToAsync(result.Revealed, result.Revealed.BindingContext as IViewModel, parameters).ConfigureAwait(false);
+            }
+
             CompleteNavigation(result.Revealed, result.Revealed?.BindingContext as IViewModel, parameters, new[] { result.Popped });
             return true;
         }
