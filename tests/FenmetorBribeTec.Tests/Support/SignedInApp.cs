@@ -8,6 +8,7 @@ using Autofac;
 using Fenmetor.BribeTec.Client.Core.AppStart;
 using Fenmetor.BribeTec.Client.Core.Navigation;
 using Fenmetor.BribeTec.Client.Core.ViewModels;
+using Fenmetor.BribeTec.Client.Core.ViewModels.CentrePicker;
 using Fenmetor.BribeTec.Client.ViewModels;
 using Fenmetor.BribeTec.Client.Views.CustomControls;
 using Fenmetor.BribeTec.Common.Data.CustomerSearch;
@@ -126,6 +127,27 @@ namespace FenmetorBribeTec.Tests.Support
             }
 
             Host.Invoke(() => picker.ContinueCommand.Execute(null));
+            Host.Pump(() => Host.CurrentViewModel != picker, Wait);
+        }
+
+        /// <summary>In the centre picker on top: searches the name, chooses the centre and continues.</summary>
+        public void ChooseCentre(string name)
+        {
+            var picker = WaitFor<CentrePickerViewModel>();
+            Until(() => !picker.IsBusy); // the recent centres
+            Host.Invoke(() =>
+            {
+                picker.Filter = name;
+                ((ICommand)picker.SearchCommand).Execute(name);
+            });
+            if (!Until(() => !picker.IsBusy && picker.GroupedAndFilteredCentres.Any(location => location.Name == name)))
+            {
+                throw new TimeoutException($"{name} not found in the centre picker");
+            }
+
+            Host.Invoke(() => picker.ItemSelectedCommand.Execute(picker.GroupedAndFilteredCentres.Single(location => location.Name == name)));
+            Until(() => ((ICommand)picker.ContinueCommand).CanExecute(null));
+            Host.Invoke(() => ((ICommand)picker.ContinueCommand).Execute(null));
             Host.Pump(() => Host.CurrentViewModel != picker, Wait);
         }
 
