@@ -155,7 +155,7 @@ namespace Fenmetor.BribeTec.StubServer
         private static JsonObject ServicePrice(Req r, string locationNumber, string serviceId) =>
             r.S.Set("servicePrices").FirstOrDefault(p => Same(p.Str("LocationNumber"), locationNumber) && Same(p.Str("ServiceId"), serviceId));
 
-        private const string LoungeServiceId = "970";
+        private const string LoungeServiceId = "971";
 
         /// <summary>BusinessLoungePrice from the centre's price of the business-lounge visit service.</summary>
         private static IResult LoungePrice(Req r)
@@ -279,8 +279,8 @@ namespace Fenmetor.BribeTec.StubServer
                 var lines = r.S.Set("invoices").SelectMany(i => i.Objs("LineItems")).Where(l => lineIds.Contains(l.Str("Id"))).ToList();
                 c["lineItems"] = new JsonObject
                 {
-                    ["amount"] = lines.Sum(l => l.Dec("Amount")), ["remainingAmount"] = lines.Sum(l => l.Dec("Amount") - l.Dec("TotalCreditAmount")),
-                    ["remainingQuantity"] = lines.Sum(l => l.Dec("Quantity") - l.Dec("TotalCreditQuantity"))
+                    ["amount"] = lines.Sum(l => l.Dec("Amount")), ["remainingAmount"] = lines.Sum(l => l.Dec("Amount") - l.Objs("Credits").Sum(credit => credit.Dec("Amount"))),
+                    ["remainingQuantity"] = lines.Sum(l => l.Dec("Quantity") - l.Objs("Credits").Sum(credit => credit.Dec("Quantity")))
                 };
             }
 
