@@ -286,6 +286,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.Billing
                     };
 
                     await NavigationService.NavigateAsync<CustomerPickerViewModel>(navigationParameters, false).ConfigureAwait(false);
+                    return;
                 }
                 else if (SelectedServiceItem.Id == ParkingRecurringId)
                 {
