@@ -39,11 +39,20 @@ namespace FenmetorBribeTec.Tests.Support
         /// <summary>The app's Manager (the IApiService every view model talks to).</summary>
         public IApiService Manager => AppContainer.Container.ResolveKeyed<IApiService>("Manager");
 
-        /// <summary>Starts the server and the app, signs in (as signInAs, else the server's default user) and waits for the main menu.</summary>
-        public static async Task<SignedInApp> StartAsync(string signInAs = null)
+        /// <summary>
+        /// Starts the server and the app (with settings laid over the app's settings file, if any),
+        /// signs in (as signInAs, else the server's default user) and waits for the main menu.
+        /// </summary>
+        public static async Task<SignedInApp> StartAsync(string signInAs = null, IDictionary<string, string> settings = null)
         {
             var backend = await StubBackend.StartAsync();
-            var host = HostRunner.Start(new HostOptions { BaseUrl = backend.BaseUrl, SignInAs = signInAs, Echo = false });
+            var options = new HostOptions { BaseUrl = backend.BaseUrl, SignInAs = signInAs, Echo = false };
+            foreach (var setting in settings ?? new Dictionary<string, string>())
+            {
+                options.Settings[setting.Key] = setting.Value;
+            }
+
+            var host = HostRunner.Start(options);
             var app = new SignedInApp(backend, host);
             if (!host.WaitForMainMenu(Wait))
             {
