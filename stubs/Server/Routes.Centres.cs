@@ -279,8 +279,8 @@ namespace Fenmetor.BribeTec.StubServer
                 var lines = r.S.Set("invoices").SelectMany(i => i.Objs("LineItems")).Where(l => lineIds.Contains(l.Str("Id"))).ToList();
                 c["lineItems"] = new JsonObject
                 {
-                    ["amount"] = lines.Sum(l => l.Dec("Amount")), ["remainingAmount"] = lines.Sum(l => l.Dec("Amount") - l.Dec("TotalCreditAmount")),
-                    ["remainingQuantity"] = lines.Sum(l => l.Dec("Quantity") - l.Dec("TotalCreditQuantity"))
+                    ["amount"] = lines.Sum(l => l.Dec("Amount")), ["remainingAmount"] = lines.Sum(l => l.Dec("Amount") - l.Objs("Credits").Sum(credit => credit.Dec("Amount"))),
+                    ["remainingQuantity"] = lines.Sum(l => l.Dec("Quantity") - l.Objs("Credits").Sum(credit => credit.Dec("Quantity")))
                 };
             }
 
