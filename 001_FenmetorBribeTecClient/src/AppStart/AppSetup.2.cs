@@ -424,6 +424,16 @@ namespace Fenmetor.BribeTec.Client.AppStart
                     c.Resolve<ITelemetryService>(),
                     c.Resolve<IDialogService>())).
                 ExternallyOwned();
+            containerBuilder.Register(
+                c => new DeveloperSettingsPageViewModel(
+                    c.Resolve<INavigationService>(),
+                    c.Resolve<INavigationStore>(),
+                    c.ResolveKeyed<IApiService>("Manager"),
+                    c.Resolve<IToastMessageHelper>(),
+                    c.Resolve<ISettingsService>(),
+                    c.Resolve<ITelemetryService>(),
+                    c.Resolve<IDialogService>())).
+                ExternallyOwned();
             // StartupViewModel needs both the "Manager" and the "LocalStore" APIs. It is resolved
             // by name here, which is equivalent to ResolveKeyed with a string key.
             containerBuilder.Register(c => new StartupViewModel(
@@ -1414,6 +1424,7 @@ namespace Fenmetor.BribeTec.Client.AppStart
             containerBuilder.RegisterType<NavigationHost>().As<IView<CategoryListViewModel>>().ExternallyOwned();
             containerBuilder.RegisterType<SettingsView>().As<IView<SettingsViewModel>>().ExternallyOwned();
             containerBuilder.RegisterType<UserSettingsView>().As<IView<UserSettingsViewModel>>().ExternallyOwned();
+            containerBuilder.RegisterType<DeveloperSettingsPage>().As<IView<DeveloperSettingsPageViewModel>>().ExternallyOwned();
             containerBuilder.RegisterType<NavigationItemView>().As<IView<NavigationItemViewModel>>().ExternallyOwned();
             // One view type serves two view models. NavigationItemView is returned for both
             // IView<NavigationItemViewModel> and IView<TimeAttendanceNavigationItemViewModel>.

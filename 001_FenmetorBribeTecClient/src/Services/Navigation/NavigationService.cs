@@ -5,7 +5,6 @@ using Fenmetor.BribeTec.Client.Core.Extensions;
 using Fenmetor.BribeTec.Client.Core.Navigation;
 using Fenmetor.BribeTec.Client.Core.Utils.Navigation;
 using Fenmetor.BribeTec.Client.Core.ViewModels;
-using Fenmetor.BribeTec.Client.Core.ViewModels.Settings;
 using Fenmetor.BribeTec.Client.Utils.Navigation;
 using Fenmetor.BribeTec.Common;
 using Fenmetor.BribeTec.Common.Data;
@@ -148,7 +147,7 @@ namespace Fenmetor.BribeTec.Client.Services.Navigation
                         new NavigationParameters { { "Category", CategoryType.Personal } }, true).ConfigureAwait(false);
                     break;
                 case "Settings":
-                    await ReplaceDetailPageAsync<SettingsViewModel>(
+                    await ReplaceDetailPageAsync<CategoryViewModel>(
                         new NavigationParameters { { "Category", CategoryType.Settings } }, true).ConfigureAwait(false);
                     break;
             }
