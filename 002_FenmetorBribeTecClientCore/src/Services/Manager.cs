@@ -1527,7 +1527,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
 
         public Task<IEnumerable<EmployeeDayStatus>> GetDayStatusEntries(DateTime? date = null)
         {
-            throw new NotSupportedException();
+            return _remoteApiStore.GetDayStatusEntries(date);
         }
 
         public async Task<EmployeeDayStatus> GetEmployeeStatus(DateTime? date)

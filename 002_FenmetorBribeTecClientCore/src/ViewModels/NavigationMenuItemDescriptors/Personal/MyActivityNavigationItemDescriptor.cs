@@ -1,14 +1,13 @@
+using Fenmetor.BribeTec.Client.Core.Extensions;
 using Fenmetor.BribeTec.Client.Core.ViewModels.Navigation.Descriptors;
 using Fenmetor.BribeTec.Common;
+using Fenmetor.BribeTec.Common.Data;
 using Fenmetor.BribeTec.Common.Services;
 using Fenmetor.BribeTec.Common.TelemetryEvents;
+using System.Threading.Tasks;
 
 namespace Fenmetor.BribeTec.Client.Core.ViewModels.NavigationMenuItemDescriptors.Personal
 {
-    /// <summary>
-    /// Has no NavigateOnItemSelected override, so selecting it runs the base class behaviour
-    /// unchanged.
-    /// </summary>
     public class MyActivityNavigationItemDescriptor : BaseNavigationItemDescriptor
     {
         public MyActivityNavigationItemDescriptor(INavigationService navigationService, IApiService managerService, ITranslator translator, IDialogService dialogService)
@@ -22,5 +21,10 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.NavigationMenuItemDescriptors
         public override int Id => 40202;
 
         public override TelemetryRootEventId TelemetryRootEventId => TelemetryRootEventId.None;
+
+        public override async Task NavigateOnItemSelected(NavigationItem navigationItem)
+        {
+            await _navigationService.NavigateAsync<MyActivityViewModel>(null).ConfigureAwait(false);
+        }
     }
 }
