@@ -10,6 +10,11 @@ namespace Fenmetor.BribeTec.Client.Views
 {
 	public partial class ViewTimeOffView : BaseContentPage, IView<ViewTimeOffViewModel>
 	{
+		private ViewTimeOffView ViewTimeOffRootView;
+		private StackLayout ContentView;
+		private ListView GroupedTimeOff;
+		private Button LoadMoreBtn;
+
 		/// <summary>
 		/// Builds the page in code; the list starts hidden and a trigger shows it only while
 		/// IsAnyTimeOffRequest is true.
@@ -86,16 +91,11 @@ namespace Fenmetor.BribeTec.Client.Views
 			trigger.Setters.Add(new Setter { Property = VisualElement.IsVisibleProperty, Value = true });
 			groupedTimeOff.Triggers.Add(trigger);
 
-			var groupHeaderLoader = new GroupHeaderTemplateLoader();
-			var dataTemplate = new DataTemplate(groupHeaderLoader.LoadDataTemplate);
-			groupHeaderLoader.parentValues = new object[] { dataTemplate, groupedTimeOff, contentView, this };
-			groupHeaderLoader.root = this;
-			groupedTimeOff.GroupHeaderTemplate = dataTemplate;
+			groupedTimeOff.GroupHeaderTemplate = CreateGroupHeaderTemplate();
 
-			var itemLoader = new TimeOffItemTemplateLoader();
+			var itemLoader = new AbsenceRequestCellTemplate();
 			var dataTemplate1 = new DataTemplate(itemLoader.LoadDataTemplate);
 			itemLoader.parentValues = new object[] { dataTemplate1, groupedTimeOff, contentView, this };
-			itemLoader.root = this;
 			groupedTimeOff.ItemTemplate = dataTemplate1;
 
 			footer.Style = (Style)Application.Current.Resources["BookTimeOffButtonContainer"];

@@ -15,6 +15,8 @@ namespace Fenmetor.BribeTec.Client.Views
 	{
 		private sealed partial class AbsenceRequestCellTemplate
 		{
+			internal object[] parentValues;
+
 			/// <summary>
 			/// Builds the list row in code: a card holding a two-row grid, with the start date and
 			/// length on the left and a status badge on the right. Each call returns a new

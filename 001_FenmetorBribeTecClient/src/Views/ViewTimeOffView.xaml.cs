@@ -12,7 +12,7 @@ namespace Fenmetor.BribeTec.Client.Views
     {
         public ViewTimeOffView( IBaseViewServiceProvider baseViewServiceProvider) : base(baseViewServiceProvider)
         {
-            // Builds the layout declared in the XAML file.
+            // Builds the page in code (ViewTimeOffView.2).
             InitializeComponent();
         }
 
