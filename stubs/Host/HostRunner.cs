@@ -183,7 +183,8 @@ namespace Fenmetor.BribeTec.Host
 
         /// <summary>
         /// Closes the app's host: the main thread stops and the shared Forms state is put back
-        /// (message subscriptions of this app's view models cleared, the earlier platform services restored).
+        /// (popups still open closed, message subscriptions of this app's view models cleared, the earlier
+        /// platform services restored).
         /// </summary>
         public void Dispose()
         {
@@ -193,6 +194,11 @@ namespace Fenmetor.BribeTec.Host
                 Invoke(() =>
                 {
                     PopupNavigation.Instance.Pushed -= OnPopupPushed;
+                    foreach (var popup in PopupNavigation.Instance.PopupStack.Reverse().ToList())
+                    {
+                        PopupNavigation.Instance.RemovePageAsync(popup, false);
+                    }
+
                     MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
                     MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName);
                     typeof(MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance)
