@@ -1,7 +1,7 @@
 // Host stand-in (the missing phone head): the real AppSetup with the platform services a head
 // registers after the app's own (later registrations win): files in a data folder, toasts,
-// status bar, device language, closing the app, the file picker and the user-activity tracker's
-// input hooks.
+// status bar, device language, closing the app, the file picker, the bundled assets' address and
+// the user-activity tracker's input hooks.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -15,6 +15,7 @@ using Fenmetor.BribeTec.Common.Data;
 using Fenmetor.BribeTec.Common.Helpers;
 using Fenmetor.BribeTec.Common.Services;
 using Fenmetor.BribeTec.Common.Services.Configuration;
+using Fenmetor.BribeTec.Common.Util;
 using MimeKit;
 using Xamarin.Forms;
 
@@ -49,6 +50,7 @@ namespace Fenmetor.BribeTec.Host
             containerBuilder.RegisterInstance(new HostLocalize()).As<ILocalize>();
             containerBuilder.RegisterInstance(new HostCloseApplication(_host)).As<ICloseApplication>();
             containerBuilder.RegisterInstance(new HostFilePicker(_host)).As<IFilePickerService>();
+            containerBuilder.RegisterInstance(new HostBaseAssetsUrl()).As<IBaseAssetsUrl>();
             containerBuilder.RegisterType<HostUserActivityTracker>().As<IUserActivityTracker>().SingleInstance();
         }
 
@@ -195,6 +197,12 @@ namespace Fenmetor.BribeTec.Host
                 Base64Content = Convert.ToBase64String(content)
             });
         }
+    }
+
+    /// <summary>The app's bundled assets (the web views' fonts) are the files beside the host's program.</summary>
+    public sealed class HostBaseAssetsUrl : IBaseAssetsUrl
+    {
+        public string Get() => new Uri(AppContext.BaseDirectory).AbsoluteUri;
     }
 
     public sealed class HostCloseApplication : ICloseApplication

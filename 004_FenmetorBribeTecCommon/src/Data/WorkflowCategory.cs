@@ -13,16 +13,18 @@ namespace Fenmetor.BribeTec.Common.Data
         PersonalHelp,
         PersonalProduct,
         CentreIncidents,
-        CentreIssue,
-        CentreRequest,
         CentreServiceRequests,
         CustomerIncidents,
         CustomerServiceRequests,
         MyIncidents,
         MyServices,
-        PersonalReportIssue,
-        PersonalRequest,
-        ReportIssue,
-        Ticketing,
+
+        // The workflow page's names for the same six categories the ticketing service reads.
+        CentreIssue = CentreIncidents,
+        CentreRequest = CentreServiceRequests,
+        ReportIssue = CustomerIncidents,
+        Ticketing = CustomerServiceRequests,
+        PersonalReportIssue = MyIncidents,
+        PersonalRequest = MyServices,
     }
 }
