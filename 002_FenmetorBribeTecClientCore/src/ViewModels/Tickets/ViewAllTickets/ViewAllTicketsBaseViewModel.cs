@@ -516,41 +516,40 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.Tickets.ViewAllTickets
             today = DateTime.UtcNow.Date;
             var closedDate = today.AddDays(-7);
 
-            // Every Samanage ticket whose state equals Closed, newest first. The three Samanage
-            // sources can return the same ticket more than once; DistinctBy on ReferenceId removes
-            // the duplicates when they are merged.
+            // Every Samanage ticket whose state is not Closed, newest first. DistinctBy on
+            // ReferenceId removes any ticket that two sources return when they are merged.
             VirtualizedDataSource<Ticket> closedTicketsClosedBeforelast7DaysDataSource = new VirtualizedDataSource<Ticket>(
                         async (token) =>
                         await RetrieveSamanageTicketsDataSourceFetchCallBack(
                             TicketStatus.Closed,
                             QueryOrder.Descending,
-                            ODataQueryOperator.Equals,
+                            ODataQueryOperator.NotEquals,
                             token)
                             .ConfigureAwait(false),
                         PageSize);
 
-            // Samanage tickets not in the Closed state whose closed date falls before the
-            // seven-day cutoff.
+            // Samanage tickets in the Closed state whose closed date falls before the seven-day
+            // cutoff.
             VirtualizedDataSource<Ticket> closedTicketsWithoutClosedDataDataSource = new VirtualizedDataSource<Ticket>(
                         async (token) =>
                         await RetrieveSamanageTicketsDataSourceFetchCallBack(
                             TicketStatus.Closed,
                             null,
-                            ODataQueryOperator.NotEquals,
+                            ODataQueryOperator.Equals,
                             token,
                             closedDateFrom: GetMinClosedDate(),
                             closedDateTo: closedDate,
                             closedDateQueryOrder: QueryOrder.Descending).ConfigureAwait(false),
                         PageSize);
 
-            // Samanage tickets not in the Closed state whose closed date is within the last seven
+            // Samanage tickets in the Closed state whose closed date is within the last seven
             // days.
             VirtualizedDataSource<Ticket> closedTicketsWithClosedDataDataSource = new VirtualizedDataSource<Ticket>(
                         async (token) =>
                         await RetrieveSamanageTicketsDataSourceFetchCallBack(
                             TicketStatus.Closed,
                             null,
-                            ODataQueryOperator.NotEquals,
+                            ODataQueryOperator.Equals,
                             token,
                             closedDateFrom: closedDate,
                             closedDateQueryOrder: QueryOrder.Descending).ConfigureAwait(false),

@@ -72,10 +72,10 @@ namespace Fenmetor.BribeTec.Common.Data.Tickets.Dto
         public string Type { get; set; }
 
         /// <summary>
-        /// False when the field is absent from the JSON.
+        /// Null when the field is absent or null, as it may be for Samanage tickets.
         /// </summary>
         [JsonProperty("hiddenFromLocation")]
-        public bool IsHiddenFromLocation { get; set; }
+        public bool? IsHiddenFromLocation { get; set; }
 
         [JsonProperty("requesterEmail")]
         public string RequesterEmail { get; set; }

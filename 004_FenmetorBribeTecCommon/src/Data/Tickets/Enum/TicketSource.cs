@@ -7,6 +7,8 @@ namespace Fenmetor.BribeTec.Common.Data.Tickets.Enum
     {
         CRM = 0,
         Samanage,
-        Dynamics
+
+        // The ticket views' name for the CRM (Dynamics) source.
+        Dynamics = CRM
     }
 }
