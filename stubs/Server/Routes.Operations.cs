@@ -13,6 +13,7 @@ using System.Text.Json.Nodes;
 using System.Xml.Linq;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.StaticFiles;
 using Microsoft.AspNetCore.WebUtilities;
 
 namespace Fenmetor.BribeTec.StubServer
@@ -97,7 +98,7 @@ namespace Fenmetor.BribeTec.StubServer
             });
         }
 
-        /// <summary>A ticket from a catalogue entry: every Required field of the entry must have a value; the fields become the description.</summary>
+        /// <summary>A ticket from a catalogue entry: every Required field of the entry must have a value; the fields become the description, the files its attachments.</summary>
         private static IResult CreateTicket(Req r)
         {
             var request = r.BodyObj;
@@ -116,7 +117,23 @@ namespace Fenmetor.BribeTec.StubServer
             var account = titanCompany == null ? null : r.S.Set("accounts").FirstOrDefault(a => a.Ext(CompanyRef) == titanCompany);
             var number = r.S.NextNumber();
             var description = new StringBuilder($"<p>{WebUtility.HtmlEncode(request.Str("description") ?? entry.Str("serviceRequestTypeName"))}</p>");
-            foreach (var v in values.Where(v => !string.IsNullOrEmpty(v.Str("identifier")) && !Same(v.Str("SystemName"), "CC")))
+            // Files come as "name,base64" under Samanage/Attachment or under a File field of the entry; they are kept as the ticket's attachments.
+            var fileFields = entry.Objs("externalReferenceIds").Where(f => (f.Str("identifier") ?? "").Contains("TypeOf:File")).Select(f => f.Str("SystemName")).Append("Samanage/Attachment").ToList();
+            var files = new JsonArray();
+            foreach (var v in values.Where(v => !string.IsNullOrEmpty(v.Str("identifier")) && fileFields.Any(f => Same(f, v.Str("SystemName")))))
+            {
+                var comma = v.Str("identifier").IndexOf(',');
+                byte[] data;
+                try { data = Convert.FromBase64String(v.Str("identifier").Substring(comma + 1)); }
+                catch (FormatException) { throw R.Bad($"The file of '{v.Str("SystemName")}' is not 'name,base64'"); }
+                var path = $"SR-{number}/{Path.GetFileName(comma > 0 ? v.Str("identifier").Substring(0, comma) : "attachment")}";
+                var type = new FileExtensionContentTypeProvider().TryGetContentType(path, out var known) ? known : "application/octet-stream";
+                r.S.Files["attachments/" + path] = new StoredFile(data, Path.GetFileName(path), type);
+                files.Add(path);
+                if (type.StartsWith("image/", StringComparison.Ordinal)) description.Append($"<img class=\"preview-image\" src=\"/attachments/{path}\">");
+            }
+
+            foreach (var v in values.Where(v => !string.IsNullOrEmpty(v.Str("identifier")) && !Same(v.Str("SystemName"), "CC") && !fileFields.Any(f => Same(f, v.Str("SystemName")))))
                 description.Append($"<p><b>{WebUtility.HtmlEncode(v.Str("SystemName"))}</b>: {WebUtility.HtmlEncode(v.Str("identifier"))}</p>");
             var tags = request.Strs("defaultTags").Count > 0 ? request.Strs("defaultTags") : entry.Strs("defaultTags");
             var refs = new JsonArray(new JsonObject { ["SystemName"] = "Samanage/Incident/Number", ["identifier"] = number });
@@ -129,7 +146,7 @@ namespace Fenmetor.BribeTec.StubServer
                 ["editDate"] = Now(), ["locationNumber"] = request.Str("locationNumber"), ["serviceRequestSource"] = request.Str("serviceRequestSource") ?? entry.Str("serviceRequestSource"),
                 ["createDate"] = Now(), ["externalReferenceIds"] = refs, ["state"] = "Open", ["resolvedDate"] = null, ["closedDate"] = null,
                 ["tagsList"] = new JsonArray(tags.Select((n, i) => (JsonNode)new JsonObject { ["name"] = n, ["isDefault"] = i == 0 }).ToArray()),
-                ["copyEmails"] = request.Get("copyEmails")?.DeepClone(), ["createdBy"] = r.Me.Str("id")
+                ["copyEmails"] = request.Get("copyEmails")?.DeepClone(), ["attachments"] = files, ["createdBy"] = r.Me.Str("id")
             });
             return R.Job(r, ticket.Str("id"), ticket);
         }

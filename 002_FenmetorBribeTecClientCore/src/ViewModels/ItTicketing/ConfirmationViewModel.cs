@@ -113,9 +113,9 @@ public class ConfirmationViewModel : BaseViewModel
 
     public override async Task OnNavigatedToAsync(INavigationParameters navigationParameters)
     {
-        // A centre ticket needs a selected account, so the customer picker opens first and is told
-        // which screen sent it.
-        if (Category == CategoryType.Centre && string.IsNullOrEmpty(Context?.SelectedAccount?.Id))
+        // A centre ticket needs a selected account (the customer context's), so the customer
+        // picker opens first and is told which screen sent it.
+        if (Category == CategoryType.Centre && string.IsNullOrEmpty((await GetCachedContext(CategoryType.Customer).ConfigureAwait(false)).SelectedAccount?.Id))
         {
             var parameters = new NavigationParameters
             {

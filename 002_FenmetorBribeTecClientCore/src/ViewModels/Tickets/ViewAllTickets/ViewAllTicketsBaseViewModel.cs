@@ -621,6 +621,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.Tickets.ViewAllTickets
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     ResetAllTicketsCollections();
+                    AppliedFilters = _dateFilter.GetFilters().ToObservableCollection();
                 });
 
                 // New data sources start their paging from the beginning again. Without this, a
