@@ -108,6 +108,11 @@ namespace FenmetorBribeTec.Tests.Jobs
             app.Host.Invoke(() => list.SelectTicketCommand.Execute(list.OpenTickets.Single(t => t.ReferenceId == "SR-3001")));
             app.Host.Invoke(() => ((ICommand)list.ShowDetailsCommand).Execute(null));
             Assert.True(app.Until(() => app.Host.Lines.Any(line => line.StartsWith("open: ") && line.EndsWith("/samanage/incidents/SR-3001"))));
+
+            // "+": the IT help-desk menu, where a ticket is raised (J23).
+            app.Host.Invoke(() => list.AddTicketCommand.Execute(null));
+            var menu = app.WaitFor<NavigationItemViewModel>();
+            Assert.Equal(new[] { "SubmitRequestTitle", "ITHelp" }, menu.Children.Select(item => item.Title));
         }
 
         [Fact]
