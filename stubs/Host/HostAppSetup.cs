@@ -1,7 +1,7 @@
 // Host stand-in (the missing phone head): the real AppSetup with the platform services a head
 // registers after the app's own (later registrations win): files in a data folder, toasts,
-// status bar, device language, closing the app, the file picker and the user-activity tracker's
-// input hooks.
+// status bar, device language, closing the app, the file picker, the file viewer and the
+// user-activity tracker's input hooks.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -49,6 +49,7 @@ namespace Fenmetor.BribeTec.Host
             containerBuilder.RegisterInstance(new HostLocalize()).As<ILocalize>();
             containerBuilder.RegisterInstance(new HostCloseApplication(_host)).As<ICloseApplication>();
             containerBuilder.RegisterInstance(new HostFilePicker(_host)).As<IFilePickerService>();
+            containerBuilder.RegisterInstance(new HostOpenFile(_host)).As<IOpenFile>();
             containerBuilder.RegisterType<HostUserActivityTracker>().As<IUserActivityTracker>().SingleInstance();
         }
 
@@ -194,6 +195,23 @@ namespace Fenmetor.BribeTec.Host
                 ContentType = MimeTypes.GetMimeType(path),
                 Base64Content = Convert.ToBase64String(content)
             });
+        }
+    }
+
+    /// <summary>The platform's file viewer: a device opens the file in the app that shows its type; the host prints it.</summary>
+    public sealed class HostOpenFile : IOpenFile
+    {
+        private readonly HostRunner _host;
+
+        public HostOpenFile(HostRunner host)
+        {
+            _host = host;
+        }
+
+        public Task OpenFileAsync(string filePath, string contentType)
+        {
+            _host.Print($"open: {filePath} ({contentType})");
+            return Task.CompletedTask;
         }
     }
 

@@ -132,7 +132,7 @@ namespace Fenmetor.BribeTec.StubServer
                 .OrderBy(b => b.Date("startDate"));
         }
 
-        /// <summary>Derived booking facts for rule templates and e-mails: occupants, list and renewal prices, whether it can be amended, its order.</summary>
+        /// <summary>Derived booking facts for rule templates and e-mails: occupants, list, renewal and minimum prices, whether it can be amended, its order.</summary>
         private static JsonObject BookingFacts(Req r, JsonObject booking)
         {
             var facts = booking.Clone();
@@ -140,6 +140,7 @@ namespace Fenmetor.BribeTec.StubServer
             var listPrice = list?.Dec("Value") ?? booking.Dec("price");
             facts.Set("occupants", booking.Extended("NumberOfOccupants")).Set("listPrice", listPrice)
                  .Set("renewalPrice", booking.Extended("RenewalPrice") ?? listPrice.ToString(Inv))
+                 .Set("minimumPrice", J.Round(facts.Dec("renewalPrice") * 0.9m))
                  .Set("canAmend", booking.Str("saleStatus") == Active || booking.Str("saleStatus") == "12060")
                  .Set("saleId", booking.Ext("Titan/Booking/SaleID"))
                  .Set("orderId", r.S.Set("orders").LastOrDefault(o => o.Objs("inventoryInstances").Any(i => Same(i.Str("previousInventorySaleId"), booking.Ext(InventorySaleRef))))?.Str("id"));

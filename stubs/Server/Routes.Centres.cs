@@ -340,6 +340,7 @@ namespace Fenmetor.BribeTec.StubServer
                 {
                     ["RelationshipType"] = "CreditReason", ["Name"] = x.Str("Description"), ["CreditReasonName"] = x.Str("Description"), ["CreditReasonId"] = x.Str("Id")
                 }));
+            if (token == "{booking}") return context.TryGetValue("booking", out var chosen) ? AgreementRelationships(r, chosen) : new JsonArray();
             if (token != "{bookings}" || !context.TryGetValue("account", out var account)) return new JsonArray();
             var location = context.TryGetValue("location", out var l) ? l?.Str("id") : null;
             return J.Array(r.S.Set("bookings").Where(b => Same(b.Str("accountId"), account.Str("id")) && (location == null || Same(b.Str("locationNumber"), location))
@@ -352,6 +353,32 @@ namespace Fenmetor.BribeTec.StubServer
                     ["ExternalReferenceIds"] = new JsonArray(new JsonObject { ["SystemName"] = "Titan/InventorySale/InventorySaleID", ["Identifier"] = b.Ext("Titan/InventorySale/InventorySaleID") }),
                     ["Pricing"] = new JsonObject { ["UnitType"] = "Currency", ["CurrencyCode"] = b.Str("currencyCode"), ["UnitPrice"] = b.Str("price"), ["TotalPrice"] = b.Str("price") }
                 }));
+        }
+
+        /// <summary>
+        /// The amended agreement as a "Booking" relationship (its dates, product, price and currency), and its
+        /// centre's agreement options: what can be sent per product type and the offers it runs.
+        /// </summary>
+        private static JsonArray AgreementRelationships(Req r, JsonObject booking)
+        {
+            var location = booking.Str("locationNumber");
+            var decimals = r.S.Set("countries").FirstOrDefault(c => Same(c.Str("CurrencyId"), booking.Str("currencyCode")))?.Extended("currencyDecimalPrecision") ?? "2";
+            var agreement = new JsonObject
+            {
+                ["relationshipType"] = "Booking", ["name"] = booking.Str("inventoryDescription"), ["startDate"] = booking.Str("startDate"), ["endDate"] = booking.Str("endDate"),
+                ["productTypeId"] = booking.Int("productTypeId"), ["productVariantId"] = booking.Int("productVariantId"), ["price"] = booking.Dec("price"),
+                ["currencyFormatting"] = "#,##0" + (decimals == "0" ? "" : "." + new string('0', int.Parse(decimals, Inv))),
+                ["currency"] = r.S.Find("currencies", booking.Str("currencyCode"))?.Clone()
+            };
+            var options = new JsonObject();
+            foreach (var osa in r.S.Set("osaConfigurations").Where(o => Same(o.Str("locationNumber"), location)))
+                options[osa.Str("productTypeId")] = new JsonObject { ["internal"] = osa.Bool("internal"), ["external"] = osa.Bool("external"), ["print"] = osa.Bool("print") };
+            var centre = new JsonObject
+            {
+                ["relationshipType"] = "OsaConfiguration", ["name"] = Location(r, location)?.Str("name"), ["productOsaConfigurations"] = options,
+                ["locationOffers"] = J.Array(r.S.Set("locationOffers").Where(o => Same(o.Str("locationNumber"), location)))
+            };
+            return new JsonArray(agreement, centre);
         }
     }
 }

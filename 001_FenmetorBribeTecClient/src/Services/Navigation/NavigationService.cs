@@ -575,6 +575,10 @@ namespace Fenmetor.BribeTec.Client.Services.Navigation
             });
         }
 
+        /// <summary>
+        /// The app closes the prompt dialog itself (the dialog asked for it); the close action
+        /// given with the dialog is for the user closing it, so it is dropped and does not run.
+        /// </summary>
         public Task ClosePromptDialog()
         {
             return OnMainThread(async () =>
@@ -585,8 +589,12 @@ namespace Fenmetor.BribeTec.Client.Services.Navigation
                     return;
                 }
 
+                lock (OpenDialogs)
+                {
+                    OpenDialogs.Remove(prompt);
+                }
+
                 await PopupNavigation.Instance.RemovePageAsync(prompt);
-                ReportDialogClosed(prompt);
             });
         }
 
@@ -868,7 +876,7 @@ namespace Fenmetor.BribeTec.Client.Services.Navigation
         private static void OnDialogViewClosing(object sender, EventArgs e) => ReportDialogClosed(sender as Page);
 
         /// <summary>
-        /// Runs the close callback of the dialog once, however it was closed.
+        /// Runs the close callback of the dialog once, whether the user closed it or it was popped.
         /// </summary>
         private static void ReportDialogClosed(Page dialogPage)
         {
