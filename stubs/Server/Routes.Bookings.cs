@@ -16,6 +16,7 @@ namespace Fenmetor.BribeTec.StubServer
         private const string Confirmed = "10000", Provisional = "10020", CheckedIn = "10030", CheckedOut = "10040", Cancelled = "10010";
         private const string Active = "12010", CancelScheduled = "12020", Terminated = "12080";
         private const string InventorySaleRef = "Titan/InventorySale/InventorySaleID";
+        private const string MoveSale = "3000";
 
         private static void Bookings(Table t)
         {
@@ -132,7 +133,10 @@ namespace Fenmetor.BribeTec.StubServer
                 .OrderBy(b => b.Date("startDate"));
         }
 
-        /// <summary>Derived booking facts for rule templates and e-mails: occupants, list, renewal and minimum prices, whether it can be amended, its order.</summary>
+        /// <summary>
+        /// Derived booking facts for rule templates and e-mails: occupants, list, renewal and minimum prices, whether it can
+        /// be amended, its open order of the kind asked for (a move order for a move, else a renewal order).
+        /// </summary>
         private static JsonObject BookingFacts(Req r, JsonObject booking)
         {
             var facts = booking.Clone();
@@ -143,7 +147,8 @@ namespace Fenmetor.BribeTec.StubServer
                  .Set("minimumPrice", J.Round(facts.Dec("renewalPrice") * 0.9m))
                  .Set("canAmend", booking.Str("saleStatus") == Active || booking.Str("saleStatus") == "12060")
                  .Set("saleId", booking.Ext("Titan/Booking/SaleID"))
-                 .Set("orderId", r.S.Set("orders").LastOrDefault(o => o.Objs("inventoryInstances").Any(i => Same(i.Str("previousInventorySaleId"), booking.Ext(InventorySaleRef))))?.Str("id"));
+                 .Set("orderId", r.S.Set("orders").LastOrDefault(o => o.Objs("inventoryInstances").Any(i => FindBooking(r, i.Str("previousInventorySaleId")) == booking)
+                                                                  && (o.Str("saleTypeId") == MoveSale) == Same(r.Q("Submission"), "MoveWithinThisCentre"))?.Str("id"));
             return facts;
         }
 

@@ -356,8 +356,9 @@ namespace Fenmetor.BribeTec.StubServer
         }
 
         /// <summary>
-        /// The amended agreement as a "Booking" relationship (its dates, product, price and currency), and its
-        /// centre's agreement options: what can be sent per product type and the offers it runs.
+        /// The amended agreement as a "Booking" relationship (its dates, product, price and currency), its
+        /// centre's agreement options (what can be sent per product type, the offers it runs), the long-term
+        /// product types it may change to and the variants of its own product type.
         /// </summary>
         private static JsonArray AgreementRelationships(Req r, JsonObject booking)
         {
@@ -378,7 +379,15 @@ namespace Fenmetor.BribeTec.StubServer
                 ["relationshipType"] = "OsaConfiguration", ["name"] = Location(r, location)?.Str("name"), ["productOsaConfigurations"] = options,
                 ["locationOffers"] = J.Array(r.S.Set("locationOffers").Where(o => Same(o.Str("locationNumber"), location)))
             };
-            return new JsonArray(agreement, centre);
+            var products = KeyRefs(r, "ProductType").Where(k => k.Bool("options.isLongTerm")).Select(k => new JsonObject
+            {
+                ["relationshipType"] = "ProductType", ["name"] = k.Str("description"), ["productTypeId"] = k.Int("id"), ["productTypeName"] = k.Str("description")
+            });
+            var variants = r.S.Set("productVariants").Where(v => Same(v.Str("productTypeId"), booking.Str("productTypeId"))).Select(v => new JsonObject
+            {
+                ["relationshipType"] = "ProductVariantType", ["name"] = v.Str("name"), ["productTypeId"] = v.Int("productTypeId"), ["productVariantId"] = v.Int("id"), ["productVariantName"] = v.Str("name")
+            });
+            return J.Array(new[] { agreement, centre }.Concat(products).Concat(variants));
         }
     }
 }

@@ -47,7 +47,7 @@ namespace Fenmetor.BribeTec.StubServer
 
             // ---- InternalUsers and Users ----
             t.Get("InternalUsers", "internalUsers", r => R.List(r, r.S.Set("internalUsers").Where(u =>
-                Is(r.Q("upn"), u.Str("upn")) && (r.Q("email") == null || Same(r.Q("email"), u.Str("email.email")) || Same(r.Q("email"), u.Str("upn"))) && Is(r.Q("id"), u.Str("id")))));
+                Is(r.Q("upn"), u.Str("upn")) && (r.Q("email") == null || IsEmail(r.Q("email"), u.Str("email.email")) || IsEmail(r.Q("email"), u.Str("upn"))) && Is(r.Q("id"), u.Str("id")))));
             t.Get("InternalUsers", "internalUsers/{id}", r => R.OkOr404(User(r, r["id"])));
             t.Get("InternalUsers", "internalUsers/{id}/team", r => R.List(r, Team(r, Found(User(r, r["id"])))));
             t.Get("Users", "users/email", r =>
@@ -89,6 +89,10 @@ namespace Fenmetor.BribeTec.StubServer
         // ---- Attendance ----
 
         private static readonly string[] ClosedAbsenceStatuses = { "3", "4" };
+
+        /// <summary>An e-mail filter: "text*" is a search for the addresses that start with text, else the address itself.</summary>
+        private static bool IsEmail(string filter, string email) =>
+            filter.EndsWith("*") ? (email ?? "").StartsWith(filter.TrimEnd('*'), StringComparison.OrdinalIgnoreCase) : Same(filter, email);
 
         private static IEnumerable<JsonObject> Absences(Req r, IEnumerable<string> userIds)
         {

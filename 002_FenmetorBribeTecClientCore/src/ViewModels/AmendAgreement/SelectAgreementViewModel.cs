@@ -313,6 +313,9 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement
                         await NavigateToActionAsync<RenewRecentTerminationViewModel, BreRenewRecentTerminationMetadata>(template, navigationParameters).ConfigureAwait(false);
                         break;
                     case AmendAgreementAction.MoveWithinThisCentre:
+                        // The move page runs as the Move action: that is the action it warns about
+                        // before the order is saved.
+                        navigationParameters.Update("action", AmendAgreementAction.Move);
                         await NavigateToActionAsync<MoveWithinThisCentreViewModel, BreMoveWithinThisCentreMetadata>(template, navigationParameters).ConfigureAwait(false);
                         break;
                     case AmendAgreementAction.MoveToAnotherCentre:
