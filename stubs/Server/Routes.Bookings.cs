@@ -16,6 +16,7 @@ namespace Fenmetor.BribeTec.StubServer
         private const string Confirmed = "10000", Provisional = "10020", CheckedIn = "10030", CheckedOut = "10040", Cancelled = "10010";
         private const string Active = "12010", CancelScheduled = "12020", Terminated = "12080";
         private const string InventorySaleRef = "Titan/InventorySale/InventorySaleID";
+        private const string MoveSale = "3000";
 
         private static void Bookings(Table t)
         {
@@ -143,7 +144,11 @@ namespace Fenmetor.BribeTec.StubServer
         private static string SaleStatusOf(JsonObject booking) =>
             booking.Str("saleStatus") is Confirmed or Provisional or CheckedIn or CheckedOut ? Active : booking.Str("saleStatus");
 
-        /// <summary>Derived booking facts for rule templates and e-mails: occupants, list and renewal prices, whether it can be amended, its order, its times of day and telephone extensions.</summary>
+        /// <summary>
+        /// Derived booking facts for rule templates and e-mails: occupants, list, renewal and minimum prices, whether it can
+        /// be amended, its open order of the kind asked for (a move order for a move, else a renewal order), its times of
+        /// day and telephone extensions.
+        /// </summary>
         private static JsonObject BookingFacts(Req r, JsonObject booking)
         {
             var facts = booking.Clone();
@@ -151,9 +156,11 @@ namespace Fenmetor.BribeTec.StubServer
             var listPrice = list?.Dec("Value") ?? booking.Dec("price");
             facts.Set("occupants", booking.Extended("NumberOfOccupants")).Set("listPrice", listPrice)
                  .Set("renewalPrice", booking.Extended("RenewalPrice") ?? listPrice.ToString(Inv))
+                 .Set("minimumPrice", J.Round(facts.Dec("renewalPrice") * 0.9m))
                  .Set("canAmend", booking.Str("saleStatus") == Active || booking.Str("saleStatus") == "12060")
                  .Set("saleId", booking.Ext("Titan/Booking/SaleID"))
-                 .Set("orderId", r.S.Set("orders").LastOrDefault(o => o.Objs("inventoryInstances").Any(i => Same(i.Str("previousInventorySaleId"), booking.Ext(InventorySaleRef))))?.Str("id"))
+                 .Set("orderId", r.S.Set("orders").LastOrDefault(o => o.Objs("inventoryInstances").Any(i => FindBooking(r, i.Str("previousInventorySaleId")) == booking)
+                                                                  && (o.Str("saleTypeId") == MoveSale) == Same(r.Q("Submission"), "MoveWithinThisCentre"))?.Str("id"))
                  .Set("startTime", booking.Date("startDate")?.ToString("HH:mm", Inv)).Set("endTime", booking.Date("endDate")?.ToString("HH:mm", Inv))
                  .Set("checkedInAt", Actual(booking.Date("startDateActual"))?.ToString("HH:mm", Inv))
                  .Set("extensions", string.Join(",", booking.Strs("telephoneExtensions")));

@@ -43,8 +43,8 @@ namespace FenmetorBribeTec.Tests.Jobs
             Assert.True(app.Until(() => app.Host.Lines.Count(line => line == "alert: Success | AddBillingItemSuccessMessage") == 2));
 
             var lunch = app.Stored("sales", sale => sale.Str("accountId") == BillingSteps.Northwind && sale.Str("serviceId") == "102").Single();
-            Assert.Equal(("710010", 3m, 36m, "false"), (lunch.Str("bookingId"), lunch.Dec("quantity"), lunch.Dec("totalPriceExTax"), lunch.Str("isRecurring")));
-            var line = app.Stored("sales", sale => sale.Str("accountId") == BillingSteps.Northwind && sale.Str("serviceId") == "201" && sale.Str("bookingId") == "710010").Single();
+            Assert.Equal(("710013", 3m, 36m, "false"), (lunch.Str("bookingId"), lunch.Dec("quantity"), lunch.Dec("totalPriceExTax"), lunch.Str("isRecurring")));
+            var line = app.Stored("sales", sale => sale.Str("accountId") == BillingSteps.Northwind && sale.Str("serviceId") == "201" && sale.Str("bookingId") == "710013").Single();
             Assert.Equal("true", line.Str("isRecurring"));
             Assert.Equal(3, line.Objs("forwardCharges").Count()); // the server's monthly charges
 

@@ -72,10 +72,10 @@ namespace FenmetorBribeTec.Tests.Jobs
             Assert.EndsWith("An email will be sent to alice.smith@northwind.example", confirm.Description);
             app.Tap(confirm.SubmitCommand);
 
-            Assert.True(app.Until(() => app.Stored("terminations", row => row.Str("bookingId") == "610010" && row.Str("status") == "Confirmed").Any()));
-            var termination = app.Stored("terminations", row => row.Str("bookingId") == "610010").Single();
+            Assert.True(app.Until(() => app.Stored("terminations", row => row.Str("bookingId") == "610013" && row.Str("status") == "Confirmed").Any()));
+            var termination = app.Stored("terminations", row => row.Str("bookingId") == "610013").Single();
             Assert.Equal("21", termination.Str("terminationReasonId")); // the first full-cancellation reason of offices
-            Assert.Equal("12020", app.Stored("bookings", row => row.Str("id") == "610010").Single().Str("saleStatus"));
+            Assert.Equal("12020", app.Stored("bookings", row => row.Str("id") == "610013").Single().Str("saleStatus"));
 
             var loads = app.Count("GET", "/sales/api/v1/sales");
             bill = app.Reopen<UpcommingBillViewModel>("UpcomingBilling");

@@ -36,7 +36,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             Assert.Equal(1, app.Count("POST", "/sales/api/v1/sales/batch"));
             var sold = app.Stored("sales", sale => sale.Str("accountId") == BillingSteps.Northwind && sale.Str("serviceId") == "101" && sale.Str("bookingLocationNumber") == "1001"
                                                    && sale.Str("id") != "600002");
-            Assert.Equal(new[] { ("710010", 3m, 13.5m), ("710004", 4m, 18m) }, sold.Select(sale => (sale.Str("bookingId"), sale.Dec("quantity"), sale.Dec("totalPriceExTax"))));
+            Assert.Equal(new[] { ("710013", 3m, 13.5m), ("710004", 4m, 18m) }, sold.Select(sale => (sale.Str("bookingId"), sale.Dec("quantity"), sale.Dec("totalPriceExTax"))));
             Assert.Empty(app.Host.Resolve<IVolumeSalesService>().VolumeSales);
         }
 
