@@ -152,6 +152,8 @@ namespace Fenmetor.BribeTec.StubServer
             a.Set("externalReferenceIds", ids.DeepClone()).Set("id", Guid.NewGuid().ToString()).Set("timeStamp", r.S.NewTimeStamp())
              .Set("createDate", Now()).Set("editDate", Now()).Set("modifiedBy", r.Me.Str("id")).Set("isBlocked", false).Set("isDeleted", false);
             if (a.Arr("contacts") == null) a.Set("contacts", new JsonArray());
+            // An account created without a type is a customer account (1000), the type the customer picker lists.
+            if (a.Arr("accountTypeIds") is not JsonArray types || types.Count == 0) a.Set("accountTypeIds", new JsonArray(1000));
             if (a.Arr("locationNumbers") is not JsonArray locs || locs.Count == 0) a.Set("locationNumbers", J.Array(a.Str("homeLocationNumber")));
             return Save(r, "accounts", a);
         }

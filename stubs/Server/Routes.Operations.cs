@@ -35,7 +35,9 @@ namespace Fenmetor.BribeTec.StubServer
 
             t.Get("Efiles", "efiles", r =>
             {
-                var files = r.S.Set("efiles").Where(e => Is(r.Q("accountId"), e.Str("accountId")) && Is(r.Q("categoryId"), e.Str("categoryId")) && Is(r.Q("locationNumber"), e.Str("locationNumber")));
+                // Category 0 is the client's "every category".
+                var category = r.Q("categoryId") == "0" ? null : r.Q("categoryId");
+                var files = r.S.Set("efiles").Where(e => Is(r.Q("accountId"), e.Str("accountId")) && Is(category, e.Str("categoryId")) && Is(r.Q("locationNumber"), e.Str("locationNumber")));
                 files = Contains(r.Q("orderBy"), "asc") ? files.OrderBy(e => e.Date("createDate")) : files.OrderByDescending(e => e.Date("createDate"));
                 return R.List(r, files.Select(e => EfileView(r, e)));
             });
@@ -57,15 +59,8 @@ namespace Fenmetor.BribeTec.StubServer
                 Save(r, "downloadTokens", new JsonObject { ["token"] = token, ["efileId"] = efile.Str("id"), ["expiresOn"] = expires.ToString("o") });
                 return R.Ok(new JsonObject { ["token"] = token, ["url"] = r.Url("Efiles", $"documents/{efile.Str("id")}/download?token={token}"), ["expiresOn"] = expires.ToString("o") });
             });
-            t.Get("Efiles", "documents/{id}/download", r =>
-            {
-                var efile = Found(r.S.Find("efiles", r["id"]));
-                var token = r.S.Find("downloadTokens", r.Raw("token"), "token");
-                var tokenOk = token != null && Same(token.Str("efileId"), efile.Str("id")) && J.Date(token.Str("expiresOn")) > DateTime.UtcNow;
-                if (r.Me == null && !tokenOk) throw new ApiError(401, "A bearer token or a download token is required.");
-                var file = r.S.Files["efile/" + efile.Str("id")];
-                return Results.Bytes(file.Data, file.ContentType, file.FileName);
-            }, Access.Open);
+            t.Get("Efiles", "documents/{id}/download", DownloadEfile, Access.Open);
+            t.Get("Efiles", "download/efiles/{id}", DownloadEfile, Access.Open);
         }
 
         // ---- tickets ----
@@ -185,7 +180,7 @@ namespace Fenmetor.BribeTec.StubServer
 
         // ---- e-files ----
 
-        /// <summary>The e-file with its links (rel 3 = EfileDownload, whose last segment is the id) and its timestamp.</summary>
+        /// <summary>The e-file with its links (rel 3 = EfileDownload, the address of its bytes, whose last segment is the id) and its timestamp.</summary>
         private static JsonObject EfileView(Req r, JsonObject efile)
         {
             if (efile == null) return null;
@@ -194,9 +189,20 @@ namespace Fenmetor.BribeTec.StubServer
             view.Set("links", new JsonArray(
                 new JsonObject { ["rel"] = 0, ["href"] = href, ["name"] = "self" },
                 new JsonObject { ["rel"] = 2, ["href"] = href, ["name"] = "delete" },
-                new JsonObject { ["rel"] = 3, ["href"] = href, ["name"] = efile.Str("originalFileName") }));
+                new JsonObject { ["rel"] = 3, ["href"] = r.Url("Efiles", "download/efiles/" + efile.Str("id")), ["name"] = efile.Str("originalFileName") }));
             view.Set("timestamp", Timestamp(efile));
             return view;
+        }
+
+        /// <summary>The stored bytes of an e-file, for the signed-in user or a holder of its download token.</summary>
+        private static IResult DownloadEfile(Req r)
+        {
+            var efile = Found(r.S.Find("efiles", r["id"]));
+            var token = r.S.Find("downloadTokens", r.Raw("token"), "token");
+            var tokenOk = token != null && Same(token.Str("efileId"), efile.Str("id")) && J.Date(token.Str("expiresOn")) > DateTime.UtcNow;
+            if (r.Me == null && !tokenOk) throw new ApiError(401, "A bearer token or a download token is required.");
+            var file = r.S.Files["efile/" + efile.Str("id")];
+            return Results.Bytes(file.Data, file.ContentType, file.FileName);
         }
 
         private static string Timestamp(JsonObject efile) =>
