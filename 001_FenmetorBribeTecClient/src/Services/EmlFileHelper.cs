@@ -26,14 +26,16 @@ namespace Fenmetor.BribeTec.Client.Services
 
         private readonly IFileHelper _fileHelper;
         private readonly IMimeMessageHelper _mimeMessageHelper;
-        private readonly IIndex<string, IApiService> _apiServices;
+        private readonly IApiService _manager;
         private EmlMessage _emlMessage;
 
         public EmlFileHelper(IFileHelper fileHelper, IMimeMessageHelper mimeMessageHelper, IIndex<string, IApiService> apiServices)
         {
             _fileHelper = fileHelper;
             _mimeMessageHelper = mimeMessageHelper;
-            _apiServices = apiServices;
+            // Taken while the scope that builds this helper is alive: the page's scope is gone by
+            // the time a download runs.
+            _manager = apiServices.TryGetValue("Manager", out var manager) ? manager : null;
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -66,7 +68,7 @@ namespace Fenmetor.BribeTec.Client.Services
             {
                 using (var request = new HttpRequestMessage(HttpMethod.Get, url))
                 {
-                    var token = _apiServices.TryGetValue("Manager", out var manager) ? manager.AuthToken : null;
+                    var token = _manager?.AuthToken;
                     if (!string.IsNullOrEmpty(token))
                     {
                         request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);

@@ -579,7 +579,14 @@ namespace Fenmetor.BribeTec.Client.Services.Navigation
         {
             return OnMainThread(async () =>
             {
-                var prompt = PopupNavigation.Instance.PopupStack.LastOrDefault(p => p is IPromptDialog);
+                // A dialog view that is a popup page itself (the date picker prompt) is closed the
+                // same way as the prompt dialog that holds other dialog views.
+                PopupPage prompt;
+                lock (OpenDialogs)
+                {
+                    prompt = PopupNavigation.Instance.PopupStack.LastOrDefault(p => p is IPromptDialog || OpenDialogs.ContainsKey(p));
+                }
+
                 if (prompt == null)
                 {
                     return;
