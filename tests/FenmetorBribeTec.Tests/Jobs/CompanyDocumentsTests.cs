@@ -24,7 +24,7 @@ namespace FenmetorBribeTec.Tests.Jobs
         private const string Northwind = "3f2a9c1e-7b4d-4e8a-9c2f-1a5b6d7e8f90";
 
         [Fact]
-        public async Task TheCompanysDocumentsAreListedAndFilteredAndAReversedDateRangeCannotBeApplied()
+        public async Task TheCompanysDocumentsAreListedFilteredAndFollowTheCompanyChosenInTheHeaderAndAReversedDateRangeCannotBeApplied()
         {
             await using var app = await SignedInApp.StartAsync();
             var documents = OpenDocuments(app);
@@ -66,6 +66,17 @@ namespace FenmetorBribeTec.Tests.Jobs
             Assert.Equal(new[] { "KYC documents" }, documents.FiltersApplied.Select(chip => chip.Value));
             Assert.Contains(app.Backend.Journal(), entry => entry.Path == "/efiles/api/v1/efiles" && entry.Query.Contains($"query.accountId={Northwind}&query.categoryId=10&"));
             Assert.Empty(app.Host.Popups);
+
+            // The header's customer button: another company of the centre, chosen in the picker.
+            app.Host.Invoke(() => documents.CustomerPickerCommand.Execute(null));
+            var picker = app.WaitFor<CustomerPickerViewModel>();
+            Assert.True(app.Until(() => !picker.IsBusy && picker.SearchResult.Any(group => group.Name == "Contoso Consulting")));
+            app.Host.Invoke(() => picker.ItemSelectedCommand.Execute(picker.SearchResult.Single(group => group.Name == "Contoso Consulting").Item));
+            Assert.True(app.Until(() => picker.ContinueCommand.CanExecute(null)));
+            app.Host.Invoke(() => picker.ContinueCommand.Execute(null));
+            Assert.Same(documents, app.WaitFor<DocumentsAndEmailsViewModel>());
+            Assert.True(app.Until(() => Names(documents).SequenceEqual(new[] { "Parking bay terms" })));
+            Assert.Equal("Contoso Consulting", documents.Context.SelectedAccount.Name);
         }
 
         [Fact]

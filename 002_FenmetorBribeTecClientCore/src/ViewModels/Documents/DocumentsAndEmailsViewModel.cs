@@ -158,6 +158,10 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.Documents
 
         public override async Task OnNavigatedToAsync(INavigationParameters navigationParameters)
         {
+            // Read again on the way back: the customer picker of the header may have changed the
+            // company.
+            Context = await GetCachedContext(CategoryType.Customer).ConfigureAwait(false);
+
             // Without a company there is nothing to list: the customer picker comes first.
             if (string.IsNullOrEmpty(Context?.SelectedAccount?.Id))
             {
