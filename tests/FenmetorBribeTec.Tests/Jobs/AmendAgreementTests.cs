@@ -376,8 +376,8 @@ namespace FenmetorBribeTec.Tests.Jobs
         {
             await using var app = await SignedInApp.StartAsync();
             var select = OpenAction(app, "RequestFullCancelation");
-            Assert.Equal(new[] { "Office Suite 212" }, select.Agreements.Select(agreement => agreement.Title));
-            app.Host.Invoke(() => select.SelectedAgreement = select.Agreements.Single());
+            Assert.Equal(new[] { "Office Suite 212", "Office Suite 211" }, select.Agreements.Select(agreement => agreement.Title));
+            app.Host.Invoke(() => select.SelectedAgreement = select.Agreements.First());
             Run(app, select.ContinueCommand);
 
             var confirmation = Dialog<ConfirmationDialogWithDescriptionViewModel>(app);
