@@ -23,7 +23,8 @@ namespace Fenmetor.BribeTec.StubServer
             {
                 var manager = r.Q("internalManagerUserId");
                 return R.List(r, DayStatuses(r, Team(r, r.Me).Select(u => u.Str("id")))
-                    .Where(s => manager == null || Same(s.Str("internalManagerUserId"), manager) || Same(s.Str("internalUserId"), manager)));
+                    .Where(s => manager == null || Same(s.Str("internalManagerUserId"), manager) || Same(s.Str("internalUserId"), manager)
+                                || Same(s.Str("internalManagerUserId"), r.Me.Str("id"))));
             });
             t.Post("Attendance", "daily-status/me", RegisterDayStatus);
             t.Put("Attendance", "daily-status/me", UpdateDayStatus);

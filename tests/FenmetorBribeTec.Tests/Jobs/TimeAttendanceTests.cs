@@ -81,7 +81,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             string[] Rows() => app.Host.Invoke(() => team.GroupedAndFilteredEmployeeStatuses
                 .SelectMany(group => group.Select(row => $"{group.Name}: {row.EmployeeDetails.Name} {row.Status}")).ToArray());
             app.Host.Invoke(() => team.SelectedSortingRule = team.SortingRules.Single(rule => rule.Name == "Name"));
-            Assert.Equal(new[] { "Manager: Martin Clarke WORK", "Colleagues: Tom Baker HOME", "Direct reports: Liam Byrne Unregistered", "Direct reports: Priya Shah LEAVE" }, Rows());
+            Assert.Equal(new[] { "Manager: Martin Clarke WORK", "Colleagues: Tom Baker HOME", "Direct reports: Liam Byrne WORK", "Direct reports: Priya Shah LEAVE" }, Rows());
 
             app.Host.Invoke(() => team.Filter = "pri");
             Assert.True(app.Until(() => Rows().SequenceEqual(new[] { "Direct reports: Priya Shah LEAVE" })));
