@@ -154,7 +154,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             Alert(app, "Success | SendAgreementSuccessMessage");
             order = app.Backend.Store.Find("orders", order.Str("id"));
             Assert.Equal((int)AgreementStatus.SentToInternalUser, order.Int("agreementStatusId"));
-            Assert.Equal(1006, order.Int("internalUserId"));
+            Assert.Equal(91006, order.Int("internalUserId"));
             Assert.Equal("nora.quinn@corp.example", Assert.Single(order.Strs("internalEmails")));
         }
 

@@ -33,7 +33,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             // tom.baker: time and attendance (without My activity), information and settings only.
             await using var app = await SignedInApp.StartAsync("tom.baker@corp.example");
             app.WaitFor<HomePageViewModel>();
-            Assert.Contains("GET /configuration/api/v1/users/E1002/accessModules 200", app.Requests());
+            Assert.Contains("GET /configuration/api/v1/users/91002/accessModules 200", app.Requests());
             Assert.Equal("Home | Personal | Settings, Log Out", app.Host.DescribeMenu());
 
             var personal = OpenPersonal(app);

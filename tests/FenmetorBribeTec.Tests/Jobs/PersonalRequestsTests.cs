@@ -30,7 +30,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             Assert.True(app.Until(() => request.WorldKeyPin != null));
             lock (app.Backend.Store.Gate)
             {
-                var pins = app.Backend.Store.Set("worldKeyPins").Where(pin => pin.Str("email") == "E1001@staff-mail.example").ToList();
+                var pins = app.Backend.Store.Set("worldKeyPins").Where(pin => pin.Str("email") == "91001@staff-mail.example").ToList();
                 Assert.Equal(request.WorldKeyPin, pins.Single(pin => !pin.Bool("isDeleted")).Str("worldKeyPin"));
                 Assert.True(pins.Single(pin => pin.Str("worldKeyPin") == "482913").Bool("isDeleted"));
             }

@@ -24,7 +24,7 @@ namespace FenmetorBribeTec.Tests.Jobs
 
             SleepAndResume(app, lastEmployeeCheck: DateTime.UtcNow.AddHours(-25));
 
-            Assert.True(app.Until(() => app.Requests(mark).Contains("GET /users/api/v1/internalUsers/E1001 200")));
+            Assert.True(app.Until(() => app.Requests(mark).Contains("GET /users/api/v1/internalUsers/91001 200")));
             Assert.Contains("GET /userinfo 200", app.Requests(mark));
             app.Host.Pump(TimeSpan.FromMilliseconds(500));
             Assert.Same(home, app.Host.CurrentViewModel);
@@ -40,7 +40,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             app.Host.Options.DeviceChoice = null; // the user leaves the device picker open
             lock (app.Backend.Store.Gate)
             {
-                app.Backend.Store.Set("internalUsers").Single(user => user.Str("id") == "E1001")["isActive"] = false;
+                app.Backend.Store.Set("internalUsers").Single(user => user.Str("id") == "91001")["isActive"] = false;
             }
 
             SleepAndResume(app, lastEmployeeCheck: DateTime.UtcNow.AddHours(-25));

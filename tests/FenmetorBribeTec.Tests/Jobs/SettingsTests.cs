@@ -68,7 +68,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             Assert.Contains(page.CurrentPermission, texts);
 
             var translator = app.Host.Resolve<ITranslator>();
-            var asked = app.Requests().Count(request => request == "GET /configuration/api/v1/users/E1002/accessModules 200");
+            var asked = app.Requests().Count(request => request == "GET /configuration/api/v1/users/91002/accessModules 200");
             app.Host.Invoke(() => ((ICommand)page.RefreshUserSettingsCommand).Execute(null));
             Assert.True(app.Until(() => app.Host.Lines.Contains($"alert: {translator.Translate("LblWarning")} | {translator.Translate("LblNoNewPermission")}")));
             Assert.True(app.Until(() => !page.IsBusy));
@@ -76,12 +76,12 @@ namespace FenmetorBribeTec.Tests.Jobs
             // The server grants Tom My activity: the next refresh says his permissions changed.
             lock (app.Backend.Store.Gate)
             {
-                app.Backend.Store.Find("internalUsers", "E1002")["moduleIds"].AsArray().Add("TH-40202");
+                app.Backend.Store.Find("internalUsers", "91002")["moduleIds"].AsArray().Add("TH-40202");
             }
 
             app.Host.Invoke(() => ((ICommand)page.RefreshUserSettingsCommand).Execute(null));
             Assert.True(app.Until(() => app.Host.Lines.Contains($"alert: {translator.Translate("LblWarning")} | {translator.Translate("LblNewPermission")}")));
-            Assert.Equal(asked + 2, app.Requests().Count(request => request == "GET /configuration/api/v1/users/E1002/accessModules 200"));
+            Assert.Equal(asked + 2, app.Requests().Count(request => request == "GET /configuration/api/v1/users/91002/accessModules 200"));
         }
     }
     /// <summary>Steps of the settings and personal job tests: the flyout from any page, and what the page on top shows.</summary>

@@ -28,8 +28,8 @@ namespace FenmetorBribeTec.Tests.Jobs
                 "GET /oauth2/authorize 302",
                 "POST /oauth2/token 200",
                 "GET /users/api/v1/internalUsers 200",
-                "GET /users/api/v1/internalUsers/E1001 200",
-                "GET /configuration/api/v1/users/E1001/accessModules 200",
+                "GET /users/api/v1/internalUsers/91001 200",
+                "GET /configuration/api/v1/users/91001/accessModules 200",
             }.Select(step => requests.IndexOf(step)).ToList();
             Assert.DoesNotContain(-1, steps);
             Assert.Equal(steps.OrderBy(index => index), steps);

@@ -29,7 +29,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             {
                 app.Backend.Store.Set("dayStatuses").Add(new JsonObject
                 {
-                    ["Id"] = "DS-90", ["internalUserId"] = "E1001", ["internalManagerUserId"] = "E1000", ["dayStatusTypeId"] = "1000", ["confirmationStatusId"] = "1000",
+                    ["Id"] = "DS-90", ["internalUserId"] = "91001", ["internalManagerUserId"] = "91000", ["dayStatusTypeId"] = "1000", ["confirmationStatusId"] = "1000",
                     ["createDate"] = monday.AddHours(8.9).ToString("s"), ["StatusDate"] = monday.AddHours(8.9).ToString("s"), ["timeStamp"] = "AAAAAAAI90"
                 });
             }
@@ -75,7 +75,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             await using var app = await SignedInApp.StartAsync();
             var team = app.Open<TeamStatusViewModel>("Personal", "TimeAttendance", "MyTeamStatus");
             Assert.True(app.Until(() => team.GroupedAndFilteredEmployeeStatuses.Count == 3));
-            Assert.Contains("GET /users/api/v1/internalUsers/E1001/team 200", app.Requests());
+            Assert.Contains("GET /users/api/v1/internalUsers/91001/team 200", app.Requests());
             Assert.Contains("GET /attendance/api/v1/daily-status/me/team 200", app.Requests());
 
             string[] Rows() => app.Host.Invoke(() => team.GroupedAndFilteredEmployeeStatuses
@@ -100,7 +100,7 @@ namespace FenmetorBribeTec.Tests.Jobs
                     var day = new DateTime(year, 3, 1).AddDays(i).ToString("s");
                     app.Backend.Store.Set("absences").Add(new JsonObject
                     {
-                        ["id"] = $"AB-9{i:00}", ["internalUserId"] = "E1001", ["absenceSetId"] = "GB", ["absenceTypeId"] = "VAC", ["absenceReasonId"] = "VAC01", ["absenceStatusId"] = "9",
+                        ["id"] = $"AB-9{i:00}", ["internalUserId"] = "91001", ["absenceSetId"] = "GB", ["absenceTypeId"] = "VAC", ["absenceReasonId"] = "VAC01", ["absenceStatusId"] = "9",
                         ["absenceStartDate"] = day, ["absenceEndDate"] = day, ["createDate"] = day, ["totalAbsenceDays"] = 1, ["totalAbsenceHours"] = 9,
                         ["absenceDailyDuration"] = new JsonArray(new JsonObject { ["dailyDurationDay"] = day, ["dailyDurationStart"] = 8.0, ["dailyDurationEnd"] = 17.0 })
                     });
@@ -203,7 +203,7 @@ namespace FenmetorBribeTec.Tests.Jobs
         {
             lock (app.Backend.Store.Gate)
             {
-                return app.Backend.Store.Set("absences").Single(absence => absence.Str("internalUserId") == "E1001" && absence.Date("absenceStartDate")?.Date == start);
+                return app.Backend.Store.Set("absences").Single(absence => absence.Str("internalUserId") == "91001" && absence.Date("absenceStartDate")?.Date == start);
             }
         }
 
@@ -211,7 +211,7 @@ namespace FenmetorBribeTec.Tests.Jobs
         {
             lock (app.Backend.Store.Gate)
             {
-                return app.Backend.Store.Set("dayStatuses").SingleOrDefault(status => status.Str("internalUserId") == "E1001" && status.Date("StatusDate")?.Date == DateTime.Today);
+                return app.Backend.Store.Set("dayStatuses").SingleOrDefault(status => status.Str("internalUserId") == "91001" && status.Date("StatusDate")?.Date == DateTime.Today);
             }
         }
 
