@@ -49,7 +49,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             app.Host.Invoke(() => page.OverridePrice.Value = 2750m);
             Assert.True(app.Until(() => page.ContinueCommand.CanExecute()));
             Run(app, page.ContinueCommand);
-            var confirmation = Dialog<AmendAgreementConfirmationDialogViewModel>(app);
+            var confirmation = app.Dialog<AmendAgreementConfirmationDialogViewModel>();
             Assert.EndsWith("£2,750.00", confirmation.To);
             Run(app, confirmation.ConfirmCommand);
 
@@ -77,7 +77,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             Assert.Contains(app.Backend.Journal(), entry => entry.Path == "/pricing/api/v1/agreementprice" && entry.Body.Contains("\"inventoryId\":321"));
 
             Run(app, page.ShowTermTierPricesCommand);
-            var tiers = Dialog<TermTierPricesDialogViewModel>(app);
+            var tiers = app.Dialog<TermTierPricesDialogViewModel>();
             Assert.Equal("£2,080.00", tiers.CommissionTerms.Single(term => term.DisplayName == "24+").CommissionTiers["Tier 3"].FormattedRenewalPrice);
             app.Host.Invoke(() => app.Host.Resolve<INavigationService>().PopDialog());
 
@@ -88,7 +88,7 @@ namespace FenmetorBribeTec.Tests.Jobs
 
             app.Host.Invoke(() => page.OverridePrice.Value = 2500m);
             Run(app, page.ContinueCommand);
-            Run(app, Dialog<AmendAgreementConfirmationDialogViewModel>(app).ConfirmCommand);
+            Run(app, app.Dialog<AmendAgreementConfirmationDialogViewModel>().ConfirmCommand);
             Alert(app, "Success | UpcomingRenewalSuccessMessage");
             var order = app.Backend.Store.Find("orders", "ORD-9001");
             Assert.Equal(2500m, order.Objs("inventoryInstances").Single().Dec("overridePrice"));
@@ -100,14 +100,14 @@ namespace FenmetorBribeTec.Tests.Jobs
             Assert.Contains("GET /orders/api/v1/orders/ORD-9001/preview 200", app.Requests());
 
             Run(app, preview.SendToCustomerCommand);
-            var recipient = Dialog<UserConfirmationDialogViewModel>(app);
+            var recipient = app.Dialog<UserConfirmationDialogViewModel>();
             Assert.Equal("alice.smith@northwind.example", recipient.SelectedUser.EmailAddress);
             Run(app, recipient.SelectUserCommand);
             var contacts = app.WaitFor<SelectUserViewModel>();
             Assert.True(app.Until(() => contacts.Users?.Any(user => user.EmailAddress == "grace.hall@northwind.example") == true));
             app.Host.Invoke(() => contacts.SelectedUser = contacts.Users.Single(user => user.EmailAddress == "grace.hall@northwind.example"));
             Run(app, contacts.ContinueCommand);
-            Assert.Same(recipient, Dialog<UserConfirmationDialogViewModel>(app));
+            Assert.Same(recipient, app.Dialog<UserConfirmationDialogViewModel>());
             Run(app, recipient.ConfirmCommand);
 
             Alert(app, "Success | SendAgreementSuccessMessage");
@@ -127,7 +127,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             Assert.Equal(1805m, page.OverridePrice.Value); // the 12-23 month tier of the suite's 1,900 a month
 
             Run(app, page.ContinueCommand);
-            Run(app, Dialog<AmendAgreementConfirmationDialogViewModel>(app).ConfirmCommand);
+            Run(app, app.Dialog<AmendAgreementConfirmationDialogViewModel>().ConfirmCommand);
             Alert(app, "Success | RecentRenewalSuccessMessage");
             var order = app.Backend.Store.Set("orders").Last();
             Assert.Equal(610010, order.Objs("inventoryInstances").Single().Int("previousInventorySaleId"));
@@ -136,7 +136,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             // J63: "Send to me" goes to the employee the user picks.
             var preview = app.WaitFor<PreviewAgreementViewModel>();
             Run(app, preview.SendToMeCommand);
-            var recipient = Dialog<UserConfirmationDialogViewModel>(app);
+            var recipient = app.Dialog<UserConfirmationDialogViewModel>();
             Assert.Equal("jane.doe@corp.example", recipient.SelectedUser.EmailAddress);
             Run(app, recipient.SelectUserCommand);
             var employees = app.WaitFor<SelectUserViewModel>();
@@ -149,7 +149,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             Assert.Contains(app.Backend.Journal(), entry => entry.Path == "/users/api/v1/internalUsers" && entry.Query.Contains("nora"));
             app.Host.Invoke(() => employees.SelectedUser = employees.Users.Single());
             Run(app, employees.ContinueCommand);
-            Run(app, Dialog<UserConfirmationDialogViewModel>(app).ConfirmCommand);
+            Run(app, app.Dialog<UserConfirmationDialogViewModel>().ConfirmCommand);
 
             Alert(app, "Success | SendAgreementSuccessMessage");
             order = app.Backend.Store.Find("orders", order.Str("id"));
@@ -168,7 +168,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             Assert.Equal(1900m, page.OverridePrice.Value); // the 12-23 month tier of the suite's 2,000 a month
 
             Run(app, page.ContinueCommand);
-            Run(app, Dialog<AmendAgreementConfirmationDialogViewModel>(app).ConfirmCommand);
+            Run(app, app.Dialog<AmendAgreementConfirmationDialogViewModel>().ConfirmCommand);
             Alert(app, "Success | RenewRecentTerminationSuccessMessage");
             var order = app.Backend.Store.Set("orders").Last();
             Assert.Equal((int)AgreementSaleType.RenewRecentTermination, order.Int("agreementSaleTypeId"));
@@ -233,7 +233,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             app.Host.Invoke(() => page.StartDate.Value = new DateTime(start.Year, start.Month, 1));
             Assert.True(app.Until(() => page.ContinueCommand.CanExecute()));
             Run(app, page.ContinueCommand);
-            Run(app, Dialog<AmendAgreementConfirmationDialogViewModel>(app).ConfirmCommand);
+            Run(app, app.Dialog<AmendAgreementConfirmationDialogViewModel>().ConfirmCommand);
 
             Alert(app, "Success | MoveWithinCentreSuccessMessage");
             Assert.Contains("alert: Warning | DecreaseOfContractMessage", app.Host.Lines); // customer-initiated, for less
@@ -380,7 +380,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             app.Host.Invoke(() => select.SelectedAgreement = select.Agreements.First());
             Run(app, select.ContinueCommand);
 
-            var confirmation = Dialog<ConfirmationDialogWithDescriptionViewModel>(app);
+            var confirmation = app.Dialog<ConfirmationDialogWithDescriptionViewModel>();
             Assert.EndsWith("An email will be sent to alice.smith@northwind.example", confirmation.Description);
             Run(app, confirmation.SubmitCommand);
 
@@ -435,7 +435,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             app.AttachFile(fileName, "signed request");
             Assert.True(app.Until(() => file.ContinueCommand.CanExecute()));
             Run(app, file.ContinueCommand);
-            var confirmation = Dialog<AmendAgreementConfirmationDialogViewModel>(app);
+            var confirmation = app.Dialog<AmendAgreementConfirmationDialogViewModel>();
             Assert.Equal("LblCrmTicketView", confirmation.CrmTicketInfo);
             Run(app, confirmation.ConfirmCommand);
             Assert.True(app.Until(() => app.Backend.Store.Set("serviceRequests").Any(ticket => ticket.Strs("attachments").Any(path => path.EndsWith("/" + fileName)))));
@@ -445,13 +445,6 @@ namespace FenmetorBribeTec.Tests.Jobs
         }
 
         private static void Run(SignedInApp app, object command) => app.Host.Invoke(() => ((ICommand)command).Execute(null));
-
-        /// <summary>Waits for a dialog of that view model on top of the popups.</summary>
-        private static T Dialog<T>(SignedInApp app) where T : class
-        {
-            Assert.True(app.Until(() => app.Host.Popups.LastOrDefault()?.BindingContext is T), $"no {typeof(T).Name}:\n{string.Join("\n", app.Host.Lines)}");
-            return (T)app.Host.Popups.Last().BindingContext;
-        }
 
         /// <summary>Waits until the alert shows ("Title | Message").</summary>
         private static void Alert(SignedInApp app, string alert) =>

@@ -30,13 +30,6 @@ namespace FenmetorBribeTec.Tests.Jobs
             app.Host.Invoke(() => ((ICommand)command).Execute(null));
         }
 
-        /// <summary>The view model of the dialog on top (the content of the popup page).</summary>
-        public static T Dialog<T>(this SignedInApp app) where T : class, IDialogViewModel
-        {
-            T Found() => app.Host.Invoke(() => app.Host.Popups.LastOrDefault() is Element page ? Descendants(page).Select(e => e.BindingContext).OfType<T>().FirstOrDefault() : null);
-            return app.Until(() => Found() != null) ? Found() : throw new TimeoutException($"No {typeof(T).Name} on top\n{string.Join("\n", app.Host.Lines)}");
-        }
-
         public static bool Alerted(this SignedInApp app, string line) => app.Until(() => app.Host.Lines.Contains("alert: " + line));
 
         /// <summary>In the category's list on top: taps the item titled.</summary>
@@ -82,8 +75,5 @@ namespace FenmetorBribeTec.Tests.Jobs
 
         public static int Count(this SignedInApp app, string method, string path) =>
             app.Backend.Journal().Count(entry => entry.Method == method && entry.Path == path && entry.Status == 200);
-
-        private static System.Collections.Generic.IEnumerable<Element> Descendants(Element element) =>
-            new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Descendants));
     }
 }

@@ -89,7 +89,7 @@ namespace FenmetorBribeTec.Tests.Jobs
                 list.Filter = "";
                 list.OpenFilterDialogCommand.Execute(null);
             });
-            var dialog = Dialog<DateFilterViewModel>(app);
+            var dialog = app.Dialog<DateFilterViewModel>();
             app.Host.Invoke(() => SetDates(app, DateTime.Today, DateTime.Today.AddDays(-3)));
             Assert.False(dialog.ApplyCommand.CanExecute());
             Assert.Contains("DateCrossValidationMessage", dialog.ToDateValidatable.Errors);
@@ -179,7 +179,7 @@ namespace FenmetorBribeTec.Tests.Jobs
         private static WorkflowViewModel Start(SignedInApp app, WorkflowSelectionViewModel selection, string workflow)
         {
             // The user taps the row: the list's selection goes to the view model.
-            app.Host.Invoke(() => Descendants(app.Host.CurrentPage).OfType<SelectableItemsView>().First().SelectedItem =
+            app.Host.Invoke(() => SignedInApp.Descendants(app.Host.CurrentPage).OfType<SelectableItemsView>().First().SelectedItem =
                 selection.Workflows.Single(w => w.ServiceRequestTypeName == workflow));
             Assert.True(app.Until(() => selection.ContinueCommand.CanExecute()));
             app.Host.Invoke(() => ((ICommand)selection.ContinueCommand).Execute(null));
@@ -204,7 +204,7 @@ namespace FenmetorBribeTec.Tests.Jobs
                     {
                         app.Host.Invoke(() =>
                         {
-                            switch (Descendants(app.Host.CurrentPage).OfType<View>().First(view => view.BindingContext == field && view.Parent?.BindingContext != field))
+                            switch (SignedInApp.Descendants(app.Host.CurrentPage).OfType<View>().First(view => view.BindingContext == field && view.Parent?.BindingContext != field))
                             {
                                 case ValidatableEntry entry: entry.Text = (string)value; break;
                                 case ValidatableFloatingPickerTemplate picker: picker.SelectedItem = value; break;
@@ -265,21 +265,12 @@ namespace FenmetorBribeTec.Tests.Jobs
             (list.OpenTickets ?? new List<Fenmetor.BribeTec.Common.Data.Tickets.Ticket>()).Concat(list.ResolvedTickets ?? new List<Fenmetor.BribeTec.Common.Data.Tickets.Ticket>())
                 .Concat(list.ClosedTickets ?? new List<Fenmetor.BribeTec.Common.Data.Tickets.Ticket>()).Select(t => t.ReferenceId).ToArray();
 
-        private static T Dialog<T>(SignedInApp app) where T : class
-        {
-            Assert.True(app.Until(() => app.Host.Popups.Any()));
-            return app.Host.Invoke(() => Descendants(app.Host.Popups.Last()).Select(e => e.BindingContext).OfType<T>().First());
-        }
-
         /// <summary>The dialog's date pickers, from and to.</summary>
         private static void SetDates(SignedInApp app, DateTime? from, DateTime? to)
         {
-            var pickers = Descendants(app.Host.Popups.Last()).OfType<ValidatableDatePicker>().ToList();
+            var pickers = SignedInApp.Descendants(app.Host.Popups.Last()).OfType<ValidatableDatePicker>().ToList();
             pickers[0].NullableDate = from;
             pickers[1].NullableDate = to;
         }
-
-        private static IEnumerable<Element> Descendants(Element element) =>
-            new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Descendants));
     }
 }

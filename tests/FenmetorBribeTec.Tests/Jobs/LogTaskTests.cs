@@ -172,7 +172,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             Assert.True(app.Until(() => file.ContinueCommand.CanExecute()));
             app.Host.Invoke(() => ((ICommand)file.ContinueCommand).Execute(null));
             Assert.True(app.Until(() => app.Host.Popups.Any()));
-            return app.Host.Invoke(() => (ConfirmationDialogWithDescriptionViewModel)Descendants(app.Host.Popups.Last())
+            return app.Host.Invoke(() => (ConfirmationDialogWithDescriptionViewModel)SignedInApp.Descendants(app.Host.Popups.Last())
                 .Select(element => element.BindingContext).First(context => context is ConfirmationDialogWithDescriptionViewModel));
         }
 
@@ -191,8 +191,5 @@ namespace FenmetorBribeTec.Tests.Jobs
                 return created;
             }
         }
-
-        private static System.Collections.Generic.IEnumerable<Element> Descendants(Element element) =>
-            new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Descendants));
     }
 }

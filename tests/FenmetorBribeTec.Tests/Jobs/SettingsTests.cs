@@ -130,9 +130,6 @@ namespace FenmetorBribeTec.Tests.Jobs
 
         /// <summary>The texts of the labels on the page on top.</summary>
         public static string[] Texts(SignedInApp app) => app.Host.Invoke(() =>
-            Descendants(app.Host.CurrentPage).OfType<Label>().Select(label => label.Text).Where(text => text != null).ToArray());
-
-        public static System.Collections.Generic.IEnumerable<Element> Descendants(Element element) =>
-            new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Descendants));
+            SignedInApp.Descendants(app.Host.CurrentPage).OfType<Label>().Select(label => label.Text).Where(text => text != null).ToArray());
     }
 }

@@ -120,9 +120,9 @@ namespace FenmetorBribeTec.Tests.Jobs
                 Assert.Same(timeOff.GroupedTimeOffRequests, list.ItemsSource);
                 var row = (ViewCell)list.ItemTemplate.CreateContent();
                 row.BindingContext = timeOff.GroupedTimeOffRequests.Single(group => group.Name == $"{year}").Last();
-                var labels = PersonalSteps.Descendants(row.View).OfType<Label>().ToList();
+                var labels = SignedInApp.Descendants(row.View).OfType<Label>().ToList();
                 Assert.Contains(labels, label => label.AutomationId == "AbsenceRequestReason" && label.Text == "Annual leave (1 day)");
-                Assert.True(PersonalSteps.Descendants(row.View).OfType<Frame>().Single(frame => frame.AutomationId == "ApprovedBadge").IsVisible);
+                Assert.True(SignedInApp.Descendants(row.View).OfType<Frame>().Single(frame => frame.AutomationId == "ApprovedBadge").IsVisible);
             });
 
             var asked = app.Requests().Count(request => request == "GET /attendance/api/v1/absences/me 200");
@@ -218,7 +218,7 @@ namespace FenmetorBribeTec.Tests.Jobs
         /// <summary>Taps the status button of that automation id on the page on top.</summary>
         private static void Tap(SignedInApp app, string automationId) => app.Host.Invoke(() =>
         {
-            var button = PersonalSteps.Descendants(app.Host.CurrentPage).OfType<StatusButton>().Single(view => view.AutomationId == automationId);
+            var button = SignedInApp.Descendants(app.Host.CurrentPage).OfType<StatusButton>().Single(view => view.AutomationId == automationId);
             foreach (var tap in button.GestureRecognizers.OfType<TapGestureRecognizer>())
             {
                 tap.SendTapped(button);

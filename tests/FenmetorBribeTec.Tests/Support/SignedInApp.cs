@@ -184,7 +184,15 @@ namespace FenmetorBribeTec.Tests.Support
             return path;
         }
 
-        private static IEnumerable<Element> Descendants(Element element) =>
+        /// <summary>The view model of the dialog on top (the popup page's, or its content's).</summary>
+        public T Dialog<T>() where T : class
+        {
+            T Found() => Host.Invoke(() => Host.Popups.LastOrDefault() is Element page ? Descendants(page).Select(e => e.BindingContext).OfType<T>().FirstOrDefault() : null);
+            return Until(() => Found() != null) ? Found() : throw new TimeoutException($"No {typeof(T).Name} on top\n{string.Join("\n", Host.Lines)}");
+        }
+
+        /// <summary>The element and all its logical children, depth first.</summary>
+        public static IEnumerable<Element> Descendants(Element element) =>
             new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Descendants));
 
         public async ValueTask DisposeAsync()
