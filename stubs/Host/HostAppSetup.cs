@@ -194,6 +194,7 @@ namespace Fenmetor.BribeTec.Host
             return Task.FromResult(new FileModel
             {
                 FileName = Path.GetFileName(path),
+                Url = new Uri(path).AbsoluteUri,
                 ContentType = MimeTypes.GetMimeType(path),
                 Base64Content = Convert.ToBase64String(content)
             });

@@ -85,7 +85,9 @@ namespace Fenmetor.BribeTec.StubServer
                 R.Require(r.BodyObj, "Url");
                 var urls = termination.Arr("efileUrls") ?? new JsonArray();
                 urls.Add(r.BodyObj.Str("Url"));
-                termination.Set("efileUrls", urls).Set("timeStamp", r.S.NewTimeStamp());
+                var attachments = termination.Arr("attachments") ?? new JsonArray();
+                attachments.Add(r.BodyObj.Clone());
+                termination.Set("efileUrls", urls).Set("attachments", attachments).Set("timeStamp", r.S.NewTimeStamp());
                 return R.Job(r, termination.Str("id"), termination);
             });
             t.Put("Bookings", "terminations/{id}/confirm", ConfirmTermination);

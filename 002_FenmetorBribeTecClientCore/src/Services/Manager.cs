@@ -499,6 +499,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
             if (user != null)
             {
                 InitializeUserLocations(user);
+                User.HasFullAccess = user.HasFullAccess;
             }
 
             // Employee data overrides the user only when a name is missing or the user is marked

@@ -163,7 +163,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
 
             // Returning here after a contact has been created reloads the details so the new
             // contact appears in the list.
-            if (navigationParameters.NavigationMode == NavigationMode.New
+            if (navigationParameters.NavigationMode == NavigationMode.Back
                 && navigationParameters.TryGetValue("contactCreated", out bool contactCreated)
                 && contactCreated)
             {

@@ -144,7 +144,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
             // Prefers the entitlement of type "VAC" and otherwise takes the first one. With no
             // entitlements the employee counts as not hourly.
             var absenceEntitlements = entitlements?.FirstOrDefault(x => x.Type == "VAC") ?? entitlements?.FirstOrDefault();
-            IsHourlyEmployee = absenceEntitlements != null && absenceEntitlements.UnitType == "Hours";
+            IsHourlyEmployee = absenceEntitlements != null && absenceEntitlements.UnitType == "H";
         }
 
         private async Task FilterActivities(int filterOption)
@@ -186,7 +186,8 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
                 // The backing field is cleared directly, so this raises no property-changed
                 // notification. The view updates when InitializeActivites assigns Activities.
                 _activities = null;
-                var activitiesDto = await ManagerService.GetDayStatusEntries(startDate);
+                var activitiesDto = (await Task.WhenAll(Enumerable.Range(0, (endDate - startDate).Days + 1)
+                    .Select(day => ManagerService.GetDayStatusEntries(startDate.AddDays(day))))).SelectMany(day => day);
                 var activities = new ObservableCollection<Activity>(activitiesDto.Select(x => Activity.FromDto(x)));
                 InitializeActivites(activities.ToList(), startDate, endDate);
             }

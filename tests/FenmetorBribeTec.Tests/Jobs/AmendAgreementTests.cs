@@ -4,6 +4,7 @@ using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Fenmetor.BribeTec.Client.Core.Navigation;
+using Fenmetor.BribeTec.Client.Core.ViewModels;
 using Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement;
 using Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement.RequestToEarlyTerminate;
 using Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement.SelectInventory;
@@ -62,7 +63,7 @@ namespace FenmetorBribeTec.Tests.Jobs
         [Fact]
         public async Task AnUpcomingRenewalIsPricedByTheServerRefusesAnOutOfPolicyPriceAndIsSentToTheCustomer()
         {
-            await using var app = await SignedInApp.StartAsync();
+            await using var app = await SignedInApp.StartAsync("martin.clarke@corp.example");
             var select = OpenAction(app, "AmendUpcomingRenewal");
             Assert.Equal(new[] { "Office Suite 210", "Virtual Office Mailbox Plus" }, select.Agreements.Select(agreement => agreement.Title));
             var page = Choose<AmendUpcomingRenewalViewModel>(app, select, "Suite 210");
@@ -115,6 +116,19 @@ namespace FenmetorBribeTec.Tests.Jobs
             Assert.Equal((int)AgreementStatus.Sent, order.Int("agreementStatusId"));
             Assert.Equal("a1b2c3d4-0007-4a5b-9c8d-777777777777", order.Str("contactId"));
             app.WaitFor<NavigationItemViewModel>();
+
+            // Liffey Analytics' Suite 3, at Dublin Docklands (one of Martin's centres), has no order yet: one is made.
+            app.Host.Invoke(() => app.Host.Menu.ChangeCategoryCommand.Execute("Centre"));
+            Run(app, app.WaitFor<CategoryViewModel>().PickerCommand);
+            app.ChooseCentre("Dublin Docklands");
+            app.WaitFor<CategoryViewModel>();
+            app.Host.Invoke(() => app.Host.Menu.ChangeCategoryCommand.Execute("Home"));
+            page = Choose<AmendUpcomingRenewalViewModel>(app, OpenAction(app, "AmendUpcomingRenewal", "Liffey Analytics"), "Suite 3");
+            app.Host.Invoke(() => page.EndDate.Value = MonthEnd(page.StartDate.Value.Value.AddMonths(24)));
+            Assert.True(app.Until(() => page.ContinueCommand.CanExecute()));
+            Run(app, page.ContinueCommand);
+            Run(app, app.Dialog<AmendAgreementConfirmationDialogViewModel>().ConfirmCommand);
+            Assert.True(app.Until(() => app.Backend.Store.Set("orders").Last().Objs("inventoryInstances").Single().Int("previousSaleId") == 910008));
         }
 
         [Fact]
@@ -352,6 +366,7 @@ namespace FenmetorBribeTec.Tests.Jobs
 
             var file = app.WaitFor<AmendAgreementAddFileViewModel>();
             Assert.True(app.Until(() => file.ContinueCommand.CanExecute())); // the document is optional for this reason
+            var notice = app.AttachFile("termination-notice.pdf", "signed notice");
             Run(app, file.ContinueCommand);
             var summary = app.WaitFor<SummaryConfirmationViewModel>();
             Assert.Equal(new[] { "Short notice fee", "Early termination fee" }, summary.TerminationExitFees.Select(fee => fee.Name));
@@ -363,6 +378,8 @@ namespace FenmetorBribeTec.Tests.Jobs
             Assert.Equal("Confirmed", termination.Str("status"));
             Assert.Equal(12, termination.Int("terminationReasonId"));
             Assert.Equal("BC-77", termination.Str("comments"));
+            var attachment = Assert.Single(termination.Objs("attachments"));
+            Assert.Equal((new Uri(notice).AbsoluteUri, "termination-notice.pdf"), (attachment.Str("Url"), attachment.Str("Description")));
             var booking = app.Backend.Store.Find("bookings", "610004");
             Assert.Equal("12020", booking.Str("saleStatus")); // cancel scheduled
             Assert.Equal(end.AddDays(1), booking.Date("endDate"));
@@ -392,11 +409,11 @@ namespace FenmetorBribeTec.Tests.Jobs
             app.WaitFor<NavigationItemViewModel>();
         }
 
-        /// <summary>Customer → AmendAgreement (choosing Northwind in the picker) → the action; the agreement list, loaded.</summary>
-        private static SelectAgreementViewModel OpenAction(SignedInApp app, string action)
+        /// <summary>Customer → AmendAgreement (choosing the company, Northwind unless named, in the picker) → the action; the agreement list, loaded.</summary>
+        private static SelectAgreementViewModel OpenAction(SignedInApp app, string action, string company = "Northwind Traders Ltd")
         {
             app.Open<CustomerPickerViewModel>("Customer", "AmendAgreement");
-            app.ChooseCompany("Northwind Traders Ltd");
+            app.ChooseCompany(company);
             var actions = app.WaitFor<NavigationItemViewModel>();
             Assert.True(app.Until(() => actions.Children.Any(item => item.Title == action)));
             app.Host.Invoke(() => actions.SelectedItem = actions.Children.Single(item => item.Title == action));

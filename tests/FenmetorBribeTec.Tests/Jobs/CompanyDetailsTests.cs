@@ -94,8 +94,9 @@ namespace FenmetorBribeTec.Tests.Jobs
             var account = app.Backend.Store.Find("accounts", Northwind);
             Assert.Contains(account["contacts"].AsArray(), link => (string)link["contactId"] == (string)stored["id"]);
 
-            var again = OpenFromMenu<CustomerDetailsViewModel>(app, "Contacts");
-            Assert.True(app.Until(() => again.Contacts?.Any(c => c.ContactDisplayName == "Green, Erin") == true));
+            // Back on the company's page, the new contact is listed.
+            Assert.Same(details, app.WaitFor<CustomerDetailsViewModel>());
+            Assert.True(app.Until(() => details.Contacts?.Any(c => c.ContactDisplayName == "Green, Erin") == true));
         }
 
         [Fact]

@@ -6,6 +6,7 @@ using Fenmetor.BribeTec.Client.Core.Navigation;
 using Fenmetor.BribeTec.Client.Core.ViewModels;
 using Fenmetor.BribeTec.Client.Core.ViewModels.BusinessLounge;
 using Fenmetor.BribeTec.Client.Core.ViewModels.Dialog;
+using Fenmetor.BribeTec.Client.Views.CustomControls;
 using Fenmetor.BribeTec.StubServer;
 using FenmetorBribeTec.Tests.Support;
 using Xunit;
@@ -73,7 +74,13 @@ namespace FenmetorBribeTec.Tests.Jobs
             var visits = app.Open<BusinessLoungeVisitsViewModel>("Centre", "ReceiveAVisitor", "BusinessLoungeVisits");
             Assert.True(app.Until(() => !visits.IsBusy && visits.FilteredBusinessLoungeVisits?.Count > 0));
             var visit = Assert.Single(visits.FilteredBusinessLoungeVisits);
-            Assert.Equal("Alice Smith", visit.ContactName);
+            Assert.Equal(("Alice Smith", "Northwind Traders Ltd"), (visit.ContactName, visit.CompanyName));
+            app.Host.Invoke(() =>
+            {
+                visits.Filter = "northwind";
+                visits.SearchBusinessLoungeVisitsCommand.Execute(null);
+            });
+            Assert.True(app.Until(() => !visits.IsBusy && visits.FilteredBusinessLoungeVisits?.SingleOrDefault() == visit));
 
             // J67: check the visitor out.
             app.Host.Invoke(() => visits.SelectBusinessLoungeVisitCommand.Execute(visit));
@@ -81,6 +88,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             var checkOut = app.WaitFor<BusinessLoungeCheckOutViewModel>();
             Assert.True(app.Until(() => !checkOut.IsBusy && checkOut.MembershipType != null));
             Assert.Equal("Business Lounge", checkOut.MembershipType);
+            Assert.Equal("Northwind Traders Ltd", checkOut.Context.SelectedAccount.Name);
             Assert.Equal(1m, checkOut.Quantity);
             app.Host.Invoke(() => ((ICommand)checkOut.ContinueCommand).Execute(null));
             Submit(app);
@@ -96,6 +104,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             var checkIn = app.WaitFor<BusinessLoungeBookingDetailsViewModel>();
             Assert.True(app.Until(() => !checkIn.IsBusy && checkIn.Membership != null));
             Assert.Equal(25m, checkIn.Amount);
+            app.Host.Invoke(() => SignedInApp.Descendants(app.Host.CurrentPage).OfType<ValidatableTimePicker>().Single().NullableTime = new TimeSpan(10, 15, 0));
             app.Host.Invoke(() => checkIn.Quantity.Value = 0);
             Assert.False(((ICommand)checkIn.ContinueCommand).CanExecute(null));
             app.Host.Invoke(() => checkIn.Quantity.Value = 2);
@@ -109,7 +118,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             Assert.True(app.Until(() => !visits.IsBusy && visits.FilteredBusinessLoungeVisits?.Count == 1));
             Assert.Equal(("Alice Smith", 2), (visits.FilteredBusinessLoungeVisits[0].ContactName, visits.FilteredBusinessLoungeVisits[0].NumberOfVisitors));
             var stored = app.Backend.Store.Set("loungeVisits").Last();
-            Assert.Equal(("a1b2c3d4-0001-4a5b-9c8d-111111111111", 2), (stored.Str("contactId"), stored.Int("numberOfVisitors")));
+            Assert.Equal(("a1b2c3d4-0001-4a5b-9c8d-111111111111", 2, new TimeSpan(10, 15, 0)), (stored.Str("contactId"), stored.Int("numberOfVisitors"), stored.Date("checkInDate").Value.TimeOfDay));
         }
 
         /// <summary>What the search box does: the text goes to FilterText, and the search runs with it.</summary>

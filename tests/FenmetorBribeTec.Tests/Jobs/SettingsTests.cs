@@ -44,6 +44,10 @@ namespace FenmetorBribeTec.Tests.Jobs
             Assert.Contains(app.Host.Resolve<IAppVersionHelper>().Version, texts);
             Assert.Contains(app.Host.Resolve<ITranslator>().Translate("AboutText"), texts);
 
+            // J11: the server gives Jane full access.
+            PersonalSteps.Open<UserSettingsViewModel>(app, "Settings", "TitleUserInfo");
+            Assert.Contains(app.Host.Resolve<ITranslator>().Translate("LblFull"), PersonalSteps.Texts(app));
+
             // J12: a switch is stored as it is turned.
             PersonalSteps.Open<DeveloperSettingsPageViewModel>(app, "Settings", "DeveloperSettings");
             app.Host.Invoke(() =>
@@ -65,9 +69,8 @@ namespace FenmetorBribeTec.Tests.Jobs
             var texts = PersonalSteps.Texts(app);
             Assert.Contains("Tom Baker", texts);
             Assert.Contains("Centre Manager", texts);
-            Assert.Contains(page.CurrentPermission, texts);
-
             var translator = app.Host.Resolve<ITranslator>();
+            Assert.Contains(translator.Translate("LblDefault"), texts); // the server gives Tom no full access
             var asked = app.Requests().Count(request => request == "GET /configuration/api/v1/users/91002/accessModules 200");
             app.Host.Invoke(() => ((ICommand)page.RefreshUserSettingsCommand).Execute(null));
             Assert.True(app.Until(() => app.Host.Lines.Contains($"alert: {translator.Translate("LblWarning")} | {translator.Translate("LblNoNewPermission")}")));

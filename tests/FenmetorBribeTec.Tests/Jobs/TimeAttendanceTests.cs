@@ -23,15 +23,18 @@ namespace FenmetorBribeTec.Tests.Jobs
         public async Task TheOverviewShowsTheEntitlementsUpdateAndMyActivityListsTheWeeksClockEntries()
         {
             await using var app = await SignedInApp.StartAsync();
-            // A clock-in on the first day of this week (the centre opens Monday to Friday).
+            // A clock-in on the first day of this week (the centre opens Monday to Friday), and one on last week's Wednesday.
             var monday = DateTime.Today.AddDays(-(((int)DateTime.Today.DayOfWeek + 6) % 7));
             lock (app.Backend.Store.Gate)
             {
-                app.Backend.Store.Set("dayStatuses").Add(new JsonObject
+                foreach (var (id, time) in new[] { ("90", monday.AddHours(8.9)), ("91", monday.AddDays(-5).AddHours(9.5)) })
                 {
-                    ["Id"] = "DS-90", ["internalUserId"] = "91001", ["internalManagerUserId"] = "91000", ["dayStatusTypeId"] = "1000", ["confirmationStatusId"] = "1000",
-                    ["createDate"] = monday.AddHours(8.9).ToString("s"), ["StatusDate"] = monday.AddHours(8.9).ToString("s"), ["timeStamp"] = "AAAAAAAI90"
-                });
+                    app.Backend.Store.Set("dayStatuses").Add(new JsonObject
+                    {
+                        ["Id"] = "DS-" + id, ["internalUserId"] = "91001", ["internalManagerUserId"] = "91000", ["dayStatusTypeId"] = "1000", ["confirmationStatusId"] = "1000",
+                        ["createDate"] = time.ToString("s"), ["StatusDate"] = time.ToString("s"), ["timeStamp"] = "AAAAAAAI" + id
+                    });
+                }
             }
 
             // J14: the children and the last update of the entitlements (next year's rows were edited last).
@@ -49,7 +52,7 @@ namespace FenmetorBribeTec.Tests.Jobs
 
             app.Host.Invoke(() => activity.SelectedIndex = 1);
             Assert.True(app.Until(() => activity.Activities?.First().Date.Date == monday.AddDays(-7)));
-            Assert.All(activity.Activities, day => Assert.Empty(day.DailyActivities));
+            Assert.Contains(new TimeSpan(9, 30, 0), activity.Activities.Single(day => day.Date.Date == monday.AddDays(-5)).DailyActivities.SelectMany(entry => entry.Times));
             Assert.Contains(app.Backend.Journal(), entry => entry.Path == "/attendance/api/v1/daily-status/me" && entry.Query.Contains("startDate=" + monday.AddDays(-7).ToString("yyyy-MM-dd")));
         }
 

@@ -257,6 +257,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.BusinessLounge
                     // two null parts still adds the separator.
                     var contact = hostContacts?.FirstOrDefault(h => (h as ContactSearchResult)?.ContactId == visit.ContactId) as ContactSearchResult;
                     visit.ContactName = contact?.ContactFirstName + " " + contact?.ContactLastName;
+                    visit.CompanyName = contact?.AccountName;
                 }
             }
             catch (Exception ex)
