@@ -149,6 +149,8 @@ namespace Fenmetor.BribeTec.Client.Core.Services
                 _serviceData.Fields.ElementAt(i).Value = field?.Value;
                 j++;
             }
+            // Moves the cursor to the field after this page, whatever GetNextFields left it at.
+            _index = end + 1;
         }
 
         private static IEnumerable<ItTicketingServiceData> GetItTicketingServiceData(

@@ -2376,7 +2376,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
                     {
                         var valuePair =
                             accountsInfo.FirstOrDefault(x => x.Key == dtoBooking.CompanyId);
-                        // For a company id with no name, the default pair is found and Company is
+                        // For an id with no name, the default pair is found and CompanyName is
                         // set to null.
                         dtoBooking.CompanyName = valuePair.Value;
                     }

@@ -313,7 +313,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
             var absenceTypeSets = await GetAbsenceTypeSets(User.Country.Id).ConfigureAwait(false);
             var absenceReasons = await GetReferenceValues("AbsenceRequestReason").ConfigureAwait(false);
 
-            return AbsenceRequestExtensions.MergeAbsenceTypeSetsWithRequestReasouns(absenceTypeSets, absenceReasons);
+            return absenceTypeSets.MergeAbsenceTypeSetsWithRequestReasouns(absenceReasons);
         }
 
         public Task UpdateAbsenceReasons(IEnumerable<AbsenceReason> absenceReasons)

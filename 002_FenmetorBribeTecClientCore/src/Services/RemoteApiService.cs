@@ -282,7 +282,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
                 return null;
             }
 
-            return await AbsenceRequestExtensions.FromEmployeeAbsences(leaveStatuses, this.ReferenceTranslator).ConfigureAwait(false);
+            return await leaveStatuses.FromEmployeeAbsences(this.ReferenceTranslator).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -299,7 +299,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
                 return null;
             }
 
-            var requests = await AbsenceRequestExtensions.FromEmployeeAbsences(leaveStatuses, ReferenceTranslator).ConfigureAwait(false);
+            var requests = await leaveStatuses.FromEmployeeAbsences(ReferenceTranslator).ConfigureAwait(false);
 
             return requests.ToList();
         }
@@ -322,7 +322,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
                     // Type sets are fetched only when there is something to convert. They depend
                     // on the current user's country, so User and its Country must be set.
                     var absenceTypeSets = await GetAbsenceTypeSets(User.Country.Id).ConfigureAwait(false);
-                    return await AbsenceRequestExtensions.FromEmployeeAbsences(viewTimeOff, absenceTypeSets, ReferenceTranslator).ConfigureAwait(false);
+                    return await viewTimeOff.FromEmployeeAbsences(absenceTypeSets, ReferenceTranslator).ConfigureAwait(false);
                 }
 
                 return null;
@@ -415,7 +415,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
             var leaveStatuses = await GetTeamAbsences(date.AddMonths(-1), date.AddMonths(1)).ConfigureAwait(false);
             // The absence list is not checked for null before conversion, unlike the other absence
             // lookups.
-            var resultingList = await AbsenceRequestExtensions.FromEmployeeAbsences(leaveStatuses, ReferenceTranslator).ConfigureAwait(false);
+            var resultingList = await leaveStatuses.FromEmployeeAbsences(ReferenceTranslator).ConfigureAwait(false);
             return resultingList.ToList();
         }
 

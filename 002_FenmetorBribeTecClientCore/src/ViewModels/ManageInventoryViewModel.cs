@@ -1,6 +1,6 @@
-using Fenmetor.BribeTec.Client.Core.Extensions;
 using System;
 using System.Threading.Tasks;
+using Fenmetor.BribeTec.Client.Core.Extensions;
 using Fenmetor.BribeTec.Client.Core.Navigation;
 using Fenmetor.BribeTec.Client.Core.ViewModels.LogTask;
 using Fenmetor.BribeTec.Client.Core.ViewModels.LogTask.BreMetadata;

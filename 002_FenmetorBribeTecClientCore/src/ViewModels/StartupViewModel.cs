@@ -257,8 +257,9 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
                 {
                     { "Message", "13. Auto Log Out line reached"}
                 });
-                // Only a phone (the device that keeps its sign-in, see Manager) with a stored token signs in directly; every other
-                // case, including after the forced logout, asks for a device type first.
+                // Only a phone (the device that keeps its sign-in, see Manager) with a stored token
+                // signs in directly; every other case, including after the forced logout, asks for a
+                // device type first.
                 if (_deviceTypeService.CurrentDeviceType == DeviceType.Phone & hasAccessToken)
                 {
                     TelemetryService.TrackDebugInfo(new Dictionary<string, string>

@@ -208,7 +208,7 @@ namespace Fenmetor.BribeTec.Common.Data
             };
         }
 
-        public static async Task<IEnumerable<AbsenceRequest>> FromEmployeeAbsences(IEnumerable<EmployeeAbsence> requests, Helpers.IReferenceTranslator translator)
+        public static async Task<IEnumerable<AbsenceRequest>> FromEmployeeAbsences(this IEnumerable<EmployeeAbsence> requests, Helpers.IReferenceTranslator translator)
         {
             var result = new List<AbsenceRequest>();
             // Requests that fail translation or conversion are skipped after logging, so the
@@ -227,7 +227,7 @@ namespace Fenmetor.BribeTec.Common.Data
             return result;
         }
 
-        public static async Task<IEnumerable<AbsenceRequest>> FromEmployeeAbsences(IEnumerable<EmployeeAbsence> requests, IEnumerable<AbsenceTypeSet> absenceTypeSets, Helpers.IReferenceTranslator translator)
+        public static async Task<IEnumerable<AbsenceRequest>> FromEmployeeAbsences(this IEnumerable<EmployeeAbsence> requests, IEnumerable<AbsenceTypeSet> absenceTypeSets, Helpers.IReferenceTranslator translator)
         {
             var result = new List<AbsenceRequest>();
             foreach (var item in requests)
@@ -252,7 +252,7 @@ namespace Fenmetor.BribeTec.Common.Data
             return result;
         }
 
-        public static List<AbsenceReason> MergeAbsenceTypeSetsWithRequestReasouns(IEnumerable<AbsenceTypeSet> absenceTypeSets, IEnumerable<PublicKeyValuePair> absenceRequestReason)
+        public static List<AbsenceReason> MergeAbsenceTypeSetsWithRequestReasouns(this IEnumerable<AbsenceTypeSet> absenceTypeSets, IEnumerable<PublicKeyValuePair> absenceRequestReason)
         {
             var absenceReasons = new List<AbsenceReason>();
             if (absenceTypeSets == null) return absenceReasons;

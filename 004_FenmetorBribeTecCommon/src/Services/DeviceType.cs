@@ -11,7 +11,6 @@ namespace Fenmetor.BribeTec.Common.Services
         Computer,
         None,
         Phone,
-        TeamHUBApp,
         Web
     }
 }

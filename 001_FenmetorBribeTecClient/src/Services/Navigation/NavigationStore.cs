@@ -192,8 +192,8 @@ namespace Fenmetor.BribeTec.Client.Services.Navigation
 					}
 				}
 
-				// Saving a Taa context discards every User context, so no customer choice carries
-				// over.
+				// Saving a Centre context discards every Customer context, so no customer choice
+				// carries over.
 				var existingCustomerContext = (await _sqliteRepository.GetItemsAsync<CachedContext>().ConfigureAwait(false))?.Where(x => x.ContextType == ContextType.Customer);
 
 				if (existingCustomerContext != null)

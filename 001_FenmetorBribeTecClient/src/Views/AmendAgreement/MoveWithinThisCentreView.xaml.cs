@@ -19,8 +19,7 @@ namespace Fenmetor.BribeTec.Client.Views.AmendAgreement
             // so the dialog is never shown from a background thread.
             this.StartDatePicker.PickerCommand = new Command(() => Device.BeginInvokeOnMainThread(async () =>
             {
-                // ConfigureAwait(true) keeps the continuation on
-                // the UI context.
+                // ConfigureAwait(true) keeps the continuation on the UI context.
                 await this.ShowDialog("StartDate.Value").ConfigureAwait(true);
             }));
         }

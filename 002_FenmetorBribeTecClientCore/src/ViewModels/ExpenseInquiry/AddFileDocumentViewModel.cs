@@ -1,7 +1,7 @@
-using Fenmetor.BribeTec.Client.Core.Extensions;
 using System;
 using System.Threading.Tasks;
 using Fenmetor.BribeTec.Client.Core.Common;
+using Fenmetor.BribeTec.Client.Core.Extensions;
 using Fenmetor.BribeTec.Client.Core.Utils.Commands;
 using Fenmetor.BribeTec.Client.Core.Utils.Navigation;
 using Fenmetor.BribeTec.Client.Services;

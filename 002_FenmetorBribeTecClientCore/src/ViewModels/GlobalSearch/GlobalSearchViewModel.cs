@@ -1,10 +1,10 @@
-using Fenmetor.BribeTec.Client.Core.Extensions;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Fenmetor.BribeTec.Client.Core.Common;
+using Fenmetor.BribeTec.Client.Core.Extensions;
 using Fenmetor.BribeTec.Client.Core.Utils.Navigation;
 using Fenmetor.BribeTec.Client.Services;
 using Fenmetor.BribeTec.Common;

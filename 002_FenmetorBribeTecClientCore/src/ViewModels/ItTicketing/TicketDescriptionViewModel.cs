@@ -154,11 +154,11 @@ public class TicketDescriptionViewModel : BaseViewModel
 
     private async Task ExecuteContinueCommand()
     {
-        // Field data is stored only when there are fields, so an empty list leaves what the
-        // service already holds.
+        // The fields are the service's own, so none is copied: the empty range before the first
+        // field only leaves the form's cursor at that field for the form pages.
         if (_fields != null && _fields.Count > 0)
         {
-            _itTicketingService.UpdateCurrentFieldsData(new ObservableCollection<UiFieldMetadata>(_fields), 0, _fields.Count - 1);
+            _itTicketingService.UpdateCurrentFieldsData(new ObservableCollection<UiFieldMetadata>(_fields), 0, -1);
         }
 
         var parameters = new NavigationParameters

@@ -257,7 +257,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement.RequestToEarly
                 // The list is cleared before the request, so IsRequesterSelected stays false while
                 // reasons load and also after an empty or failed load.
                 TerminationReasons = null;
-                // A customer-initiated requester (value 1) uses the service's default flags. Any
+                // A customer-initiated requester (value 1) passes isCustomer true. Any
                 // other requester passes false for both flags, so the two requesters can receive
                 // different reason lists.
                 var terminationReasons = SelectedTerminationRequester.RequesterValue == 1

@@ -88,59 +88,17 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.Dialog.Date
         }
         protected IFormatSource DateTimeFormatSource { get; }
         protected ITranslator Translator { get; }
-        /// <summary>
-        /// One chip per set date, FilterType naming the date it stands for; the chips are rebuilt
-        /// on every call.
-        /// </summary>
-        public override IEnumerable<Filter> GetFilters()
-        {
-            Filters.Clear();
-            if (FromDate != null)
-            {
-                Filters.Add(new Filter { Value = Translator.Translate("From") + ": " + FromDate.Value.ToString(DateTimeFormatSource.GetFormat()), FilterType = nameof(FromDate) });
-            }
+        public abstract override IEnumerable<Filter> GetFilters();
 
-            if (ToDate != null)
-            {
-                Filters.Add(new Filter { Value = Translator.Translate("To") + ": " + ToDate.Value.ToString(DateTimeFormatSource.GetFormat()), FilterType = nameof(ToDate) });
-            }
-
-            return Filters;
-        }
+        public abstract void RemoveFilter(Filter appliedFilter);
 
         /// <summary>
-        /// Drops the chip with the same text and unsets the date it stands for.
-        /// </summary>
-        public virtual void RemoveFilter(Filter appliedFilter)
-        {
-            var filter = Filters.FirstOrDefault(a => a.Value == appliedFilter?.Value);
-            if (filter == null)
-            {
-                return;
-            }
-
-            Filters.Remove(filter);
-            if (filter.FilterType == nameof(FromDate))
-            {
-                FromDate = null;
-            }
-            else if (filter.FilterType == nameof(ToDate))
-            {
-                ToDate = null;
-            }
-        }
-
-        /// <summary>
-        /// Removes every chip the dialog shows, through RemoveFilter so that each subclass resets
-        /// its own choices, and unsets both dates.
+        /// Removes every chip through RemoveFilter, then both dates, since an invalid date gives
+        /// no chip.
         /// </summary>
         public override void RemoveFilters()
         {
-            foreach (var filter in GetFilters().ToList())
-            {
-                RemoveFilter(filter);
-            }
-
+            GetFilters().ToList().ForEach(RemoveFilter);
             FromDate = null;
             ToDate = null;
         }

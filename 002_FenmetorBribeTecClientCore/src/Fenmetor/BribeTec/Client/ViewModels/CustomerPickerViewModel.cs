@@ -1,4 +1,3 @@
-using Fenmetor.BribeTec.Client.Core.ViewModels.ItTicketing;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -14,6 +13,7 @@ using Fenmetor.BribeTec.Client.Core.ViewModels;
 using Fenmetor.BribeTec.Client.Core.ViewModels.Billing;
 using Fenmetor.BribeTec.Client.Core.ViewModels.BusinessLounge;
 using Fenmetor.BribeTec.Client.Core.ViewModels.Dialog;
+using Fenmetor.BribeTec.Client.Core.ViewModels.ItTicketing;
 using Fenmetor.BribeTec.Client.Core.ViewModels.LogTask.Company;
 using Fenmetor.BribeTec.Client.Core.ViewModels.Tickets.ViewAllTickets;
 using Fenmetor.BribeTec.Client.Services;
