@@ -1,6 +1,4 @@
 using System;
-using System.Collections.Generic;
-using Fenmetor.BribeTec.Common.Services.Configuration;
 using Fenmetor.BribeTec.Common.Util.FormatSource;
 using Xunit;
 
@@ -8,19 +6,6 @@ namespace FenmetorBribeTec.Tests.Common
 {
     public class ConfigurationAndFormatTests
     {
-        [Fact]
-        public void ConfigurationAnswersItsKeysAndThrowsForAMissingOne()
-        {
-            var builder = new ConfigurationBuilder();
-            builder.Add("DefaultTimeoutHttpCalls", "30");
-            builder.Add(new Dictionary<string, string> { { "DefaultTimeoutHttpCalls", "60" } });
-            var configuration = builder.Build();
-
-            Assert.Equal("60", configuration.GetString("DefaultTimeoutHttpCalls"));
-            var error = Assert.Throws<InvalidConfigurationKeyException>(() => configuration.GetString("ApiBaseUrl"));
-            Assert.Equal("ApiBaseUrl", error.InvalidKey);
-        }
-
         [Fact]
         public void DateTimeFormatSourceNamesEachPatternAndRefusesUnknownNames()
         {

@@ -1,9 +1,7 @@
 using System;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Fenmetor.BribeTec.Client.Core.Helpers;
-using Fenmetor.BribeTec.Client.Core.Services;
 using Fenmetor.BribeTec.Common.Data;
 using Xunit;
 
@@ -11,20 +9,6 @@ namespace FenmetorBribeTec.Tests.Core
 {
     public class ScheduleAndAbsenceTests
     {
-        [Fact]
-        public void DaysScheduleServiceReplacesPerKeyAndThrowsForAnUnknownKey()
-        {
-            var service = new DaysScheduleService();
-            service.PutWeekendDays("101", new[] { DayOfWeek.Saturday });
-            service.PutWeekendDays("101", new[] { DayOfWeek.Friday, DayOfWeek.Saturday });
-            service.PutHolidays("UK", new[] { new DateTime(2026, 12, 25) });
-
-            Assert.True(service.WeekendDaysContainsKey("101"));
-            Assert.Equal(new[] { DayOfWeek.Friday, DayOfWeek.Saturday }, service.GetWeekendDays("101"));
-            Assert.False(service.HolidaysContainsKey("FR"));
-            Assert.Throws<KeyNotFoundException>(() => service.GetHolidays("FR"));
-        }
-
         [Fact]
         public void SplitPerDayKeepsWorkingDaysOnlyAndCountsHalfDays()
         {

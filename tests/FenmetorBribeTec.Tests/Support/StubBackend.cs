@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using Fenmetor.BribeTec.Client.Core.Services;
-using Fenmetor.BribeTec.Client.Core.Services.Proton;
 using Fenmetor.BribeTec.Common.Services.Configuration;
 using Fenmetor.BribeTec.StubServer;
 using Microsoft.AspNetCore.Builder;
@@ -54,12 +52,6 @@ namespace FenmetorBribeTec.Tests.Support
         public string UpnOf(string accessToken) => App.Services.GetRequiredService<SignIn>().UserOf(accessToken)?.Str("upn");
 
         public string IssueToken(string upn = "jane.doe@corp.example") => App.Services.GetRequiredService<SignIn>().IssueToken(upn);
-
-        /// <summary>The remote store the way AppSetup builds it: ApiFactory over the settings.</summary>
-        public RemoteApiService CreateRemoteApi(string token)
-        {
-            return new RemoteApiService(new ApiFactory(Configuration, null), Configuration, new QuietTelemetry()) { AuthToken = token };
-        }
 
         public List<JournalEntry> Journal()
         {

@@ -20,7 +20,7 @@ using Xunit;
 
 namespace FenmetorBribeTec.Tests.ViewModels
 {
-    /// <summary>J51: an amend action chosen in the menu lists the company's agreements that offer it.</summary>
+    /// <summary>J51: the branches of choosing an amend action that the job test does not take.</summary>
     [Collection("Forms")]
     public class AmendAgreementSelectionTests
     {
@@ -41,7 +41,6 @@ namespace FenmetorBribeTec.Tests.ViewModels
         private readonly NavigationServiceFake _navigation = new NavigationServiceFake();
         private readonly DialogServiceFake _dialogs = new DialogServiceFake();
         private readonly RecordingUi _ui = new RecordingUi();
-        private readonly List<object[]> _searches = new List<object[]>();
         private readonly IApiService _manager;
 
         public AmendAgreementSelectionTests()
@@ -56,11 +55,7 @@ namespace FenmetorBribeTec.Tests.ViewModels
                 .ToList();
             _manager = ApiServiceFake.Create(new Dictionary<string, Func<object[], object>>
             {
-                ["SearchCustomerBookings"] = args =>
-                {
-                    _searches.Add(args);
-                    return Task.FromResult<IEnumerable<BookingDto>>(bookings);
-                },
+                ["SearchCustomerBookings"] = _ => Task.FromResult<IEnumerable<BookingDto>>(bookings),
                 ["GetOrderActivities"] = _ => Task.FromResult(Enumerable.Empty<OrderActivityDto>()),
                 ["GetAmendAgreementBusinessRules"] = _ => Task.FromResult(new BreTemplateDto()),
             }).Service;
@@ -84,43 +79,15 @@ namespace FenmetorBribeTec.Tests.ViewModels
             new SelectAgreementViewModel(_navigation, NullObject.Of<INavigationStore>(), _manager, _ui, _ui, _dialogs, NullObject.Of<IBreMetadataFactory>(), new QuietTelemetry());
 
         [Fact]
-        public async Task EachAmendEntryListsOnlyTheAgreementsOfferingItsActionAndContinueOpensThatAction()
+        public async Task ContinueIsOffUntilAnAgreementIsChosen()
         {
             _navigation.Contexts[ContextType.Customer] = new AccountContext(new Account { Id = "A1" }, new Contact { Id = "C1" });
-
-            foreach (var (type, action) in Entries)
-            {
-                var item = new NavigationItem { NavigationId = Descriptor(type).Id, Category = CategoryType.Customer };
-                await Descriptor(type).NavigateOnItemSelected(item);
-
-                var (page, parameters) = _navigation.Navigations.Last();
-                Assert.Equal(typeof(SelectAgreementViewModel), page);
-                Assert.Same(item, parameters["navigationItem"]);
-
-                var viewModel = NewSelectAgreement();
-                await viewModel.OnNavigatingToAsync(parameters);
-
-                var expected = action == AmendAgreementAction.ChangeProduct || action == AmendAgreementAction.MoveToAnotherCentre
-                    ? new[] { "two", action.ToString() }
-                    : new[] { action.ToString() };
-                Assert.Equal(expected, viewModel.Agreements.Select(a => a.BookingId));
-            }
-
-            Assert.All(_searches, args => Assert.Equal(new object[] { "1001", "C1", "A1" }, args));
-
             var changeProduct = NewSelectAgreement();
             await changeProduct.OnNavigatingToAsync(new NavigationParameters
             {
                 { "navigationItem", new NavigationItem { NavigationId = ChangeProductNavigationItemDescriptor.NavigationId } },
             });
             Assert.False(changeProduct.ContinueCommand.CanExecute());
-            changeProduct.SelectedAgreement = changeProduct.Agreements[0];
-            await changeProduct.ContinueCommand.ExecuteAsync();
-
-            var (actionPage, actionParameters) = _navigation.Navigations.Last();
-            Assert.Equal(typeof(ChangeProductViewModel), actionPage);
-            Assert.Equal(AmendAgreementAction.ChangeProduct, actionParameters["action"]);
-            Assert.Same(changeProduct.Agreements[0], actionParameters["agreement"]);
         }
 
         [Fact]

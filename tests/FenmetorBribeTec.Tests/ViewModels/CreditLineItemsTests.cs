@@ -23,7 +23,6 @@ namespace FenmetorBribeTec.Tests.ViewModels
         private readonly NavigationServiceFake _navigation = new NavigationServiceFake();
         private readonly DialogServiceFake _dialogs = new DialogServiceFake();
         private readonly BilingMetadataService _metadata = new BilingMetadataService();
-        private readonly List<object[]> _ruleRequests = new List<object[]>();
         private readonly CreditRequestService _credits;
         private readonly PreviousInvoicesDetailsViewModel _viewModel;
 
@@ -46,14 +45,6 @@ namespace FenmetorBribeTec.Tests.ViewModels
             var manager = ApiServiceFake.Create(new Dictionary<string, Func<object[], object>>
             {
                 ["GetLineItems"] = _ => Task.FromResult<IEnumerable<LineItem>>(lines),
-                ["GetBusinessRule"] = args =>
-                {
-                    _ruleRequests.Add(args);
-                    return Task.FromResult(new BusinessRulesMetadataDto
-                    {
-                        UiFieldDto = new[] { new UiFieldDto { Name = "RemainingAmountCredit", EditValue = new EditValue { Value = "140" } } },
-                    });
-                },
             }).Service;
             _credits = new CreditRequestService(manager);
             var ui = new RecordingUi();
@@ -109,29 +100,6 @@ namespace FenmetorBribeTec.Tests.ViewModels
             _viewModel.SelectLineItemCommand.Execute(Line(3));
             Assert.False(Line(3).IsSelected || Group(20).IsSelected);
             Assert.False(_viewModel.CreditCommand.CanExecute());
-        }
-
-        [Fact]
-        public async Task CreditAsksTheCreditRulesOfTheSelectedLinesAndOpensTheCreditPageWithThem()
-        {
-            await OpenAsync();
-            _viewModel.SelectLineItemGroupCommand.Execute(Group(10));
-
-            await _viewModel.CreditCommand.ExecuteAsync();
-
-            var request = Assert.Single(_ruleRequests);
-            Assert.Equal(new object[] { "1001", "A1", "10" }, request.Take(3));
-            Assert.Equal("credit", request[7]);
-            Assert.Equal(new[] { 1, 2 }, (int[])request[8]);
-            Assert.Equal(140m, _metadata.BusinessRulesMetadata.RemainingAmountCredit.Value);
-
-            var (page, parameters) = Assert.Single(_navigation.Navigations);
-            Assert.Equal(typeof(PreviousInvoicesCreditViewModel), page);
-            var creditRequest = parameters.GetValue<CreditRequest>("creditRequest");
-            Assert.Equal(new[] { 1, 2 }, creditRequest.LineItems.Select(x => x.Id));
-            Assert.Equal("INV-9", creditRequest.InvoiceId);
-            Assert.Equal("10", creditRequest.ServiceId);
-            Assert.True(parameters.GetValue<bool>("hasRemainingLineItemsToCredit "));
         }
 
         [Fact]

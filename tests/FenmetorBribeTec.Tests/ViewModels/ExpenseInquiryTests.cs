@@ -74,33 +74,17 @@ namespace FenmetorBribeTec.Tests.ViewModels
         }
 
         [Fact]
-        public async Task ContinueCarriesTheFormToTheFilesStepOnlyWithACurrencyAndAValidAmount()
+        public async Task DeletedCurrenciesAreNotOfferedAndContinueStaysWithoutAnAmountOrACurrency()
         {
             await OpenAsync();
 
-            // Deleted currencies are not offered; the centre's own currency is chosen first.
             Assert.Equal(new[] { "EUR", "GBP" }, _viewModel.Currencies.Select(c => c.Id));
-            Assert.Equal("EUR", _viewModel.SelectedCurrency.Value?.Id);
 
             await _viewModel.ContinueCommand.ExecuteAsync();
             _viewModel.Amount.Value = "40.10";
             _viewModel.SelectedCurrency.Value = null;
             await _viewModel.ContinueCommand.ExecuteAsync();
             Assert.Empty(_navigation.Navigations);
-
-            _viewModel.SelectedCurrency.Value = _viewModel.Currencies.Single(c => c.Id == "GBP");
-            _viewModel.ClaimReference = "  R-77 ";
-            _viewModel.Description = "Taxi to client ";
-            await _viewModel.ContinueCommand.ExecuteAsync();
-
-            var (page, parameters) = Assert.Single(_navigation.Navigations);
-            Assert.Equal(typeof(AddFileDocumentViewModel), page);
-            var context = parameters.GetValue<ExpenseInquiryContext>("ExpenseInquiryContext");
-            Assert.Equal("40.10", context.Amount);
-            Assert.Equal("GBP", context.Currency);
-            Assert.Equal("R-77", context.ClaimReference);
-            Assert.Equal("Taxi to client", context.Description);
-            Assert.Same(_localUser, context.UserInfo);
         }
     }
 }

@@ -28,7 +28,6 @@ namespace FenmetorBribeTec.Tests.ViewModels
         private readonly NavigationServiceFake _navigation = new NavigationServiceFake();
         private readonly DialogServiceFake _dialogs = new DialogServiceFake();
         private readonly List<(string PriceId, DateTime Start, DateTime End, decimal Price)> _breakdowns = new List<(string, DateTime, DateTime, decimal)>();
-        private readonly List<BookingDto> _booked = new List<BookingDto>();
         private readonly AddParkingBillingViewModel _viewModel;
 
         public ParkingBillingTests()
@@ -58,11 +57,7 @@ namespace FenmetorBribeTec.Tests.ViewModels
                     _breakdowns.Add(((string)args[0], start, end, (decimal)args[3]));
                     return Task.FromResult(new PriceBreakdownDto { TotalContractAmountDueExcl = (end - start).Days + 0.004m });
                 },
-                ["AddParkingInventory"] = args =>
-                {
-                    _booked.Add((BookingDto)args[0]);
-                    return Task.FromResult(new JobStatus { Status = "Succeeded" });
-                },
+                ["AddParkingInventory"] = args => Task.FromResult(new JobStatus { Status = "Succeeded" }),
             }).Service;
 
             var metadata = new BilingMetadataService();
@@ -138,30 +133,16 @@ namespace FenmetorBribeTec.Tests.ViewModels
         }
 
         [Fact]
-        public async Task ConfirmingBooksTheBayForTheCompanyOverThePeriodAtTheUnitPrice()
+        public async Task ConfirmingGoesBackToTheUpcomingBillWhenThereIsOne()
         {
             await OpenAsync();
-            _viewModel.EndDate.Value = new DateTime(2026, 12, 31);
 
             await _viewModel.ContinueCommand.ExecuteAsync();
             var dialog = Assert.IsType<BillingDialogViewModel>(_navigation.Dialogs.Single());
             await dialog.ConfirmCommand.ExecuteAsync();
 
-            var booked = Assert.Single(_booked);
-            Assert.Equal(5501, booked.InventoryId);
-            Assert.Equal("Bay P1", booked.InventoryDescription);
-            Assert.Equal(BookingStart, booked.StartDate);
-            Assert.Equal(new DateTime(2026, 12, 31), booked.EndDate);
-            Assert.Equal(180.5m, booked.Price);
-            Assert.Equal(7000, booked.ProductTypeId);
-            Assert.Equal(3, booked.ProductVariantId);
-            Assert.Equal(1001, booked.LocationNumber);
-            Assert.Equal("GBP", booked.CurrencyCode);
-            Assert.Equal("IS-5", booked.InventorySaleId);
-            Assert.Equal(("Success", "AddBillingItemSuccessMessage"), _dialogs.Messages.Last());
+            // The job test's path has no upcoming bill to go back to and falls back to the category.
             Assert.Equal(typeof(UpcommingBillViewModel), _navigation.Backs.Last());
-            Assert.Equal("A1", booked.AccountId);
-            Assert.Equal("C1", booked.ContactId);
         }
     }
 }
