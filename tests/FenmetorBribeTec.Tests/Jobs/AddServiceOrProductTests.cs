@@ -31,7 +31,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             Assert.Equal(36m, oneOff.TotalPrice.Value);
             app.Tap(oneOff.ContinueCommand);
             app.Tap(app.Dialog<BillingDialogViewModel>().ConfirmCommand);
-            Assert.True(app.Alerted("Success | AddBillingItemSuccessMessage"));
+            Assert.True(app.Alerted("Success | Lunch platter has been added."));
 
             services = app.Reopen<SelectBillingItemViewModel>("AddServiceOrProduct");
             app.PickService(services, "Telephone line (monthly)");
@@ -40,7 +40,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             Assert.Equal(35m, recurring.UnitPrice.Value);
             app.Tap(recurring.ContinueCommand);
             app.Tap(app.Dialog<BillingDialogViewModel>().ConfirmCommand);
-            Assert.True(app.Until(() => app.Host.Lines.Count(line => line == "alert: Success | AddBillingItemSuccessMessage") == 2));
+            Assert.True(app.Alerted("Success | Telephone line (monthly) has been added."));
 
             var lunch = app.Stored("sales", sale => sale.Str("accountId") == BillingSteps.Northwind && sale.Str("serviceId") == "102").Single();
             Assert.Equal(("710013", 3m, 36m, "false"), (lunch.Str("bookingId"), lunch.Dec("quantity"), lunch.Dec("totalPriceExTax"), lunch.Str("isRecurring")));
@@ -85,7 +85,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             Assert.True(total > 250m * 11 && total < 250m * 12); // the server's breakdown: pro rata, then whole months
             app.Tap(form.ContinueCommand);
             app.Tap(app.Dialog<BillingDialogViewModel>().ConfirmCommand);
-            Assert.True(app.Alerted("Success | AddBillingItemSuccessMessage"));
+            Assert.True(app.Alerted("Success | Monthly parking has been added."));
 
             var booked = app.Stored("bookings", booking => booking.Str("accountId") == BillingSteps.Northwind && booking.Str("inventoryId") == "332").Single();
             Assert.Equal(("7000", "Parking Bay P2"), (booked.Str("productTypeId"), booked.Str("inventoryDescription")));

@@ -54,7 +54,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             Assert.EndsWith("£2,750.00", confirmation.To);
             Run(app, confirmation.ConfirmCommand);
 
-            Alert(app, "Success | UpcomingRenewalPriceSuccessMessage");
+            Alert(app, "Success | The renewal price has been submitted.");
             Assert.Equal(2750m, decimal.Parse(app.Backend.Store.Find("bookings", "610004").Extended("RenewalPrice"), System.Globalization.CultureInfo.InvariantCulture));
             Assert.Same(select, app.WaitFor<SelectAgreementViewModel>());
             Assert.Equal(2750m, Choose<AmendUpcomingRenewalPriceViewModel>(app, select, "Suite 210").RenewalPrice.Value);
@@ -70,7 +70,7 @@ namespace FenmetorBribeTec.Tests.Jobs
 
             // The renewal's end date is not the last day of a month.
             Assert.False(page.ContinueCommand.CanExecute());
-            Assert.Equal("EndDateLastDayErrorMessage", Assert.Single(page.EndDate.Errors));
+            Assert.Equal("The end date must be the last day of a month.", Assert.Single(page.EndDate.Errors));
 
             app.Host.Invoke(() => page.EndDate.Value = MonthEnd(page.StartDate.Value.Value.AddMonths(24)));
             Assert.True(app.Until(() => page.ContinueCommand.CanExecute()));
@@ -83,14 +83,14 @@ namespace FenmetorBribeTec.Tests.Jobs
             app.Host.Invoke(() => app.Host.Resolve<INavigationService>().PopDialog());
 
             app.Host.Invoke(() => page.OverridePrice.Value = 2000m);
-            Assert.Equal("OutOfPolicyErrorMessage", Assert.Single(page.OverridePrice.Errors));
+            Assert.Equal("The price is below the minimum allowed by policy.", Assert.Single(page.OverridePrice.Errors));
             Assert.False(page.ContinueCommand.CanExecute());
             Assert.DoesNotContain(app.Backend.Journal(), entry => entry.Path.StartsWith("/orders/api/v1/orders") && entry.Method != "GET");
 
             app.Host.Invoke(() => page.OverridePrice.Value = 2500m);
             Run(app, page.ContinueCommand);
             Run(app, app.Dialog<AmendAgreementConfirmationDialogViewModel>().ConfirmCommand);
-            Alert(app, "Success | UpcomingRenewalSuccessMessage");
+            Alert(app, "Success | The upcoming renewal has been submitted.");
             var order = app.Backend.Store.Find("orders", "ORD-9001");
             Assert.Equal(2500m, order.Objs("inventoryInstances").Single().Dec("overridePrice"));
 
@@ -111,7 +111,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             Assert.Same(recipient, app.Dialog<UserConfirmationDialogViewModel>());
             Run(app, recipient.ConfirmCommand);
 
-            Alert(app, "Success | SendAgreementSuccessMessage");
+            Alert(app, "Success | The agreement has been sent.");
             order = app.Backend.Store.Find("orders", "ORD-9001");
             Assert.Equal((int)AgreementStatus.Sent, order.Int("agreementStatusId"));
             Assert.Equal("a1b2c3d4-0007-4a5b-9c8d-777777777777", order.Str("contactId"));
@@ -142,7 +142,7 @@ namespace FenmetorBribeTec.Tests.Jobs
 
             Run(app, page.ContinueCommand);
             Run(app, app.Dialog<AmendAgreementConfirmationDialogViewModel>().ConfirmCommand);
-            Alert(app, "Success | RecentRenewalSuccessMessage");
+            Alert(app, "Success | The recent renewal change has been submitted.");
             var order = app.Backend.Store.Set("orders").Last();
             Assert.Equal(610010, order.Objs("inventoryInstances").Single().Int("previousInventorySaleId"));
             Assert.Equal(1805m, order.Objs("inventoryInstances").Single().Dec("price"));
@@ -165,7 +165,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             Run(app, employees.ContinueCommand);
             Run(app, app.Dialog<UserConfirmationDialogViewModel>().ConfirmCommand);
 
-            Alert(app, "Success | SendAgreementSuccessMessage");
+            Alert(app, "Success | The agreement has been sent.");
             order = app.Backend.Store.Find("orders", order.Str("id"));
             Assert.Equal((int)AgreementStatus.SentToInternalUser, order.Int("agreementStatusId"));
             Assert.Equal(91006, order.Int("internalUserId"));
@@ -183,7 +183,7 @@ namespace FenmetorBribeTec.Tests.Jobs
 
             Run(app, page.ContinueCommand);
             Run(app, app.Dialog<AmendAgreementConfirmationDialogViewModel>().ConfirmCommand);
-            Alert(app, "Success | RenewRecentTerminationSuccessMessage");
+            Alert(app, "Success | The renewal of the recent termination has been submitted.");
             var order = app.Backend.Store.Set("orders").Last();
             Assert.Equal((int)AgreementSaleType.RenewRecentTermination, order.Int("agreementSaleTypeId"));
             Assert.Equal(610011, order.Objs("inventoryInstances").Single().Int("previousInventorySaleId"));
@@ -210,7 +210,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             Run(app, page.ContinueCommand);
             var ticket = SubmitWithFile(app, "crm-renewal.pdf");
 
-            Alert(app, "Success | UpcomingRenewalSuccessMessage");
+            Alert(app, "Success | The upcoming renewal has been submitted.");
             Assert.Equal("Renewals/VO Amend Upcoming Renewal", ticket.Str("description"));
             Assert.Contains("<saleId>910012</saleId>", ticket.Str("xmlContent"));
             Assert.Contains("<overridePrice>140</overridePrice>", ticket.Str("xmlContent"));
@@ -241,7 +241,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             });
             Assert.True(app.Until(() => page.ContinueCommand.CanExecute()));
             Run(app, page.ContinueCommand);
-            Alert(app, "Error | MoveWithinThisCenterDateErrorMessage");
+            Alert(app, "Error | The move must start on a different day from the current agreement.");
 
             var start = DateTime.Today.AddMonths(1);
             app.Host.Invoke(() => page.StartDate.Value = new DateTime(start.Year, start.Month, 1));
@@ -249,8 +249,8 @@ namespace FenmetorBribeTec.Tests.Jobs
             Run(app, page.ContinueCommand);
             Run(app, app.Dialog<AmendAgreementConfirmationDialogViewModel>().ConfirmCommand);
 
-            Alert(app, "Success | MoveWithinCentreSuccessMessage");
-            Assert.Contains("alert: Warning | DecreaseOfContractMessage", app.Host.Lines); // customer-initiated, for less
+            Alert(app, "Success | The move within this centre has been submitted.");
+            Assert.Contains("alert: Warning | The new price is lower than the current price of the agreement.", app.Host.Lines); // customer-initiated, for less
             var order = app.Backend.Store.Set("orders").Last();
             Assert.Equal(3000, order.Int("saleTypeId"));
             Assert.Equal(322, order.Objs("inventoryInstances").Single().Int("inventoryId"));
@@ -265,7 +265,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             await using var app = await SignedInApp.StartAsync();
             var picker = Choose<MoveToAnotherCentrePickerViewModel>(app, OpenAction(app, "MoveToAnotherCenter"), "Suite 210");
             PickCentre(app, picker, "London", "London Bridge");
-            Alert(app, "Error | ChooseDifferentCentreMessage");
+            Alert(app, "Error | This is the current centre. Please choose a different centre.");
 
             PickCentre(app, picker, "Canary", "Canary Wharf");
             var page = app.WaitFor<MoveToAnotherCentreDetailViewModel>();
@@ -282,7 +282,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             Run(app, page.ContinueCommand);
             var ticket = SubmitWithFile(app, "move-request.pdf");
 
-            Alert(app, "Success | MoveCentreSuccessMessage");
+            Alert(app, "Success | The move to another centre has been submitted.");
             Assert.Equal("Agreements / Transfers to Another Centre", ticket.Str("description"));
             Assert.Contains("<newCentreNumber>1002</newCentreNumber>", ticket.Str("xmlContent"));
             Assert.Contains("Move to Canary Wharf 1002 - Needs a larger office near the river", ticket.Str("xmlContent"));
@@ -301,7 +301,7 @@ namespace FenmetorBribeTec.Tests.Jobs
                 page.StartDate.Value = new DateTime(start.Year, start.Month, 1);
                 page.EndDate.Value = new DateTime(start.Year, start.Month, 1).AddDays(-10);
             });
-            Assert.Equal("AmendCrossValidationMessage", Assert.Single(page.EndDate.Errors));
+            Assert.Equal("The end date must be after the start date.", Assert.Single(page.EndDate.Errors));
             Assert.False(page.ContinueCommand.CanExecute());
 
             app.Host.Invoke(() => page.EndDate.Value = MonthEnd(start.AddMonths(11)));
@@ -309,7 +309,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             Run(app, page.ContinueCommand);
             var ticket = SubmitWithFile(app, "change.pdf");
 
-            Alert(app, "Success | ChangeProductSuccessMessage");
+            Alert(app, "Success | The product change has been submitted.");
             Assert.Equal("Internal Moves (Exceptions only)/VO Change Product", ticket.Str("description"));
             Assert.Contains("<productTypeName>Virtual Office</productTypeName>", ticket.Str("xmlContent"));
             app.WaitFor<SelectAgreementViewModel>();
@@ -334,7 +334,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             Run(app, page.ContinueCommand);
             var ticket = SubmitWithFile(app, "upgrade.pdf");
 
-            Alert(app, "Success | UpgradeDowngradeSuccessMessage");
+            Alert(app, "Success | The upgrade or downgrade has been submitted.");
             Assert.Equal("Internal Moves (Exceptions only)/VO Upgrades/Downgrade", ticket.Str("description"));
             Assert.Contains("Office - Premium", ticket.Str("xmlContent"));
             Assert.Contains("Premium fit-out from the spring", ticket.Str("xmlContent"));
@@ -373,7 +373,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             app.Host.Invoke(() => summary.TerminationExitFees.First().IncludeExitFee = false); // waived
             Run(app, summary.SubmitCommand);
 
-            Alert(app, "Success | EarlyTerminationSuccessMessage");
+            Alert(app, "Success | The early termination request has been submitted.");
             var termination = app.Backend.Store.Set("terminations").Single();
             Assert.Equal("Confirmed", termination.Str("status"));
             Assert.Equal(12, termination.Int("terminationReasonId"));
@@ -401,7 +401,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             Assert.EndsWith("An email will be sent to alice.smith@northwind.example", confirmation.Description);
             Run(app, confirmation.SubmitCommand);
 
-            Alert(app, "Success | CancelAgreementSuccessMessage");
+            Alert(app, "Success | Office Suite 212 has been cancelled.");
             var termination = app.Backend.Store.Set("terminations").Single();
             Assert.Equal("610010", termination.Str("bookingId"));
             Assert.Equal("Confirmed", termination.Str("status"));
@@ -453,7 +453,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             Assert.True(app.Until(() => file.ContinueCommand.CanExecute()));
             Run(app, file.ContinueCommand);
             var confirmation = app.Dialog<AmendAgreementConfirmationDialogViewModel>();
-            Assert.Equal("LblCrmTicketView", confirmation.CrmTicketInfo);
+            Assert.Equal("A ticket will be created for this request.", confirmation.CrmTicketInfo);
             Run(app, confirmation.ConfirmCommand);
             Assert.True(app.Until(() => app.Backend.Store.Set("serviceRequests").Any(ticket => ticket.Strs("attachments").Any(path => path.EndsWith("/" + fileName)))));
             var stored = app.Backend.Store.Set("serviceRequests").Last();

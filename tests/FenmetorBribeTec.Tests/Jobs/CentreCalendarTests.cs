@@ -22,7 +22,7 @@ namespace FenmetorBribeTec.Tests.Jobs
         {
             await using var app = await SignedInApp.StartAsync();
             var calendar = app.Open<InventoryCalendarViewModel>("Centre", "MeetingRoomCalendar");
-            Assert.Equal("MeetingRoomCalendar", calendar.Title);
+            Assert.Equal("Meeting room calendar", calendar.Title);
             Assert.True(app.Until(() => !calendar.IsBusy && calendar.InventoriesToShow?.Count > 0));
             Assert.Equal("MeetingRoom", Assert.Single(calendar.FiltersApplied).Name);
             Assert.Equal(new[] { "Thames Room: S-610001 Northwind Traders Ltd", "Tower Room: S-610002 Contoso Consulting" }, Rows(calendar));
@@ -46,7 +46,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             app.Host.Invoke(() => details.CentreNotes = "Projector booked");
             Assert.True(details.CanSaveNotes);
             app.Host.Invoke(() => details.SaveNotesCommand.Execute(null));
-            Assert.True(app.Until(() => app.Host.Lines.Contains("alert: Success | BookingCommentsPostSuccess")));
+            Assert.True(app.Until(() => app.Host.Lines.Contains("alert: Success | The comment has been saved.")));
             var notes = app.Backend.Store.Find("bookings", "610001").Objs("extendedData").Single(entry => entry.Str("Key") == "CentreNotes");
             Assert.Equal("Projector booked", notes.Str("Value"));
         }
@@ -64,7 +64,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             Assert.True(app.Until(() => centre.Context?.Title == "Canary Wharf"));
             app.Host.Invoke(() => centre.SelectedItem = centre.Items.Single(item => item.Title == "InventoryCalendar"));
             var calendar = app.WaitFor<InventoryCalendarViewModel>();
-            Assert.Equal("InventoryCalendarViewTitle", calendar.Title);
+            Assert.Equal("Inventory calendar", calendar.Title);
             Assert.True(app.Until(() => !calendar.IsBusy && calendar.InventoriesToShow?.Count == 3));
             Assert.Equal(new[] { "Canary Room", "Parking Bay C1", "Suite 12" }, Rows(calendar));
             Assert.Contains(app.Backend.Journal(), entry => entry.Path == "/inventories/api/v1/inventory" && entry.Query.Contains("query.locationNumbers=1002"));

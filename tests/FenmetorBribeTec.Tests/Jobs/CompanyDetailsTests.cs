@@ -87,7 +87,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             app.Host.Invoke(() => ((ICommand)add.SubmitCommand).Execute(null));
             Assert.True(app.Until(() => app.Host.Popups.Any() && ((ICommand)add.ConfirmationDialog.SubmitCommand).CanExecute(null)));
             app.Host.Invoke(() => ((ICommand)add.ConfirmationDialog.SubmitCommand).Execute(null));
-            Assert.True(app.Until(() => app.Host.Lines.Contains("alert: Success | CompanyContactCreationSuccessMessage")));
+            Assert.True(app.Until(() => app.Host.Lines.Contains("alert: Success | The contact has been created.")));
 
             var stored = app.Backend.Store.Set("contacts").Single(c => (string)c["lastName"] == "Green");
             Assert.Equal("erin.green@northwind.example", (string)stored["email"]["email"]);
@@ -114,7 +114,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             Assert.Equal(("Bob", "Jones", "+44 20 7946 0102"), (edit.FirstName.Value, edit.LastName.Value, edit.PrimaryPhoneNumber.Value));
             app.Host.Invoke(() => edit.LastName.Value = "Jones-Hart");
             app.Host.Invoke(() => ((ICommand)edit.SubmitCommand).Execute(null));
-            Assert.True(app.Until(() => app.Host.Lines.Contains("alert: Success | CompanyContactEditSuccessMessage")));
+            Assert.True(app.Until(() => app.Host.Lines.Contains("alert: Success | The contact has been updated.")));
 
             var stored = app.Backend.Store.Find("contacts", "a1b2c3d4-0002-4a5b-9c8d-222222222222");
             Assert.Equal(("Jones-Hart", "+44 20 7946 0102"), ((string)stored["lastName"], (string)stored["phone"]["number"]));

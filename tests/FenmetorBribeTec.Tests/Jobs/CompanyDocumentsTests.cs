@@ -52,7 +52,7 @@ namespace FenmetorBribeTec.Tests.Jobs
                 filter.FromDate = DateTime.Today;
                 filter.ToDate = DateTime.Today.AddDays(-10);
             });
-            Assert.Equal(new[] { "DateCrossValidationMessage" }, filter.ToDateValidatable.Errors);
+            Assert.Equal(new[] { "The end date must be after the start date." }, filter.ToDateValidatable.Errors);
             Assert.False(((ICommand)filter.ApplyCommand).CanExecute(null));
 
             app.Host.Invoke(() =>
@@ -136,7 +136,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             var confirmation = app.WaitFor<AddEfileConfirmationViewModel>();
             Assert.Equal(("lease-addendum.txt", "Agreements and terminations", "Lease addendum"), (confirmation.FileName, confirmation.SelectedCategory, confirmation.Description));
             app.Host.Invoke(() => ((ICommand)confirmation.SubmitCommand).Execute(null));
-            Assert.True(app.Until(() => app.Host.Lines.Contains("alert: Success | AddDocumentSuccessMessage")));
+            Assert.True(app.Until(() => app.Host.Lines.Contains("alert: Success | The document has been added.")));
 
             Assert.Same(documents, app.WaitFor<DocumentsAndEmailsViewModel>());
             Assert.True(app.Until(() => Names(documents).FirstOrDefault() == "Lease addendum"));

@@ -58,7 +58,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             app.Host.Invoke(() => ((ICommand)company.SubmitCommand).Execute(null));
             Assert.True(app.Until(() => app.Host.Popups.Any() && ((ICommand)company.ConfirmationDialog.SubmitCommand).CanExecute(null)));
             app.Host.Invoke(() => ((ICommand)company.ConfirmationDialog.SubmitCommand).Execute(null));
-            Assert.True(app.Until(() => app.Host.Lines.Contains("alert: Success | CompanyCreatedSuccessfullyMessage")));
+            Assert.True(app.Until(() => app.Host.Lines.Contains("alert: Success | The company has been created.")));
             app.WaitFor<CategoryViewModel>();
 
             var stored = app.Backend.Store.Set("accounts").Single(a => (string)a["name"] == "Tailspin Toys");
@@ -92,7 +92,7 @@ namespace FenmetorBribeTec.Tests.Jobs
 
             app.Host.Invoke(() => edit.EditDatePickerDialog.SelectedDate = DateTime.Now.AddMonths(-4));
             app.Host.Invoke(() => ((ICommand)edit.EditDatePickerDialog.ContinueCommand).Execute(null));
-            Assert.True(app.Until(() => app.Host.Lines.Contains("alert: Warning | EffectiveDateErrorMessage")));
+            Assert.True(app.Until(() => app.Host.Lines.Contains("alert: Warning | The effective date must be no more than 3 months in the past and no more than 6 months in the future.")));
             Assert.DoesNotContain(app.Requests(), request => request.StartsWith("PUT "));
             Assert.True(app.Until(() => ((ICommand)edit.EditDatePickerDialog.ContinueCommand).CanExecute(null)));
 
@@ -100,11 +100,11 @@ namespace FenmetorBribeTec.Tests.Jobs
             app.Host.Invoke(() => edit.EditDatePickerDialog.SelectedDate = effective);
             app.Host.Invoke(() => ((ICommand)edit.EditDatePickerDialog.ContinueCommand).Execute(null));
             // Northwind has invoices, so a back-dated change asks whether to reissue them (the host answers yes).
-            Assert.True(app.Until(() => app.Host.Lines.Contains("alert: PleaseConfirmTitle | EditCompanyBackdateConfirmationMessage")));
+            Assert.True(app.Until(() => app.Host.Lines.Contains("alert: Please confirm | The change is backdated and invoices have already been issued. Do you want to reissue the invoices?")));
             Assert.True(app.Until(() => app.Host.Popups.Count == 1 && app.Host.Popups[0].BindingContext == edit.ConfirmationDialog));
             app.Host.Invoke(() => ((ICommand)edit.ConfirmationDialog.SubmitCommand).Execute(null));
 
-            Assert.True(app.Until(() => app.Host.Lines.Any(line => line.StartsWith("alert: Success | ReissuedInvoices\n\nCompanyDetailsChanged"))));
+            Assert.True(app.Until(() => app.Host.Lines.Any(line => line.StartsWith("alert: Success | The invoices will be reissued.\n\nThe company details have been changed."))));
             app.WaitFor<CategoryViewModel>();
             Assert.Empty(app.Host.Popups);
             var stored = app.Backend.Store.Find("accounts", Northwind);

@@ -56,7 +56,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             Assert.True(app.Until(() => picker.ContinueCommand.CanExecute(null)));
             app.Host.Invoke(() => picker.ContinueCommand.Execute(null));
 
-            Assert.True(app.Until(() => app.Host.Lines.Any(line => line.StartsWith("alert: AccountBlockedTitle | AccountBlocked"))));
+            Assert.True(app.Until(() => app.Host.Lines.Contains("alert: Account blocked | This account is blocked. The customer can pay the outstanding balance online to unblock it.")));
         }
 
         /// <summary>Customer → Contacts with no company chosen yet: the customer picker comes up.</summary>

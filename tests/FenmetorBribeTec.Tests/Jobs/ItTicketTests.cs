@@ -42,7 +42,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             app.Host.Invoke(() => ((ICommand)form.ContinueCommand).Execute(null));
             app.Host.Pump(TimeSpan.FromMilliseconds(500));
             Assert.Same(form, app.Host.CurrentViewModel);
-            Assert.Contains("RequiredFieldMessage", form.ScreenFields.Single(field => field.Description == "Request").Value.Errors);
+            Assert.Contains("This field is required.", form.ScreenFields.Single(field => field.Description == "Request").Value.Errors);
 
             var confirmation = Fill(app, form, new Dictionary<string, object> { ["Request"] = "New laptop", ["Details"] = "For the new starter" }, "spec.txt");
             Assert.Equal("London Bridge", confirmation.ItTicketLocation);
@@ -92,7 +92,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             var dialog = app.Dialog<DateFilterViewModel>();
             app.Host.Invoke(() => SetDates(app, DateTime.Today, DateTime.Today.AddDays(-3)));
             Assert.False(dialog.ApplyCommand.CanExecute());
-            Assert.Contains("DateCrossValidationMessage", dialog.ToDateValidatable.Errors);
+            Assert.Contains("The end date must be after the start date.", dialog.ToDateValidatable.Errors);
 
             // From ten days ago: the ticket created 40 days ago goes, its chip shows; removing the chip brings it back.
             app.Host.Invoke(() => SetDates(app, DateTime.Today.AddDays(-10), null));

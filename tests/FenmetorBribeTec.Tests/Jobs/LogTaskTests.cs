@@ -48,7 +48,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             });
 
             // An amount of nothing: its message, and Continue stays off.
-            Assert.Contains("AmountZeroMessage", task.Amount.Errors);
+            Assert.Contains("The amount must be greater than zero.", task.Amount.Errors);
             Assert.False(task.ContinueCommand.CanExecute());
             app.Host.Invoke(() => task.Amount.Value = 120.5m);
             var file = Continue(app, task);
@@ -58,9 +58,9 @@ namespace FenmetorBribeTec.Tests.Jobs
             Assert.DoesNotContain(app.Requests(), request => request.Contains("servicerequests/crm"));
             app.AttachFile("proof.pdf", "remittance advice");
             var confirm = ContinueFile(app, file);
-            Assert.Equal(string.Format("PaymentAllocationConfirmationMessage", "INV-1001-00041"), confirm.Description);
+            Assert.Equal("Do you want to allocate the payment to invoice INV-1001-00041?", confirm.Description);
 
-            var case_ = Submit(app, confirm, "PaymentAllocationSuccessMessage");
+            var case_ = Submit(app, confirm, "The payment allocation has been submitted.");
             Assert.Equal("1054", case_.Str("subCategoryId"));
             Assert.Equal(Northwind, case_.Str("accountId"));
             Assert.Equal("1001", case_.Str("locationNumber"));
@@ -85,10 +85,10 @@ namespace FenmetorBribeTec.Tests.Jobs
                 transfer.SelectedReason = transfer.Reasons.First();
                 transfer.Description.Value = "Move the deposit to Contoso Consulting";
             });
-            Assert.Contains("EmailInvalidMessage", transfer.Email.Errors);
+            Assert.Contains("Please enter a valid email address.", transfer.Email.Errors);
             Assert.False(transfer.ContinueCommand.CanExecute());
             app.Host.Invoke(() => transfer.Email.Value = "accounts@contoso.example");
-            var transferCase = Submit(app, ContinueFile(app, Continue(app, transfer)), "RequestRetainerTransferSuccessMessage");
+            var transferCase = Submit(app, ContinueFile(app, Continue(app, transfer)), "The retainer transfer request has been submitted.");
             Assert.Equal("1102", transferCase.Str("subCategoryId"));
             Assert.Equal("<root><email>accounts@contoso.example</email><description>Move the deposit to Contoso Consulting</description></root>", transferCase.Str("xmlContent"));
 
@@ -126,16 +126,16 @@ namespace FenmetorBribeTec.Tests.Jobs
             // The description is required: Continue stays off until it is typed.
             Assert.False(occupants.ContinueCommand.CanExecute());
             app.Host.Invoke(() => occupants.Description.Value = "Two more desks from Monday");
-            var occupantsCase = Submit(app, ContinueFile(app, Continue(app, occupants)), "NumberOfOccupantsSuccessMessage");
+            var occupantsCase = Submit(app, ContinueFile(app, Continue(app, occupants)), "The number of occupants has been submitted.");
             Assert.Equal("1110", occupantsCase.Str("subCategoryId"));
             Assert.Contains("<saleId>70011</saleId><numberOfOccupants>6</numberOfOccupants>", occupantsCase.Str("xmlContent"));
 
             var tax = OpenTask<SetUpTaxExemptionsViewModel>(app, OpenLogTaskMenu(app), "SetUpTaxExemptions");
             app.Host.Invoke(() => tax.Description.Value = "Charity, exempt from VAT from April");
             var file = Continue(app, tax);
-            Assert.Equal("SetupTaxExemptionsFileDescription", file.Description);
+            Assert.Equal("Attach the tax exemption document (optional).", file.Description);
             app.AttachFile("exemption.pdf", "certificate");
-            var taxCase = Submit(app, ContinueFile(app, file), "SetUpTaxExemptionSuccessMessage");
+            var taxCase = Submit(app, ContinueFile(app, file), "The tax exemption request has been submitted.");
             Assert.Equal("1064", taxCase.Str("subCategoryId"));
             Assert.Contains("Charity, exempt from VAT from April", taxCase.Str("xmlContent") + taxCase.Str("description"));
             Assert.Equal("certificate", Encoding.UTF8.GetString(app.Backend.Store.Files[$"attachments/{taxCase.Str("id")}/exemption.pdf"].Data));

@@ -46,7 +46,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             app.Host.Invoke(() => details.BookingStartTime.Value = new TimeSpan(9, 30, 0));
             Assert.True(app.Until(() => ((ICommand)details.ContinueCommand).CanExecute(null)));
             Confirm(app, details);
-            Assert.True(app.Until(() => app.Host.Lines.Contains("alert: Success | MeetingRoomBookingCheckInSuccessMessage")));
+            Assert.True(app.Until(() => app.Host.Lines.Contains("alert: Success | The meeting room booking has been checked in.")));
             Assert.Same(list, app.WaitFor<BookingSelectionViewModel>());
             Assert.True(app.Until(() => !list.IsBusy && list.FilteredBookings?.SingleOrDefault(booking => booking.Id == "610001")?.Description?.Contains("09:30") == true));
             Assert.Equal("10030", Booking(app, "610001").Str("saleStatus"));
@@ -58,8 +58,8 @@ namespace FenmetorBribeTec.Tests.Jobs
             app.Host.Invoke(() => details.BookingEndTime.Value = new TimeSpan(16, 0, 0));
             Assert.True(app.Until(() => details.TotalPrice > price && ((ICommand)details.ContinueCommand).CanExecute(null)));
             Confirm(app, details);
-            Assert.True(app.Until(() => app.Host.Lines.Contains("alert: Warning | BookingCheckOutPriceMayChange")));
-            Assert.Contains("TelephoneChargesWillBeAdded£2.50", details.ConfirmationDialogWithDescriptionViewModel.Description);
+            Assert.True(app.Until(() => app.Host.Lines.Contains("alert: Warning | The price may change when the booking is checked out.")));
+            Assert.Contains("Telephone charges will also be added: £2.50.", details.ConfirmationDialogWithDescriptionViewModel.Description);
             app.WaitFor<BookingSelectionViewModel>();
             var booking = Booking(app, "610002");
             Assert.Equal("10040", booking.Str("saleStatus"));
@@ -93,7 +93,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             app.Host.Invoke(() => ((ICommand)checkOut.ContinueCommand).Execute(null));
             Submit(app);
             var centre = app.WaitFor<CategoryViewModel>();
-            Assert.True(app.Until(() => app.Host.Lines.Contains("alert: Success | BusinessLoungeCheckOutSuccessMessage")));
+            Assert.True(app.Until(() => app.Host.Lines.Contains("alert: Success | The business lounge check-out is complete.")));
             Assert.NotNull(app.Backend.Store.Find("loungeVisits", "LV-1").Str("checkOutDate"));
 
             // J68: no one is left in the lounge; check her in again, with a guest.
@@ -112,7 +112,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             app.Host.Invoke(() => ((ICommand)checkIn.ContinueCommand).Execute(null));
             Submit(app);
             Assert.Same(centre, app.WaitFor<CategoryViewModel>());
-            Assert.True(app.Until(() => app.Host.Lines.Contains("alert: Success | BusinessLoungeBookingCheckInSuccessMessage")));
+            Assert.True(app.Until(() => app.Host.Lines.Contains("alert: Success | The business lounge check-in is complete.")));
 
             visits = OpenVisits(app, centre);
             Assert.True(app.Until(() => !visits.IsBusy && visits.FilteredBusinessLoungeVisits?.Count == 1));

@@ -25,7 +25,7 @@ namespace FenmetorBribeTec.Tests.Jobs
 
             app.Host.AlertAnswer = alert => false;
             app.Host.Invoke(() => app.Host.Menu.SettingsItemSelected.Execute("Log Out"));
-            Assert.True(app.Until(() => app.Host.Lines.Contains("alert: LogoutLabel | LogoutConfirmationMessage")));
+            Assert.True(app.Until(() => app.Host.Lines.Contains("alert: Log out | Are you sure you want to log out?")));
             app.Host.Pump(TimeSpan.FromMilliseconds(500));
             Assert.Same(home, app.Host.CurrentViewModel);
             Assert.Equal("jane.doe@corp.example", app.Backend.UpnOf(token));
@@ -35,7 +35,7 @@ namespace FenmetorBribeTec.Tests.Jobs
 
             app.WaitFor<DeviceTypePickerViewModel>();
             var lines = app.Host.Lines.ToList();
-            Assert.Equal(new[] { "page: StartupView", "page: DeviceTypePickerView" }, lines.Skip(lines.LastIndexOf("alert: LogoutLabel | LogoutConfirmationMessage") + 1));
+            Assert.Equal(new[] { "page: StartupView", "page: DeviceTypePickerView" }, lines.Skip(lines.LastIndexOf("alert: Log out | Are you sure you want to log out?") + 1));
             Assert.Null(app.Manager.AuthToken);
             var local = AppContainer.Container.ResolveKeyed<IApiService>("LocalStore") as IAuthorizationService;
             Assert.Null(await local.GetCurrentlySignedInUserDetailsAsync());

@@ -57,7 +57,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             var confirm = app.Dialog<ConfirmationDialogWithDescriptionViewModel>();
             Assert.StartsWith("Deleting Courier dispatch from ", confirm.Description);
             app.Tap(confirm.SubmitCommand);
-            Assert.True(app.Alerted("Success | DeleteBillingItemSuccessMessage"));
+            Assert.True(app.Alerted("Success | Courier dispatch has been deleted."));
             Assert.Equal(1, app.Count("DELETE", "/sales/api/v1/sales/600007"));
             Assert.Empty(app.Stored("sales", sale => sale.Str("id") == "600007"));
 

@@ -31,7 +31,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             Assert.Equal(("2", "£31.50"), (confirm.TotalSales, confirm.TotalPrice));
             app.Tap(confirm.SubmitCommand);
 
-            Assert.True(app.Alerted("Success | AddVolumeSalesSuccessMessage"));
+            Assert.True(app.Alerted("Success | The volume sales have been added."));
             Assert.DoesNotContain(app.Host.Lines, line => line.StartsWith("alert: Error"));
             Assert.Equal(1, app.Count("POST", "/sales/api/v1/sales/batch"));
             var sold = app.Stored("sales", sale => sale.Str("accountId") == BillingSteps.Northwind && sale.Str("serviceId") == "101" && sale.Str("bookingLocationNumber") == "1001"

@@ -16,7 +16,7 @@ namespace FenmetorBribeTec.Tests.Resources
             var translator = new Translator(settings);
 
             Assert.Equal(AppResources.Ok, translator.Translate("Ok"));
-            Assert.Equal("AccountBlockedTitle", translator.Translate("AccountBlockedTitle"));
+            Assert.Equal("NoSuchKey", translator.Translate("NoSuchKey"));
             Assert.Equal(string.Empty, translator.Translate(null));
             Assert.Equal(3, settings.Reads);
         }
