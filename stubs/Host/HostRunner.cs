@@ -155,10 +155,10 @@ namespace Fenmetor.BribeTec.Host
         /// <summary>Waits for the signed-in shell with its whole menu (Settings and Log Out are added last).</summary>
         public bool WaitForMainMenu(TimeSpan timeout) => Pump(() => Menu?.SettingsItems != null && Menu.MenuItems != null, timeout);
 
-        /// <summary>"Home | Customer, Centre, Personal | Settings, Log Out": the menu as the flyout lists it.</summary>
+        /// <summary>"Home | Customer, Centre, Personal | Settings, Log out": the menu as the flyout shows it (titles translated).</summary>
         public string DescribeMenu() => Invoke(() => Menu == null ? null : string.Join(" | ",
-            Menu.MenuItems.Select(g => string.Join(", ", g.Select(c => c.Title)))
-                .Concat(new[] { string.Join(", ", Menu.SettingsItems?.Select(c => c.Title) ?? Enumerable.Empty<string>()) })));
+            Menu.MenuItems.Select(g => string.Join(", ", g.Select(c => Resolve<ITranslator>().Translate(c.Title))))
+                .Concat(new[] { string.Join(", ", Menu.SettingsItems?.Select(c => Resolve<ITranslator>().Translate(c.Title)) ?? Enumerable.Empty<string>()) })));
 
         public void Print(string line)
         {

@@ -34,7 +34,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             await using var app = await SignedInApp.StartAsync("tom.baker@corp.example");
             app.WaitFor<HomePageViewModel>();
             Assert.Contains("GET /configuration/api/v1/users/91002/accessModules 200", app.Requests());
-            Assert.Equal("Home | Personal | Settings, Log Out", app.Host.DescribeMenu());
+            Assert.Equal("Home | Personal | Settings, Log out", app.Host.DescribeMenu());
 
             var personal = OpenPersonal(app);
             Assert.Equal(new[] { "TimeAttendance", "Information" }, personal.Items.Select(item => item.Title));

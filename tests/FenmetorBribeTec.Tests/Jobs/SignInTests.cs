@@ -17,7 +17,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             app.WaitFor<HomePageViewModel>();
 
             Assert.Equal(new[] { "page: StartupView", "page: DeviceTypePickerView", "choose: Computer" }, app.Host.Lines.Take(3));
-            Assert.Equal("Home | Customer, Centre, Personal | Settings, Log Out", app.Host.DescribeMenu());
+            Assert.Equal("Home | Customer, Centre, Personal | Settings, Log out", app.Host.DescribeMenu());
 
             // In order: the version check, the sign-in (code for token), then the user and employee
             // loads. Those routes answer 401 to any token the server did not issue to a live session.
