@@ -51,6 +51,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             Assert.True(app.Until(() => page.ContinueCommand.CanExecute()));
             Run(app, page.ContinueCommand);
             var confirmation = app.Dialog<AmendAgreementConfirmationDialogViewModel>();
+            Assert.Equal("You are about to change the renewal of this agreement.", confirmation.ConfirmationMessage);
             Assert.EndsWith("£2,750.00", confirmation.To);
             Run(app, confirmation.ConfirmCommand);
 
