@@ -40,7 +40,14 @@ namespace Fenmetor.BribeTec.Client.Services
         {
             // Offers a fixed "Cancel" button and no destructive button. Returns the chosen text,
             // or "Cancel" when the sheet is dismissed.
-            return Application.Current.MainPage.DisplayActionSheet(title, "Cancel", null, selections);
+            var taskCompletionSource = new TaskCompletionSource<string>();
+            Device.BeginInvokeOnMainThread(async () =>
+            {
+                var result = await Application.Current.MainPage.DisplayActionSheet(title, "Cancel", null, selections).ConfigureAwait(false);
+                taskCompletionSource.SetResult(result);
+            });
+
+            return taskCompletionSource.Task;
         }
 
         public Task<bool> DisplaySelectionDialogAsync(string title, string message, string accept, string reject)
