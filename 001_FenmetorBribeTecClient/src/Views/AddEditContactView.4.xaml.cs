@@ -51,7 +51,11 @@ namespace Fenmetor.BribeTec.Client.Views
         {
             // The menu is rebuilt here because the operator state read in the constructor may
             // differ once a view model is attached.
-            ViewModel.PropertyChanged += OnViewModelPropertyChanged;
+            var notifier = BindingContext as INotifyPropertyChanged;
+            if (notifier != null)
+            {
+                notifier.PropertyChanged += OnViewModelPropertyChanged;
+            }
             var options = new List<MenuActionItem>()
             {
                 MenuActionItem.AddCancelAction(CancelCommand)
