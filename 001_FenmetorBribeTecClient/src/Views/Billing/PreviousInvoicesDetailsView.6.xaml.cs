@@ -183,6 +183,8 @@ namespace Fenmetor.BribeTec.Client.Views.Billing
 
         async void OnPrintAsImageClicked(Object sender, EventArgs args)
         {
+            try
+            {
             if (!string.IsNullOrEmpty(ViewModel.SelectedInvoiceOutput) && !string.IsNullOrWhiteSpace(ViewModel.SelectedInvoiceOutput))
             {
                 PreviewInvoiceDTO invoiceDTOs = JsonConvert.DeserializeObject<PreviewInvoiceDTO>(ViewModel.SelectedInvoiceOutput);
@@ -212,6 +214,13 @@ namespace Fenmetor.BribeTec.Client.Views.Billing
                         break;
                     }
                 }
+            }
+            }
+            catch (Exception ex)
+            {
+                HomeButtonDismissFilter.IsVisible = false;
+                await AlertService.ShowAsyncErrorMessage(ex.Message);
+                Logger.Error(ex);
             }
         }
         async private void RenderImageGrid(string imagepath)
