@@ -127,7 +127,7 @@ namespace Fenmetor.BribeTec.Client.Views.Billing
                 numberLabel.SetBinding(Label.TextProperty, new Binding("Number"));
                 numberLabel.SetBinding(Label.TextColorProperty, CreateTotalColorBinding("MainTextColor"));
                 Grid.SetRow(numberLabel, 0);
-                Grid.SetColumn(numberLabel, 4);
+                Grid.SetColumn(numberLabel, 3);
                 resultItemGrid.Children.Add(numberLabel);
 
                 var formattedAmountLabel = new Label
@@ -143,7 +143,7 @@ namespace Fenmetor.BribeTec.Client.Views.Billing
                 formattedAmountLabel.SetBinding(Label.TextProperty, new Binding("FormattedAmount"));
                 formattedAmountLabel.SetBinding(Label.TextColorProperty, CreateTotalColorBinding("SubTextColor"));
                 Grid.SetRow(formattedAmountLabel, 1);
-                Grid.SetColumn(formattedAmountLabel, 4);
+                Grid.SetColumn(formattedAmountLabel, 3);
                 resultItemGrid.Children.Add(formattedAmountLabel);
 
                 cell.View = resultItemGrid;
