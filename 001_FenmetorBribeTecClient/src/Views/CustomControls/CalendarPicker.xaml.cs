@@ -66,6 +66,8 @@ namespace Fenmetor.BribeTec.Client.Views.CustomControls
 
         private static void OnPlaceholderChanged(BindableObject bindable, object oldValue, object newValue)
         {
+            if (((CalendarPicker)bindable).SelectedDate != null)
+                return;
             ((CalendarPicker)bindable).Value.TextColor = SubTextColor;
             ((CalendarPicker)bindable).Value.Text = ((string)newValue);
         }
