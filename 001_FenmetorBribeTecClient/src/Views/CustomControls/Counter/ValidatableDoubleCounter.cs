@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.RegularExpressions;
 using Fenmetor.BribeTec.Client.Core.Helpers;
 
@@ -17,10 +18,10 @@ namespace Fenmetor.BribeTec.Client.Views.CustomControls.Counter
         protected override double SubstractValues(double value, double increaseValue) => value - increaseValue;
 
         /// <summary>
-        /// Text that fails to parse becomes 0. The current culture decides whether '.' or ',' is
-        /// the decimal separator, so "1,5" may not read as 1.5.
+        /// Text that fails to parse becomes 0. Both '.' and ',' are read as the decimal separator,
+        /// whatever the current culture.
         /// </summary>
-        protected override double ParseValue(string value) => double.TryParse(value?.ToString(), out var result) ? result : 0;
+        protected override double ParseValue(string value) => double.TryParse(value?.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out var result) ? result : 0;
 
         /// <summary>
         /// Null, empty, a lone sign or a trailing separator pass, so partial input is allowed while
