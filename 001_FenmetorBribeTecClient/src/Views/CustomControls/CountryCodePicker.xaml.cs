@@ -49,7 +49,7 @@ namespace Fenmetor.BribeTec.Client.Views.CustomControls
                 SetValue(SelectedItemProperty, value);
                 // Keeps the popup's selection in step with the control, so the list opens on the
                 // current country.
-                ViewModel.SelectedItem = value;
+                if (ViewModel != null) ViewModel.SelectedItem = value;
                 // Image and DisplayText are computed from SelectedItem, so bindings must be told
                 // they changed.
                 OnPropertyChanged(nameof(Image));
