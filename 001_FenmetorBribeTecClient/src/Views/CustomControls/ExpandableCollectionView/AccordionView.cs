@@ -132,14 +132,21 @@ namespace Fenmetor.BribeTec.Client.Views.CustomControls.ExpandableCollectionView
 
         private void OnItemsSourceCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                OnItemSourceChanged(this, ItemsSource, ItemsSource);
+                return;
+            }
+
             var needUpdateLayout = false;
             if (e.OldItems != null)
             {
                 foreach (var child in e.OldItems)
                 {
-                    _stack.Children.Remove(child as View);
-                    if (child is ExpandableView expandableView)
+                    var oldView = _stack.Children.OfType<ExpandableView>().FirstOrDefault(v => v.BindingContext == child);
+                    if (oldView is ExpandableView expandableView)
                     {
+                        _stack.Children.Remove(expandableView);
                         DisposeExpandableView(expandableView);   
                     }
                 }
@@ -218,7 +225,7 @@ namespace Fenmetor.BribeTec.Client.Views.CustomControls.ExpandableCollectionView
 
         private View CreateExpandableViewHeader(object bindingContext) 
         {
-            var headerView = GroupHeaderTemplate.CreateContent() as View;
+            var headerView = GroupHeaderTemplate?.CreateContent() as View;
             // A header template that sets its own BindingContext keeps it; only an unset one gets
             // the group.
             if (headerView != null && headerView.BindingContext == null)
