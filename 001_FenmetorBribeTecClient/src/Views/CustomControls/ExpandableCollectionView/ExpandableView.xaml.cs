@@ -118,7 +118,8 @@ namespace Fenmetor.BribeTec.Client.Views.CustomControls.ExpandableCollectionView
                 case nameof(IsArrowVisible):
                     // Until IsArrowVisible is first set, the arrow keeps the visibility it has in
                     // XAML.
-                    ExpandableArrow.IsVisible = IsArrowVisible.Value;
+                    if (IsArrowVisible.HasValue)
+                        ExpandableArrow.IsVisible = IsArrowVisible.Value;
                     break;
             }
         }
