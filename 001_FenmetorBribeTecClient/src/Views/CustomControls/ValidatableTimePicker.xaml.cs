@@ -52,7 +52,9 @@ namespace Fenmetor.BribeTec.Client.Views.CustomControls
         public static readonly BindableProperty PickerCommandProperty = BindableProperty.Create(
             "PickerCommand",
             typeof(ICommand),
-            typeof(ValidatableTimePicker));
+            typeof(ValidatableTimePicker),
+            propertyChanged: (bindable, oldValue, newValue) =>
+                ((ValidatableTimePicker)bindable).TimePicker.InputTransparent = newValue != null);
 
         private static void NullableTimePropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {
