@@ -40,9 +40,9 @@ namespace Fenmetor.BribeTec.Client.Views.CustomControls
         /// </summary>
         public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(
             nameof(SelectedItem),
-            typeof(DateTime?),
+            typeof(bool),
             typeof(WrapView),
-            null,
+            false,
             BindingMode.TwoWay,
             propertyChanged: OnSelectedItemChanged);
 
