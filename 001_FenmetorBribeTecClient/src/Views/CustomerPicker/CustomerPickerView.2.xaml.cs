@@ -152,9 +152,18 @@ namespace Fenmetor.BribeTec.Client.Views.CustomerPicker
             // When the quotient is not positive, including the NaN case, the button falls back to
             // a height of 70.
             LoadMoreBtn.HeightRequest = scrollVal > 0 ? scrollVal : 70;
-            // The scroll goes to the last item in the source, centred without animation.
+            // The scroll goes to the last item in the source (the last item of the last group when
+            // grouping is enabled), centred without animation.
             // LastOrDefault yields null when the source is empty.
-            GroupedCustomersList.ScrollTo(GroupedCustomersList.ItemsSource.OfType<object>().LastOrDefault(), ScrollToPosition.Center, false);
+            if (GroupedCustomersList.IsGroupingEnabled)
+            {
+                var lastGroup = GroupedCustomersList.ItemsSource.OfType<System.Collections.IEnumerable>().LastOrDefault();
+                GroupedCustomersList.ScrollTo(lastGroup?.OfType<object>().LastOrDefault(), lastGroup, ScrollToPosition.Center, false);
+            }
+            else
+            {
+                GroupedCustomersList.ScrollTo(GroupedCustomersList.ItemsSource.OfType<object>().LastOrDefault(), ScrollToPosition.Center, false);
+            }
         }
 
         /// <summary>
