@@ -23,6 +23,7 @@ namespace Fenmetor.BribeTec.Client.Views.Documents
     {
 
         private bool deleteMode;
+        private int deleteTapVersion;
         /// <summary>
         /// Initializes a new instance of the <see cref="DocumentDetailsView"/> class.
         /// </summary>
@@ -139,10 +140,9 @@ namespace Fenmetor.BribeTec.Client.Views.Documents
                 return;
             }
 
-            // Flips deleteMode and shows the confirm overlay, then after 1500 ms sets both back to
-            // the opposite of the value set here. A second tap inside that window flips from the
-            // already flipped state, so the later reset of each tap can leave deleteMode and the
-            // overlay out of step.
+            // Flips deleteMode and shows the confirm overlay, then after 1500 ms resets both to
+            // hidden. Only the reset of the latest tap is applied.
+            var version = ++deleteTapVersion;
             var isvisible = !deleteMode;
             deleteMode = isvisible;
             tbvDelete.IsVisible = isvisible;
@@ -150,8 +150,12 @@ namespace Fenmetor.BribeTec.Client.Views.Documents
             // Awaited in an async void handler, so the tap returns at once and several delays can
             // run at the same time.
             await Task.Delay(1500);
-            deleteMode = !isvisible;
-            tbvDelete.IsVisible = !isvisible;
+            if (version != deleteTapVersion)
+            {
+                return;
+            }
+            deleteMode = false;
+            tbvDelete.IsVisible = false;
         }
 
         [SuppressMessage("Usage", "CA1801:Review unused parameters", Justification = "Event Handler")]
