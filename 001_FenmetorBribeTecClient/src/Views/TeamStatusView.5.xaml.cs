@@ -6,6 +6,7 @@ using Fenmetor.BribeTec.Client.Components.Models;
 using Fenmetor.BribeTec.Common;
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -38,6 +39,7 @@ namespace Fenmetor.BribeTec.Client.Views
 
         private PermissionManager _permissionManager;
         private MemberAccessManager _memberAccessManager;
+        private PropertyChangedEventHandler _teamSelectorChangedHandler;
 
         /// <summary>
         /// Creates a new instance of the Team status page
@@ -100,7 +102,8 @@ namespace Fenmetor.BribeTec.Client.Views
             _memberAccessManager.SetAdministrator(new LocalDatabaseProvider().Delegations(new GetManagerMemberDelegationsQuery(App.MemberInformation.ID)));
             
             // This event is fired when the Team Selector dropdown changes its value
-            this.TeamSelector.PropertyChanged += async (sender, e) =>
+            this.TeamSelector.PropertyChanged -= this._teamSelectorChangedHandler;
+            this._teamSelectorChangedHandler = async (sender, e) =>
             {
                 if (e.PropertyName == Components.CustomTeamSelector.SelectedItemProperty.PropertyName)
                 {
@@ -137,6 +140,7 @@ namespace Fenmetor.BribeTec.Client.Views
                     _ = this.DependencyService.Resolve<BusyPopupManager>().Hide();
                 }
             };
+            this.TeamSelector.PropertyChanged += this._teamSelectorChangedHandler;
 
             this.RegisterForSessionEvents();
         }
@@ -152,6 +156,11 @@ namespace Fenmetor.BribeTec.Client.Views
         {
             // Because the calendar control does not close the connection to the platform CalendarView (UWP, iOS, Android) every navigation one needs to clear all the events
             this.CleanCalendarItems();
+
+            if (this.TeamMembersCalendar is null)
+            {
+                return;
+            }
 
             // Select only the team members related to the selected team
             // Filter by user selection
@@ -329,9 +338,8 @@ namespace Fenmetor.BribeTec.Client.Views
             // Followed by a simple selection on the desired criteria
             foreach (var admin in teamAdministratorDelegations)
             {
-                // Only each member's first team is compared with the delegated team, so a match on
-                // any later team is not counted.
-                var selectionBuffer = from member in members where member.Teams.First().TeamId.Equals(admin.TeamID) select member;
+                // Every team of each member is compared with the delegated team.
+                var selectionBuffer = from member in members where member.Teams.Any(x => x.TeamId.Equals(admin.TeamID)) select member;
                 // Distinct keeps a member from showing twice when they are the logged member or
                 // match more than one delegation.
                 selection = selection.Concat(selectionBuffer).Distinct();
