@@ -547,11 +547,12 @@ namespace Fenmetor.BribeTec.Client.ViewModels.Billing
                     serviceSales = await ManagerService.GetServiceSales(SelectedCentreLocation?.LocationNumber, Context?.SelectedAccount?.Id, false).ConfigureAwait(false);
                 }
 
-                // When there are no sales, the method returns without reassigning the groups. Any
-                // previously loaded groups stay on screen, and the finally block still clears the
-                // busy state.
+                // When there are no sales, the groups are replaced with empty collections and the
+                // method returns early, and the finally block still clears the busy state.
                 if (serviceSales == null || !serviceSales.Any())
                 {
+                    GroupedRecurringServices = new ObservableCollection<SaleItemCategory>();
+                    GroupedNonRecurringServices = new ObservableCollection<SaleItemCategory>();
                     return;
                 }
 
