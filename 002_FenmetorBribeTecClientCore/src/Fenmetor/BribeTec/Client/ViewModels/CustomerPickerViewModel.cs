@@ -311,13 +311,12 @@ namespace Fenmetor.BribeTec.Client.ViewModels
                             // again, together with the new page.
                             var searchResutls = SearchResult.SelectMany(group => group).Where(item => !item.IsPlaceholder).ToList();
                             searchResutls.AddRange(SearchResult.Select(group => group.Item));
-                            foreach (var item in task.Result)
+                            foreach (var item in RemoveDuplicates(task.Result))
                             {
                                 searchResutls.Add(item);
                             }
-                            // The next page is appended as it came back and skips
-                            // RemoveDuplicates, so later pages can hold records that the first
-                            // page filtered out.
+                            // The next page passes through RemoveDuplicates like the first page
+                            // before it is appended.
                             SearchResult = new ObservableCollection<CustomerSearchListGroup>((GroupResultsByCustomer(searchResutls)));
                         }
                         SetIsBusy(false);
@@ -839,12 +838,19 @@ namespace Fenmetor.BribeTec.Client.ViewModels
         private async Task ExecuteAddCompanyCommandAsync()
         {
             await SetIsBusy(true).ConfigureAwait(false);
-            var navigationParameteres = new NavigationParameters
+            try
             {
-                {"companyName", Filter }
-            };
+                var navigationParameteres = new NavigationParameters
+                {
+                    {"companyName", Filter }
+                };
 
-            await NavigationService.NavigateAsync<AddCompanyViewModel>(navigationParameteres);
+                await NavigationService.NavigateAsync<AddCompanyViewModel>(navigationParameteres);
+            }
+            finally
+            {
+                await SetIsBusy(false).ConfigureAwait(false);
+            }
         }
 
         private async Task ExecuteOpenFilterCommand()
