@@ -288,7 +288,7 @@ namespace Fenmetor.BribeTec.Client.Core.Helpers
 
             var endDateField = new BusinessRuleField<DateTime?>
             {
-                Value = endDateMetadata.MaxValue,
+                Value = endDateMetadata.Value ?? endDateMetadata.MaxValue,
                 IsDirty = true,
                 IsEditable = endDateMetadata.IsEditable,
                 IsVisible = endDateMetadata.IsVisible
