@@ -52,10 +52,10 @@ namespace Fenmetor.BribeTec.Client.Core.Navigation
 
 			MessagingCenter.Subscribe<SettingsViewModel>(this, "UpdateMenuItems", (settings) =>
 			{
-				// Raised before the rebuild; the rebuild replaces MenuItems without raising its
-				// own change notification.
-				OnPropertyChanged(nameof(MenuItems));
+				// Raised after the rebuild has replaced MenuItems, so the new collection is
+				// announced.
 				_ = RefreshMenuItemsListAsync();
+				OnPropertyChanged(nameof(MenuItems));
 			});
 
 			MessagingCenter.Subscribe<HomePageViewModel, string>(this, "SetSelectedCategory", (sender, e) =>
@@ -123,7 +123,7 @@ namespace Fenmetor.BribeTec.Client.Core.Navigation
 					// Clears the highlight on every menu and settings entry so only the new
 					// selection stays marked.
 					var categoriesWithSettings = MenuItems?.SelectMany(group => group.Select(item => item))
-																?.Union(SettingsItems);
+																?.Union(SettingsItems ?? Enumerable.Empty<NavigationCategory>());
 					if (categoriesWithSettings != null)
 					{
 						foreach (var category in categoriesWithSettings)
@@ -259,6 +259,7 @@ namespace Fenmetor.BribeTec.Client.Core.Navigation
 				new NavigationCategory { Id = 5, Title = "Settings", Icon = "thl-cog" },
 				new NavigationCategory { Id = 6, Title = "Log Out", Icon = "thl-exit" }
 			};
+			OnPropertyChanged(nameof(SettingsItems));
 		}
 
 		NavigationCategory SetSelectedItem()
