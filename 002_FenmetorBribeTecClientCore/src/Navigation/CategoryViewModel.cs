@@ -29,6 +29,7 @@ namespace Fenmetor.BribeTec.Client.Core.Navigation
         NavigationItem _selectedItem;
         INavigationItemDescriptor _currentDescriptor;
         bool _categorySet;
+        bool _hasSearch;
 
         public CategoryViewModel(IBaseServiceProvider baseServiceProvider, IEnumerable<INavigationItemDescriptor> navigationItemDescriptors)
             : base(baseServiceProvider)
@@ -59,7 +60,11 @@ namespace Fenmetor.BribeTec.Client.Core.Navigation
 
         public AsyncCommand LoadItemsCommand { get; set; }
 
-        public bool HasSearch { get; set; }
+        public bool HasSearch
+        {
+            get => _hasSearch;
+            set => SetProperty(ref _hasSearch, value);
+        }
 
         public NavigationItem SelectedItem
         {
@@ -163,9 +168,9 @@ namespace Fenmetor.BribeTec.Client.Core.Navigation
 
             try
             {
-                // The loading is queued to the main thread and not awaited, so the busy flag
-                // clears before the items arrive and an error inside it is not caught below.
-                Device.BeginInvokeOnMainThread(async () =>
+                // The loading runs on the main thread and is awaited, so the busy flag stays
+                // set until the items arrive and an error inside it is caught below.
+                await Device.InvokeOnMainThreadAsync(async () =>
                 {
                     Items.Clear();
                     var items = await DataStore.GetItemsAsync(Category.ToString())
@@ -175,7 +180,7 @@ namespace Fenmetor.BribeTec.Client.Core.Navigation
                     var filteredItems = AuthenticationHelper.FilterAccessibleItems(items, _navigationItemDescriptors);
 
                     Items.ReplaceRange(filteredItems);
-                });
+                }).ConfigureAwait(false);
             }
             catch (Exception)
             {
