@@ -84,13 +84,17 @@ namespace Fenmetor.BribeTec.Client.Core.Services
                 {
                     InvoiceId = key,
                     CreditRequests = items
-                });
+                }).ToList();
 
             foreach (var group in groupedCreditRequestsByInvoiceId)
             {
-                // If a call fails, the exception ends the loop before ClearAll, so all requests,
-                // including those already sent, stay in the list.
+                // If a call fails, the exception ends the loop before ClearAll, so only requests
+                // not yet sent stay in the list.
                 await _managerService.SubmitCreditRequests(group.InvoiceId, group.CreditRequests).ConfigureAwait(false);
+                foreach (var sent in group.CreditRequests)
+                {
+                    _creditRequests.Remove(sent);
+                }
             }
 
             ClearAll();
