@@ -1084,7 +1084,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
             var filteredCatalogues = catalogues?.Where(c => !string.IsNullOrEmpty(c.ServiceRequestTypeId));
             if (filteredCatalogues != null && filteredCatalogues.Any())
             {
-                _sqliteRepository.UpdateItemsAsync(filteredCatalogues);
+                await _sqliteRepository.UpdateItemsAsync(filteredCatalogues).ConfigureAwait(false);
                 // All external references are cleared, then rewritten per catalogue and tied to
                 // its type id.
                 await _sqliteRepository.DeleteAllItems<ExternalReference>().ConfigureAwait(false);
