@@ -325,8 +325,8 @@ namespace Fenmetor.BribeTec.Client.Core.Services
         private static string BuildMessageInfo(AbsenceRequest absenceRequest)
         {
             var days = new StringBuilder();
-            // Days must not be null here, because the loop needs the collection itself.
-            foreach (var item in absenceRequest?.Days)
+            // Days may be null here, in which case no dates are appended.
+            foreach (var item in absenceRequest?.Days ?? Enumerable.Empty<AbsenceRequestDay>())
             {
                 days.Append(item?.Date);
             }
@@ -338,8 +338,8 @@ namespace Fenmetor.BribeTec.Client.Core.Services
         }
 
         /// <summary>
-        /// A changed token is passed to both stores, so local and remote calls always run with the
-        /// same token.
+        /// A changed token is passed to both stores and to the sign-in service, so local and remote
+        /// calls, and the sign-out, always run with the same token.
         /// </summary>
         public string AuthToken
         {
@@ -351,6 +351,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
                     _authToken = value;
                     _localApiStore.AuthToken = value;
                     _remoteApiStore.AuthToken = value;
+                    _remoteAuthorizationService.AuthToken = value;
                 }
             }
         }
@@ -408,7 +409,11 @@ namespace Fenmetor.BribeTec.Client.Core.Services
 
                         // A valid token is not enough: the employee must also be active, so a
                         // deactivated employee cannot reuse a token cached on the device.
-                        if (tokenValid) tokenValid = await CheckUserIsActive().ConfigureAwait(false);
+                        if (tokenValid)
+                        {
+                            AuthToken = userAccount.AccessToken;
+                            tokenValid = await CheckUserIsActive().ConfigureAwait(false);
+                        }
 
                         if (tokenValid)
                         {
@@ -2778,7 +2783,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
             if (!NetworkAvailable) return;
 
             var relatedOpsCentres = await GetAssociatedOpsCentres(centre).ConfigureAwait(false);
-            centre.OpsCentres = relatedOpsCentres.ToList();
+            centre.OpsCentres = relatedOpsCentres?.ToList();
             await _localApiStore.SaveCentreWithOpsCentres(centre).ConfigureAwait(false);
         }
 
@@ -3506,7 +3511,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
             // The PENDING marker comes from the id given by the local store when the status was
             // first registered offline. Rows queued by UpdateEmployeeStatus never set
             // TeamStatusSync, so this branch is reached only for rows queued as registrations.
-            if (offlineItem.TeamStatusSync.Contains("PENDING") && offlineItem.EmployeeDayStatus != null)
+            if (offlineItem.TeamStatusSync?.Contains("PENDING") == true && offlineItem.EmployeeDayStatus != null)
             {
                 // Crash here stop the synchronization from start and it will be requested over and over again
                 var newEmployeeStatus =
@@ -3571,7 +3576,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
                 return false;
             }
 
-            if (offlineItem.Days.Any() != true) // De-serialized object needs to fetch days manually
+            if (offlineItem.Days?.Any() == true) // De-serialized object needs to fetch days manually
             {
                 // The server is searched over a window from six months before to six months after
                 // the start date. For a start date of 1 March this covers 1 September of the year
