@@ -36,6 +36,8 @@ namespace Fenmetor.BribeTec.Client.Core.Services.Proton
         public async Task TranslateReferenceProperty<TEntity>(PropertyInfo sourceProperty,
             PropertyInfo targetProperty, TEntity entity, string keyType)
         {
+            IEnumerable<PublicKeyValuePair> keyValueReferences;
+
             await _semaphore.WaitAsync();
 
             try
@@ -46,15 +48,15 @@ namespace Fenmetor.BribeTec.Client.Core.Services.Proton
                 {
                    _memoryCache[keyType] = await _apiService.GetReferenceValues(keyType).ConfigureAwait(false);
                 }
+
+                // Read under the lock; entries are only ever added, so once present a key type's
+                // list stays put.
+                keyValueReferences = _memoryCache[keyType];
             }
             finally
             {
                 _semaphore.Release();
             }
-
-            // Read outside the lock; entries are only ever added, so once present a key type's
-            // list stays put.
-            var keyValueReferences = _memoryCache[keyType];
 
             if (targetProperty != null)
             {
