@@ -205,13 +205,13 @@ namespace Fenmetor.BribeTec.Client.Core.Services
         }
 
         /// <summary>
-        /// Search text goes into the query string as given, without escaping. An empty or null text
+        /// Search text goes into the query string escaped as URI data. An empty or null text
         /// sends no searchText parameter. Results come back ordered by descending score, and only
         /// the documents are returned.
         /// </summary>
         public async Task<IEnumerable<CustomerSearchResult>> SearchAccounts(string searchText, CustomerSearchParams customerSearchParams)
         {
-            var query = string.IsNullOrEmpty(searchText) ? string.Empty : $"?searchText={searchText}";
+            var query = string.IsNullOrEmpty(searchText) ? string.Empty : $"?searchText={Uri.EscapeDataString(searchText)}";
             var endpoint = "advancedsearch" + query;
 
             using (Telemetry.CreateTracker(nameof(RemoteApi), nameof(SearchAccounts)))

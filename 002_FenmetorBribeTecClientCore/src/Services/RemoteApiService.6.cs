@@ -27,10 +27,10 @@ namespace Fenmetor.BribeTec.Client.Core.Services
 
 		public async Task<IEnumerable<CustomerSearchResult>> SearchCustomers(string searchText, CustomerSearchParams customerSearchParams = null)
         {
-            // An empty search text sends no query string at all. Otherwise hyphens become spaces
-            // and a trailing * gives a prefix match. For example, "Smith-Jones" becomes
-            // "?searchText=Smith Jones*".
-            var filter = string.IsNullOrEmpty(searchText) ? string.Empty : $"?searchText={searchText.Replace('-', ' ')}*";
+            // An empty search text sends no query string at all. Otherwise hyphens become spaces,
+            // the text is escaped as URI data and a trailing * gives a prefix match. For example,
+            // "Smith-Jones" becomes "?searchText=Smith%20Jones*".
+            var filter = string.IsNullOrEmpty(searchText) ? string.Empty : $"?searchText={Uri.EscapeDataString(searchText.Replace('-', ' '))}*";
             var path = $"advancedsearch{filter}";
 
             using (var tracker = Telemetry.CreateTracker("RemoteApi", "SearchCustomers"))
