@@ -441,9 +441,9 @@ namespace Fenmetor.BribeTec.Client.Core.Services
         /// <returns>The employee time off summary.</returns>
         public async Task<EmployeeTimeOffSummary> GetEmployeeTimeOffSummary(int year)
         {
-            // Zero previous and future ranges ask only for the entitlement ranges covering today;
-            // the year argument is only copied onto the result and does not filter the request.
-            var entitlements = await GetEntitlements(DateTime.Today, 0, 0).ConfigureAwait(false);
+            // Zero previous and future ranges ask only for the entitlement ranges covering today's
+            // date moved into the requested year.
+            var entitlements = await GetEntitlements(DateTime.Today.AddYears(year - DateTime.Today.Year), 0, 0).ConfigureAwait(false);
             if (entitlements == null || !entitlements.Any())
             {
                 return null;
