@@ -112,7 +112,7 @@ namespace Fenmetor.BribeTec.StubServer
         }
 
         private static double? Coordinate(string s) =>
-            double.TryParse(s?.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out var d) ? d : null;
+            double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out var d) ? d : null;
 
         private static double Distance(JsonObject l, double lat, double lon)
         {

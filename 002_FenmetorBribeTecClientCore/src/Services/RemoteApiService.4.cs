@@ -196,9 +196,9 @@ namespace Fenmetor.BribeTec.Client.Core.Services
 
                 if (userPosition != null)
                 {
-                    // Coordinates are interpolated with the current culture, unlike the dates and
-                    // prices here that use the invariant culture.
-                    endpoint += $"latitude={userPosition.Latitude}&longitude={userPosition.Longitude}&";
+                    // Coordinates are formatted with the invariant culture, like the dates and
+                    // prices here.
+                    endpoint += string.Format(CultureInfo.InvariantCulture, "latitude={0}&longitude={1}&", userPosition.Latitude, userPosition.Longitude);
                 }
 
                 // The continuation is passed to the client as well as being encoded in the
