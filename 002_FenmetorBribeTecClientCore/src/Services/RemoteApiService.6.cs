@@ -186,7 +186,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
                         filter.Append(" and ");
                     }
 
-                    filter.Append(string.Format("contactId eq '{0}'", request.Requester));
+                    filter.Append(string.Format("contactId eq '{0}'", request.Requester.Replace("'", "''")));
                 }
 
                 if (!string.IsNullOrWhiteSpace(request.BusinessLineType))
@@ -196,7 +196,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
                         filter.Append(" and ");
                     }
 
-                    filter.Append(string.Format("businessLineType eq '{0}'", request.BusinessLineType));
+                    filter.Append(string.Format("businessLineType eq '{0}'", request.BusinessLineType.Replace("'", "''")));
                 }
 
                 var statuses = new List<TicketStatus>();
@@ -343,7 +343,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
                         filter.Append(" and ");
                     }
 
-                    filter.Append(string.Format("accountId eq '{0}'", request.AccountId));
+                    filter.Append(string.Format("accountId eq '{0}'", request.AccountId.ToString().Replace("'", "''")));
                 }
 
                 var source = request.Source;
@@ -372,7 +372,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
 
                         // A ticket matches when any one of the requested tags is in its tags
                         // collection.
-                        tagFilter += string.Format("tags/any(c: c eq '{0}')", ticketTag);
+                        tagFilter += string.Format("tags/any(c: c eq '{0}')", ticketTag.ToString().Replace("'", "''"));
                     }
 
                     if (filter.Length > 0)
@@ -399,7 +399,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
                             operationsAgentFilter += " or ";
                         }
 
-                        operationsAgentFilter += string.Format("operationsAgent eq '{0}'", operationsAgent);
+                        operationsAgentFilter += string.Format("operationsAgent eq '{0}'", operationsAgent.Replace("'", "''"));
                     }
 
                     if (filter.Length > 0)
@@ -420,7 +420,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
                     {
                         // The " or " separator goes between entries only, never after the last
                         // one.
-                        siteTags += string.Format("tags/any(c: c eq '{0}')", "Site_" + sites[i]);
+                        siteTags += string.Format("tags/any(c: c eq '{0}')", ("Site_" + sites[i]).Replace("'", "''"));
 
                         if (i + 1 < sites.Count)
                         {
@@ -471,7 +471,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
                 }
                 // else you want to see all tickets, whether Queries or Notifications
  
-                searchQuery.Filter = filter.ToString().Replace("'", "''");
+                searchQuery.Filter = filter.ToString();
 
                 // The free-text search is built here, and SearchText must not be null at this
                 // point. Hyphens become spaces, a trailing * makes the last term a prefix match,
