@@ -271,7 +271,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
                 var searchUri = $"servicerequests/advancedsearch";
                 if (!string.IsNullOrEmpty(request.QueryString))
                 {
-                    searchUri += $"?searchtext={request.QueryString}";
+                    searchUri += $"?searchtext={Uri.EscapeDataString(request.QueryString)}";
                 }
 
                 query.PageSize = request.Token.PageSize;
@@ -284,17 +284,14 @@ namespace Fenmetor.BribeTec.Client.Core.Services
 
                 var resultObjects = results?.Results.Select(resultItem => resultItem.Document);
 
-                var foundTickets = new BlockingCollection<Ticket>();
+                var foundTickets = new List<Ticket>();
 
                 if (resultObjects != null && resultObjects.Any())
                 {
-                    // Mapping runs in parallel, so the returned order does not have to follow the
-                    // search ranking or the requested sort. BlockingCollection makes the
-                    // concurrent adds thread-safe.
-                    Parallel.ForEach(resultObjects, serviceRequest =>
-                    {
-                        foundTickets.Add(this.MapServiceRequestDtoToTicket(serviceRequest));
-                    });
+                    // Mapping runs in parallel, but the results keep the order of the search
+                    // ranking and the requested sort.
+                    foundTickets.AddRange(resultObjects.AsParallel().AsOrdered().Select(serviceRequest =>
+                        this.MapServiceRequestDtoToTicket(serviceRequest)));
                 }
 
                 return foundTickets;

@@ -81,7 +81,7 @@ namespace FenmetorBribeTec.Tests.Jobs
                 list.SearchTicketsCommand.Execute(null);
             });
             Assert.True(app.Until(() => !list.IsBusy && Listed(list).SequenceEqual(new[] { "SR-3001" })));
-            Assert.Contains(app.Backend.Journal(), e => e.Path.EndsWith("servicerequests/advancedsearch") && e.Query == "?searchtext=flickers*");
+            Assert.Contains(app.Backend.Journal(), e => e.Path.EndsWith("servicerequests/advancedsearch") && e.Query == "?searchtext=flickers%2A");
 
             // A date range the wrong way round cannot be applied.
             app.Host.Invoke(() =>
