@@ -145,9 +145,9 @@ namespace Fenmetor.BribeTec.Client.Core.Services
 
                 // A full page is detected by the running total being a multiple of pageDepth, not
                 // by the size of the last page. For example, 1000 items on page 1 ask for page 2;
-                // 1000 more give 2000 and ask for page 3; 1999 stops. An empty first response
-                // leaves the total at 0, so the Any check ends the loop at once.
-                if (result.Any() && result.Count % pageDepth == 0)
+                // 1000 more give 2000 and ask for page 3; 1999 stops. An empty or null page
+                // fails the Any check, so it ends the loop at once.
+                if (inventories?.Any() == true && result.Count % pageDepth == 0)
                 {
                     page++;
                     hasMore = true;
