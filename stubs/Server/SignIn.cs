@@ -176,10 +176,10 @@ namespace Fenmetor.BribeTec.StubServer
             });
         }
 
-        /// <summary>The client sends "Authentication: Bearer {token}"; Authorization is taken too. Always 200.</summary>
+        /// <summary>The client sends "Authorization: Bearer {token}". Always 200.</summary>
         private IResult Logout(HttpRequest request)
         {
-            var token = BearerOf(request.Headers["Authentication"].FirstOrDefault()) ?? BearerOf(request.Headers.Authorization.FirstOrDefault());
+            var token = BearerOf(request.Headers.Authorization.FirstOrDefault());
             lock (_store.Gate)
             {
                 if (token != null && _sessions.TryGetValue(token, out var session)) session.Revoked = true;

@@ -40,7 +40,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
             };
 
             var request = new RestRequest();
-            request.AddHeader("Authentication", token);
+            request.AddHeader("Authorization", token);
 
             // Only completion is awaited; the response body and status are not inspected.
             await client.SendAsync<string>(request).ConfigureAwait(false);
