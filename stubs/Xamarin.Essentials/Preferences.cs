@@ -16,21 +16,37 @@ namespace Xamarin.Essentials
         private static readonly object Gate = new object();
         private static Dictionary<string, Dictionary<string, string>> _stores;
 
-        public static void Set(string key, string value) => Write(DefaultStore, key, value);
-        public static void Set(string key, bool value) => Write(DefaultStore, key, value.ToString(CultureInfo.InvariantCulture));
-        public static void Set(string key, int value) => Write(DefaultStore, key, value.ToString(CultureInfo.InvariantCulture));
-        public static void Set(string key, long value) => Write(DefaultStore, key, value.ToString(CultureInfo.InvariantCulture));
-        public static void Set(string key, float value) => Write(DefaultStore, key, value.ToString("R", CultureInfo.InvariantCulture));
-        public static void Set(string key, double value) => Write(DefaultStore, key, value.ToString("R", CultureInfo.InvariantCulture));
-        public static void Set(string key, DateTime value) => Write(DefaultStore, key, value.ToBinary().ToString(CultureInfo.InvariantCulture));
+        public static void Set(string key, string value) => Set(key, value, DefaultStore);
+        public static void Set(string key, bool value) => Set(key, value, DefaultStore);
+        public static void Set(string key, int value) => Set(key, value, DefaultStore);
+        public static void Set(string key, long value) => Set(key, value, DefaultStore);
+        public static void Set(string key, float value) => Set(key, value, DefaultStore);
+        public static void Set(string key, double value) => Set(key, value, DefaultStore);
+        public static void Set(string key, DateTime value) => Set(key, value, DefaultStore);
 
-        public static string Get(string key, string defaultValue) => Read(DefaultStore, key, defaultValue, s => s);
-        public static bool Get(string key, bool defaultValue) => Read(DefaultStore, key, defaultValue, bool.Parse);
-        public static int Get(string key, int defaultValue) => Read(DefaultStore, key, defaultValue, s => int.Parse(s, CultureInfo.InvariantCulture));
-        public static long Get(string key, long defaultValue) => Read(DefaultStore, key, defaultValue, s => long.Parse(s, CultureInfo.InvariantCulture));
-        public static float Get(string key, float defaultValue) => Read(DefaultStore, key, defaultValue, s => float.Parse(s, CultureInfo.InvariantCulture));
-        public static double Get(string key, double defaultValue) => Read(DefaultStore, key, defaultValue, s => double.Parse(s, CultureInfo.InvariantCulture));
-        public static DateTime Get(string key, DateTime defaultValue) => Read(DefaultStore, key, defaultValue, s => DateTime.FromBinary(long.Parse(s, CultureInfo.InvariantCulture)));
+        public static void Set(string key, string value, string sharedName) => Write(sharedName, key, value);
+        public static void Set(string key, bool value, string sharedName) => Write(sharedName, key, value.ToString(CultureInfo.InvariantCulture));
+        public static void Set(string key, int value, string sharedName) => Write(sharedName, key, value.ToString(CultureInfo.InvariantCulture));
+        public static void Set(string key, long value, string sharedName) => Write(sharedName, key, value.ToString(CultureInfo.InvariantCulture));
+        public static void Set(string key, float value, string sharedName) => Write(sharedName, key, value.ToString("R", CultureInfo.InvariantCulture));
+        public static void Set(string key, double value, string sharedName) => Write(sharedName, key, value.ToString("R", CultureInfo.InvariantCulture));
+        public static void Set(string key, DateTime value, string sharedName) => Write(sharedName, key, value.ToBinary().ToString(CultureInfo.InvariantCulture));
+
+        public static string Get(string key, string defaultValue) => Get(key, defaultValue, DefaultStore);
+        public static bool Get(string key, bool defaultValue) => Get(key, defaultValue, DefaultStore);
+        public static int Get(string key, int defaultValue) => Get(key, defaultValue, DefaultStore);
+        public static long Get(string key, long defaultValue) => Get(key, defaultValue, DefaultStore);
+        public static float Get(string key, float defaultValue) => Get(key, defaultValue, DefaultStore);
+        public static double Get(string key, double defaultValue) => Get(key, defaultValue, DefaultStore);
+        public static DateTime Get(string key, DateTime defaultValue) => Get(key, defaultValue, DefaultStore);
+
+        public static string Get(string key, string defaultValue, string sharedName) => Read(sharedName, key, defaultValue, s => s);
+        public static bool Get(string key, bool defaultValue, string sharedName) => Read(sharedName, key, defaultValue, bool.Parse);
+        public static int Get(string key, int defaultValue, string sharedName) => Read(sharedName, key, defaultValue, s => int.Parse(s, CultureInfo.InvariantCulture));
+        public static long Get(string key, long defaultValue, string sharedName) => Read(sharedName, key, defaultValue, s => long.Parse(s, CultureInfo.InvariantCulture));
+        public static float Get(string key, float defaultValue, string sharedName) => Read(sharedName, key, defaultValue, s => float.Parse(s, CultureInfo.InvariantCulture));
+        public static double Get(string key, double defaultValue, string sharedName) => Read(sharedName, key, defaultValue, s => double.Parse(s, CultureInfo.InvariantCulture));
+        public static DateTime Get(string key, DateTime defaultValue, string sharedName) => Read(sharedName, key, defaultValue, s => DateTime.FromBinary(long.Parse(s, CultureInfo.InvariantCulture)));
 
         public static void Remove(string key) => Remove(key, DefaultStore);
 

@@ -60,43 +60,43 @@ namespace Fenmetor.BribeTec.Client.Core.Services
         /// <inheritdoc />
         public void AddOrUpdateValue(string key, bool defaultValue, string filename)
         {
-            Preferences.Set(key, defaultValue);
+            Preferences.Set(key, defaultValue, filename);
         }
 
         /// <inheritdoc />
         public void AddOrUpdateValue(string key, double defaultValue, string filename)
         {
-            Preferences.Set(key, defaultValue);
+            Preferences.Set(key, defaultValue, filename);
         }
 
         /// <inheritdoc />
         public void AddOrUpdateValue(string key, int defaultValue, string filename)
         {
-            Preferences.Set(key, defaultValue);
+            Preferences.Set(key, defaultValue, filename);
         }
 
         /// <inheritdoc />
         public void AddOrUpdateValue(string key, float defaultValue, string filename)
         {
-            Preferences.Set(key, defaultValue);
+            Preferences.Set(key, defaultValue, filename);
         }
 
         /// <inheritdoc />
         public void AddOrUpdateValue(string key, long defaultValue, string filename)
         {
-            Preferences.Set(key, defaultValue);
+            Preferences.Set(key, defaultValue, filename);
         }
 
         /// <inheritdoc />
         public void AddOrUpdateValue(string key, string defaultValue, string filename)
         {
-            Preferences.Set(key, defaultValue);
+            Preferences.Set(key, defaultValue, filename);
         }
 
         /// <inheritdoc />
         public void AddOrUpdateValue(string key, DateTime defaultValue, string filename)
         {
-            Preferences.Set(key, defaultValue);
+            Preferences.Set(key, defaultValue, filename);
         }
 
         /// <inheritdoc />
@@ -163,43 +163,43 @@ namespace Fenmetor.BribeTec.Client.Core.Services
         /// <inheritdoc />
         public bool GetValue(string key, bool defaultValue, string filename)
         {
-            return Preferences.Get(key, defaultValue);
+            return Preferences.Get(key, defaultValue, filename);
         }
 
         /// <inheritdoc />
         public double GetValue(string key, double defaultValue, string filename)
         {
-            return Preferences.Get(key, defaultValue);
+            return Preferences.Get(key, defaultValue, filename);
         }
 
         /// <inheritdoc />
         public int GetValue(string key, int defaultValue, string filename)
         {
-            return Preferences.Get(key, defaultValue);
+            return Preferences.Get(key, defaultValue, filename);
         }
 
         /// <inheritdoc />
         public float GetValue(string key, float defaultValue, string filename)
         {
-            return Preferences.Get(key, defaultValue);
+            return Preferences.Get(key, defaultValue, filename);
         }
 
         /// <inheritdoc />
         public long GetValue(string key, long defaultValue, string filename)
         {
-            return Preferences.Get(key, defaultValue);
+            return Preferences.Get(key, defaultValue, filename);
         }
 
         /// <inheritdoc />
         public string GetValue(string key, string defaultValue, string filename)
         {
-            return Preferences.Get(key, defaultValue);
+            return Preferences.Get(key, defaultValue, filename);
         }
 
         /// <inheritdoc />
         public DateTime GetValue(string key, DateTime defaultValue, string filename)
         {
-            return Preferences.Get(key, defaultValue);
+            return Preferences.Get(key, defaultValue, filename);
         }
 
         /// <inheritdoc />
