@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Threading;
 using System.Threading.Tasks;
 using Fenmetor.BribeTec.Client.Core.Extensions;
@@ -195,9 +196,9 @@ namespace Fenmetor.BribeTec.Client.Core.Services
         {
             try
             {
-                // double.Parse uses the current culture and accepts fractions, so "2.5" gives 2.5
+                // double.Parse uses the invariant culture and accepts fractions, so "2.5" gives 2.5
                 // minutes.
-                _configuredInactivityThresholdMinutes = double.Parse(_configuration.GetString("shareddevices.timeout_minutes"));
+                _configuredInactivityThresholdMinutes = double.Parse(_configuration.GetString("shareddevices.timeout_minutes"), CultureInfo.InvariantCulture);
             }
             catch (Exception)
             {
