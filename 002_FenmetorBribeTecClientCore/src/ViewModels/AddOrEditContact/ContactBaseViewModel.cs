@@ -1041,8 +1041,9 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AddOrEditContact
                 }
                 else
                 {
-                    // With no number or no country, nothing is sent to the service and the last
-                    // formatted value is kept.
+                    // With no number or no country, nothing is sent to the service and the
+                    // formatted value is cleared.
+                    _primaryFormattedPhoneNumber = null;
                     IsPrimaryPhoneValidating = false;
                 }
             }
@@ -1091,6 +1092,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AddOrEditContact
                 }
                 else
                 {
+                    _secondaryFormattedPhoneNumber = null;
                     IsSecondaryPhoneValidating = false;
                 }
             }
@@ -1114,19 +1116,28 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AddOrEditContact
                 return;
             }
 
-            var countryStateProvinces = await ManagerService.GetCountyStateProvinces(country.Id).ConfigureAwait(false);
-
-            CountyStateProvince.Rules.IsVisible = countryStateProvinces != null && countryStateProvinces.Any();
-
-            if (countryStateProvinces != null)
+            try
             {
-                CountyStateProvinces = new ObservableCollection<CountyStateProvince>(countryStateProvinces.Select(k => BribeTec.Common.Data.CountyStateProvince.FromDto(k)));
+                var countryStateProvinces = await ManagerService.GetCountyStateProvinces(country.Id).ConfigureAwait(false);
+
+                CountyStateProvince.Rules.IsVisible = countryStateProvinces != null && countryStateProvinces.Any();
+
+                if (countryStateProvinces != null)
+                {
+                    CountyStateProvinces = new ObservableCollection<CountyStateProvince>(countryStateProvinces.Select(k => BribeTec.Common.Data.CountyStateProvince.FromDto(k)));
+                }
+
+                SelectedCountyStateProvince = CountyStateProvinces?.FirstOrDefault(x => x.Id == CountyStateProvince.Value);
+
+                SetZipCodeValidations(country);
+                SetCountyStateProvinceValidations(country);
+
+                SubmitCommand?.ChangeCanExecute();
             }
-
-            SetZipCodeValidations(country);
-            SetCountyStateProvinceValidations(country);
-
-            SubmitCommand?.ChangeCanExecute();
+            catch (Exception exc)
+            {
+                await TelemetryService.TrackError(exc);
+            }
         }
 
         private void SetZipCodeValidations(Country country)
