@@ -426,7 +426,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement
         /// </summary>
         protected void OnIsAllInclusiveValueChanging(object sender, ValueChangingEventArgs<bool?> e)
         {
-            if (e.OldValue.Value && !e.NewValue.Value)
+            if (e.OldValue.GetValueOrDefault() && !e.NewValue.GetValueOrDefault())
             {
                 e.NewValue = e.OldValue;
                 DialogService.DisplayMessage(Translator.Translate("LblWarning"), Translator.Translate("AllInclusiveWarningMessage"), Translator.Translate("Ok"));
@@ -520,7 +520,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement
         /// </summary>
         protected async Task ExecuteNavigateToSelectInventoryPageCommandAsync()
         {
-            if (!StartDate.Value.HasValue)
+            if (!StartDate.Value.HasValue || !GetActualEndDate().HasValue)
             {
                 return;
             }
@@ -685,12 +685,17 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement
         protected virtual async Task CalculateRenewalPrice(string callerName)
         {
             AgreementPriceRequest agreementPriceRequest = null;
+
+            // The flag stops a second calculation from starting while one is running. Property
+            // change events can fire again while this method is awaiting.
+            if (IsAgreementPriceCalculating)
+            {
+                return;
+            }
+
             try
             {
-                // The flag stops a second calculation from starting while one is running. Property
-                // change events can fire again while this method is awaiting.
-                if (IsAgreementPriceCalculating
-                    || !Validate())
+                if (!Validate())
                 {
                     return;
                 }
@@ -934,6 +939,8 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement
         protected virtual void UpdateOrder()
         {
             Order.AgreementStatusId = 1;
+            Order.StartDate = StartDate.Value.Value;
+            Order.AgreementEndDate = GetActualEndDate().Value;
 
             Order.NoticePeriod = CalculateNoticePeriod(Order.StartDate, Order.AgreementEndDate);
             Order.ContractTerm = CalculateContractTermLength(Order.StartDate, Order.AgreementEndDate);

@@ -184,11 +184,16 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement
         {
             AgreementPriceRequest request = null;
 
+            // The guard drops any change made while a calculation is running; that change is
+            // not repriced later.
+            if (IsAgreementPriceCalculating)
+            {
+                return;
+            }
+
             try
             {
-                // The guard drops any change made while a calculation is running; that change is
-                // not repriced later.
-                if (IsAgreementPriceCalculating || !ValidateMoveCalculatePrice())
+                if (!ValidateMoveCalculatePrice())
                 {
                     return;
                 }
