@@ -1256,6 +1256,11 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement
         /// </summary>
         private void ResetToPreviousValues(AgreementPriceRequest agreementPriceRequest, string callerName)
         {
+            if (agreementPriceRequest == null)
+            {
+                return;
+            }
+
             if (callerName == nameof(EndDate)
                 || callerName == nameof(IsMonthToMonth))
             {

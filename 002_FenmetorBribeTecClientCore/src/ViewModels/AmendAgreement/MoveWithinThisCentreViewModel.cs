@@ -236,15 +236,15 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement
             {
                 // On failure the field that triggered the call is rolled back. If the request was
                 // never built, request is null here.
-                if (callerName == nameof(StartDate))
+                if (request != null && callerName == nameof(StartDate))
                 {
                     StartDate.Value = request.PreviousStartDate;
                 }
-                else if (callerName == nameof(SelectedInventory))
+                else if (request != null && callerName == nameof(SelectedInventory))
                 {
                     SelectedInventory = request.PreviousInventory;
                 }
-                else if (callerName == nameof(IsAllInclusive))
+                else if (request != null && callerName == nameof(IsAllInclusive))
                 {
                     IsAllInclusive.CurrentValue = request.PreviousIsAllInclusive;
                 }
