@@ -257,7 +257,15 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement
                         return;
                     }
 
-                    await _openFile.OpenFileAsync(_savedPath, "application/pdf").ConfigureAwait(false);
+                    try
+                    {
+                        await _openFile.OpenFileAsync(_savedPath, "application/pdf").ConfigureAwait(false);
+                    }
+                    catch (Exception openException)
+                    {
+                        await TelemetryService.TrackError(openException);
+                        await DialogService.DisplayMessage(Translator.Translate("ErrorLabel"), Translator.Translate("PreviewAgreementErrorMessage"), Translator.Translate("Ok")).ConfigureAwait(false);
+                    }
                 });
             }
             catch (Exception ex)
