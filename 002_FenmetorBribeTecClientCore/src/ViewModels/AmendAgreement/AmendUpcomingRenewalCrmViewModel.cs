@@ -69,7 +69,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement
                                     new XElement("saleId", Agreement?.SaleId),
                                     new XElement("bookingDetails",
                                         new XElement("item",
-                                            new XElement("startDate", StartDate?.Value.Value.ToString(ADateTimeFormatSource.GetFormat("YearMonthDate"))),
+                                            new XElement("startDate", StartDate?.Value?.ToString(ADateTimeFormatSource.GetFormat("YearMonthDate"))),
                                             new XElement("endDate", actualEndDate.HasValue ? actualEndDate.Value.ToString(ADateTimeFormatSource.GetFormat("YearMonthDate")) : string.Empty),
                                             new XElement("monthToMonth", IsMonthToMonth?.CurrentValue),
                                             new XElement("fullTerm", CalculateFullTerm() ?? 0),

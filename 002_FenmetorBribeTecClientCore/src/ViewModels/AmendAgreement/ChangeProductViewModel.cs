@@ -64,7 +64,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement
                                         new XElement("saleId", Agreement?.SaleId),
                                         new XElement("bookingDetails",
                                             new XElement("item",
-                                                new XElement("startDate", StartDate?.Value.Value.ToString(ADateTimeFormatSource.GetFormat("YearMonthDate"))),
+                                                new XElement("startDate", StartDate?.Value?.ToString(ADateTimeFormatSource.GetFormat("YearMonthDate"))),
                                                 new XElement("endDate", EndDate?.Value.Value.ToString(ADateTimeFormatSource.GetFormat("YearMonthDate"))),
                                                 new XElement("inventoryName", ProductName.Value),
                                                 new XElement("productTypeName", SelectedProductType?.ProductTypeName))))))),

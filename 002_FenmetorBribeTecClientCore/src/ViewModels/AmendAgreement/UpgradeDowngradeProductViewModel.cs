@@ -71,7 +71,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement
                         new XElement("item",
                             new XElement("bookingDetails",
                                 new XElement("item",
-                                    new XElement("startDate", StartDate?.Value.Value.ToString(ADateTimeFormatSource.GetFormat("YearMonthDate"))),
+                                    new XElement("startDate", StartDate?.Value?.ToString(ADateTimeFormatSource.GetFormat("YearMonthDate"))),
                                     new XElement("endDate", EndDate?.Value.Value.ToString(ADateTimeFormatSource.GetFormat("YearMonthDate"))),
                                     new XElement("productTypeName", ProductType.Value)
                                 )
