@@ -275,15 +275,15 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement.SelectInventor
         {
             // Leaving without Continue completes the caller with null. If Continue already set a
             // selection, TrySetResult does nothing here, so the caller keeps that selection.
-            _callerPageAwaitTaskCompletionSource.TrySetResult(null);
+            _callerPageAwaitTaskCompletionSource?.TrySetResult(null);
             return true;
         }
 
-        protected override Task SetIsBusy(bool busy)
+        protected override async Task SetIsBusy(bool busy)
         {
             // Continue is disabled while busy, so its state is refreshed on every busy change.
+            await base.SetIsBusy(busy);
             ContinueCommand.ChangeCanExecute();
-            return base.SetIsBusy(busy);
         }
 
         #endregion
@@ -335,30 +335,35 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement.SelectInventor
 
             await Semaphore.WaitAsync().ConfigureAwait(false);
 
-            if (!int.TryParse(directionAsString, out int direction))
+            try
             {
-                return;
-            }
+                if (!int.TryParse(directionAsString, out int direction))
+                {
+                    return;
+                }
 
-            if (direction > 0)
+                if (direction > 0)
+                {
+                    RangeFrom = RangeFrom.AddYears(1);
+                    RangeTo = RangeTo.AddYears(1);
+                }
+                else
+                {
+                    RangeFrom = RangeFrom.AddYears(-1);
+                    RangeTo = RangeTo.AddYears(-1);
+                }
+
+                // Rows are rebuilt for the new period, so a kept reference would point at a row that
+                // is no longer shown.
+                SelectedInventory = null;
+
+                await LoadColumns().ConfigureAwait(false);
+                await LoadAllInventoriesWithItsData(RangeFrom, RangeTo).ConfigureAwait(false);
+            }
+            finally
             {
-                RangeFrom = RangeFrom.AddYears(1);
-                RangeTo = RangeTo.AddYears(1);
+                Semaphore.Release();
             }
-            else
-            {
-                RangeFrom = RangeFrom.AddYears(-1);
-                RangeTo = RangeTo.AddYears(-1);
-            }
-
-            // Rows are rebuilt for the new period, so a kept reference would point at a row that
-            // is no longer shown.
-            SelectedInventory = null;
-
-            await LoadColumns().ConfigureAwait(false);
-            await LoadAllInventoriesWithItsData(RangeFrom, RangeTo).ConfigureAwait(false);
-
-            Semaphore.Release();
         }
         #endregion
 
