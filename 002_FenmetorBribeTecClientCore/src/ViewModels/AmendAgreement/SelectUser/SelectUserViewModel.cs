@@ -165,12 +165,12 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement.SelectUser
             return base.OnNavigatedFromAsync(navigationParameters);
         }
 
-        protected override Task SetIsBusy(bool busy)
+        protected override async Task SetIsBusy(bool busy)
         {
             // Continue's enabled state depends on IsBusy, so it is re-evaluated on every busy
             // change.
+            await base.SetIsBusy(busy);
             ContinueCommand.ChangeCanExecute();
-            return base.SetIsBusy(busy);
         }
 
         private async Task ExecuteRefreshCommand()
