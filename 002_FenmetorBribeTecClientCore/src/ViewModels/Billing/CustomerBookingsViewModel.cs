@@ -278,9 +278,9 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.Billing
             }
 
             // A booking whose product type is not flagged long-term marks the sale as short stay,
-            // and then IsDirectSale is not updated. Needs _productTypes loaded; a null list throws
-            // here.
-            if (_productTypes.Any(x => x.Id == _selectedBooking?.ProductTypeId.ToString() && !x.Options?.IsLongTerm == true))
+            // and then IsDirectSale is not updated. If _productTypes is not loaded, the booking is
+            // not treated as short stay.
+            if (_productTypes?.Any(x => x.Id == _selectedBooking?.ProductTypeId.ToString() && !x.Options?.IsLongTerm == true) == true)
             {
                 _billingMetadataService.BusinessRulesMetadata.IsShortStay = true;
             }
