@@ -130,7 +130,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.Billing
                 // on the parking name.
                 if (SetProperty(ref _filter, value) && !IsBusy)
                 {
-                    ParkingsToShow = new List<RowGridItem>(_allParkingData.Where(
+                    ParkingsToShow = new List<RowGridItem>((_allParkingData ?? new List<RowGridItem>()).Where(
                             x => x.HeaderObject.InventoryName.ToLowerInvariant().Contains(_filter.ToLowerInvariant())));
                 }
             }
@@ -383,17 +383,22 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.Billing
 
             await _semaphore.WaitAsync().ConfigureAwait(false);
 
-            // Steps by a fixed 365 days rather than a calendar year. Across a leap day, a step
-            // from 15 Mar 2024 lands on 15 Mar 2025 minus one day, that is 14 Mar 2025.
-            var changeDate = RangeFrom.AddDays(direction * 365);
-            // The period only moves when the new start is not before today and not after the end
-            // date of the selected related booking. Otherwise the tap does nothing.
-            if (DateTime.Today <= changeDate && changeDate <= SelectedBooking.EndDate)
+            try
             {
-                await LoadData(changeDate).ConfigureAwait(false);
+                // Steps by a fixed 365 days rather than a calendar year. Across a leap day, a step
+                // from 15 Mar 2024 lands on 15 Mar 2025 minus one day, that is 14 Mar 2025.
+                var changeDate = RangeFrom.AddDays(direction * 365);
+                // The period only moves when the new start is not before today and not after the end
+                // date of the selected related booking. Otherwise the tap does nothing.
+                if (DateTime.Today <= changeDate && changeDate <= SelectedBooking?.EndDate)
+                {
+                    await LoadData(changeDate).ConfigureAwait(false);
+                }
             }
-
-            _semaphore.Release();
+            finally
+            {
+                _semaphore.Release();
+            }
         }
 
         private async Task LoadData(DateTime startDate)
