@@ -362,10 +362,10 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.Billing
 
             // Each reason's OnSelect rules decide which fields staff may see or change. A reason
             // without rules leaves the current field states as they are.
-            this.Quantity.IsVisible = selectedReasonRules.SingleOrDefault(x => x.Name == "Quantity").IsVisible;
-            this.Quantity.IsEditable = selectedReasonRules.SingleOrDefault(x => x.Name == "Quantity").IsEditable;
+            this.Quantity.IsVisible = selectedReasonRules.SingleOrDefault(x => x.Name == "Quantity")?.IsVisible ?? this.Quantity.IsVisible;
+            this.Quantity.IsEditable = selectedReasonRules.SingleOrDefault(x => x.Name == "Quantity")?.IsEditable ?? this.Quantity.IsEditable;
 
-            this.TotalPrice.IsEditable = selectedReasonRules.SingleOrDefault(x => x.Name == "TotalPrice").IsEditable;
+            this.TotalPrice.IsEditable = selectedReasonRules.SingleOrDefault(x => x.Name == "TotalPrice")?.IsEditable ?? this.TotalPrice.IsEditable;
             if (!this.Quantity.IsVisible && !this.TotalPrice.IsEditable)
             {
                 // With quantity hidden and total not editable, staff cannot change the amount, so
