@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Threading.Tasks;
+using Fenmetor.BribeTec.Client.Core.Navigation;
 using Fenmetor.BribeTec.Client.Core.ViewModels.Billing;
 using Fenmetor.BribeTec.Client.Core.ViewModels.Dialog;
 using Fenmetor.BribeTec.Common.Services;
@@ -32,6 +33,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             app.Tap(confirm.SubmitCommand);
 
             Assert.True(app.Alerted("Success | The volume sales have been added."));
+            app.WaitFor<CategoryViewModel>();
             Assert.DoesNotContain(app.Host.Lines, line => line.StartsWith("alert: Error"));
             Assert.Equal(1, app.Count("POST", "/sales/api/v1/sales/batch"));
             var sold = app.Stored("sales", sale => sale.Str("accountId") == BillingSteps.Northwind && sale.Str("serviceId") == "101" && sale.Str("bookingLocationNumber") == "1001"

@@ -144,8 +144,9 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.Billing
         {
             SelectedVolumeSale = null;
             // If no items remain in the service when leaving (all deleted), the stack is reset to
-            // the item picker. This avoids going back to an empty review screen.
-            if (!(_volumeSalesService?.VolumeSales?.Any() == true))
+            // the item picker. This avoids going back to an empty review screen. A submit in
+            // progress does its own navigation, so no reset is done while busy.
+            if (!IsBusy && !(_volumeSalesService?.VolumeSales?.Any() == true))
             {
                 await ResetToSelectBillingItemViewModel().ConfigureAwait(false);
             }
@@ -164,6 +165,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.Billing
                     EditCommand?.ChangeCanExecute();
                     DeleteCommand?.ChangeCanExecute();
                     ContinueCommand?.ChangeCanExecute();
+                    _confirmationDialogViewModel.SubmitCommand?.ChangeCanExecute();
                 }
                 ));
         }
