@@ -45,6 +45,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
         private bool _isAllDay;
         private bool? _isHourlyDisplay;
         private bool _shouldDisplayMissingEntitlement;
+        private bool _requestCheckFailed;
 
         internal static DateTime Today { get; set; } = DateTime.Today;
 
@@ -625,7 +626,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
                 // overlap. That is why success is read from an empty message rather than from a
                 // return value.
                 await CheckIfRequestExists().ConfigureAwait(false);
-                return string.IsNullOrEmpty(ValidationMessage);
+                return !_requestCheckFailed && string.IsNullOrEmpty(ValidationMessage);
             }
 
             return false;
@@ -805,6 +806,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
          */
         private async Task CheckIfRequestExists()
         {
+            _requestCheckFailed = false;
             try
             {
                 ValidationMessage = string.Empty;
@@ -830,6 +832,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
             }
             catch (Exception ex)
             {
+                _requestCheckFailed = true;
                 await TelemetryService.TrackError(ex);
             }
         }
