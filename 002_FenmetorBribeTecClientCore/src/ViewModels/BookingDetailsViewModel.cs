@@ -477,7 +477,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
             {
                 VisitorSubject = booking?.Subject;
                 VisitorNotes = booking?.Note;
-                PresentPeople = booking?.AllInvitees?.ToObservableCollection();
+                PresentPeople = booking?.AllInvitees?.ToObservableCollection() ?? new ObservableCollection<Invitee>();
             }
 
             if (contactHost != null)
@@ -607,12 +607,12 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
                 };
 
                 await SetIsBusy(true).ConfigureAwait(false);
-                SetCancellation();
+                var commentCancellationTokenSource = new CancellationTokenSource(TimeSpan.FromSeconds(PollingTimeout));
 
                 var submitCommentResult = await ManagerService.SaveComments(
                     Booking?.Id,
                     notes,
-                    _cancellationTokenSource.Token).ConfigureAwait(false);
+                    commentCancellationTokenSource.Token).ConfigureAwait(false);
 
                 // An empty result means earlier changes are still being processed, so the baseline
                 // notes are kept.
@@ -847,8 +847,9 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
         }
 
         /// <summary>
-        /// All requests share one token source. Starting a save, check-in, check-out or price
-        /// calculation cancels whichever of these is still pending. Each new source times out after
+        /// Check-in, check-out and price requests share one token source. Starting a check-in,
+        /// check-out or price calculation cancels whichever of these is still pending. Each new
+        /// source times out after
         /// PollingTimeout seconds.
         /// </summary>
         private void SetCancellation()
