@@ -315,7 +315,8 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
 
                     // CompleteAdding runs only after every per-type request has finished, so the
                     // enumeration below sees the complete set.
-                    await Task.WhenAll(tasks).ContinueWith(task => collection.CompleteAdding()).ConfigureAwait(false);
+                    await Task.WhenAll(tasks).ConfigureAwait(false);
+                    collection.CompleteAdding();
 
                     var bookings = collection.ToObservableCollection();
                     // Hosts are attached before Bookings is assigned, because the setter
