@@ -366,13 +366,14 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.BusinessLounge
         /// </summary>
         protected async Task CalculateLoungeTotalPrice()
         {
+            var token = default(CancellationToken);
             try
             {
                 // Cancel before replacing the source. The running task still holds the old token,
                 // sees it cancelled and drops its result.
                 _calculateItemPriceCancellationTokenSource?.Cancel();
                 _calculateItemPriceCancellationTokenSource = new CancellationTokenSource();
-                var token = _calculateItemPriceCancellationTokenSource.Token;
+                token = _calculateItemPriceCancellationTokenSource.Token;
 
                 // When free visits cover the whole quantity, nothing is charged and the server is
                 // not called. For example, quantity 2 with a free visit and a free guest gives 0
@@ -417,9 +418,12 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.BusinessLounge
             }
             finally
             {
-                // Cleared even on failure, so Continue is not left disabled. Because of this, a
-                // cancelled earlier call can clear the flag while a newer call is still running.
-                TotalPriceIsChanging = false;
+                // Cleared even on failure, so Continue is not left disabled. A superseded call
+                // leaves the flag to the newer call that is still running.
+                if (!token.IsCancellationRequested)
+                {
+                    TotalPriceIsChanging = false;
+                }
             }
         }
 
