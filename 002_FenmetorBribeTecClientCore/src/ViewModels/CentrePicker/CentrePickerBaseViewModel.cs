@@ -291,7 +291,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.CentrePicker
                     }
 
                     await SetIsBusy(false);
-                }).ConfigureAwait(false);
+                }).Unwrap().ConfigureAwait(false);
             }
 
             OnPropertyChanged(nameof(HasMore));
@@ -335,12 +335,12 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.CentrePicker
 
             // Fills missing country names from the countries loaded in Initialize by matching the
             // three-letter ISO code; unmatched codes leave the name null. If Initialize has not
-            // finished, _countries is null and this throws.
+            // finished, _countries is null and the name stays null.
             foreach (Location country in locations)
             {
                 if (string.IsNullOrEmpty(country.CountryName))
                 {
-                    country.CountryName = _countries.FirstOrDefault(x => x.CountryIsoCode3 == country.Address.CountryIsoCode)?.Name;
+                    country.CountryName = _countries?.FirstOrDefault(x => x.CountryIsoCode3 == country.Address.CountryIsoCode)?.Name;
                 }
             }
 
@@ -358,6 +358,8 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.CentrePicker
                 {
                     GroupedAndFilteredCentres.AddRange(locations, NotifyCollectionChangedAction.Add);
                 }
+
+                OnPropertyChanged(nameof(HasMore));
             });
         }
 
