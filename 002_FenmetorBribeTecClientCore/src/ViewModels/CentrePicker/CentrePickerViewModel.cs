@@ -46,6 +46,8 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.CentrePicker
             if (SelectedCentre.LocationNumber != SelectedCentreLocation?.LocationNumber)
             {
                 await SetIsBusy(true).ConfigureAwait(false);
+                try
+                {
                 // Currency data is fetched after saving and stored on the selected centre so it is
                 // saved with it in the view context below.
                 await ManagerService.SaveCentreWithOpsCentres(SelectedCentre).ConfigureAwait(true);
@@ -62,8 +64,11 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.CentrePicker
                 // and new centre; with no previous centre a centre with a lock value differs from
                 // null.
                 shouldReloadSection = SelectedCentreLocation?.HasSaltoLock != SelectedCentre.HasSaltoLock;
-
-                await SetIsBusy(false).ConfigureAwait(false);
+                }
+                finally
+                {
+                    await SetIsBusy(false).ConfigureAwait(false);
+                }
                 await NavigationService.SaveViewContext(SelectedCentre, ContextType.Centre).ConfigureAwait(true);
                 MessagingCenter.Send(new SelectedCenterChangedEvent(), "SelectedCenterChangedEvent");
             }
