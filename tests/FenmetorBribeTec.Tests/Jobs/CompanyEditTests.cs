@@ -96,7 +96,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             Assert.DoesNotContain(app.Requests(), request => request.StartsWith("PUT "));
             Assert.True(app.Until(() => ((ICommand)edit.EditDatePickerDialog.ContinueCommand).CanExecute(null)));
 
-            var effective = DateTime.Now.AddDays(-1);
+            var effective = DateTime.Today.AddDays(-1).AddHours(15);
             app.Host.Invoke(() => edit.EditDatePickerDialog.SelectedDate = effective);
             app.Host.Invoke(() => ((ICommand)edit.EditDatePickerDialog.ContinueCommand).Execute(null));
             // Northwind has invoices, so a back-dated change asks whether to reissue them (the host answers yes).
@@ -109,7 +109,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             Assert.Empty(app.Host.Popups);
             var stored = app.Backend.Store.Find("accounts", Northwind);
             Assert.Equal("finance@northwind.example", (string)stored["email"]["email"]);
-            Assert.Contains(stored["extendedData"].AsArray(), entry => (string)entry["Key"] == "EffectiveDate" && (string)entry["Value"] == effective.ToString("MM/dd/yyyy hh:mm:ss", System.Globalization.CultureInfo.InvariantCulture));
+            Assert.Contains(stored["extendedData"].AsArray(), entry => (string)entry["Key"] == "EffectiveDate" && (string)entry["Value"] == effective.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture));
             Assert.True((bool)stored["options"]["reissueInvoices"]);
         }
     }

@@ -174,7 +174,8 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.CompanyDetails
 
                 // The reissue question is asked only when the date is not after now and the search
                 // found at least one invoice. A null search result counts as no invoices. In every
-                // other case _shouldReissueInvoices keeps whatever value it already had.
+                // other case _shouldReissueInvoices is false.
+                _shouldReissueInvoices = false;
                 if (_editDatePickerDialog.SelectedDate.Value <= DateTime.Now && invoicesIssued)
                 {
                     _shouldReissueInvoices = await DialogService.ConfirmAsync(
@@ -208,7 +209,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.CompanyDetails
                 SetUpAccount();
                 // The invariant culture keeps the month-first order regardless of device language.
                 // For example, 3 April 2024 at 09:05:09 becomes "04/03/2024 09:05:09".
-                UpdateOrAddExtendedData("EffectiveDate", _editDatePickerDialog.SelectedDate.Value.ToString("MM/dd/yyyy hh:mm:ss", CultureInfo.InvariantCulture));
+                UpdateOrAddExtendedData("EffectiveDate", _editDatePickerDialog.SelectedDate.Value.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture));
 
                 Account.Options = Account.Options ?? new Dictionary<string, object>();
 
