@@ -114,26 +114,37 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
                     .GetContact(_contactSearchResult.ContactId)
                     .ContinueWith(async task =>
                     {
-                        if (task.Exception != null)
+                        try
                         {
-                            taskCompletionSource.SetException(task.Exception);
-                        }
-                        Contact = task.Result;
-                        Country = await GetCountry(Contact);
-                        // Without a loaded contact there is no preferred language to look up, so
-                        // PreferredLanguage keeps its previous value.
-                        if (Contact != null)
-                        {
-                            var languages = await getLanguages;
-                            if(languages != null)
+                            if (task.Exception != null)
                             {
-                                // PreferredLanguage stays null when no language has the contact's
-                                // PreferredLanguageId.
-                                PreferredLanguage = languages.FirstOrDefault(x => x.Id == Contact.PreferredLanguageId);
+                                taskCompletionSource.SetException(task.Exception);
+                                return;
                             }
+                            Contact = task.Result;
+                            Country = await GetCountry(Contact);
+                            // Without a loaded contact there is no preferred language to look up, so
+                            // PreferredLanguage keeps its previous value.
+                            if (Contact != null)
+                            {
+                                var languages = await getLanguages;
+                                if(languages != null)
+                                {
+                                    // PreferredLanguage stays null when no language has the contact's
+                                    // PreferredLanguageId.
+                                    PreferredLanguage = languages.FirstOrDefault(x => x.Id == Contact.PreferredLanguageId);
+                                }
+                            }
+                            taskCompletionSource.SetResult(true);
                         }
-                        taskCompletionSource.SetResult(true);
-                        SetIsBusy(false);
+                        catch (Exception ex)
+                        {
+                            taskCompletionSource.TrySetException(ex);
+                        }
+                        finally
+                        {
+                            SetIsBusy(false);
+                        }
                     });
             }
             else
