@@ -114,16 +114,17 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
 
         private async Task LoadCountryItemsAsync()
         {
-            Action<Task<IEnumerable<Country>>> updateTask = task =>
+            Func<Task<IEnumerable<Country>>, Task> updateTask = task =>
             {
                 // A faulted load leaves CountryItems unset, so FilteredCountryItems stays null.
                 if (!ValidateTaskException(task))
                 {
-                    UpdateData(task.Result);
+                    return UpdateData(task.Result);
                 }
+                return Task.CompletedTask;
             };
 
-            await ManagerService.GetCountries().ContinueWith(updateTask).ConfigureAwait(false);
+            await ManagerService.GetCountries().ContinueWith(updateTask).Unwrap().ConfigureAwait(false);
         }
 
         private Task<ObservableCollection<Country>> UpdateData(IEnumerable<Country> countries)
@@ -150,9 +151,8 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
             // task completes after that.
             Device.BeginInvokeOnMainThread(() =>
             {
-                // Empty input still gives an empty collection, but a null list from the service
-                // throws here.
-                CountryItems = new ObservableCollection<Country>(countries);
+                // Empty input, or a null list from the service, gives an empty collection.
+                CountryItems = new ObservableCollection<Country>(countries ?? Enumerable.Empty<Country>());
                 taskComplitionSource.SetResult(CountryItems);
             });
 
