@@ -196,6 +196,8 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
                     //Execute remote calls asynchronously
                     ManagerService.GetAccountExtended(company.AccountId).ContinueWith(async (task) =>
                     {
+                        try
+                        {
                         var account = Account.FromDto(task.Result);
                         if (account != null)
                         {
@@ -227,7 +229,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
                                     // FullAddress is raised again by both the Country and the
                                     // Account setters, so it ends up using the new values of both.
                                     Country = getCountryTask.Result;
-                                    Contacts = getContactsTask.Result.ToObservableCollection();
+                                    Contacts = getContactsTask.Result?.ToObservableCollection();
                                     Locations = getLocationsTask.Result;
                                     Account = account;
                                     // The customer type description is stamped onto every loaded
@@ -245,6 +247,12 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
                         else
                         {
                             taskCompletionSource.SetResult(false);
+                        }
+                        }
+                        catch (Exception ex)
+                        {
+                            Telemetry.TrackError(ex);
+                            taskCompletionSource.TrySetResult(false);
                         }
 
                         SetIsBusy(false).ConfigureAwait(false);
@@ -394,6 +402,9 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
 
         async Task ExecuteEditCompanyCommand()
         {
+            if (Account == null || Contacts == null)
+                return;
+
             await SetIsBusy(true).ConfigureAwait(false);
             // Contacts are projected into service contacts for the edit screen, and only the first
             // email address of each is kept.
@@ -416,7 +427,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
             {
                 {"country", Country},
                 {"contacts", contacts.ToList()},
-                {"location", Locations.FirstOrDefault()},
+                {"location", Locations?.FirstOrDefault()},
                 {"account", Account}
             };
 
