@@ -28,6 +28,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.GlobalSearch
         /// </summary>
         private const int FilterWaitPeriod = 500;
         private bool _isTicketDescriptionOpeningInProgress;
+        private int _searchVersion;
 
         #region ctor
 
@@ -79,8 +80,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.GlobalSearch
             set
             {
                 SetProperty(ref _filter, value);
-                // Every keystroke starts a new delayed search and none is cancelled, so a search
-                // from an older keystroke can still run after the wait.
+                // Every keystroke starts a new delayed search; only the latest one runs after the wait.
                 InitializedSearch = DelayedSearch();
             }
         }
@@ -95,7 +95,12 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.GlobalSearch
 
         private async Task DelayedSearch()
         {
+            var version = ++_searchVersion;
             await Task.Delay(FilterWaitPeriod).ConfigureAwait(false);
+            if (version != _searchVersion)
+            {
+                return;
+            }
             // Searches only when the text is cleared or has at least 3 characters; 1 or 2
             // characters leave the current results in place. Telemetry is recorded in either case.
             if (string.IsNullOrEmpty(Filter) || Filter.Length >= 3)
@@ -138,9 +143,15 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.GlobalSearch
             SetIsBusy(true);
             // An empty filter leaves Workflows unchanged, so clearing the text keeps the last
             // results on screen.
-            if (!string.IsNullOrEmpty(Filter))
+            var filter = Filter;
+            if (!string.IsNullOrEmpty(filter))
             {
-                var searchResults = await _globalHelpService.GetSuggestions(Filter);
+                var searchResults = await _globalHelpService.GetSuggestions(filter);
+                if (filter != Filter)
+                {
+                    SetIsBusy(false);
+                    return;
+                }
 
                 // A null result becomes an empty collection, so IsCollectionEmpty is true and the
                 // list binding never receives null.
