@@ -824,6 +824,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
             }
             catch (Exception ex)
             {
+                await SetIsBusy(false).ConfigureAwait(false);
                 await TelemetryService.TrackError(ex);
             }
         }
