@@ -194,22 +194,32 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.ItTicketing
 
         private async Task AssignWorkflows() 
         {
-            await this.SetIsBusy(true).ConfigureAwait(false);
+            try
+            {
+                await this.SetIsBusy(true).ConfigureAwait(false);
 
-            var workflows = await this._itTicketingService.GetWorkflows(_workflowCategory).ConfigureAwait(false);
+                var workflows = await this._itTicketingService.GetWorkflows(_workflowCategory).ConfigureAwait(false);
 
-            // Matching ignores case and trailing spaces in the filter, and skips types with no
-            // name; a null result from the service gives an empty list rather than null.
-            var neetToFilterWorkflows = !string.IsNullOrWhiteSpace(_filter) && workflows != null;
-            var filteredWorkflows = !neetToFilterWorkflows
-                ? workflows
-                : workflows.Where(x =>
-                        !string.IsNullOrEmpty(x.ServiceRequestTypeName) &&
-                        x.ServiceRequestTypeName.ToLowerInvariant().Contains(Filter.ToLowerInvariant().TrimEnd(' '))).ToList();
-            Workflows = filteredWorkflows != null
-                ? new ObservableCollection<ItTicketingServiceData>(filteredWorkflows)
-                : new ObservableCollection<ItTicketingServiceData>();
-            await this.SetIsBusy(false).ConfigureAwait(false);
+                // Matching ignores case and trailing spaces in the filter, and skips types with no
+                // name; a null result from the service gives an empty list rather than null.
+                var neetToFilterWorkflows = !string.IsNullOrWhiteSpace(_filter) && workflows != null;
+                var filteredWorkflows = !neetToFilterWorkflows
+                    ? workflows
+                    : workflows.Where(x =>
+                            !string.IsNullOrEmpty(x.ServiceRequestTypeName) &&
+                            x.ServiceRequestTypeName.ToLowerInvariant().Contains(Filter.ToLowerInvariant().TrimEnd(' '))).ToList();
+                Workflows = filteredWorkflows != null
+                    ? new ObservableCollection<ItTicketingServiceData>(filteredWorkflows)
+                    : new ObservableCollection<ItTicketingServiceData>();
+            }
+            catch (Exception ex)
+            {
+                await this.TelemetryService.TrackError(ex);
+            }
+            finally
+            {
+                await this.SetIsBusy(false).ConfigureAwait(false);
+            }
         }
 
         private async Task ExecuteContinueCommand()
