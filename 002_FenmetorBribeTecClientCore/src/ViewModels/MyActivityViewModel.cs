@@ -10,6 +10,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace Fenmetor.BribeTec.Client.Core.ViewModels
@@ -21,6 +22,8 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
         private int _selectedIndex;
         private bool _isHourlyEmployee;
         private List<Activity> _dailyActivities;
+        private readonly object _initializeLock = new object();
+        private int _loadVersion;
 
         public MyActivityViewModel(INavigationService navigationService,
             INavigationStore navigationStore,
@@ -182,6 +185,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
         {
             try
             {
+                var version = Interlocked.Increment(ref _loadVersion);
                 await SetIsBusy(true).ConfigureAwait(false);
                 // The backing field is cleared directly, so this raises no property-changed
                 // notification. The view updates when InitializeActivites assigns Activities.
@@ -189,7 +193,13 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
                 var activitiesDto = (await Task.WhenAll(Enumerable.Range(0, (endDate - startDate).Days + 1)
                     .Select(day => ManagerService.GetDayStatusEntries(startDate.AddDays(day))))).SelectMany(day => day);
                 var activities = new ObservableCollection<Activity>(activitiesDto.Select(x => Activity.FromDto(x)));
-                InitializeActivites(activities.ToList(), startDate, endDate);
+                lock (_initializeLock)
+                {
+                    if (version == Volatile.Read(ref _loadVersion))
+                    {
+                        InitializeActivites(activities.ToList(), startDate, endDate);
+                    }
+                }
             }
             catch (Exception ex)
             {
@@ -272,9 +282,13 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
 
             // All lunch-started and finished-lunch entries collapse into one row. That row takes
             // its Id, status and date from the first entry.
-            var lunch = GroupByLunchStatus(_dailyActivities.Where(x => x.DayStatus == DayStatus.LunchStarted || x.DayStatus == DayStatus.FinishedLunch).ToList());
+            var lunchActivities = _dailyActivities.Where(x => x.DayStatus == DayStatus.LunchStarted || x.DayStatus == DayStatus.FinishedLunch).ToList();
+            var lunch = GroupByLunchStatus(lunchActivities);
             _dailyActivities.RemoveAll(x => x.DayStatus == DayStatus.LunchStarted || x.DayStatus == DayStatus.FinishedLunch);
-            _dailyActivities.Add(lunch);
+            if (lunchActivities.Any())
+            {
+                _dailyActivities.Add(lunch);
+            }
             _dailyActivities = _dailyActivities.OrderBy(x => x.Position).ToList();
         }
 
