@@ -169,7 +169,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
 
                 // Navigation happens when the list is null or holds no non-denied request of the
                 // matching reason type.
-                var noDeniedTypedRequests = userRequests == null || !userRequests.Any(x => x.Status != "DENIED" && x.Reason.Type == reason);
+                var noDeniedTypedRequests = userRequests == null || !userRequests.Any(x => !string.Equals(x.Status, "Denied", StringComparison.OrdinalIgnoreCase) && x.Reason.Type == reason);
                 if (noDeniedTypedRequests)
                 {
                     // Navigation is posted to the UI thread because the awaits above resume off
@@ -231,7 +231,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
                     
                 }).ConfigureAwait(false);
 
-                // With no status anywhere, today's first absence request decides it: "SCK" gives
+                // With no status anywhere, today's first non-denied absence request decides it: "SCK" gives
                 // SICK, any other type gives LEAVE.
                 if (_employeeStatus == null)
                 {
@@ -240,9 +240,9 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
                             .GetAbsenceRequestsForDay(DateTimeHelper.AsUtc(DateTime.Today))
                             .ConfigureAwait(false);
 
-                    if (requestsForToday != null && requestsForToday.Any())
+                    if (requestsForToday != null && requestsForToday.Any(x => !string.Equals(x.Status, "Denied", StringComparison.OrdinalIgnoreCase)))
                     {
-                        var reason = requestsForToday.First().Reason.Type;
+                        var reason = requestsForToday.First(x => !string.Equals(x.Status, "Denied", StringComparison.OrdinalIgnoreCase)).Reason.Type;
                         _employeeStatus = new EmployeeDayStatus
                         {
                             StatusDate = DateTime.Today,

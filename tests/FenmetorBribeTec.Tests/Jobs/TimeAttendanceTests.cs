@@ -73,6 +73,28 @@ namespace FenmetorBribeTec.Tests.Jobs
         }
 
         [Fact]
+        public async Task ADeniedSickRequestForTodayRegistersNoStatus()
+        {
+            await using var app = await SignedInApp.StartAsync();
+            lock (app.Backend.Store.Gate)
+            {
+                var today = DateTime.Today.ToString("s");
+                app.Backend.Store.Set("absences").Add(new JsonObject
+                {
+                    ["id"] = "AB-DENIED", ["internalUserId"] = "91001", ["absenceSetId"] = "GB", ["absenceTypeId"] = "SCK", ["absenceReasonId"] = "SCK01", ["absenceStatusId"] = "4",
+                    ["absenceStartDate"] = today, ["absenceEndDate"] = today, ["createDate"] = today, ["totalAbsenceDays"] = 1, ["totalAbsenceHours"] = 9,
+                    ["absenceDailyDuration"] = new JsonArray(new JsonObject { ["dailyDurationDay"] = today, ["dailyDurationStart"] = 8.0, ["dailyDurationEnd"] = 17.0 })
+                });
+            }
+
+            var status = app.Open<MyStatusViewModel>("Personal", "TimeAttendance", "MyStatus");
+            Assert.True(app.Until(() => !status.IsBusy));
+            app.Host.Pump(TimeSpan.FromSeconds(1));
+            Assert.Null(TodaysStatus(app));
+            Assert.False(status.Sick.IsSelected);
+        }
+
+        [Fact]
         public async Task TeamStatusGroupsTheTeamWithTheServersStatusesAndSearchesAndSorts()
         {
             await using var app = await SignedInApp.StartAsync();
