@@ -35,7 +35,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.NavigationMenuItemDescriptors
             // A missing account context sends the user to the customer picker instead.
             var contextObject = await _navigationService.GetViewContext<AccountContext>().ConfigureAwait(false);
 
-            if (contextObject != null)
+            if (contextObject?.SelectedAccount != null)
             {
                 var companyDetails = new AccountSearchResult(contextObject.SelectedAccount)
                 {
