@@ -340,8 +340,14 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
                     { "selectDeviceTaskCompletionSource", tcs }
                 };
 
-                await Task.CompletedTask.ContinueWith(async (t) =>
-                    await NavigationService.PushModalAsync<DeviceTypePickerViewModel>(navParams).ConfigureAwait(false)).ConfigureAwait(false);
+                try
+                {
+                    await NavigationService.PushModalAsync<DeviceTypePickerViewModel>(navParams);
+                }
+                catch (Exception ex)
+                {
+                    tcs.TrySetException(ex);
+                }
             });
             return tcs.Task;
         }
