@@ -223,7 +223,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
 
 				// we set the filtered employeeList
 				var filteredEmployeeStatuses = !string.IsNullOrWhiteSpace(_filter)
-					? employeeStatuses?.Where(x => x.EmployeeDetails.Name.ToLowerInvariant().Contains(Filter?.ToLowerInvariant()))
+					? employeeStatuses?.Where(x => x.EmployeeDetails?.Name?.ToLowerInvariant().Contains(Filter?.ToLowerInvariant()) == true)
 						.ToList()
 					: employeeStatuses;
 
