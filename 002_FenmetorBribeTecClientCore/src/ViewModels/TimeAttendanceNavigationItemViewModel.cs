@@ -71,8 +71,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
                 // cancellation userEntitlements stays null, so no date is set.
                 await Task.WhenAny(
                         Task.Run(async () => userEntitlements = await userEntitlementsTask),
-                        new CancellationTokenTaskSource<object>(_navigationCts.Token).Task)
-                    .ConfigureAwait(false);
+                        new CancellationTokenTaskSource<object>(_navigationCts.Token).Task);
 
                 var lastCreateDate = userEntitlements?.FirstOrDefault()?.CreateDate;
                 // Entries with an EditDate sort before those without, and the latest edit comes
