@@ -210,6 +210,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
                         GetEmployeeAbsenceRequestsInternal(ManagerService, token),
                     PageSize);
 
+                _timeOffRequests = new List<AbsenceRequest>();
                 var localTimeOffRequests = await GetEmployeeAbsenceRequestsInternal(_localService, null);
                 // Local data is shown straight away, before any server call and even when offline.
                 GroupedTimeOffRequests = GroupAbsenceRequests(localTimeOffRequests);
@@ -243,6 +244,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels
             OnPropertyChanged(nameof(HasMoreTimeOffRequests));
             if (refresh)
             {
+                await SetIsBusy(false);
                 IsRefreshing = false;
             }
         }
