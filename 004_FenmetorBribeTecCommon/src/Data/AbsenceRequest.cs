@@ -33,7 +33,7 @@ namespace Fenmetor.BribeTec.Common.Data
         public string LocalReasonId { get; set; }
 
         [ManyToOne("LocalReasonId",
-                CascadeOperations = CascadeOperation.CascadeRead | CascadeOperation.CascadeInsert | CascadeOperation.CascadeDelete)]
+                CascadeOperations = CascadeOperation.CascadeRead | CascadeOperation.CascadeInsert)]
         public AbsenceReason Reason { get; set; }
 
         [JsonIgnore]
@@ -342,7 +342,7 @@ namespace Fenmetor.BribeTec.Common.Data
                 Id = absence.AbsenceReason?.Id,
                 ReasonCode = absence.AbsenceReason?.Id,
                 Name = absence.AbsenceReason?.Description, 
-                Type = absence.AbsenceTypeId == "SCK" ? "SCK" : "VAC"
+                Type = absence.AbsenceTypeId
             };
         }
     }
