@@ -420,6 +420,7 @@ namespace Fenmetor.BribeTec.Common.Data
             account.HomeLocationNumber = dtoAccount.HomeLocationNumber;
             account.Id = dtoAccount.Id;
             account.Name = dtoAccount.Name;
+            account.Description = dtoAccount.Description;
             // The order differs from the email case. When the DTO has no phone, this setter
             // creates a Mobile phone with a null number, but the next line overwrites it with
             // null. PhoneObject therefore mirrors the DTO's phone exactly, including null.

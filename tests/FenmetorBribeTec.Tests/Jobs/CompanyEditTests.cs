@@ -108,7 +108,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             app.WaitFor<CategoryViewModel>();
             Assert.Empty(app.Host.Popups);
             var stored = app.Backend.Store.Find("accounts", Northwind);
-            Assert.Equal("finance@northwind.example", (string)stored["email"]["email"]);
+            Assert.Equal(("finance@northwind.example", "Import and export of speciality foods"), ((string)stored["email"]["email"], (string)stored["description"]));
             Assert.Contains(stored["extendedData"].AsArray(), entry => (string)entry["Key"] == "EffectiveDate" && (string)entry["Value"] == effective.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture));
             Assert.True((bool)stored["options"]["reissueInvoices"]);
         }
