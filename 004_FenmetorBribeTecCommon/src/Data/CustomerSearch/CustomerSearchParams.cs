@@ -18,7 +18,7 @@ namespace Fenmetor.BribeTec.Common.Data.CustomerSearch
             return new SearchQuery
             {
                 OrderBy = OrderBy?.Select(orderBy => orderBy.ToString()),
-                Filter = Filter.ProcessRule(),
+                Filter = Filter?.ProcessRule(),
                 Page = Token?.NextPage + 1,
                 PageSize = Token?.PageSize
             };
