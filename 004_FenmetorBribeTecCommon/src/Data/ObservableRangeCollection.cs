@@ -73,6 +73,7 @@ namespace Fenmetor.BribeTec.Common.Data
                 Items.Remove(i);
             }
 
+            OnPropertyChanged(new PropertyChangedEventArgs(nameof(Count)));
             OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
