@@ -56,7 +56,7 @@ namespace Fenmetor.BribeTec.Common.Data.Tickets.Enum
         public override bool Equals(object obj)
         {
             if (obj is TicketStatus && Value != null)
-                return Value.Equals(((TicketStatus)obj).Value);
+                return Value.ToLower() == ((TicketStatus)obj).Value?.ToLower();
             else if (obj == null && Value == null)
                 return true;
 
@@ -71,7 +71,7 @@ namespace Fenmetor.BribeTec.Common.Data.Tickets.Enum
             if (Value == null)
                 return 0;
 
-            return Value.GetHashCode();
+            return Value.ToLower().GetHashCode();
         }
 
         public override string ToString()
