@@ -54,7 +54,7 @@ namespace Fenmetor.BribeTec.Common.Data.Validation
 
             // The whole pattern is tested with IsMatch, so it must carry its own anchors if the
             // entire text has to match.
-            return Regex.IsMatch(value as string, _regularExpresion, RegexOptions.IgnoreCase);
+            return Regex.IsMatch(value.ToString(), _regularExpresion, RegexOptions.IgnoreCase);
         }
         #endregion
     }
