@@ -42,9 +42,9 @@ namespace Fenmetor.BribeTec.Common.Extensions
 
         public static double RoundValue(this double value, int decimals)
         {
-            // The clamp for double is 0 to 15 at most in Math.Round, so a request of 16 digits
-            // throws ArgumentOutOfRangeException.
-            var correctedDecimals = Math.Max(0, Math.Min(decimals, 16));
+            // Math.Round accepts 0 to 15 digits at most for double, so the value is clamped. A
+            // request of 16 digits gives 15.
+            var correctedDecimals = Math.Max(0, Math.Min(decimals, 15));
             return Math.Round(value, correctedDecimals, MidpointRounding.AwayFromZero);
         }
     }
