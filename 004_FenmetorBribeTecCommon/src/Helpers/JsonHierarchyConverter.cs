@@ -28,6 +28,10 @@ namespace Fenmetor.BribeTec.Common.Helpers
         {
             // The whole object is loaded first, so Create can inspect its fields before choosing
             // the concrete type.
+            if (reader.TokenType == JsonToken.Null)
+            {
+                return null;
+            }
             var jsonObject = JObject.Load(reader);
             var document = Create(jsonObject);
             // Populate fills the chosen instance from a fresh reader over the same JObject.
