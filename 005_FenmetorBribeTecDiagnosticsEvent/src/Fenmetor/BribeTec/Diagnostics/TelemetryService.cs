@@ -284,11 +284,11 @@ namespace Fenmetor.BribeTec.Diagnostics
         /// </summary>
         private bool ShouldIgnoreEvent(string eventId) => _excludedKeys?.Contains(eventId) ?? false;
 
-        private void HandleCenterChanged(SelectedCenterChangedEvent selectedCenterChangedEvent)
+        private async void HandleCenterChanged(SelectedCenterChangedEvent selectedCenterChangedEvent)
         {
-            // This is started without awaiting, so _currentLocation read on the next line is the
-            // value held at that moment.
-            InitializeConfiguration().ConfigureAwait(false);
+            // Configuration is awaited, so _currentLocation read on the next line is the newly
+            // selected centre.
+            await InitializeConfiguration().ConfigureAwait(false);
             this.TrackActionEvent(new SelectCenterTelemetryAction(_currentLocation?.Id));
         }
 
