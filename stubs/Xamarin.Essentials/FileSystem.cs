@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Essentials' FileSystem (its netstandard build only throws), written from
-// the caller PreviousInvoicesDetailsView.6.xaml.cs, which reads CacheDirectory. The stand-in's data
+// the caller PreviousInvoicesDetailsView.PdfPrintPreview.xaml.cs, which reads CacheDirectory. The stand-in's data
 // live in the folder named by the environment variable XAMARIN_ESSENTIALS_DATA, else in a folder
 // named after the running program under the user's local application data.
 using System;

@@ -12,7 +12,7 @@ namespace Fenmetor.BribeTec.Client.Views
     {
         public ViewTimeOffView( IBaseViewServiceProvider baseViewServiceProvider) : base(baseViewServiceProvider)
         {
-            // Builds the page in code (ViewTimeOffView.2).
+            // Builds the page in code (ViewTimeOffView.CodeBuilt).
             InitializeComponent();
         }
 
