@@ -202,7 +202,7 @@ namespace Fenmetor.BribeTec.Host
 
         /// <summary>
         /// Android: the platform the app's settings, the version check and the sign-in path
-        /// (no iOS cookie clearing, no UWP version trimming) were written for (startup.md 4.1).
+        /// (no iOS cookie clearing, no UWP version trimming) were written for.
         /// </summary>
         public string RuntimePlatform => Device.Android;
 

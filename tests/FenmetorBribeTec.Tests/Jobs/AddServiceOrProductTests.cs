@@ -12,7 +12,7 @@ using Xunit;
 
 namespace FenmetorBribeTec.Tests.Jobs
 {
-    /// <summary>J39 adding a one-off and a recurring service to a company's bill; J40 monthly parking.</summary>
+    /// <summary>Adding a one-off and a recurring service to a company's bill; monthly parking.</summary>
     [Collection("Forms")]
     public class AddServiceOrProductTests
     {

@@ -21,7 +21,7 @@ using Xunit;
 namespace FenmetorBribeTec.Tests.Jobs
 {
     /// <summary>
-    /// J51-J63: Customer → AmendAgreement → an action, for Northwind Traders Ltd: the company's
+    /// Customer → AmendAgreement → an action, for Northwind Traders Ltd: the company's
     /// agreements that offer it, the action's page with the rules the server gives for the chosen
     /// agreement, then the order, CRM ticket or termination the server stores, and the preview.
     /// </summary>
@@ -95,7 +95,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             var order = app.Backend.Store.Find("orders", "ORD-9001");
             Assert.Equal(2500m, order.Objs("inventoryInstances").Single().Dec("overridePrice"));
 
-            // J63: the preview is the server's PDF of the order; it is sent to a contact the user picks.
+            // The preview is the server's PDF of the order; it is sent to a contact the user picks.
             var preview = app.WaitFor<PreviewAgreementViewModel>();
             Run(app, preview.PreviewCommand);
             Assert.True(app.Until(() => app.Host.Lines.Any(line => line.StartsWith("open: ") && line.EndsWith("(application/pdf)"))));
@@ -148,7 +148,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             Assert.Equal(610010, order.Objs("inventoryInstances").Single().Int("previousInventorySaleId"));
             Assert.Equal(1805m, order.Objs("inventoryInstances").Single().Dec("price"));
 
-            // J63: "Send to me" goes to the employee the user picks.
+            // "Send to me" goes to the employee the user picks.
             var preview = app.WaitFor<PreviewAgreementViewModel>();
             Run(app, preview.SendToMeCommand);
             var recipient = app.Dialog<UserConfirmationDialogViewModel>();

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace FenmetorBribeTec.Tests.Jobs
 {
-    /// <summary>J04: an app link whose host is an item's category and whose last segment its title opens that item's page.</summary>
+    /// <summary>An app link whose host is an item's category and whose last segment its title opens that item's page.</summary>
     [Collection("Forms")]
     public class AppLinkTests
     {

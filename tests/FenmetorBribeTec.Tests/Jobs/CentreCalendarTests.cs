@@ -13,7 +13,7 @@ using Xunit;
 
 namespace FenmetorBribeTec.Tests.Jobs
 {
-    /// <summary>J69-J70: the meeting-room and inventory calendars: the centre's spaces by time with the server's bookings.</summary>
+    /// <summary>The meeting-room and inventory calendars: the centre's spaces by time with the server's bookings.</summary>
     [Collection("Forms")]
     public class CentreCalendarTests
     {

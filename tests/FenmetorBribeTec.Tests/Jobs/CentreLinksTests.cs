@@ -8,7 +8,7 @@ using Xunit;
 
 namespace FenmetorBribeTec.Tests.Jobs
 {
-    /// <summary>J71-J74 and J77: the centre's launch items and the manage-inventory page open their links.</summary>
+    /// <summary>The centre's launch items and the manage-inventory page open their links.</summary>
     [Collection("Forms")]
     public class CentreLinksTests
     {

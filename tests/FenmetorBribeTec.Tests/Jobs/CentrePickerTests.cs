@@ -12,7 +12,7 @@ using Xunit;
 
 namespace FenmetorBribeTec.Tests.Jobs
 {
-    /// <summary>J07: the centre header opens the centre picker; the centre chosen becomes the centre context.</summary>
+    /// <summary>The centre header opens the centre picker; the centre chosen becomes the centre context.</summary>
     [Collection("Forms")]
     public class CentrePickerTests
     {

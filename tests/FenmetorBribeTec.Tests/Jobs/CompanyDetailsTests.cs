@@ -11,7 +11,7 @@ using Xunit;
 namespace FenmetorBribeTec.Tests.Jobs
 {
     /// <summary>
-    /// J27-J31: a company's details and contacts, a contact's details, adding and editing a
+    /// A company's details and contacts, a contact's details, adding and editing a
     /// contact, for the company chosen in the customer picker.
     /// </summary>
     [Collection("Forms")]

@@ -17,7 +17,7 @@ using Xunit;
 
 namespace FenmetorBribeTec.Tests.Jobs
 {
-    /// <summary>J34-J36: a company's documents and e-mails, opening one, uploading a document.</summary>
+    /// <summary>A company's documents and e-mails, opening one, uploading a document.</summary>
     [Collection("Forms")]
     public class CompanyDocumentsTests
     {

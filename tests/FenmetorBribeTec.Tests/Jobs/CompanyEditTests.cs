@@ -11,7 +11,7 @@ using Xunit;
 
 namespace FenmetorBribeTec.Tests.Jobs
 {
-    /// <summary>J32: a new company with its primary contact; J33: a company's details edited with an effective date.</summary>
+    /// <summary>A new company with its primary contact; a company's details edited with an effective date.</summary>
     [Collection("Forms")]
     public class CompanyEditTests
     {

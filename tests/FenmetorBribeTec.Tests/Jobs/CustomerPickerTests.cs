@@ -14,7 +14,7 @@ using Xunit;
 
 namespace FenmetorBribeTec.Tests.Jobs
 {
-    /// <summary>J08: a company item with no company chosen opens the customer picker; the company chosen becomes the customer context.</summary>
+    /// <summary>A company item with no company chosen opens the customer picker; the company chosen becomes the customer context.</summary>
     [Collection("Forms")]
     public class CustomerPickerTests
     {

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace FenmetorBribeTec.Tests.Jobs
 {
-    /// <summary>J05: a home-page tile opens its area.</summary>
+    /// <summary>A home-page tile opens its area.</summary>
     [Collection("Forms")]
     public class HomePageTests
     {

@@ -21,8 +21,8 @@ using Xunit;
 namespace FenmetorBribeTec.Tests.Jobs
 {
     /// <summary>
-    /// J23, J43, J75: an IT request or issue through the workflow, its form pages and the
-    /// confirmation, stored by the server; J24, J44, J76: the personal, company and centre ticket
+    /// An IT request or issue through the workflow, its form pages and the
+    /// confirmation, stored by the server; the personal, company and centre ticket
     /// lists the server answers.
     /// </summary>
     [Collection("Forms")]
@@ -109,7 +109,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             app.Host.Invoke(() => ((ICommand)list.ShowDetailsCommand).Execute(null));
             Assert.True(app.Until(() => app.Host.Lines.Any(line => line.StartsWith("open: ") && line.EndsWith("/samanage/incidents/SR-3001"))));
 
-            // "+": the IT help-desk menu, where a ticket is raised (J23).
+            // "+": the IT help-desk menu, where a ticket is raised.
             app.Host.Invoke(() => list.AddTicketCommand.Execute(null));
             var menu = app.WaitFor<NavigationItemViewModel>();
             Assert.Equal(new[] { "SubmitRequestTitle", "ITHelp" }, menu.Children.Select(item => item.Title));

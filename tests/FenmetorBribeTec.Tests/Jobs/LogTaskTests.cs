@@ -18,7 +18,7 @@ using Xunit;
 namespace FenmetorBribeTec.Tests.Jobs
 {
     /// <summary>
-    /// J45: the company's log-task menu; J46-J50: each task's form, its file step and confirmation,
+    /// The company's log-task menu; each task's form, its file step and confirmation,
     /// then the CRM case the server creates from what was typed.
     /// </summary>
     [Collection("Forms")]

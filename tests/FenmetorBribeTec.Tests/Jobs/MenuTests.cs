@@ -7,7 +7,7 @@ using Xunit;
 
 namespace FenmetorBribeTec.Tests.Jobs
 {
-    /// <summary>J06: a menu category lists the items the user may reach; a parent item opens its children.</summary>
+    /// <summary>A menu category lists the items the user may reach; a parent item opens its children.</summary>
     [Collection("Forms")]
     public class MenuTests
     {

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace FenmetorBribeTec.Tests.Jobs
 {
-    /// <summary>J21, J22, J25, J26: the WorldKey PIN pages, an expense inquiry with a receipt, the training link.</summary>
+    /// <summary>The WorldKey PIN pages, an expense inquiry with a receipt, the training link.</summary>
     [Collection("Forms")]
     public class PersonalRequestsTests
     {

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace FenmetorBribeTec.Tests.Jobs
 {
-    /// <summary>J41 previous invoices and an invoice's details; J42 credit on invoice line items.</summary>
+    /// <summary>Previous invoices and an invoice's details; credit on invoice line items.</summary>
     [Collection("Forms")]
     public class PreviousInvoicesTests
     {

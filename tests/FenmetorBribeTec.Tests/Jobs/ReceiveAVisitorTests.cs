@@ -14,7 +14,7 @@ using Xunit;
 namespace FenmetorBribeTec.Tests.Jobs
 {
     /// <summary>
-    /// J65-J68: "Receive a visitor" under the centre header; meeting-room bookings checked in and
+    /// "Receive a visitor" under the centre header; meeting-room bookings checked in and
     /// out; business-lounge visitors checked out and in.
     /// </summary>
     [Collection("Forms")]
@@ -82,7 +82,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             });
             Assert.True(app.Until(() => !visits.IsBusy && visits.FilteredBusinessLoungeVisits?.SingleOrDefault() == visit));
 
-            // J67: check the visitor out.
+            // Check the visitor out.
             app.Host.Invoke(() => visits.SelectBusinessLoungeVisitCommand.Execute(visit));
             app.Host.Invoke(() => visits.ContinueCommand.Execute(null));
             var checkOut = app.WaitFor<BusinessLoungeCheckOutViewModel>();
@@ -96,7 +96,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             Assert.True(app.Until(() => app.Host.Lines.Contains("alert: Success | The business lounge check-out is complete.")));
             Assert.NotNull(app.Backend.Store.Find("loungeVisits", "LV-1").Str("checkOutDate"));
 
-            // J68: no one is left in the lounge; check her in again, with a guest.
+            // No one is left in the lounge; check her in again, with a guest.
             visits = OpenVisits(app, centre);
             Assert.True(app.Until(() => !visits.IsBusy && visits.IsCollectionEmpty));
             app.Host.Invoke(() => visits.AddCommand.Execute(null));

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace FenmetorBribeTec.Tests.Jobs
 {
-    /// <summary>J02: resuming re-checks the token and (once a day) the employee.</summary>
+    /// <summary>Resuming re-checks the token and (once a day) the employee.</summary>
     [Collection("Forms")]
     public class ResumeTests
     {
@@ -51,7 +51,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             Assert.True(app.Until(() => app.Requests(mark).Contains("GET /logout 200")));
         }
 
-        /// <summary>The head sends sleep, then resume (startup.md 5); the last employee check is set as if that long ago.</summary>
+        /// <summary>The head sends sleep, then resume; the last employee check is set as if that long ago.</summary>
         private static void SleepAndResume(SignedInApp app, DateTime lastEmployeeCheck)
         {
             ((IAuthorizationService)app.Manager).IsUserValidCheckDate = lastEmployeeCheck;

@@ -17,7 +17,7 @@ using Xunit;
 
 namespace FenmetorBribeTec.Tests.Jobs
 {
-    /// <summary>J09-J12: the flyout's Settings entry lists the settings items, and each opens its page.</summary>
+    /// <summary>The flyout's Settings entry lists the settings items, and each opens its page.</summary>
     [Collection("Forms")]
     public class SettingsTests
     {
@@ -27,7 +27,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             await using var app = await SignedInApp.StartAsync();
             app.WaitFor<HomePageViewModel>();
 
-            // J09: the picker's choice is saved and the flyout is rebuilt.
+            // The picker's choice is saved and the flyout is rebuilt.
             var settings = PersonalSteps.Open<CategoryViewModel>(app, "Settings");
             Assert.Equal(CategoryType.Settings, settings.Category);
             Assert.Equal(new[] { "DeveloperSettings", "Settings", "ApplicationInformationTitle", "TitleUserInfo" }, settings.Items.Select(item => item.Title));
@@ -38,17 +38,17 @@ namespace FenmetorBribeTec.Tests.Jobs
             Assert.True(app.Until(() => !ReferenceEquals(menu, app.Host.Menu.MenuItems)));
             Assert.Equal("en-GB", app.Host.Resolve<ISettingsService>().GetValue("LanguageSettings", string.Empty));
 
-            // J10: the application's name, version and text.
+            // The application's name, version and text.
             PersonalSteps.Open<AboutViewModel>(app, "Settings", "ApplicationInformationTitle");
             var texts = PersonalSteps.Texts(app);
             Assert.Contains(app.Host.Resolve<IAppVersionHelper>().Version, texts);
             Assert.Contains(app.Host.Resolve<ITranslator>().Translate("AboutText"), texts);
 
-            // J11: the server gives Jane full access.
+            // The server gives Jane full access.
             PersonalSteps.Open<UserSettingsViewModel>(app, "Settings", "TitleUserInfo");
             Assert.Contains(app.Host.Resolve<ITranslator>().Translate("LblFull"), PersonalSteps.Texts(app));
 
-            // J12: a switch is stored as it is turned.
+            // A switch is stored as it is turned.
             PersonalSteps.Open<DeveloperSettingsPageViewModel>(app, "Settings", "DeveloperSettings");
             app.Host.Invoke(() =>
             {

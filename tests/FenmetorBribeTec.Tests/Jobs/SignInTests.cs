@@ -6,7 +6,7 @@ using Xunit;
 
 namespace FenmetorBribeTec.Tests.Jobs
 {
-    /// <summary>J01: start-up, device type, version check, sign-in, data load, main menu.</summary>
+    /// <summary>Start-up, device type, version check, sign-in, data load, main menu.</summary>
     [Collection("Forms")]
     public class SignInTests
     {

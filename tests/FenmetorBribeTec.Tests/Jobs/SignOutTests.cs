@@ -11,7 +11,7 @@ using Xunit;
 
 namespace FenmetorBribeTec.Tests.Jobs
 {
-    /// <summary>J03: Log Out asks first; yes ends the session here and at the server and starts over.</summary>
+    /// <summary>Log Out asks first; yes ends the session here and at the server and starts over.</summary>
     [Collection("Forms")]
     public class SignOutTests
     {

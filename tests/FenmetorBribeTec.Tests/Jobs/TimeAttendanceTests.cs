@@ -15,7 +15,7 @@ using Xunit;
 
 namespace FenmetorBribeTec.Tests.Jobs
 {
-    /// <summary>J14-J20: Personal → TimeAttendance and its pages.</summary>
+    /// <summary>Personal → TimeAttendance and its pages.</summary>
     [Collection("Forms")]
     public class TimeAttendanceTests
     {
@@ -37,13 +37,13 @@ namespace FenmetorBribeTec.Tests.Jobs
                 }
             }
 
-            // J14: the children and the last update of the entitlements (next year's rows were edited last).
+            // The children and the last update of the entitlements (next year's rows were edited last).
             var overview = app.Open<TimeAttendanceNavigationItemViewModel>("Personal", "TimeAttendance");
             Assert.Equal(new[] { "MyStatus", "MyActivity", "MyTeamStatus", "ViewTimeOff", "BookTimeOff" }, overview.Children.Select(item => item.Title));
             Assert.True(app.Until(() => overview.HasEntitlementsInfo));
             Assert.StartsWith($"01-Jan-{DateTime.Today.Year + 1}", overview.LastDataUpdate);
 
-            // J16: this week's days, the clock-in under its day; then last week.
+            // This week's days, the clock-in under its day; then last week.
             app.Host.Invoke(() => overview.SelectedItem = overview.Children.Single(item => item.Title == "MyActivity"));
             var activity = app.WaitFor<MyActivityViewModel>();
             Assert.True(app.Until(() => activity.Activities != null));
@@ -177,7 +177,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             Assert.True(app.Until(() => app.Host.Lines.Contains($"alert: {translator.Translate("ErrorLabel")} | {translator.Translate("NotEnoughAvailableDaysHoursMessage")}")));
             Assert.DoesNotContain(app.Backend.Journal(), entry => entry.Method == "POST" && entry.Path == "/attendance/api/v1/absences");
 
-            // J19: Tuesday to Thursday, all day.
+            // Tuesday to Thursday, all day.
             Choose(app, book, tuesday, tuesday.AddDays(2), allDay: true);
             app.Host.Invoke(() => ((ICommand)book.ContinueCommand).Execute(null));
             var days = app.WaitFor<BookTimeOffPartialDaysViewModel>();
@@ -188,7 +188,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             Assert.Equal(3m, full.Dec("totalAbsenceDays"));
             Assert.Equal(tuesday.AddDays(2), full.Date("absenceEndDate")?.Date);
 
-            // J20: the next Tuesday and Wednesday, the first one in the morning only.
+            // The next Tuesday and Wednesday, the first one in the morning only.
             book = PersonalSteps.Open<BookTimeOffViewModel>(app, "Personal", "TimeAttendance", "BookTimeOff");
             Choose(app, book, tuesday.AddDays(7), tuesday.AddDays(8), allDay: false);
             app.Host.Invoke(() => ((ICommand)book.ContinueCommand).Execute(null));

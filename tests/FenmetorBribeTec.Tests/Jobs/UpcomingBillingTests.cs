@@ -11,7 +11,7 @@ using Xunit;
 
 namespace FenmetorBribeTec.Tests.Jobs
 {
-    /// <summary>J37 upcoming billing and editing an item; J38 deleting an item or fully cancelling its booking.</summary>
+    /// <summary>Upcoming billing and editing an item; deleting an item or fully cancelling its booking.</summary>
     [Collection("Forms")]
     public class UpcomingBillingTests
     {

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace FenmetorBribeTec.Tests.Jobs
 {
-    /// <summary>J78: a service sold to several bookings of a company, recorded as one sale per booking.</summary>
+    /// <summary>A service sold to several bookings of a company, recorded as one sale per booking.</summary>
     [Collection("Forms")]
     public class VolumeSalesTests
     {

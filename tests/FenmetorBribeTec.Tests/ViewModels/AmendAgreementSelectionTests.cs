@@ -20,7 +20,7 @@ using Xunit;
 
 namespace FenmetorBribeTec.Tests.ViewModels
 {
-    /// <summary>J51: the branches of choosing an amend action that the job test does not take.</summary>
+    /// <summary>The branches of choosing an amend action that the job test does not take.</summary>
     [Collection("Forms")]
     public class AmendAgreementSelectionTests
     {

@@ -16,7 +16,7 @@ using Xunit;
 
 namespace FenmetorBribeTec.Tests.ViewModels
 {
-    /// <summary>J41/J42: choosing the invoice lines to credit, and leaving with credits queued.</summary>
+    /// <summary>Choosing the invoice lines to credit, and leaving with credits queued.</summary>
     [Collection("Forms")]
     public class CreditLineItemsTests
     {

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace FenmetorBribeTec.Tests.ViewModels
 {
-    /// <summary>J25, first step of an expense inquiry: currency and amount are required.</summary>
+    /// <summary>First step of an expense inquiry: currency and amount are required.</summary>
     [Collection("Forms")]
     public class ExpenseInquiryTests
     {

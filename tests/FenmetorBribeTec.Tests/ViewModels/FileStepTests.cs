@@ -16,8 +16,7 @@ using Xunit;
 namespace FenmetorBribeTec.Tests.ViewModels
 {
     /// <summary>
-    /// The file steps of the amend-agreement flows (J51–J62) and of the company log tasks
-    /// (J46–J50): a required file holds Continue back; the file reaches the caller's callback.
+    /// The file steps of the amend-agreement flows and of the company log tasks: a required file holds Continue back; the file reaches the caller's callback.
     /// </summary>
     [Collection("Forms")]
     public class FileStepTests

@@ -14,8 +14,8 @@ using Xunit;
 namespace FenmetorBribeTec.Tests.ViewModels
 {
     /// <summary>
-    /// The filters the dialogs hand back to their screens: meeting-room bookings (J66), the
-    /// availability calendars (J69/J70) and the tickets' date range (J24).
+    /// The filters the dialogs hand back to their screens: meeting-room bookings, the
+    /// availability calendars and the tickets' date range.
     /// </summary>
     public class FilterDialogTests
     {

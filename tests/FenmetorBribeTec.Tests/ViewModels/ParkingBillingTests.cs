@@ -19,7 +19,7 @@ using Xunit;
 
 namespace FenmetorBribeTec.Tests.ViewModels
 {
-    /// <summary>J40: monthly parking on a company's booking, its dates, period total and booking.</summary>
+    /// <summary>Monthly parking on a company's booking, its dates, period total and booking.</summary>
     [Collection("Forms")]
     public class ParkingBillingTests
     {
