@@ -236,7 +236,7 @@ namespace Fenmetor.BribeTec.Host
         public void TerminateApplication() => _host.Close("the app closed itself");
     }
 
-    /// <summary>The platform's user-activity tracker: the shared logic of part 002; no input to hook here.</summary>
+    /// <summary>The platform's user-activity tracker: the shared logic of Client.Core; no input to hook here.</summary>
     public sealed class HostUserActivityTracker : UserActivityTrackerBase, IUserActivityTracker
     {
         public HostUserActivityTracker(ISettingsService settingsService, IDeviceTypeService deviceTypeService, IConfiguration configuration, INavigationService navigationService)
