@@ -613,7 +613,7 @@ namespace Fenmetor.BribeTec.Client.Core.Services
             throw new NotSupportedException();
         }
 
-        public async Task<IEnumerable<ServiceItem>> GetCatalogueServices(string locationNumber, bool? isRecurring = null, string productTypeId = null)
+        public async Task<IEnumerable<ServiceItem>> GetCatalogueServices(string locationNumber, bool? isOneOff = null, string productTypeId = null)
         {
             throw new NotSupportedException();
         }

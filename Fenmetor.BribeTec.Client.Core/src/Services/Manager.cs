@@ -3216,10 +3216,10 @@ namespace Fenmetor.BribeTec.Client.Core.Services
         }
 
         public async Task<IEnumerable<ServiceItem>> GetCatalogueServices(string locationNumber,
-            bool? isRecurring = null,
+            bool? isOneOff = null,
             string productTypeId = null)
         {
-            return await _remoteApiStore.GetCatalogueServices(locationNumber, isRecurring, productTypeId)
+            return await _remoteApiStore.GetCatalogueServices(locationNumber, isOneOff, productTypeId)
                 .ConfigureAwait(false);
         }
 

@@ -35,7 +35,7 @@ public partial class RemoteApiService : IApiService
 
     public async Task<IEnumerable<ServiceItem>?> GetCatalogueServices(
         string locationNumber,
-        bool? isRecurring = null,
+        bool? isOneOff = null,
         string? productTypeId = null)
     {
         IEnumerable<ServiceItem>? serviceItems;
@@ -55,7 +55,7 @@ public partial class RemoteApiService : IApiService
             return Enumerable.Empty<ServiceItem>();
         }
 
-        var servicePrices = await GetServicePrices(locationNumber, isRecurring, productTypeId);
+        var servicePrices = await GetServicePrices(locationNumber, isOneOff, productTypeId);
 
         // With no available prices nothing can match, so the result is empty, not null.
         if (servicePrices == null || !servicePrices.Any())
@@ -101,16 +101,15 @@ public partial class RemoteApiService : IApiService
 
     public async Task<IEnumerable<ServicePrice>?> GetServicePrices(
         string locationNumber,
-        bool? isRecurring,
+        bool? isOneOff,
         string productTypeId)
     {
         using Tracker telemetry = Telemetry.CreateTracker(nameof(RemoteApi), nameof(GetServicePrices));
         var query = new Query();
-        if (isRecurring.HasValue)
+        if (isOneOff.HasValue)
         {
-            // The query key is isOneOff, but it carries isRecurring's value unchanged. For
-            // example, true sends isOneOff=True.
-            query["isOneOff"] = isRecurring.ToString();
+            // For example, true sends isOneOff=True.
+            query["isOneOff"] = isOneOff.ToString();
         }
 
         if (!string.IsNullOrEmpty(productTypeId))

@@ -91,10 +91,10 @@ namespace Fenmetor.BribeTec.Common.Services
         Task<IEnumerable<ServiceCategory>> GetCatalogueCategories(string locationNumber);
 
         /// <summary>
-        /// Both filters are optional: a null isRecurring or productTypeId leaves that filter out of
+        /// Both filters are optional: a null isOneOff or productTypeId leaves that filter out of
         /// the call, so omitting both asks for the whole catalogue of the location.
         /// </summary>
-        Task<IEnumerable<ServiceItem>> GetCatalogueServices(string locationNumber, bool? isRecurring = null, string productTypeId = null);
+        Task<IEnumerable<ServiceItem>> GetCatalogueServices(string locationNumber, bool? isOneOff = null, string productTypeId = null);
 
         /// <summary>
         /// params lets callers pass ids inline or as an array; a call with no ids passes an empty

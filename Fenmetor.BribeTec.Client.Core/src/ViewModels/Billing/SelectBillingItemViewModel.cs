@@ -591,10 +591,10 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.Billing
             return shortStayServiceItems.Where(x => x.Id != ParkingRecurringId);
         }
 
-        private async Task<IEnumerable<ServiceItem>> GetBusinessLoungeCatalogueServices(string locationNumber, bool isReccuring)
+        private async Task<IEnumerable<ServiceItem>> GetBusinessLoungeCatalogueServices(string locationNumber, bool isOneOff)
         {
             var businessLoungeServiceItems = await ManagerService
-                .GetCatalogueServices(locationNumber, isRecurring: isReccuring).ConfigureAwait(true);
+                .GetCatalogueServices(locationNumber, isOneOff: isOneOff).ConfigureAwait(true);
 
             return businessLoungeServiceItems.Where(x => x.Id != ParkingRecurringId);
         }
