@@ -49,6 +49,7 @@ namespace FenmetorBribeTec.Tests.Jobs
 
             app.Host.Invoke(() => page.OverridePrice.Value = 2750m);
             Assert.True(app.Until(() => page.ContinueCommand.CanExecute()));
+            var onMainThread = RaisedOnMainThread(app, page.ContinueCommand);
             Run(app, page.ContinueCommand);
             var confirmation = app.Dialog<AmendAgreementConfirmationDialogViewModel>();
             Assert.Equal("You are about to change the renewal of this agreement.", confirmation.ConfirmationMessage);
@@ -56,6 +57,7 @@ namespace FenmetorBribeTec.Tests.Jobs
             Run(app, confirmation.ConfirmCommand);
 
             Alert(app, "Success | The renewal price has been submitted.");
+            Assert.True(onMainThread());
             Assert.Equal(2750m, decimal.Parse(app.Backend.Store.Find("bookings", "610004").Extended("RenewalPrice"), System.Globalization.CultureInfo.InvariantCulture));
             Assert.Same(select, app.WaitFor<SelectAgreementViewModel>());
             Assert.Equal(2750m, Choose<AmendUpcomingRenewalPriceViewModel>(app, select, "Suite 210").RenewalPrice.Value);
@@ -89,9 +91,12 @@ namespace FenmetorBribeTec.Tests.Jobs
             Assert.DoesNotContain(app.Backend.Journal(), entry => entry.Path.StartsWith("/orders/api/v1/orders") && entry.Method != "GET");
 
             app.Host.Invoke(() => page.OverridePrice.Value = 2500m);
+            Assert.True(app.Until(() => page.ContinueCommand.CanExecute()));
+            var onMainThread = RaisedOnMainThread(app, page.ContinueCommand);
             Run(app, page.ContinueCommand);
             Run(app, app.Dialog<AmendAgreementConfirmationDialogViewModel>().ConfirmCommand);
             Alert(app, "Success | The upcoming renewal has been submitted.");
+            Assert.True(onMainThread());
             var order = app.Backend.Store.Find("orders", "ORD-9001");
             Assert.Equal(2500m, order.Objs("inventoryInstances").Single().Dec("overridePrice"));
 
@@ -141,9 +146,11 @@ namespace FenmetorBribeTec.Tests.Jobs
             Assert.True(app.Until(() => page.ContinueCommand.CanExecute()));
             Assert.Equal(1805m, page.OverridePrice.Value); // the 12-23 month tier of the suite's 1,900 a month
 
+            var onMainThread = RaisedOnMainThread(app, page.ContinueCommand);
             Run(app, page.ContinueCommand);
             Run(app, app.Dialog<AmendAgreementConfirmationDialogViewModel>().ConfirmCommand);
             Alert(app, "Success | The recent renewal change has been submitted.");
+            Assert.True(onMainThread());
             var order = app.Backend.Store.Set("orders").Last();
             Assert.Equal(610010, order.Objs("inventoryInstances").Single().Int("previousInventorySaleId"));
             Assert.Equal(1805m, order.Objs("inventoryInstances").Single().Dec("price"));
@@ -182,9 +189,11 @@ namespace FenmetorBribeTec.Tests.Jobs
             Assert.True(app.Until(() => page.ContinueCommand.CanExecute()));
             Assert.Equal(1900m, page.OverridePrice.Value); // the 12-23 month tier of the suite's 2,000 a month
 
+            var onMainThread = RaisedOnMainThread(app, page.ContinueCommand);
             Run(app, page.ContinueCommand);
             Run(app, app.Dialog<AmendAgreementConfirmationDialogViewModel>().ConfirmCommand);
             Alert(app, "Success | The renewal of the recent termination has been submitted.");
+            Assert.True(onMainThread());
             var order = app.Backend.Store.Set("orders").Last();
             Assert.Equal((int)AgreementSaleType.RenewRecentTermination, order.Int("agreementSaleTypeId"));
             Assert.Equal(610011, order.Objs("inventoryInstances").Single().Int("previousInventorySaleId"));
@@ -247,10 +256,12 @@ namespace FenmetorBribeTec.Tests.Jobs
             var start = DateTime.Today.AddMonths(1);
             app.Host.Invoke(() => page.StartDate.Value = new DateTime(start.Year, start.Month, 1));
             Assert.True(app.Until(() => page.ContinueCommand.CanExecute()));
+            var onMainThread = RaisedOnMainThread(app, page.ContinueCommand);
             Run(app, page.ContinueCommand);
             Run(app, app.Dialog<AmendAgreementConfirmationDialogViewModel>().ConfirmCommand);
 
             Alert(app, "Success | The move within this centre has been submitted.");
+            Assert.True(onMainThread());
             Assert.Contains("alert: Warning | The new price is lower than the current price of the agreement.", app.Host.Lines); // customer-initiated, for less
             var order = app.Backend.Store.Set("orders").Last();
             Assert.Equal(3000, order.Int("saleTypeId"));
@@ -460,6 +471,14 @@ namespace FenmetorBribeTec.Tests.Jobs
             var stored = app.Backend.Store.Set("serviceRequests").Last();
             Assert.Equal(Northwind, stored.Str("accountId"));
             return stored;
+        }
+
+        /// <summary>Whether each can-execute change of the command from now on is raised on the main thread, where the bound button reads it.</summary>
+        private static Func<bool> RaisedOnMainThread(SignedInApp app, ICommand command)
+        {
+            var onMainThread = true;
+            command.CanExecuteChanged += (sender, e) => onMainThread &= app.Host.MainThread.IsCurrent;
+            return () => onMainThread;
         }
 
         private static void Run(SignedInApp app, object command) => app.Host.Invoke(() => ((ICommand)command).Execute(null));

@@ -50,16 +50,16 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement
         }
 
         /// <summary>
-        /// CanExecute is raised once the base busy change completes. The dialog command is
-        /// refreshed on the main thread because the continuation may run on a pool thread.
+        /// CanExecute is raised once the base busy change completes. The commands are refreshed on
+        /// the main thread because the continuation may run on a pool thread.
         /// </summary>
         protected override Task SetIsBusy(bool busy)
         {
             return base.SetIsBusy(busy).ContinueWith(task =>
             {
-                ContinueCommand?.ChangeCanExecute();
                 Device.BeginInvokeOnMainThread(() =>
                 {
+                    ContinueCommand?.ChangeCanExecute();
                     if (AmendAgreementConfirmationDialogViewModel?.ConfirmCommand != null)
                     {
                         AmendAgreementConfirmationDialogViewModel.ConfirmCommand.ChangeCanExecute();

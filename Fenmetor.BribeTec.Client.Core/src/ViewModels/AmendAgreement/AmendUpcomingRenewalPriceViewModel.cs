@@ -53,9 +53,9 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement
         {
             return base.SetIsBusy(busy).ContinueWith(task =>
             {
-                ContinueCommand?.ChangeCanExecute();
                 Device.BeginInvokeOnMainThread(() =>
                 {
+                    ContinueCommand?.ChangeCanExecute();
                     if (AmendAgreementConfirmationDialogViewModel?.ConfirmCommand != null)
                     {
                         AmendAgreementConfirmationDialogViewModel.ConfirmCommand.ChangeCanExecute();

@@ -55,11 +55,11 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement
             return base.SetIsBusy(busy).ContinueWith(
                 task =>
                 {
-                    ContinueCommand?.ChangeCanExecute();
                     Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                     {
-                        // The confirm command may be bound to a dialog on screen, so its
-                        // can-execute change is raised on the main thread.
+                        // The continue button and the confirm command, which may be bound to a
+                        // dialog on screen, get their can-execute change on the main thread.
+                        ContinueCommand?.ChangeCanExecute();
                         AmendAgreementConfirmationDialogViewModel?.ConfirmCommand?.ChangeCanExecute();
                     });
                 });

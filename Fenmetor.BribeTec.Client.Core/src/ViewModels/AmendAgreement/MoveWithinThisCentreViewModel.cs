@@ -168,15 +168,17 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement
 
         protected override Task SetIsBusy(bool busy)
         {
-            // Button states are refreshed after the busy flag changes. The confirm dialog's
-            // command is updated on the main thread because the continuation may run on a worker
+            // Button states are refreshed after the busy flag changes. The continue and confirm
+            // commands are updated on the main thread because the continuation may run on a worker
             // thread.
             return base.SetIsBusy(busy)
                 .ContinueWith(task =>
                 {
-                    ContinueCommand?.ChangeCanExecute();
-
-                    Device.BeginInvokeOnMainThread(() => { AmendAgreementConfirmationDialogViewModel?.ConfirmCommand?.ChangeCanExecute(); });
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        ContinueCommand?.ChangeCanExecute();
+                        AmendAgreementConfirmationDialogViewModel?.ConfirmCommand?.ChangeCanExecute();
+                    });
                 });
         }
 

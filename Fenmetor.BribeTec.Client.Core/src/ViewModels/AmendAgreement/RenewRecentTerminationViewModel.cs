@@ -49,13 +49,13 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement
 
         protected override Task SetIsBusy(bool busy)
         {
-            // The dialog's ConfirmCommand is disabled while busy, so it is refreshed here too, on
-            // the main thread.
+            // The dialog's ConfirmCommand is disabled while busy, so it is refreshed here too; both
+            // on the main thread.
             return base.SetIsBusy(busy).ContinueWith((task) =>
             {
-                ContinueCommand?.ChangeCanExecute();
                 Device.BeginInvokeOnMainThread(() =>
                 {
+                    ContinueCommand?.ChangeCanExecute();
                     this.AmendAgreementConfirmationDialogViewModel?.ConfirmCommand?.ChangeCanExecute();
                 });
             });
