@@ -107,6 +107,8 @@ namespace FenmetorBribeTec.Tests.Jobs
             app.Host.Invoke(() => SignedInApp.Descendants(app.Host.CurrentPage).OfType<ValidatableTimePicker>().Single().NullableTime = new TimeSpan(10, 15, 0));
             app.Host.Invoke(() => checkIn.Quantity.Value = 0);
             Assert.False(((ICommand)checkIn.ContinueCommand).CanExecute(null));
+            app.Host.Invoke(() => checkIn.Quantity.Value = 1); // the member alone
+            Assert.Empty(checkIn.Quantity.Errors);
             app.Host.Invoke(() => checkIn.Quantity.Value = 2);
             Assert.True(app.Until(() => ((ICommand)checkIn.ContinueCommand).CanExecute(null)));
             app.Host.Invoke(() => ((ICommand)checkIn.ContinueCommand).Execute(null));

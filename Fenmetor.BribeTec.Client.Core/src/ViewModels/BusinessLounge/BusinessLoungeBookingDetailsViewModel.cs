@@ -63,7 +63,7 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.BusinessLounge
                     ContinueCommand?.ChangeCanExecute();
                 }
             };
-            Quantity.AddRule(new CompareToValidationRule<double> { Operation = Operation.MoreThan, ValueToCompare = 1, ValidationMessage = translator.Translate("BussinesLoungeQuantityValidationMessage") });
+            Quantity.AddRule(new CompareToValidationRule<double> { Operation = Operation.MoreThan, ValueToCompare = 0, ValidationMessage = translator.Translate("BussinesLoungeQuantityValidationMessage") });
         }
 
         public override TelemetryEventId TelemetryEventId => TelemetryEventId.BusinessLoungeBookingDetailsView;
