@@ -160,10 +160,17 @@ namespace Fenmetor.BribeTec.Client.Services
 
             completionEvent = async (sender, e) =>
             {
-                // The result is set before unsubscribing, so the awaiting caller resumes even if a
-                // later step misbehaves.
-                var userAccount = await OnAuthCompleted(sender, e).ConfigureAwait(false);
-                authenticationCompletionSource.SetResult(userAccount);
+                // The result, or the failure of reading it, is set before unsubscribing, so the
+                // awaiting caller resumes even if a later step misbehaves.
+                try
+                {
+                    var userAccount = await OnAuthCompleted(sender, e).ConfigureAwait(false);
+                    authenticationCompletionSource.SetResult(userAccount);
+                }
+                catch (Exception ex)
+                {
+                    authenticationCompletionSource.SetException(ex);
+                }
 
                 authenticator.Completed -= completionEvent;
             };
