@@ -336,7 +336,7 @@ namespace Fenmetor.BribeTec.Diagnostics
             if ((isLocationFromCache && (location == null || location?.DivisionId == 0 || string.IsNullOrWhiteSpace(location?.BrandId))))
             {
                 // Catch location from Api if no more related data on local storage.
-                var locationFromApi = await ManagerService.GetCentreLocation(ManagerService.User?.HomeCenterId);
+                var locationFromApi = await ManagerService.GetCentreLocation(location?.Id ?? ManagerService.User?.HomeCenterId);
                 location = locationFromApi;
                 isLocationFromCache = false;
             }
