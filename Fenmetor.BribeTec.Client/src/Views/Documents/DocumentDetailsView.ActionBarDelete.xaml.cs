@@ -46,7 +46,7 @@ namespace Fenmetor.BribeTec.Client.Views.Documents
         {
             lblNameLabel.Text = LocalizationResourceManager.Current["DocumentNameLabel"];
             lblDescriptionLabel.Text = LocalizationResourceManager.Current["DocumentDescriptionLabel"];
-            lblDateLabel.Text = LocalizationResourceManager.Current["DocumentDescriptionLabel"];
+            lblDateLabel.Text = LocalizationResourceManager.Current["DocumentDateLabel"];
             lblAuthorLabel.Text = LocalizationResourceManager.Current["DocumentAuthorLabel"];
             lblFileTitleLabel.Text = LocalizationResourceManager.Current["DocumentTitleLabel"];
             lblFileDescriptionLabel.Text = LocalizationResourceManager.Current["DocumentSummaryLabel"];
