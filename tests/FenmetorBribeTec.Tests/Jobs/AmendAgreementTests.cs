@@ -217,10 +217,12 @@ namespace FenmetorBribeTec.Tests.Jobs
                 page.OverridePrice.Value = 140m;
             });
             Assert.True(app.Until(() => page.ContinueCommand.CanExecute()));
+            var onMainThread = RaisedOnMainThread(app, page.ContinueCommand);
             Run(app, page.ContinueCommand);
             var ticket = SubmitWithFile(app, "crm-renewal.pdf");
 
             Alert(app, "Success | The upcoming renewal has been submitted.");
+            Assert.True(onMainThread());
             Assert.Equal("Renewals/VO Amend Upcoming Renewal", ticket.Str("description"));
             Assert.Contains("<saleId>910012</saleId>", ticket.Str("xmlContent"));
             Assert.Contains("<overridePrice>140</overridePrice>", ticket.Str("xmlContent"));

@@ -211,10 +211,11 @@ namespace Fenmetor.BribeTec.Client.Core.ViewModels.AmendAgreement
         protected override Task SetIsBusy(bool busy)
         {
             // ContinueCommand is refreshed after the busy flag changes, because CanExecuteContinue
-            // reads IsBusy. The continuation runs on whatever thread the task completes on.
+            // reads IsBusy. The continuation may run on a pool thread, so the refresh is posted to
+            // the main thread.
             return base.SetIsBusy(busy).ContinueWith((task) =>
             {
-                ContinueCommand?.ChangeCanExecute();
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() => ContinueCommand?.ChangeCanExecute());
             });
         }
 
