@@ -6,6 +6,7 @@ using Fenmetor.BribeTec.Client.Core.Navigation;
 using Fenmetor.BribeTec.Client.Core.ViewModels;
 using Fenmetor.BribeTec.Client.Core.ViewModels.CompanyDetails;
 using Fenmetor.BribeTec.Client.ViewModels;
+using Fenmetor.BribeTec.Client.Views.CustomControls;
 using FenmetorBribeTec.Tests.Support;
 using Xunit;
 
@@ -39,7 +40,8 @@ namespace FenmetorBribeTec.Tests.Jobs
             });
             Assert.False(((ICommand)company.SubmitCommand).CanExecute(null)); // no primary contact yet
 
-            app.Host.Invoke(() => company.SelectedSection = 2);
+            // The third segment is tapped: the control's index goes to the view model through its binding.
+            app.Host.Invoke(() => SignedInApp.Descendants(app.Host.CurrentPage).OfType<SegmentedButtonGroup>().Single().SelectedIndex = 2);
             var contact = app.WaitFor<AddContactViewModel>();
             Assert.True(app.Until(() => contact.FirstName != null && !contact.IsBusy));
             app.Host.Invoke(() =>
